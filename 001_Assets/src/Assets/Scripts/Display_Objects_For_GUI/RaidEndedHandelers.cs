@@ -1,0 +1,304 @@
+using Priralin;
+using System;
+using UnityEngine;
+
+
+public class UIHandler_RaidEnded : UIControlHandler
+{
+    public DEBattleSummary battleSummary;
+
+    private bool initialised;
+
+    public override bool Update()
+    {
+        if (!this.initialised)
+        {
+            this.Initialise();
+            this.initialised = true;
+        }
+        if (!(Game.currentScreen is GameScreen_Town_Battle))
+        {
+            UIControl_Container uIControl_Container = base.owner as UIControl_Container;
+            uIControl_Container.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(true);
+            return false;
+        }
+        return true;
+    }
+
+    private void Initialise()
+    {
+        UIControl_Container popUpWindow = base.owner as UIControl_Container;
+        if (popUpWindow.FindControl<UIControl_Sprite>("additional_stone", true) != null)
+        {
+            popUpWindow.FindControl<UIControl_Sprite>("additional_stone", true).RemoveFromTree();
+        }
+        popUpWindow.FindHandler<UIHandler_PopUpCloser>().rootControlId = popUpWindow.id;
+        PopupWindows.AdjustStoneImageToFullWidth(popUpWindow);
+        UIControl_Container uIControl_Container = UIGroup_HomeButton.CreateHomeButtonTemplate();
+        uIControl_Container.MakeInfoUnique().size = "100%,100%";
+        UIGroup.TintButton(uIControl_Container, new Color(0f, 150f, 0f));
+        popUpWindow.FindControl<UIControl_Container>("homeButtonContents", true).Add<UIControl_Container>(uIControl_Container, true, -1);
+        uIControl_Container.FindControl<UIControl_DrawCall>(true).GetGameObject().transform.Rotate(Vector3.forward, 11f);
+        popUpWindow.FindHandler<UIHandler_PopUpCloser>().onCancelDelegate = delegate
+        {
+            UIHandler_RaidEnded.LeaveScreen(this.battleSummary);
+        };
+        uIControl_Container.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl c)
+        {
+            UIHandler_RaidEnded.LeaveScreen(this.battleSummary);
+        }, null);
+        uIControl_Container.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl a)
+        {
+            popUpWindow.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
+        }, null);
+        if (this.battleSummary != null && !this.battleSummary.attackerWon)
+        {
+            popUpWindow.FindControl<UIControl_Container>("rays", true).RemoveFromTree();
+            popUpWindow.Realign();
+            PopupWindows.SetTitle(popUpWindow, UIText.Get("battle_lost"));
+        }
+        else
+        {
+            PopupWindows.SetTitle(popUpWindow, UIText.Get("battle_won"));
+        }
+        int num = (this.battleSummary != null) ? this.battleSummary.starsAwarded : 3;
+        for (int i = 0; i < 3; i++)
+        {
+            if (i + 1 > num)
+            {
+                UIControl_Sprite uIControl_Sprite = popUpWindow.FindControl<UIControl_Container>("star" + i, true).FindControl<UIControl_Sprite>(true);
+                uIControl_Sprite.MakeInfoUnique().spriteId = "star_flat";
+                uIControl_Sprite.Realign();
+            }
+        }
+        this.SetupTextAnimation("cashText", (this.battleSummary != null) ? this.battleSummary.currencyATaken : 9999, false, false);
+        this.SetupTextAnimation("badBlueText", (this.battleSummary != null) ? this.battleSummary.currencyBTaken : 8888, false, false);
+        this.SetupTextAnimation("honourText", (this.battleSummary != null) ? this.battleSummary.attackersPointChange : 20, false, false);
+        this.SetupTextAnimation("destructionText", (this.battleSummary != null) ? ((int)(this.battleSummary.percentageDestroyed * 100f)) : 98, true, this.battleSummary != null && this.battleSummary.percentageDestroyed > 0f);
+        if (Game.currentScreen is GameScreen_Town_Battle_Attack_SinglePlayer)
+        {
+            popUpWindow.FindControl<UIControl_Container>("honourPanel", true).RemoveFromTree();
+        }
+    }
+
+    private void SetupTextAnimation(string controlId, int targetValue, bool addPercentSign = false, bool doSoundEffect = false)
+    {
+        float timer = 0f;
+        int soundHandler = -1;
+        (base.owner as UIControl_Container).FindControl<UIControl_Label>(controlId, true).AddHandler(delegate (UIControl label)
+        {
+            timer += Time.unscaledDeltaTime;
+            float num = Mathf.Clamp01(timer / 2.5f);
+            int num2 = (int)(targetValue * num);
+            (label as UIControl_Label).text = (num2.ToString() + ((!addPercentSign) ? string.Empty : "%"));
+            (base.owner as UIControl_Container).FindControl<UIControl_Container>("lootPanel", true).Realign();
+            bool flag = timer < 2.5f;
+            if (flag && doSoundEffect && soundHandler < 0)
+            {
+                soundHandler = AudioManager.Play("results_count", null, -1f, null);
+            }
+            else if (!flag && soundHandler >= 0)
+            {
+                AudioManager.Stop(soundHandler);
+                AudioManager.Play("results_count_end", null, -1f, null);
+            }
+            return flag;
+        }, null, null);
+    }
+
+    public static void LeaveScreen(DEBattleSummary summary)
+    {
+        AudioManager.StopAll("results_count");
+        GameScreen_Town_Battle_Attack_SinglePlayer gameScreen_Town_Battle_Attack_SinglePlayer = Game.currentScreen as GameScreen_Town_Battle_Attack_SinglePlayer;
+        if (gameScreen_Town_Battle_Attack_SinglePlayer != null)
+        {
+            DEHenchman unlockedHenchman = DEHenchmen.GetUnlockedHenchman(Game.lastKnownHomeTown, GameScreen_Town_Battle_Attack_SinglePlayer.levelId, summary.percentageDestroyed);
+            if (unlockedHenchman != null)
+            {
+                AudioManager.Play("henchman_unlocked", null, -1f, null);
+                UIControl_Container uIControl_Container = PopupWindow_BossSelect.DisplayBossInfoPopUp(unlockedHenchman, false, true);
+                if (uIControl_Container != null)
+                {
+                    UIHandler_PopUpCloser uIHandler_PopUpCloser = uIControl_Container.FindHandler<UIHandler_PopUpCloser>();
+                    if (uIHandler_PopUpCloser != null)
+                    {
+                        uIHandler_PopUpCloser.onCancelDelegate = delegate
+                        {
+                            GameScreen_Town_Home.GoTo();
+                        };
+                    }
+                }
+                return;
+            }
+        }
+        if (DE.settings.enableRatingRequestWindow && summary.attackerWon && summary.percentageDestroyed > 0.9f && PlayerPrefs.GetInt("RecommendedGame", 0) != 1 && Game.currentScreen is GameScreen_Town_Battle)
+        {
+            int recommendCounter = PlayerPrefs.GetInt("RecommendedGameCounter");
+            recommendCounter = (recommendCounter + 1) % 3;
+            PlayerPrefs.SetInt("RecommendedGameCounter", recommendCounter);
+            if (recommendCounter == 0)
+            {
+                PopupWindow_LoveCrimeCoast.Display(delegate
+                {
+                    GameScreen_Town_Home.GoTo();
+                });
+                return;
+            }
+        }
+        GameScreen_Town_Home.GoTo();
+    }
+}
+
+public class UIHandler_RaidEnded_StarScale : UIControlHandler
+{
+    private const float startDelay = 0.5f;
+
+    private const float totalTime = 0.2f;
+
+    private float timer;
+
+    private bool playedEffect;
+
+    public override bool Update()
+    {
+        float num = 0f;
+        if (float.TryParse(base.owner.parent.id.Replace("star", string.Empty), out num))
+        {
+            num = 0.718f + 0.582f * num;
+            this.timer += Time.unscaledDeltaTime;
+            if (this.timer < num)
+            {
+                this.Animate(0f);
+            }
+            else
+            {
+                if (this.timer - num < 0.2f)
+                {
+                    if (!this.playedEffect && ((base.owner as UIControl_Container).FindControl<UIControl_Sprite>(true).info.spriteId != "star_flat"))
+                    {
+                        string name = "results_" + base.owner.parent.info.id;
+                        AudioManager.Play(name, null, -1f, null);
+                        base.owner.parent.Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/RaidEndedAwaredStar_" + base.owner.parent.id.Replace("star", string.Empty), 2f), true, -1);
+                        this.playedEffect = true;
+                    }
+                    this.Animate((this.timer - num) / 0.2f);
+                    return true;
+                }
+                this.Animate(1f);
+                return false;
+            }
+        }
+        else
+        {
+            Debug.LogError("Unable to parse star number");
+        }
+        return true;
+    }
+
+    private void Animate(float time)
+    {
+        float num = time;
+        (base.owner as UIControl_DrawCall).GetGameObject().transform.localScale = new Vector3(num, num, num);
+    }
+}
+
+public class UIHandler_RateUsWindow : UIControlHandler
+{
+    private UIControl_Container container;
+
+    private int selectedStarIndex = -1;
+
+    private void Setup()
+    {
+        this.container = (base.owner as UIControl_Container);
+        this.container.FindControl<UIControl_Container>("btn_later", true).FindControl<UIControl_Sprite>("button_background", true).MakeInfoUnique().SetColor(Color.blue);
+        this.container.FindControl<UIControl_Container>("btn_later", true).FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl c)
+        {
+            this.ClosePopUp();
+        }, null);
+        UIControl_Button actionButton = this.container.FindControl<UIControl_Container>("btn_action", true).FindControl<UIControl_Button>(true);
+        ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
+        actionButton.AddHandler(null, new UIControlHandler_Delegate.ClickDelegateFunc(this.ActionButtonHandler), null);
+        actionButton.enabled = false;
+        for (int i = 0; i < 5; i++)
+        {
+            UIControl_Button uIControl_Button = this.container.FindControl<UIControl_Container>("star_" + i, true).FindControl<UIControl_Button>(true);
+            int index = i;
+            uIControl_Button.AddHandler(null, delegate (UIControl btn)
+            {
+                for (int j = 0; j < 5; j++)
+                {
+                    string spriteId = "star_flat";
+                    if (j <= index)
+                    {
+                        spriteId = "star_colour";
+                    }
+                    UIControl_Sprite uIControl_Sprite = this.container.FindControl<UIControl_Sprite>("star_" + j, true);
+                    uIControl_Sprite.MakeInfoUnique().spriteId = spriteId;
+                    uIControl_Sprite.DrawCallChanged();
+                }
+                if (index < 4)
+                {
+                    (actionButton as UIControl_Container).SetTextInChildLabels(UIText.Get("rate_us_send_us_feedback"));
+                    ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(Color.red);
+                    this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_improve");
+                    AudioManager.Play("recommend_select_few_stars", null, -1f, null);
+                }
+                else
+                {
+                    (actionButton as UIControl_Container).SetTextInChildLabels(UIText.Get("rate_us_go"));
+                    ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(UIColor.green);
+                    this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_text");
+                    (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("star_4", true).Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/Recommend_5_Stars", 2f), true, -1);
+                    AudioManager.Play("recommend_select_5_stars", null, -1f, null);
+                }
+                actionButton.Realign();
+                actionButton.enabled = true;
+                this.selectedStarIndex = index;
+                base.owner.Realign();
+            }, null);
+        }
+    }
+
+    private void ActionButtonHandler(UIControl c)
+    {
+        if (this.selectedStarIndex < 4)
+        {
+            UIButtonClickHandler_EmailSupport.SendEmail("feedback@studio.example", "Crime Coast Feedback (" + PlayerPrefs.GetString("playerName") + ", " + PlayerPrefs.GetInt("HomeTownID") + ")", string.Empty);
+        }
+        else
+        {
+            if (Application.platform == RuntimePlatform.WP8Player)
+            {
+                OnePF.WP8.RatingSystem.Go();
+            }
+            else
+            {
+                string url = Game.configFileContents.GetString("url_recommend");
+                if (Application.platform == RuntimePlatform.Android)
+                {
+                    url = Game.configFileContents.GetString("url_recommend_android");
+                    if (Game.isAmazonStoreVersion)
+                    {
+                        url = Game.configFileContents.GetString("url_recommend_amazon");
+                    }
+                }
+                Application.OpenURL(url);
+            }
+            PlayerPrefs.SetInt("RecommendedGame", 1);
+        }
+        this.ClosePopUp();
+    }
+
+    private void ClosePopUp()
+    {
+        base.owner.RemoveAllHandlers();
+        this.container.FindParent<UIControl_Container>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(true);
+    }
+
+    public override bool Update()
+    {
+        this.Setup();
+        return false;
+    }
+}

@@ -1,0 +1,9 @@
+using Priralin;
+
+public static class DEFrameworkBindings
+{
+	public static void Init()
+	{
+		GCDefaultGameState.Init();
+	}
+}

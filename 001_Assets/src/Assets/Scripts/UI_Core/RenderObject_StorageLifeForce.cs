@@ -1,0 +1,16 @@
+public class RenderObject_StorageLifeForce : RenderObject_Structure
+{
+    public RenderObject_StorageLifeForce(DEObject_Storage obj)
+        : base(obj)
+    {
+
+        AddChild(new RenderObject_ExtractCurrencyEffect(obj, DECurrencyType.LifeForce, (deObject as DEObject_Storage).GetUnitsStored));
+
+		if (UnityEngine.PlayerPrefs.GetInt("ShowStoredCurrency", 0) == 1) {
+        	AddChild(new RenderObject_DebugCurrencyAmount(obj, DECurrencyType.LifeForce));
+		}
+
+		AddChild (new RenderObject_StructureRange(obj, obj.ComputeMaxAttackRange));
+
+    }
+}

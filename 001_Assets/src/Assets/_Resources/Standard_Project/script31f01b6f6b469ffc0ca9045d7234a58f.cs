@@ -1,0 +1,242 @@
+using Priralin;
+
+public class RenderObject_Sprite : RenderObject_Renderable
+{
+	public RenderObject_Sprite(DEObject deObject, string spriteDescriptor) : base(deObject)
+	{
+		this.autoZOffset = true;
+		this.zOffset = 0f;
+		if (spriteDescriptor == null || spriteDescriptor.Length <= 0)
+		{
+			DEDebug.LogError.Invoke("spriteDescriptor is invalid");
+		}
+		string text = spriteDescriptor;
+		int num = spriteDescriptor.IndexOf("@");
+		if (num >= 0)
+		{
+			this.hasCustomOffset = true;
+			text = spriteDescriptor.Substring(0, num).Trim();
+			UnityEngine.Vector2 zero = UnityEngine.Vector2.zero;
+			if (DEMath.TryParse(spriteDescriptor.Substring(num + 1), out zero))
+			{
+				this.customOffset = zero;
+			}
+			else
+			{
+				DEDebug.Log.Invoke("Failed parsing custom offset for spriteDescriptor: " + spriteDescriptor);
+			}
+		}
+		num = text.IndexOf("/");
+		if (num >= 0)
+		{
+			this.atlasId = text.Substring(0, num).Trim();
+			this.spriteId = text.Substring(num + 1);
+		}
+		else
+		{
+			this.spriteId = text;
+		}
+	}
+
+	public RenderObject_Sprite(DEObject deObject, string spriteId, float zOffset) : base(deObject)
+	{
+		this.autoZOffset = false;
+		this.zOffset = zOffset;
+		this.spriteId = spriteId;
+		if (spriteId == null || spriteId.Length <= 0)
+		{
+			DEDebug.LogError.Invoke("spriteId is invalid");
+		}
+	}
+
+	protected UITextureAtlas GetTextureAtlas()
+	{
+		UITextureAtlas uITextureAtlas = null;
+		if (this.atlasId != null)
+		{
+			uITextureAtlas = UISystem.GetTextureAtlas(this.atlasId, true);
+		}
+		else
+		{
+			uITextureAtlas = UISystem.GetAtlasFromPath(this.deObject.spreadsheet.atlasPath);
+		}
+		if (uITextureAtlas == null)
+		{
+			UnityEngine.Debug.LogError("Unable to find atlas " + this.deObject.spreadsheet.atlasPath);
+		}
+		return uITextureAtlas;
+	}
+
+	public virtual UISprite GetSprite()
+	{
+		UITextureAtlas textureAtlas = this.GetTextureAtlas();
+		if (textureAtlas != null)
+		{
+			UISprite uISprite = textureAtlas.FindSprite(this.spriteId);
+			if (uISprite == null)
+			{
+				DEDebug.LogError.Invoke("Couldn't locate sprite " + this.spriteId);
+			}
+			return uISprite;
+		}
+		return null;
+	}
+
+	private string GetMaterialPathFromAtlas()
+	{
+		UITextureAtlas textureAtlas = this.GetTextureAtlas();
+		string text = textureAtlas.texturePath;
+		text = text.Substring("Assets/Resources/".Length, textureAtlas.texturePath.Length - "Texture.png".Length - "Assets/Resources/".Length) + "Material";
+		return text;
+	}
+
+	protected void CreateDrawCall()
+	{
+		if (this.parent != null && this.parent is RenderObject_Renderable && (this.parent as RenderObject_Renderable).GetDrawCall() != null)
+		{
+			this.drawCall = this.CreateDrawCallControl();
+			this.UpdatePosition();
+			(this.parent as RenderObject_Renderable).GetDrawCall().Add<UIControl_DrawCall>(this.drawCall, true, -1);
+			this.UpdateDrawOrder();
+			this.drawCall.Update();
+			this.drawCall.GetGameObject().isStatic = true;
+			this.drawCall.parent.Remove(this.drawCall, false);
+		}
+	}
+
+	public UIControl_DrawCall CreateDrawCallControl()
+	{
+		UISprite sprite = this.GetSprite();
+		if (sprite == null)
+		{
+			DEDebug.LogError.Invoke("Couldn't find sprite for object: " + this.deObject.objectTypeId);
+			return null;
+		}
+		UIControl_DrawCall uIControl_DrawCall = UISystem.CreateControl<UIControl_DrawCall>("sprite_drawcall");
+		if (uIControl_DrawCall == null || this.deObject == null)
+		{
+			UnityEngine.Debug.LogError("Unable to create drawcall");
+			return null;
+		}
+		uIControl_DrawCall.MakeInfoUnique();
+		uIControl_DrawCall.info.atlasId = ((this.atlasId == null) ? UISystem.MakeIdFromResourcePath(this.deObject.spreadsheet.atlasPath) : this.atlasId);
+		uIControl_DrawCall.info.materialPath = this.GetMaterialPathFromAtlas();
+		uIControl_DrawCall.info.size = sprite.originalWidth + "," + sprite.originalHeight;
+		uIControl_DrawCall.info.id = this.deObject.objectTypeId;
+		UIControl_Sprite uIControl_Sprite = uIControl_DrawCall.FindControl<UIControl_Sprite>(true);
+		if (uIControl_Sprite == null)
+		{
+			UnityEngine.Debug.Log("Unable to find sprite control");
+			return null;
+		}
+		uIControl_Sprite.MakeInfoUnique();
+		uIControl_Sprite.info.spriteId = sprite.id;
+		uIControl_Sprite.info.offset = "-50%,-100%";
+		return uIControl_DrawCall;
+	}
+
+	protected void DestroyDrawCall()
+	{
+		if (this.drawCall != null)
+		{
+			this.drawCall.OnRemove();
+		}
+		this.drawCall = null;
+	}
+
+	public UnityEngine.Vector2 GetOffset()
+	{
+		if (this.hasCustomOffset)
+		{
+			return this.customOffset;
+		}
+		UISprite sprite = this.GetSprite();
+		return new UnityEngine.Vector2((float)sprite.GetXOffset(), (float)sprite.GetYOffset());
+	}
+
+	public void UpdateDrawOrder()
+	{
+		if (this.drawCall != null)
+		{
+			if (this.autoZOffset)
+			{
+				UnityEngine.Vector2 vector = this.GetOffset() + Map.MapToUI(this.deObject.position2D);
+				UnityEngine.Vector2 vector2 = Map.UIToMap(vector);
+				float num = RenderObject.ComputeZOffset(vector2, 173.018f, -973.02f) - RenderObject.ComputeZOffset(this.deObject.position2D, 173.018f, -973.02f);
+				this.drawCall.info.zOffset = num;
+			}
+			else
+			{
+				this.drawCall.info.zOffset = this.zOffset;
+			}
+		}
+	}
+
+	public void UpdatePosition()
+	{
+		if (this.drawCall != null && this.deObject != null)
+		{
+			UnityEngine.Vector2 offset = this.GetOffset();
+			this.drawCall.info.offset = offset.x + "," + offset.y;
+			this.drawCall.position = new UnityEngine.Vector2(offset.x, offset.y);
+		}
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		if (this.drawCall == null)
+		{
+			this.CreateDrawCall();
+		}
+		if (this.drawCall != null)
+		{
+			this.drawCall.UpdateGameObjectPosition();
+		}
+	}
+
+	public override void Shutdown()
+	{
+		this.DestroyDrawCall();
+		base.Shutdown();
+	}
+
+	public override void Reposition()
+	{
+		this.UpdatePosition();
+		this.UpdateDrawOrder();
+		base.Reposition();
+	}
+
+	public override void ApplyTintColor(UnityEngine.Color tintColor)
+	{
+		if (this.drawCall != null)
+		{
+			this.drawCall.uniqueMaterial.color = tintColor;
+		}
+		base.ApplyTintColor(tintColor);
+	}
+
+	public override void Recreate()
+	{
+		base.Recreate();
+		this.DestroyDrawCall();
+	}
+
+	public override UIControl_DrawCall GetDrawCall()
+	{
+		return this.drawCall;
+	}
+
+	private string spriteId;
+
+	private string atlasId;
+
+	private bool hasCustomOffset;
+
+	private UnityEngine.Vector2 customOffset = UnityEngine.Vector2.zero;
+
+	private bool autoZOffset = true;
+
+	private float zOffset;
+}

@@ -1,0 +1,46 @@
+using Priralin;
+using UnityEngine;
+
+public class RenderObject_TimeDisplay_TroopRequest : RenderObject_TimeDisplay
+{
+	public RenderObject_TimeDisplay_TroopRequest(DEObject obj) : base(obj)
+	{
+	}
+
+	public override void Update()
+	{
+		DEObject_Club deobject_Club = this.deObject as DEObject_Club;
+		bool flag = deobject_Club != null && !deobject_Club.world.battleMode && deobject_Club.totalCostToRequestNow > 0;
+		if (flag && this.drawCall == null)
+		{
+			this.CreateRender();
+			this.Adjust();
+		}
+		if (!flag && this.drawCall != null)
+		{
+			this.DestroyRender();
+		}
+		if (this.drawCall != null)
+		{
+			base.SetTimeLeft(deobject_Club.timeToNextRequest, UIText.Get("request_troops_next") + "\n");
+		}
+	}
+
+	public override void Reposition()
+	{
+		base.Reposition();
+		this.Adjust();
+	}
+
+	private void Adjust()
+	{
+		if (this.drawCall != null)
+		{
+			this.drawCall.FindControl<UIControl_Label>(true).MakeInfoUnique().textAlign = "center";
+			this.drawCall.FindControl<UIControl_Label>(true).info.fitToParentWidth = true;
+			this.drawCall.Realign();
+			UIControl_DrawCall uicontrol_DrawCall = this.drawCall;
+			uicontrol_DrawCall.position += new Vector2(0f, -20f);
+		}
+	}
+}

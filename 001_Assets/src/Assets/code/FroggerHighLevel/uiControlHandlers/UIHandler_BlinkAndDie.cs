@@ -1,0 +1,36 @@
+#pragma warning disable 109
+using UnityEngine;
+using Priralin;
+
+public class UIHandler_BlinkAndDie : UIControlHandler
+{
+	private const float totalTime = 3f;
+	
+	float timer;
+	
+	UIControl_DrawCall drawCall = null;
+	
+	public override bool Update ()
+	{
+		if (drawCall == null)
+		{
+			if (owner is UIControl_DrawCall) 
+				drawCall = owner as UIControl_DrawCall; 
+			else 
+				drawCall = owner.FindParent<UIControl_DrawCall>();
+		}
+		
+		if (drawCall != null)
+		{
+			timer += Time.deltaTime;
+			drawCall.visible = (timer % 0.5f) < 0.25f;
+			if (timer > totalTime)
+			{
+				owner.RemoveFromTree();
+			}
+		}
+		
+		return true;
+	}
+}
+#pragma warning restore 109

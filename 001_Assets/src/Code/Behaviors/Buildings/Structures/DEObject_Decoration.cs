@@ -1,0 +1,6 @@
+public abstract class DEObject_Decoration : DEObject_Structure
+{
+	protected DEObject_Decoration()
+	{
+	}
+}

@@ -1,0 +1,77 @@
+using UnityEngine;
+
+public class DEObject_Vehicle_BBVan : DEObject_Vehicle
+{
+	public DEObject_Vehicle_BBVan()
+	{
+		stateMachine.RegisterState(new UnitState_Vehicle_Idle(this), (int)UnitState.Idle);
+		stateMachine.RegisterState(new UnitState_Vehicle_IdleMove(this), (int)UnitState.IdleMove);
+		stateMachine.RegisterState(new UnitState_Vehicle_Dead(this), (int)UnitState.Die);
+		stateMachine.RegisterState(new UnitState_Vehicle_Deploy(this), (int)UnitState.Vehicle_Deploy);
+		stateMachine.RegisterState(new UnitState_CopCar_Pursue(this), (int)UnitState.Pursue_Melee);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatWait(this), (int)UnitState.Retreat);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatPursue(this), (int)UnitState.RetreatPursue);
+		stateMachine.RegisterState(new UnitState_Vehicle_PursuePosition(this), (int)UnitState.Pursue_Position);
+		SetState(UnitState.Idle);
+	}
+
+	//META{"objectTypeId":"bbvan"}
+	public override string objectTypeId
+	{
+		get { return "bbvan"; }
+	}
+
+	//META{"spreadsheetName":"Vehicle_BBVan"}
+	public override string spreadsheetName
+	{
+		get { return "Vehicle_BBVan"; }
+	}
+
+	public override DEObject FindTarget()
+	{
+		DEObject result = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Structure>(position2D, delegate(DEObject o)
+		{
+			if (o.hitPoints <= 0.0f || !o.isTargetable)
+				return false;
+			if (o is DEObject_Warehouse)
+				return true;
+			if (o is DEObject_Bank)
+				return true;
+			return false;
+		});
+		if (result == null)
+		{
+			result = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Extractor>(position2D, delegate(DEObject o)
+			{
+				if (o.hitPoints <= 0.0f || !o.isTargetable)
+					return false;
+				return true;
+			});
+		}
+		if (result == null)
+		{
+			result = world.RetrieveFirst<DEObject_Mansion>();
+		}
+		if (result == null)
+		{
+			result = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_RangeDefenseStructure>(position2D, delegate(DEObject o)
+			{
+				if (o.hitPoints <= 0.0f || !o.isTargetable)
+					return false;
+				return true;
+			});
+		}
+		if (result == null)
+		{
+			result = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Structure>(position2D, delegate(DEObject o)
+			{
+				if (o.hitPoints <= 0.0f || !o.isTargetable)
+					return false;
+				return true;
+			});
+		}
+		return result;
+	}
+
+
+}

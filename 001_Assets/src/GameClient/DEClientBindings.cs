@@ -1,0 +1,10 @@
+using Priralin;
+
+public static class DEClientBindings
+{
+	public static void Init()
+	{
+		GCRenderObjectManager.Init();
+		UISystem.RegisterConfig("UI/IntroUIDefs");
+	}
+}

@@ -1,0 +1,357 @@
+using Priralin;
+using System;
+using UnityEngine;
+
+public class RenderObject_DefensiveStructure : RenderObject_Structure
+{
+	public enum State
+	{
+		Closed,
+		Open,
+		Closing,
+		Drill,
+		QuickDeploy
+	}
+
+	private Color appliedTint = Color.white;
+
+	public RenderObject_DefensiveStructure.State state;
+
+	private UIControl_DrawCall lidDrawCall;
+
+	private float timer;
+
+	private float currentAnimationDepth = -1f;
+
+	private int audioHandle = -1;
+
+	private int lastSelectedUpdateCount = -1;
+
+	private bool shouldForceClosed
+	{
+		get
+		{
+			DEObject_MissileSilo dEObject_MissileSilo = this.deObject as DEObject_MissileSilo;
+			if (dEObject_MissileSilo != null && dEObject_MissileSilo.housedUnits.Size() <= 0)
+			{
+				return true;
+			}
+			DEObject_ShootingDefensiveStructure dEObject_ShootingDefensiveStructure = this.deObject as DEObject_ShootingDefensiveStructure;
+			return (Input_StructureMovement.GetMovingStructures().Contains(this.deObject as DEObject_Structure) || (this.deObject.hitPoints > 0f && !(this.deObject as DEObject_Structure).IsConnectedToNetwork())) || (dEObject_ShootingDefensiveStructure != null && dEObject_ShootingDefensiveStructure.forceDisabled);
+		}
+	}
+
+	public RenderObject_DefensiveStructure(DEObject_Structure deObject) : base(deObject)
+	{
+		this.RemoveFirstHandlerOfType<RenderObjectHandler_BWWhenDisabled>();
+		this.AddChild(new RenderObject_DefensiveStructureFloor(deObject));
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		if (this.drawCall == null)
+		{
+			return;
+		}
+		RenderObject_DefensiveStructure.State state = this.state;
+		if (state != RenderObject_DefensiveStructure.State.Closed)
+		{
+			if (state != RenderObject_DefensiveStructure.State.Open)
+			{
+				if (state != RenderObject_DefensiveStructure.State.Closing)
+				{
+					if (state == RenderObject_DefensiveStructure.State.Drill)
+					{
+						if (this.shouldForceClosed)
+						{
+							this.SetOpenCloseState(0f, true);
+							this.state = RenderObject_DefensiveStructure.State.Closed;
+							this.timer = 0f;
+						}
+						else
+						{
+							this.timer += 0.0166666675f;
+							this.SetOpenCloseState(DE.SInterpolate(0f, 1f, this.timer / 5f), false);
+							if (this.timer > 5f)
+							{
+								this.state = RenderObject_DefensiveStructure.State.Open;
+								this.timer = 0f;
+							}
+						}
+					}
+					else if (state == RenderObject_DefensiveStructure.State.QuickDeploy)
+					{
+						if (this.shouldForceClosed)
+						{
+							this.SetOpenCloseState(0f, true);
+							this.state = RenderObject_DefensiveStructure.State.Closed;
+							this.timer = 0f;
+						}
+						else
+						{
+							this.timer += 0.0166666675f;
+							this.SetOpenCloseState(DE.SInterpolate(0f, 1f, this.timer / 0.25f), false);
+							if (this.timer > 0.25f)
+							{
+								this.state = RenderObject_DefensiveStructure.State.Open;
+								this.timer = 0f;
+							}
+						}
+					}
+				}
+				else
+				{
+					if (this.shouldForceClosed)
+					{
+						this.SetOpenCloseState(0f, true);
+						this.state = RenderObject_DefensiveStructure.State.Closed;
+						this.timer = 0f;
+					}
+					else
+					{
+						this.timer += 0.0166666675f;
+						this.SetOpenCloseState(DE.SInterpolate(0f, 1f, 1f - this.timer / 5f), false);
+						if (this.timer > 5f)
+						{
+							this.state = RenderObject_DefensiveStructure.State.Closed;
+							this.timer = 0f;
+						}
+					}
+				}
+			}
+			else if (this.shouldForceClosed)
+			{
+				this.SetOpenCloseState(0f, true);
+				this.state = RenderObject_DefensiveStructure.State.Closed;
+				this.timer = 0f;
+			}
+			else
+			{
+				this.SetOpenCloseState(1f, false);
+				if (!this.deObject.world.battleMode && PlayerPrefs.GetInt("Debug.DeployDefStructures") != 1 && !Input_StructureMovement.GetSelectedStructures().Contains(this.deObject as DEObject_Structure))
+				{
+					this.timer += 0.0166666675f;
+					if (this.timer > 10f)
+					{
+						AudioManager.Stop(this.audioHandle);
+						this.audioHandle = AudioManager.Play("game_defstructure_deployed", this.deObject);
+						this.state = RenderObject_DefensiveStructure.State.Closing;
+						this.timer = 0f;
+					}
+				}
+			}
+		}
+		else
+		{
+			if (this.audioHandle >= 0)
+			{
+				AudioManager.Stop(this.audioHandle);
+				this.audioHandle = -1;
+				this.SetOpenCloseState(0f, true);
+			}
+			this.SetOpenCloseState(0f, false);
+			if (!this.shouldForceClosed)
+			{
+				if (!this.deObject.world.battleMode && Input_StructureMovement.GetSelectedStructures().Contains(this.deObject as DEObject_Structure))
+				{
+					this.timer += 0.0166666675f;
+					if (this.timer > 1f)
+					{
+						this.timer = 0f;
+						this.state = RenderObject_DefensiveStructure.State.Drill;
+						AudioManager.Stop(this.audioHandle);
+						this.audioHandle = AudioManager.Play("game_defstructure_deployed", this.deObject);
+						return;
+					}
+				}
+				GameScreen_Town_Battle gameScreen_Town_Battle = Game.currentScreen as GameScreen_Town_Battle;
+				if ((gameScreen_Town_Battle != null && gameScreen_Town_Battle.HasBattleStarted()) || PlayerPrefs.GetInt("Debug.DeployDefStructures") == 1 || (gameScreen_Town_Battle == null && this.deObject.world.battleMode))
+				{
+					this.StartQuickDeploy();
+				}
+			}
+		}
+	}
+
+	private void StartQuickDeploy()
+	{
+		this.timer = 0f;
+		this.state = RenderObject_DefensiveStructure.State.QuickDeploy;
+		AudioManager.Stop(this.audioHandle);
+		this.audioHandle = AudioManager.Play("game_defstructure_quickdeploy", this.deObject);
+	}
+
+	public void UpdateBottomClip()
+	{
+		if (this.drawCall != null)
+		{
+			Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+			vector.y += (float)((DEObject_Structure)this.deObject).gridArea.y / 2f;
+			vector = Map.MapToUI(vector);
+			vector = this.drawCall.GetGameObject().transform.localToWorldMatrix.MultiplyVector(vector);
+			this.drawCall.uniqueMaterial.SetFloat("_ClipBottom", vector.y);
+			if (this.lidDrawCall != null)
+			{
+				this.lidDrawCall.uniqueMaterial.SetFloat("_ClipBottom", vector.y);
+			}
+		}
+	}
+
+	public override void Reposition()
+	{
+		base.Reposition();
+		this.timer = 0f;
+		this.SetOpenCloseState(0f, true);
+		this.UpdateBottomClip();
+	}
+
+	public override void Shutdown()
+	{
+		if (this.lidDrawCall != null)
+		{
+			this.lidDrawCall.RemoveFromTree();
+			this.lidDrawCall = null;
+		}
+		base.Shutdown();
+	}
+
+	protected override void PostCreateDrawCall()
+	{
+		if (this.lidDrawCall != null)
+		{
+			this.lidDrawCall.RemoveFromTree();
+			this.lidDrawCall = null;
+		}
+		this.drawCall.GetGameObject();
+		this.drawCall.ForceShader("UITransparent (BottomClip)");
+		UIControl_Sprite uIControl_Sprite = this.drawCall.FindControl<UIControl_Sprite>(true);
+		uIControl_Sprite.alphaGradient = true;
+		string text = this.deObject.spreadsheet.spritePrefix + "_lid";
+		text = this.deObject.spreadsheet.GetString("lidSpriteId", text, false);
+		UITextureAtlas atlas = this.drawCall.atlas;
+		UISprite uISprite = atlas.FindSprite(text);
+		this.lidDrawCall = UISystem.CreateControl<UIControl_DrawCall>("spriteAnimTemplate");
+		this.lidDrawCall.MakeInfoUnique().size = "1,1";
+		this.lidDrawCall.info.align = "top left";
+		this.lidDrawCall.info.zOffset = -0.0025f;
+		UIControl_Sprite uIControl_Sprite2 = this.lidDrawCall.FindControl<UIControl_Sprite>(true);
+		uIControl_Sprite2.MakeInfoUnique();
+		uIControl_Sprite2.info.id = "inner_sprite";
+		uIControl_Sprite2.info.preserveSpriteDimensions = true;
+		uIControl_Sprite2.info.align = "top left";
+		uIControl_Sprite2.alphaGradient = true;
+		if (uISprite != null)
+		{
+			uIControl_Sprite2.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
+			uIControl_Sprite2.info.spriteId = uISprite.id;
+		}
+		this.drawCall.Add<UIControl_DrawCall>(this.lidDrawCall,true,-1);
+		this.drawCall.Update();
+		this.lidDrawCall.GetGameObject();
+		this.lidDrawCall.ForceShader("UITransparent (BottomClip)");
+		this.currentAnimationDepth = -1f;
+		this.UpdateBottomClip();
+	}
+
+	public override void ApplyTintColor(Color tintColor)
+	{
+		base.ApplyTintColor(tintColor);
+		if (this.lidDrawCall != null)
+		{
+			this.lidDrawCall.uniqueMaterial.color = tintColor;
+		}
+		this.SetOpenCloseState(this.currentAnimationDepth, false);
+	}
+
+	private float GetOpenCloseState()
+	{
+		return this.currentAnimationDepth;
+	}
+
+	private void SetOpenCloseState(float t, bool force = false)
+	{
+		t = Mathf.Clamp01(t);
+		if (this.currentAnimationDepth == t && !force)
+		{
+			return;
+		}
+		this.SetDepth((t - 0.39999998f) * 1.6666666f);
+		float amount = (t <= 0.8f) ? (t / 0.8f) : 1f;
+		this.SetLightness((amount >= 0.6f) ? ((amount - 0.6f) / 0.39999998f) : 0f);
+		this.SetLidPosition((t <= 0.3f) ? ((0.3f - t) / 0.3f) : 0f);
+		this.currentAnimationDepth = t;
+	}
+
+	private void SetDepth(float depth)
+	{
+		depth = 1f - depth;
+		depth = Mathf.Clamp01(depth);
+		Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+		vector.z = -depth * 2.8f;
+		vector = Map.MapToUI(vector);
+		if (this.drawCall != null)
+		{
+			this.drawCall.position = new Vector2(vector.x, vector.y);
+			this.drawCall.UpdateGameObjectPosition();
+		}
+	}
+
+	private void SetLidPosition(float amountVisible)
+	{
+		if (this.lidDrawCall != null)
+		{
+			float num = 1f - amountVisible;
+			this.lidDrawCall.visible = true;
+			Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+			vector.z = -num * 1.2f;
+			Vector2 vector2 = Map.MapToUI(vector);
+			vector2 -= this.drawCall.position;
+			this.lidDrawCall.position = vector2;
+			this.lidDrawCall.uniqueMaterial.color = new Color(1f - num, 1f - num, 1f - num, 1f);
+			this.lidDrawCall.UpdateGameObjectPosition();
+		}
+	}
+
+	public void SetLightness(float amount)
+	{
+		Color white = Color.white;
+		Color black = new Color(0.2f, 0.1f, 0.2f, 1f);
+		amount = Mathf.Clamp01(amount);
+		Color b = black + (white - black) * amount;
+		if (this.drawCall != null)
+		{
+			this.drawCall.uniqueMaterial.color = b * this.appliedTint;
+		}
+	}
+
+	public override void SetSelected(bool b)
+	{
+		base.SetSelected(b);
+		if (b)
+		{
+			if (this.lastSelectedUpdateCount != -1 && this.deObject.world.updateCount - this.lastSelectedUpdateCount < 30)
+			{
+				this.GlobalQuickDeploy();
+			}
+			this.lastSelectedUpdateCount = this.deObject.world.updateCount;
+		}
+	}
+
+	private void GlobalQuickDeploy()
+	{
+		DEGameState world = (Game.currentScreen as GameScreen_Town).world;
+		for (int i = 0; i < world.ObjectCount(); i++)
+		{
+			DEObject_Structure dEObject_Structure = world.GetObjectByIndex(i) as DEObject_Structure;
+			if (dEObject_Structure != null && dEObject_Structure.renderObject != null && dEObject_Structure.hitPoints > 0f)
+			{
+				RenderObject_DefensiveStructure renderObject_DefensiveStructure = dEObject_Structure.renderObject as RenderObject_DefensiveStructure;
+				if (renderObject_DefensiveStructure != null && renderObject_DefensiveStructure.state == RenderObject_DefensiveStructure.State.Closed)
+				{
+					renderObject_DefensiveStructure.StartQuickDeploy();
+				}
+			}
+		}
+	}
+}

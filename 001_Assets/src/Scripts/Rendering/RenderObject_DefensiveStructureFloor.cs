@@ -1,0 +1,220 @@
+using UnityEngine;
+using Priralin;
+
+public class RenderObject_DefensiveStructureFloor : RenderObject
+{
+	private UIControl_DrawCall frontDC;
+	private UIControl_DrawCall backDC;
+	private UIControl_Sprite hatchControl;
+	private UIControl_Sprite lightControl;
+	protected float previousHitpoints;
+	protected int previousLevel;
+	private bool bwStatus;
+	private RenderObject_DefensiveStructure defSprite;
+	private bool needsRebuild = true;
+
+	public RenderObject_DefensiveStructureFloor(DEObject_Structure o) : base(o)
+	{
+	}
+
+	protected void CreateRender()
+	{
+		if (this.deObject.hitPoints <= 0f)
+		{
+			return;
+		}
+		if (this.frontDC != null || this.backDC != null)
+		{
+			DEDebug.LogError.Invoke("Draw calls already created?");
+			return;
+		}
+		this.frontDC = this.CreateDrawCall("ds_floor_back");
+		this.backDC = this.CreateDrawCall("ds_floor_front");
+		this.hatchControl = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
+		this.hatchControl.MakeInfoUnique().id = "hatch";
+		this.frontDC.Add<UIControl_Sprite>(this.hatchControl,true,-1);
+		this.lightControl = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
+		this.lightControl.MakeInfoUnique().id = "light";
+		this.frontDC.Add<UIControl_Sprite>(this.lightControl,true,-1);
+		this.UpdateHatch();
+		this.UpdateLight();
+		this.Reposition();
+		Map.mapRoot.Add<UIControl_DrawCall>(this.frontDC,true,-1);
+		Map.mapRoot.Add<UIControl_DrawCall>(this.backDC,true,-1);
+		this.frontDC.Update();
+		this.backDC.Update();
+		Map.mapRoot.Remove(this.frontDC,false);
+		Map.mapRoot.Remove(this.backDC,false);
+	}
+
+	private void UpdateHatch()
+	{
+		string text = "hatch_a_open";
+		if (this.defSprite != null && (this.defSprite.state == RenderObject_DefensiveStructure.State.Closed || this.defSprite.state == RenderObject_DefensiveStructure.State.Open))
+		{
+			text = "hatch_a_closed";
+		}
+		if (this.hatchControl.info.spriteId != text)
+		{
+			UITextureAtlas atlas = this.frontDC.atlas;
+			UISprite uISprite = atlas.FindSprite(text);
+			this.hatchControl.info.align = "top left";
+			this.hatchControl.info.preserveSpriteDimensions = true;
+			this.hatchControl.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
+			this.hatchControl.info.spriteId = uISprite.id;
+			this.hatchControl.RemoveFromTree();
+			this.frontDC.Add<UIControl_Sprite>(this.hatchControl,true,-1);
+			this.frontDC.parent = Map.mapRoot;
+			this.frontDC.Realign();
+			this.frontDC.Update();
+			this.frontDC.parent = null;
+		}
+	}
+
+	private void UpdateLight()
+	{
+		string text = "light_orange_on";
+		if (this.defSprite != null && this.defSprite.state == RenderObject_DefensiveStructure.State.Closed)
+		{
+			text = "light_blue_on";
+		}
+		if (this.defSprite != null && this.defSprite.state == RenderObject_DefensiveStructure.State.Open)
+		{
+			text = "light_red_on";
+		}
+		if (this.lightControl.info.spriteId != text)
+		{
+			UITextureAtlas atlas = this.frontDC.atlas;
+			UISprite uISprite = atlas.FindSprite(text);
+			this.lightControl.info.align = "top left";
+			this.lightControl.info.preserveSpriteDimensions = true;
+			this.lightControl.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
+			this.lightControl.info.spriteId = uISprite.id;
+			this.lightControl.RemoveFromTree();
+			this.frontDC.Add<UIControl_Sprite>(this.lightControl,true,-1);
+			this.frontDC.parent = Map.mapRoot;
+			this.frontDC.Realign();
+			this.frontDC.Update();
+			this.frontDC.parent = null;
+		}
+	}
+
+	private UIControl_DrawCall CreateDrawCall(string spriteId)
+	{
+		UIControl_DrawCall uIControl_DrawCall = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
+		uIControl_DrawCall.MakeInfoUnique();
+		uIControl_DrawCall.info.size = "1,1";
+		uIControl_DrawCall.info.align = "top left";
+		UITextureAtlas atlas = Map.mapTiles.atlas;
+		UISprite uISprite = atlas.FindSprite(spriteId);
+		UIControl_Sprite uIControl_Sprite = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
+		uIControl_Sprite.MakeInfoUnique();
+		uIControl_Sprite.info.spriteId = uISprite.id;
+		uIControl_Sprite.info.size = uISprite.originalWidth + "," + uISprite.originalHeight;
+		uIControl_Sprite.info.align = "top left";
+		uIControl_Sprite.info.offset = -uISprite.GetXOffset() + ", " + -uISprite.GetYOffset();
+		uIControl_DrawCall.Add<UIControl_Sprite>(uIControl_Sprite,true,-1);
+		this.bwStatus = false;
+		return uIControl_DrawCall;
+	}
+
+	protected void DestroyRender()
+	{
+		if (this.frontDC != null)
+		{
+			this.frontDC.OnRemove();
+			this.backDC.OnRemove();
+			this.frontDC = null;
+			this.backDC = null;
+			this.bwStatus = false;
+		}
+	}
+
+	public override void Shutdown()
+	{
+		base.Shutdown();
+		this.DestroyRender();
+	}
+
+	public override void Reposition()
+	{
+		Vector2 p2D = Map.MapToUI(this.deObject.position2D);
+		this.frontDC.MakeInfoUnique().offset = p2D.x + "," + p2D.y;
+		this.frontDC.position = p2D;
+		this.frontDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,173.018f,-973.02f) + 0.01f;
+		this.backDC.MakeInfoUnique().offset = p2D.x + "," + p2D.y;
+		this.backDC.position = p2D;
+		this.backDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,173.018f,-973.02f) - 0.01f;
+		base.Reposition();
+	}
+
+	public override void ApplyTintColor(Color tintColor)
+	{
+		if (this.frontDC != null && this.backDC != null)
+		{
+			this.frontDC.uniqueMaterial.color = tintColor;
+			this.backDC.uniqueMaterial.color = tintColor;
+		}
+	}
+
+	public override void Update()
+	{
+		if (this.defSprite == null && this.deObject.renderObject != null)
+		{
+			this.defSprite = (this.deObject.renderObject as RenderObject_DefensiveStructure);
+		}
+		bool flag = this.previousHitpoints > 0f && this.deObject.hitPoints <= 0f;
+		bool flag2 = this.previousHitpoints <= 0f && this.deObject.hitPoints > 0f;
+		bool flag3 = this.previousLevel != this.deObject.level;
+		if (flag || flag2 || flag3)
+		{
+			this.needsRebuild = true;
+		}
+		if (this.needsRebuild)
+		{
+			this.DestroyRender();
+			this.CreateRender();
+			this.needsRebuild = false;
+		}
+		this.previousHitpoints = this.deObject.hitPoints;
+		this.previousLevel = this.deObject.level;
+		this.UpdateBWShader();
+		if (this.frontDC != null)
+		{
+			this.UpdateHatch();
+			this.UpdateLight();
+		}
+		if (this.frontDC != null)
+		{
+			this.frontDC.UpdateGameObjectPosition();
+		}
+		if (this.backDC != null)
+		{
+			this.backDC.UpdateGameObjectPosition();
+		}
+	}
+
+	private void UpdateBWShader()
+	{
+		if (this.frontDC == null || this.backDC == null)
+		{
+			return;
+		}
+		bool flag = !(this.deObject as DEObject_Structure).IsConnectedToNetwork();
+		if (this.bwStatus == flag)
+		{
+			return;
+		}
+		if (flag)
+		{
+			this.frontDC.ForceShader("UITransparentBW");
+			this.backDC.ForceShader("UITransparentBW");
+		}
+		else
+		{
+			this.frontDC.ForceShader("UITransparent");
+			this.backDC.ForceShader("UITransparent");
+		}
+		this.bwStatus = flag;
+	}
+}

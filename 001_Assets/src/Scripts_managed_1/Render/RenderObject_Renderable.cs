@@ -1,0 +1,11 @@
+using UnityEngine;
+using Priralin;
+
+public class RenderObject_Renderable : RenderObject {
+
+	protected UIControl_DrawCall drawCall;
+	
+	public RenderObject_Renderable(DEObject obj) : base(obj)
+	{
+	}
+}

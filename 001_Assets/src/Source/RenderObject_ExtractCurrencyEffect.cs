@@ -1,0 +1,99 @@
+public class RenderObject_ExtractCurrencyEffect : RenderObject
+{
+	public delegate int RetrieveCurrentStorageDelegate(DECurrencyType ct);
+
+	private DECurrencyType currencyType;
+
+	private Priralin.UIControl_Prefab prefab;
+
+	private int maxStored;
+
+	private float timer;
+
+	private int previousAmount = -1;
+
+	private RetrieveCurrentStorageDelegate retrieveCurrentStorage;
+
+	public RenderObject_ExtractCurrencyEffect(DEObject obj, DECurrencyType currencyType, RetrieveCurrentStorageDelegate del)
+		: base(obj)
+	{
+		this.currencyType = currencyType;
+		retrieveCurrentStorage = del;
+		maxStored = retrieveCurrentStorage(currencyType);
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		if (Game.currentScreenId == GameScreenId.Town_Home && deObject is DEObject_Storage)
+		{
+			int num = retrieveCurrentStorage(currencyType);
+			if (previousAmount < 0)
+			{
+				previousAmount = num;
+			}
+			if (num < previousAmount)
+			{
+				TriggerCollectEffect(num - previousAmount);
+			}
+			previousAmount = num;
+		}
+		else
+		{
+			int num2 = retrieveCurrentStorage(currencyType);
+			if (num2 < maxStored && prefab == null)
+			{
+				TriggerCollectEffect(maxStored);
+				maxStored = num2;
+			}
+			else
+			{
+				maxStored = num2;
+			}
+			if (prefab != null && timer > 0f)
+			{
+				timer -= UnityEngine.Time.deltaTime;
+				if (timer <= 0f)
+				{
+					prefab.RemoveFromTree();
+					prefab = null;
+				}
+			}
+		}
+	}
+
+	private string resourceBasePath
+	{
+		get
+		{
+			return currencyType switch
+			{
+				DECurrencyType.LifeForce => "Effects/CollectFood", 
+				_ => "Effects/CollectSilver", 
+			};
+		}
+	}
+
+	public void TriggerCollectEffect(int amount)
+	{
+		if (Game.currentScreenId == GameScreenId.Town_Home && Game.uiDrawCall.FindControl<Priralin.UIControl_Container>("popUpWindow", recursive: true) != null) 
+			return;
+		UnityEngine.Vector2 zero = UnityEngine.Vector2.zero;
+		if (deObject is DEObject_Extractor)
+		{
+			zero = new UnityEngine.Vector2(2.5f, -2.5f);
+		}
+		UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D + zero);
+		prefab = Priralin.UISystem.CreateControl<Priralin.UIControl_Prefab>("prefab_template");
+		prefab.MakeInfoUnique().resourcePath = resourceBasePath;
+		prefab.info.zOffset = -990f;
+		prefab.info.offset = vector.x + "," + vector.y;
+		prefab.AddHandler(new UIHandler_AutoRemove());
+		if (Game.currentScreen is GameScreen_Town_Home)
+		{
+			RenderObjectManager.CreateGiveCurrencyEffect(deObject.position2D + zero, currencyType, amount);
+		}
+		Map.mapRoot.Add(prefab);
+		timer = 2f;
+	}
+}

@@ -1,0 +1,159 @@
+public class RenderObject_SelectionArrows : RenderObject
+{
+	protected Priralin.UIControl_DrawCall drawCall;
+
+	private UnityEngine.Vector2 lastPosition = UnityEngine.Vector2.one * -1f;
+
+	public RenderObject_SelectionArrows(DEObject obj)
+		: base(obj)
+	{
+	}
+
+	protected void CreateDrawCall()
+	{
+		if (drawCall != null)
+		{
+			return;
+		}
+		drawCall = Priralin.UISystem.CreateControl<Priralin.UIControl_DrawCall>("selectionArrows");
+		if (!(drawCall != null) || !(Map.mapRoot != null))
+		{
+			return;
+		}
+		Map.mapRoot.Add(drawCall);
+		drawCall.FindControl<Priralin.UIControl_Sprite>("ne", recursive: true).MakeInfoUnique().size = Map.tileWidthPixels + "," + Map.tileHeightPixels;
+		drawCall.FindControl<Priralin.UIControl_Sprite>("nw", recursive: true).MakeInfoUnique().size = Map.tileWidthPixels + "," + Map.tileHeightPixels;
+		drawCall.FindControl<Priralin.UIControl_Sprite>("se", recursive: true).MakeInfoUnique().size = Map.tileWidthPixels + "," + Map.tileHeightPixels;
+		drawCall.FindControl<Priralin.UIControl_Sprite>("sw", recursive: true).MakeInfoUnique().size = Map.tileWidthPixels + "," + Map.tileHeightPixels;
+		UpdatePosition();
+	}
+
+	private void DestroyDrawCall()
+	{
+		if (drawCall != null)
+		{
+			drawCall.RemoveFromTree();
+			drawCall = null;
+			lastPosition = UnityEngine.Vector2.one * -1f;
+		}
+	}
+
+	private void SetPos(string arrowId, UnityEngine.Vector2 worldPos)
+	{
+		UnityEngine.Vector2 vector = Map.MapToUI(worldPos);
+		vector.x -= (float)(Map.tileWidthPixels / 2);
+		drawCall.FindControl<Priralin.UIControl_Sprite>(arrowId, recursive: true).info.offset = vector.x + "," + vector.y;
+	}
+
+	public void UpdatePosition()
+	{
+		if (!(drawCall != null) || !(lastPosition != deObject.position2D))
+		{
+			return;
+		}
+		drawCall.info.zOffset = -1019f;
+		FShape_Rect fShape_Rect = FShape_Rect.CreateBoundingRect(deObject.shape);
+		System.Collections.Generic.List<DEObject_Structure> selectedOrMovingStructures = Input_StructureMovement.GetSelectedOrMovingStructures();
+		for (int i = 0; i < selectedOrMovingStructures.Count; i++)
+		{
+			FShape_Rect fShape_Rect2 = selectedOrMovingStructures[i].shape as FShape_Rect;
+			if (fShape_Rect2 != null)
+			{
+				fShape_Rect.GrowToFit(fShape_Rect2);
+			}
+			else
+			{
+				DEDebug.LogWarning("Shape is not a rect.");
+			}
+		}
+		float num = (float)fShape_Rect.size.x / 2f + 0.5f;
+		float num2 = (float)fShape_Rect.size.y / 2f + 0.5f;
+		UnityEngine.Vector2 vector = fShape_Rect.centre;
+		vector += new UnityEngine.Vector2(0.5f, -0.5f);
+		SetPos("ne", vector + new UnityEngine.Vector2(num, 0f));
+		SetPos("nw", vector + new UnityEngine.Vector2(0f, 0f - num2));
+		SetPos("se", vector + new UnityEngine.Vector2(0f, num2));
+		SetPos("sw", vector + new UnityEngine.Vector2(0f - num, 0f));
+		UpdateArrowColoursIfNecessary();
+		drawCall.Realign();
+		lastPosition = deObject.position2D;
+	}
+
+	private void UpdateArrowColoursIfNecessary()
+	{
+		if (!(deObject is DEObject_Structure) || !(deObject as DEObject_Structure).allowBuildMultiple)
+		{
+			return;
+		}
+		UpdateArrowColoursIfNecessary(DEObject_Road.vUp, "nw", "selection_buildmore_arrow_ne", "selection_arrow_ne");
+		UpdateArrowColoursIfNecessary(DEObject_Road.vRight, "ne", "selection_buildmore_arrow_ne", "selection_arrow_ne");
+		UpdateArrowColoursIfNecessary(DEObject_Road.vDown, "se", "selection_buildmore_arrow_se", "selection_arrow_se");
+		UpdateArrowColoursIfNecessary(DEObject_Road.vLeft, "sw", "selection_buildmore_arrow_se", "selection_arrow_se");
+	}
+
+	private void RemoveDecoy(string decoyId)
+	{
+		Priralin.UIControl_DrawCall uIControl_DrawCall = Map.mapRoot.FindControl<Priralin.UIControl_DrawCall>(decoyId, recursive: true);
+		if (uIControl_DrawCall != null)
+		{
+			uIControl_DrawCall.RemoveFromTree();
+		}
+	}
+
+	private void UpdateArrowColoursIfNecessary(UnityEngine.Vector2 offset, string controlId, string movableSpriteId, string notMovableSpriteId)
+	{
+		string text = "decoy" + controlId;
+		RemoveDecoy(text);
+		if (deObject is DEObject_Structure && (deObject as DEObject_Structure).CanExistAtCurrentPosition() && Map.IsWithinBuildableBounds(deObject.position2D + offset) && deObject.world.GetObjectsAtPosition<DEObject_Structure>(deObject.position2D + offset, 1f) == null && Input_StructureMovement.GetSelectedOrMovingStructures().Count == 1 && (Game.currentScreen as GameScreen_Town_Editor).CanBuildMoreOf(Input_StructureMovement.GetSelectedOrMovingStructures()[0]))
+		{
+			drawCall.FindControl<Priralin.UIControl_Sprite>(controlId, recursive: true).info.spriteId = movableSpriteId;
+			if (deObject.renderObject != null)
+			{
+				Priralin.UIControl_DrawCall uIControl_DrawCall = deObject.renderObject.CreateGhostedVersion(offset);
+				uIControl_DrawCall.info.id = text;
+				UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D + offset);
+				uIControl_DrawCall.info.offset = vector.x + "," + vector.y;
+				uIControl_DrawCall.SetPositionFromInfo(uIControl_DrawCall.info);
+				uIControl_DrawCall.info.zOffset = -1021f;
+				Map.mapRoot.Add(uIControl_DrawCall);
+				uIControl_DrawCall.GetGameObject();
+				uIControl_DrawCall.ForceShader("UITransparent+2");
+			}
+		}
+		else
+		{
+			drawCall.FindControl<Priralin.UIControl_Sprite>(controlId, recursive: true).info.spriteId = notMovableSpriteId;
+		}
+		drawCall.DrawCallChanged();
+	}
+
+	public override void Shutdown()
+	{
+		RemoveDecoy("decoyse");
+		RemoveDecoy("decoyne");
+		RemoveDecoy("decoysw");
+		RemoveDecoy("decoynw");
+		DestroyDrawCall();
+		base.Shutdown();
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		if (!UIGroupState.fullScreenUIOpen)
+		{
+			CreateDrawCall();
+			UpdatePosition();
+		}
+		else
+		{
+			DestroyDrawCall();
+		}
+	}
+
+	public override void Reposition()
+	{
+		UpdatePosition();
+		base.Reposition();
+	}
+}

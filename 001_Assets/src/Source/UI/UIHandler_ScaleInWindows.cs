@@ -1,0 +1,6 @@
+using Priralin;
+
+public class UIHandler_ScaleInWindows : UIControlHandler_AttachAnimation
+{
+	public UIHandler_ScaleInWindows() : base("AnimClips/ScaleInWindows") {}
+}

@@ -1,0 +1,11 @@
+using Priralin;
+using UnityEngine;
+
+public class UIHandler_ForceForegroundShader : UIButtonClickHandler {
+	public UIHandler_ForceForegroundShader() {}
+
+	public override bool Update() {
+		(owner as UIControl_DrawCall).ForceShader("UITransparentFG");
+		return true;
+	}
+}

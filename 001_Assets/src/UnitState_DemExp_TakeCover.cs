@@ -1,0 +1,73 @@
+using UnityEngine;
+public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
+{
+	public UnitState_DemExp_TakeCover(DEObject_Unit owner) : base(owner)
+	{
+	}
+
+	public override void OnStart(int previousState)
+	{
+		wayPoints = (owner as DEObject_Unit_DemExp).coverPath;
+		if (wayPoints != null)
+		{
+			float num = float.MaxValue;
+			int num2 = -1;
+			for (int i = 0; i < wayPoints.Count; i++)
+			{
+				float sqrMagnitude = (wayPoints[i].position - owner.position2D).sqrMagnitude;
+				if (sqrMagnitude < num)
+				{
+					num = sqrMagnitude;
+					num2 = i;
+				}
+			}
+			if (num2 > 0)
+			{
+				wayPoints.RemoveRange(0, num2);
+			}
+			if (wayPoints.Count > 1)
+			{
+				wayPoints.RemoveAt(0);
+			}
+		}
+	}
+
+	public override void Update()
+	{
+		if (owner.hitPoints <= 0f)
+		{
+			SetState(9);
+		}
+		else if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
+		{
+			SetState(0);
+		}
+		else if (wayPoints == null || wayPoints.Count == 0)
+		{
+			SetState(0);
+		}
+		else
+		{
+			float num = owner.spreadsheet.movementPerCycle;
+			Vector2 vector = wayPoints[0].GetPosition() - owner.position2D;
+			if (vector.sqrMagnitude > num * num)
+			{
+				vector = DEMath.MakeLength(vector, num);
+				owner.SetPosition(owner.position2D + vector);
+			}
+			else
+			{
+				wayPoints.RemoveAt(0);
+				if (wayPoints.Count == 0)
+				{
+					SetState(0);
+					return;
+				}
+				vector = wayPoints[0].GetPosition() - owner.position2D;
+				vector = DEMath.MakeLength(vector, num);
+				owner.SetPosition(owner.position2D + vector);
+			}
+			owner.animPlayer.UpdateFacing(vector);
+		}
+	}
+}

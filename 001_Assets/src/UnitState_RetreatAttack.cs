@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public class UnitState_RetreatAttack : UnitState_Attack_Distance
+{
+	float timer;
+
+	public UnitState_RetreatAttack(DEObject_Unit owner) : base(owner)
+	{
+	}
+
+	public override void OnStart(int previousState)
+	{
+		base.OnStart(previousState);
+		timer = 1f + 0.5f * owner.world.random.next;
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		timer -= Time.deltaTime;
+		if (timer <= 0 && owner.animPlayer.GetCurrentFrameNumber() == 0)
+		{
+			SetState((int)UnitStates.kRetreat);
+		}
+	}
+
+	protected override bool SetState(int stateId)
+    {
+        if (stateId == (int)UnitStates.kIdle)
+        {
+            return base.SetState((int)UnitStates.kRetreat);
+        }
+
+        if (stateId == (int)UnitStates.kReset)
+        {
+            return base.SetState((int)UnitStates.kReset);
+        }
+
+        DEDebug.LogWarning("We don't know how to handle this state with UnitState_RetreatAttack: " + stateId);
+		return base.SetState(stateId);
+	}
+}

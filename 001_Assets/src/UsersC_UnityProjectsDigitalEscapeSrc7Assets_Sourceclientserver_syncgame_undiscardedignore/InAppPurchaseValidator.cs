@@ -1,0 +1,19 @@
+using DE;
+
+using System.Security.Cryptography.X509Certificates;
+using System.Net.Security;
+
+
+using DE.InAppPurchase;
+
+//=========================================================================
+public class InAppPurchaseValidator : InAppPurchaseValidatorBase
+{
+	
+	//---------------------------------------------------------------------------
+	public static bool Validate(DEObjectData message, int gameStateId)
+	{
+		return true;
+	}
+	
+}

@@ -1,0 +1,151 @@
+public class StateId
+{
+    public const int Idle = 0;
+
+    public const int Idle_WithDelay = 1;
+
+    public const int IdleSheltered = 2;
+
+    public const int Attack = 3;
+
+    public const int EffectiveAttack = 4;
+
+    public const int Pursue = 5;
+
+    public const int Pursue_Position = 6;
+
+    public const int TakeCover = 7;
+
+    public const int IdleMove = 8;
+
+    public const int Dead = 9;
+
+    public const int Deploy = 10;
+
+    public const int Build = 11;
+
+    public const int Defeated = 12;
+
+    public const int Victorious = 13;
+
+    public const int Retreat = 14;
+
+    public const int Retreat_Attack = 15;
+
+    public const int Retreat_Pursue = 16;
+
+    public const int Knockback = 17;
+
+    public const int Jailed = 18;
+
+    public const int JailedMove = 19;
+
+    public const int ClubDeploy = 20;
+
+    public const int MAX = 21;
+}
+public class UnitState
+{
+    protected DEObject_Unit owner;
+
+    public UnitState(DEObject_Unit owner)
+    {
+        this.owner = owner;
+        if (owner == null)
+        {
+            DEDebug.LogError("owner is null");
+        }
+    }
+
+    protected virtual bool SetState(int stateId)
+    {
+        return owner.stateMachine.SetState(stateId);
+    }
+    public virtual void Update()
+    {
+    }
+    public virtual void OnEnd(int nextStateId)
+    {
+    }
+    public virtual void OnStart(int previousStateId)
+    {
+    }
+}
+public class UnitStateMachine
+{
+    private UnitState[] states = new UnitState[21];
+
+    private int _currentStateId = -1;
+    public int currentStateId
+    {
+        get
+        {
+            return _currentStateId;
+        }
+    }
+    public void RegisterState(UnitState state, int stateId)
+    {
+        states[stateId] = state;
+    }
+
+    public bool RemoveState(int stateId)
+    {
+        if (states[stateId] != null)
+        {
+            states[stateId] = null;
+            return true;
+        }
+        return false;
+    }
+
+    public void RemoveAllStates()
+    {
+        for (int i = 0; i < states.Length; i++)
+        {
+            states[i] = null;
+        }
+        _currentStateId = -1;
+    }
+    public void Update()
+    {
+        if (_currentStateId >= 0 && states[_currentStateId] != null)
+        {
+            states[_currentStateId].Update();
+        }
+        else
+        {
+            DEDebug.LogError("Invalid state!");
+        }
+    }
+
+    public bool SetState(int nextStateId)
+    {
+        if (nextStateId >= 21 || nextStateId < 0)
+        {
+            DEDebug.LogError("Invalid stateId");
+            return false;
+        }
+        UnitState unitState = states[nextStateId];
+        if (unitState != null)
+        {
+            if (_currentStateId >= 0 && states[_currentStateId] != null)
+            {
+                states[_currentStateId].OnEnd(nextStateId);
+            }
+            int currentStateId = _currentStateId;
+            _currentStateId = nextStateId;
+            states[_currentStateId].OnStart(currentStateId);
+            return true;
+        }
+        return false;
+    }
+    public virtual UnitState GetState(int stateId)
+    {
+        if (stateId >= 0 && stateId < 21)
+        {
+            return states[stateId];
+        }
+        DEDebug.LogError("Invalid stateId");
+        return null;
+    }
+}

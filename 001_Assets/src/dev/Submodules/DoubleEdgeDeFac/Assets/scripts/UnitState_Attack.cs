@@ -1,0 +1,26 @@
+public abstract class UnitState_Attack : UnitState
+{
+    protected int breakFromWallAttackCycles;
+
+    public UnitState_Attack(DEObject_Unit owner) : base(owner)
+    {
+    }
+
+    public override void OnStart(int previousState)
+    {
+        base.OnStart(previousState);
+        breakFromWallAttackCycles = 0;
+    }
+
+    protected void UpdateBreakFromWallAttack()
+    {
+        if (owner.targetObject is DEObject_Wall)
+        {
+            breakFromWallAttackCycles++;
+            if (breakFromWallAttackCycles > 60 && owner.animPlayer.GetCurrentFrameNumber() == owner.animPlayer.GetCurrentAnimTotalFrames() - 1)
+            {
+                SetState(0);
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using UnityEngine;
+using Priralin;
+public class UnitState_Attack_Distance : UnitState_Attack
+{
+    private UISprite lastFrame;
+
+    public UnitState_Attack_Distance(DEObject_Unit owner) : base(owner)
+    {
+    }
+
+    protected void DoFire()
+    {
+        DEObject_Unit_RangeAttack dEObject_Unit_RangeAttack = owner as DEObject_Unit_RangeAttack;
+        if (dEObject_Unit_RangeAttack != null)
+        {
+            dEObject_Unit_RangeAttack.DoFire();
+        }
+        else
+        {
+            DEDebug.LogError("Unable to cast owner to DEObject_Unit_RangeAttack");
+        }
+    }
+
+    public override void OnStart(int previousState)
+    {
+        base.OnStart(previousState);
+        lastFrame = null;
+        Vector3 vector = owner.targetObject.position2D - owner.position2D;
+        owner.animPlayer.SetAnim("attack", vector);
+        owner.animPlayer.UpdateFacing(vector);
+    }
+
+    public override void Update()
+    {
+        if (owner.hitPoints <= 0f)
+        {
+            SetState(9);
+            return;
+        }
+        if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
+        {
+            if (!owner.spreadsheet.attackBreakLoopWait || owner.animPlayer.GetCurrentFrameNumber() == 0)
+            {
+                SetState(0);
+            }
+            return;
+        }
+        float num = owner.ComputeAttackRange() + 0.1f;
+        if ((owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D).sqrMagnitude > num * num)
+        {
+            SetState(0);
+            return;
+        }
+        UISprite currentFrame = owner.animPlayer.GetCurrentFrame();
+        if (lastFrame != currentFrame && currentFrame.tags != null && currentFrame.tags.Contains("do"))
+        {
+            DoFire();
+        }
+        lastFrame = currentFrame;
+        owner.animPlayer.UpdateFacing(owner.targetObject.position2D - owner.position2D);
+        UpdateBreakFromWallAttack();
+    }
+}

@@ -1,0 +1,53 @@
+using UnityEngine;
+public class UnitState_Builder_Build : UnitState
+{
+    private int updateCount;
+
+    private bool playedBuildSound;
+
+    public UnitState_Builder_Build(DEObject_Unit owner) : base(owner)
+    {
+    }
+
+    public override void OnStart(int previousState)
+    {
+        if (!owner.animPlayer.SetAnim("build", owner.targetObject.position2D - owner.position2D))
+        {
+            owner.animPlayer.SetAnim("attack", owner.targetObject.position2D - owner.position2D);
+        }
+        updateCount = 0;
+        if (!playedBuildSound)
+        {
+            AudioManager.Play("game_builder_build", owner.position2D);
+            playedBuildSound = true;
+        }
+    }
+
+    public override void Update()
+    {
+        if (owner.hitPoints <= 0f)
+        {
+            SetState(9);
+            return;
+        }
+        DEObject_Structure dEObject_Structure = owner.targetObject as DEObject_Structure;
+        if (dEObject_Structure == null || !dEObject_Structure.upgrading || dEObject_Structure.hitPoints <= 0f)
+        {
+            owner.targetObject = null;
+            SetState(5);
+            return;
+        }
+        if (owner.world.battleMode && owner.world.HasAttackingUnits())
+        {
+            SetState(5);
+            return;
+        }
+        updateCount++;
+        if (updateCount > 101)
+        {
+            SetState(8);
+        }
+        Vector2 vector = owner.targetObject.position2D - owner.position2D;
+        owner.animPlayer.UpdateFacing(vector);
+    }
+}

@@ -1,0 +1,138 @@
+using UnityEngine;
+public class UnitState_Idle : UnitState
+{
+    public const string danceAnimName = "dance";
+
+    private int idleTimer;
+
+    private FindTargetFunc findTarget;
+
+    private FindTargetFunc findSecondaryTarget;
+
+    private int activeCount;
+
+    protected int findTargetLoadBalancer;
+
+    private bool idleAnimSet;
+
+    public UnitState_Idle(DEObject_Unit owner, FindTargetFunc findTarget) : base(owner)
+    {
+        Setup(owner, findTarget, null);
+    }
+
+    public UnitState_Idle(DEObject_Unit owner, FindTargetFunc findTarget, FindTargetFunc findSecondaryTarget) : base(owner)
+    {
+        Setup(owner, findTarget, findSecondaryTarget);
+    }
+
+    private void Setup(DEObject_Unit owner, FindTargetFunc findTarget, FindTargetFunc findSecondaryTarget)
+    {
+        this.findTarget = findTarget;
+        this.findSecondaryTarget = findSecondaryTarget;
+        if (findTarget == null)
+        {
+            DEDebug.LogError("findTarget is null");
+        }
+    }
+
+    public override void OnStart(int previousState)
+    {
+        if (owner != null && owner.world != null)
+        {
+            idleTimer = (int)(300f + 350f * owner.world.random.next);
+        }
+        else
+        {
+            idleTimer = 400;
+        }
+        int num = activeCount++;
+        if (num == 0)
+        {
+            idleTimer = 0;
+        }
+        findTargetLoadBalancer = 1000000;
+        if (previousState == 5 && DoFindTargetAndPursue())
+        {
+            return;
+        }
+        idleAnimSet = false;
+    }
+
+    private void SetIdleAnim()
+    {
+        DEObject_UnitStorage house = owner.house;
+        if (owner != null && owner.world != null && owner.animPlayer.HasAnim("dance") && (owner.world.random.next < 0.5f || (house != null && house.isThereAPartyGoingOn)))
+        {
+            owner.animPlayer.SetAnim("dance");
+        }
+        else
+        {
+            owner.animPlayer.SetAnim("idle");
+        }
+    }
+
+    private bool DoFindTargetAndPursue()
+    {
+        if (owner.world != null)
+        {
+            findTargetLoadBalancer = 0;
+            owner.targetObject = findTarget();
+            if (owner.targetObject != null)
+            {
+                SetState(5);
+                return true;
+            }
+            if (findSecondaryTarget != null)
+            {
+                owner.targetObject = findSecondaryTarget();
+                if (owner.targetObject != null)
+                {
+                    SetState(5);
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    public override void Update()
+    {
+        if (owner.IsSheltered() && SetState(2))
+        {
+            return;
+        }
+        if (owner.hitPoints <= 0f)
+        {
+            SetState(9);
+            return;
+        }
+        findTargetLoadBalancer++;
+        if (findTargetLoadBalancer >= 60)
+        {
+            findTargetLoadBalancer = 0;
+            if (DoFindTargetAndPursue())
+            {
+                return;
+            }
+        }
+        if (!idleAnimSet)
+        {
+            SetIdleAnim();
+            idleAnimSet = true;
+        }
+        if (owner.friendly)
+        {
+            int num = --idleTimer;
+            if (num <= 0)
+            {
+                SetState(8);
+            }
+        }
+        if (owner.house != null && !(owner.house is DEObject_House) && owner.house.hitPoints > 0f && owner.stateMachine.GetState(2) != null)
+        {
+            SetState(8);
+        }
+    }
+
+    public delegate DEObject FindTargetFunc();
+}

@@ -1,0 +1,29 @@
+public class UnitState_IdleWithDelay : UnitState
+{
+    private float updateCount;
+
+	public UnitState_IdleWithDelay(DEObject_Unit owner) : base(owner)
+	{
+	}
+
+	public override void OnStart(int previousState)
+	{
+		base.OnStart(previousState);
+		owner.animPlayer.SetAnim("idle");
+		updateCount = 0f;
+	}
+
+	public override void Update()
+	{
+		if (owner.hitPoints <= 0f)
+		{
+			SetState(9);
+			return;
+		}
+		updateCount += 1f;
+		if (updateCount > (float)(60u + owner.world.random.nextUint % 120u))
+		{
+			SetState(0);
+		}
+	}
+}

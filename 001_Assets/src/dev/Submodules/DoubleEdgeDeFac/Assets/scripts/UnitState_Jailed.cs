@@ -1,0 +1,24 @@
+public class UnitState_Jailed : UnitState
+{
+    private int cyclesToGo;
+
+	public UnitState_Jailed(DEObject_Unit owner) : base(owner)
+	{
+	}
+
+	public override void OnStart(int previousState)
+	{
+		owner.animPlayer.SetAnim((!(owner.world.random.next < 0.01f)) ? "idle" : "dance");
+		cyclesToGo = 200 + (int)(owner.world.random.nextUint % 340u);
+	}
+
+	public override void Update()
+	{
+		base.Update();
+		int num = cyclesToGo--;
+		if (num <= 0)
+		{
+			SetState(19);
+		}
+	}
+}

@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using Priralin;
+
+public static class PopupWindow_Objectives {
+    public static void Display() {
+        PopupWindow_Tabbed.Display(UIText.Get("objectives"), new PopUpTabI[] {
+            PopUpTab.Create(UIText.Get("objective_active"), delegate() { return PopupWindow_Objectives.CreateObjectivesList(true); }, "25%ss,100%", true, null),
+            PopUpTab.Create(UIText.Get("objective_completed"), delegate() { return PopupWindow_Objectives.CreateObjectivesList(false); }, "25%ss,100%", true, null)
+        });
+    }
+
+    private static UIControl_Container CreateObjectivesList(bool activeObjectives) {
+        UIControl_Container uiControl_Container = UISystem.CreateControl<UIControl_Container>("central_scrolling_panel");
+        List<DEObjective> listCopy = Game.lastKnownHomeTown.objectives.GetListCopy();
+        listCopy.Sort((DEObjective o1, DEObjective o2) => {
+            bool flag1 = o1.IsClaimable(Game.lastKnownHomeTown);
+            bool flag2 = o2.IsClaimable(Game.lastKnownHomeTown);
+            if (flag1 == flag2) return o1.sortOrder.CompareTo(o2.sortOrder);
+            return (flag1 ? -1 : 1);
+        });
+
+        for (int i = 0; i < listCopy.Count; i++) {
+            DEObjective objective = listCopy[i];
+
+            if ((activeObjectives && objective.claimed) || (!activeObjectives && !objective.claimed) || objective.disabled) continue;
+
+            int num = objective.preRequisite;
+            if (num >= 0 && activeObjectives) {
+                DEObjective dEObjective = Game.lastKnownHomeTown.objectives.GetById(num);
+                if (dEObjective != null) {
+                    if (!dEObjective.claimed && !dEObjective.IsClaimable(Game.lastKnownHomeTown)) continue;
+                } else {
+                    DEDebug.LogError("Invalid pre_req for objective: " + objective.ToString());
+                }
+            }
+
+            UIControl_Container uiControl_Container2 = UISystem.CreateControl<UIControl_Container>("objective_item");
+            if (activeObjectives && objective.IsClaimable(Game.lastKnownHomeTown)) {
+                uiControl_Container2.FindControl<UIControl_Button>(true).AddHandler(null, (UIControl control) => { PopupWindow_Objectives.ClaimObjective(objective.id, uiControl_Container2); }, null);
+                uiControl_Container2.FindControl<UIControl_Container>("rewardContainer", true).MakeInfoUnique().visible = false;
+                uiControl_Container2.FindControl<UIControl_Container>("claim_button", true).MakeInfoUnique().visible = true;
+            } else {
+                uiControl_Container2.FindControl<UIControl_Container>("claim_button", true).RemoveFromTree();
+            }
+
+            if (objective.claimed) {
+                PopupWindow_Objectives.MakeRewardContainerClaimed(uiControl_Container2);
+            }
+
+            if (objective.isAchievement) {
+                uiControl_Container2.FindControl<UIControl_DrawCall>("achievementIcon", true).FindControl<UIControl_Sprite>(true).MakeInfoUnique().spriteId = "objective_" + objective.id;
+            } else {
+                uiControl_Container2.FindControl<UIControl_DrawCall>("achievementIcon", true).RemoveFromTree();
+            }
+
+            uiControl_Container2.FindControl<UIControl_Label>("objective_title", true).text = objective.localizedTitle;
+            uiControl_Container2.FindControl<UIControl_Label>("objective_description", true).text = objective.localizedDescription;
+
+            DECurrencyAmount reward = objective.reward;
+            uiControl_Container2.FindControl<UIControl_Sprite>("reward_icon", true).MakeInfoUnique().spriteId = reward.iconName;
+            uiControl_Container2.FindControl<UIControl_Label>("reward_amount", true).text = reward.amount + " x";
+            uiControl_Container.FindControl<UIControl_Grid>(true).Add(uiControl_Container2, true, -1);
+        }
+
+        return uiControl_Container;
+    }
+
+    private static void ClaimObjective(int objectiveId, UIControl_Container item) {
+        DEObjective byId = Game.lastKnownHomeTown.objectives.GetById(objectiveId);
+        int num;
+        if (!Game.lastKnownHomeTown.HasSpaceToDeposit(byId.reward, out num) && ((UIControl_Container)Map.mapRoot).FindHandler<UIHandler_TutorialController>() == null) {
+            DECurrencyAmount amountLeftInStorage = DECurrencyAmount.Create(byId.reward.currencyType, byId.reward.amount - num);
+            PopupWindows.DisplayConfirmPopUp(Priralin.UIText.Get("info"), Priralin.UIText.Get("objective_collect_warning", byId.reward.ToUIString(), amountLeftInStorage.ToUIString()), () => {
+                PopupWindow_Objectives.SendClaimObjectiveMessage(byId, item);
+            }, 60, 60, "okay_exclamation", null, true, true, null);
+        } else {
+            PopupWindow_Objectives.SendClaimObjectiveMessage(byId, item);
+        }
+    }
+
+    private static void SendClaimObjectiveMessage(DEObjective objective, UIControl_Container item) {
+        DEObjectData messageData = new DEObjectData();
+        messageData.SetString("id", "claimObjective");
+        messageData.SetInt("objectiveId", objective.id);
+
+        if (GameScreen_Town_Home.sendMessageFunc(messageData, false)) {
+            AudioManager.Play("ui_objective_claimed");
+            UserMessages.ReportId("objective_reward_claimed");
+            string prefabName = "Effects/UI/ObjectiveClaimed_G";
+            if (objective != null) {
+                if (objective.reward.currencyType == DECurrencyType.Cash) {
+                    prefabName = "Effects/UI/ObjectiveClaimed_C";
+                }
+
+                if (objective.reward.currencyType == DECurrencyType.LifeForce) {
+                    prefabName = "Effects/UI/ObjectiveClaimed_B";
+                }
+            }
+
+            PopupWindow_Objectives.MakeRewardContainerClaimed(item);
+            item.FindControl<UIControl_Container>("rewardContainer", true).Add(RenderObjectManager.CreateUIEffect(prefabName, 2f), true, -1);
+            item.FindControl<UIControl_Container>("claim_button", true).RemoveFromTree();
+        }
+    }
+
+    private static void MakeRewardContainerClaimed(UIControl_Container item) {
+        UIControl_Container uIControl_Container = item.FindControl<UIControl_Container>("rewardContainer", true);
+        uIControl_Container.MakeInfoUnique().visible = true;
+        uIControl_Container.FindControl<UIControl_Label>("claimedText", true).MakeInfoUnique().visible = true;
+        uIControl_Container.FindControl<UIControl_Container>("inner", true).MakeInfoUnique().offset = "0,-15%";
+        uIControl_Container.Realign();
+    }
+}
