@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using DESystemTextType = DEChatMessage.SystemTextType;
 using Priralin;
 
 public class DEChatClient

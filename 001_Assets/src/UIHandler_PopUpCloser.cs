@@ -15,7 +15,7 @@ public class UIHandler_PopUpCloser : UIControlHandler {
 	private int						updateCount = 0;
 	private bool					startedOut = false;
 	
-	public void StartClosingAnimation(bool canceled) {
+	public void StartClosingAnimation(bool canceled = true) {
 		if (isClosing) {
 			return;
 		}

@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 {
+	public const int UnitStateId = StateId.TakeCover;
 	public UnitState_DemExp_TakeCover(DEObject_Unit owner) : base(owner)
 	{
 	}

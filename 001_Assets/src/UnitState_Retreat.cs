@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 public class UnitState_Retreat : UnitState
 {
+	public const int UnitStateId = StateId.Retreat;
 	public List<Waypoint> wayPoints;
 	int fadingOutFrames;
 	

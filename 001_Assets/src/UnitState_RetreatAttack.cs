@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class UnitState_RetreatAttack : UnitState_Attack_Distance
 {
+	public const int UnitStateId = StateId.Retreat_Attack;
 	float timer;
 
 	public UnitState_RetreatAttack(DEObject_Unit owner) : base(owner)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 public class UnitState_RetreatPursue : UnitState
 {
+	public const int UnitStateId = StateId.Retreat_Pursue;
 	public const float pursueDistance = 5;
 	public List<Waypoint> wayPoints;
 

@@ -27,7 +27,7 @@ class UnitState_Vehicle_Idle : UnitState
 
 		if (!owner.world.battleMode) {
 			if (timer > 0) {
-				timer -= Time.deltaTime;
+				timer -= UnityEngine.Time.deltaTime;
 				if (timer <= 0)
 				{
 					SetState((int)UnitStates.kStopPursue);

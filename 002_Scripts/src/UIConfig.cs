@@ -32,6 +32,7 @@ namespace Priralin
 		public UITextureAtlasInfo[] atlases = null;
 		public UIControlInfo[] controls = null;
 		public UIColorInfo[] colors = null;
+		public UIControlInfo[] altSetups = null;
 		
 		public static UIConfig LoadFromXMLText(string xmlText)
 		{

@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DE;
-using DigitalEscape.Backend.Entities;
-using DigitalEscape.Frontend;
-using DigitalEscape.Navigation;
 using Priralin;
 using UnityEngine;
 

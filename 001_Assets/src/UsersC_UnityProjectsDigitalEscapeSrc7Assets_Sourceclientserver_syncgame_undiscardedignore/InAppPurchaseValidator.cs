@@ -1,10 +1,8 @@
-using DE;
 
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 
 
-using DE.InAppPurchase;
 
 //=========================================================================
 public class InAppPurchaseValidator : InAppPurchaseValidatorBase

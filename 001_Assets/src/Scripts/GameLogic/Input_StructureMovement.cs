@@ -898,7 +898,7 @@ public static class Input_StructureMovement
 		return false;
 	}
 
-	public static DEObject_Structure CommitBuild(bool allowBuildNextObject)
+	public static DEObject_Structure CommitBuild(bool allowBuildNextObject = false)
 	{
 		if (_selectedStructures.Count != 1)
 		{

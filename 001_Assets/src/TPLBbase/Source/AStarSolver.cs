@@ -351,7 +351,7 @@ public class AStarSolver
         return (a - b).sqrMagnitude < 4;
     }
 
-    public static List<Waypoint> FindWaypoints_Attack(DEObject_Structure[] navigationGrid, Vector2 start, Vector2 goal, bool forceDestinationIfNoPathPossible, bool allowPartialPathsOnFirstSearch, bool allowDiagonal)
+    public static List<Waypoint> FindWaypoints_Attack(DEObject_Structure[] navigationGrid, Vector2 start, Vector2 goal, bool forceDestinationIfNoPathPossible, bool allowPartialPathsOnFirstSearch, bool allowDiagonal = true)
     {
         List<Waypoint> path = FindWaypoints(navigationGrid, start, goal, false, allowPartialPathsOnFirstSearch, true, allowDiagonal);
 

@@ -25,7 +25,7 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
     }
     public override void OnActivate(){
       this.DefaultActivation();
-      GameScreen_Town_Battle_Attack.messageQueue = (List<UserMessages.ReportInfo>) null;
+      GameScreen_Town_Battle_Attack.messageQueue = null;
       DEObjectData data1 = GameScreen_Load.loadedData.GetData("targetWorld");
       data1.SetBool("battleMode", false);
       GameScreen_Load.loadedData.SetData("targetWorld", data1);

@@ -243,7 +243,7 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
 
         world.attacker = attackerWorld;
 
-        _availableUnits = DEObjectQuantity.MakeAvailableUnitsList(attackerWorld, ignorePenaltyBox: true);
+        _availableUnits = DEObjectQuantity.MakeAvailableUnitsList(attackerWorld, true);
 
         battleEndedStateSet = false;
         

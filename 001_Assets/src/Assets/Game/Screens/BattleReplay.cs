@@ -21,7 +21,7 @@ public class GameScreen_Town_Battle_Replay : GameScreen_Town_Battle
         {
             request.SetInt("targetId", townId);
         }
-        GameScreen_Load.Go(screenId: GameScreenId.Town_BattleReplay, request: request);
+        GameScreen_Load.Go(GameScreenId.Town_BattleReplay, request);
         instantAttackMode = false;
     }
 
@@ -30,7 +30,7 @@ public class GameScreen_Town_Battle_Replay : GameScreen_Town_Battle
         DEServerRequest request = new DEServerRequest();
         request.SetString("action", "retrieve_replay");
         request.SetInt("battleId", battleId);
-        GameScreen_Load.Go(screenId: GameScreenId.Town_BattleReplay, request: request);
+        GameScreen_Load.Go(GameScreenId.Town_BattleReplay, request);
         instantAttackMode = false;
     }
 

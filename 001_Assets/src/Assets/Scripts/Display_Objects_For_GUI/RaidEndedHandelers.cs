@@ -95,12 +95,12 @@ public class UIHandler_RaidEnded : UIControlHandler
             bool flag = timer < 2.5f;
             if (flag && doSoundEffect && soundHandler < 0)
             {
-                soundHandler = AudioManager.Play("results_count", null, -1f, null);
+                soundHandler = AudioManager.Play("results_count");
             }
             else if (!flag && soundHandler >= 0)
             {
                 AudioManager.Stop(soundHandler);
-                AudioManager.Play("results_count_end", null, -1f, null);
+                AudioManager.Play("results_count_end");
             }
             return flag;
         }, null, null);
@@ -115,7 +115,7 @@ public class UIHandler_RaidEnded : UIControlHandler
             DEHenchman unlockedHenchman = DEHenchmen.GetUnlockedHenchman(Game.lastKnownHomeTown, GameScreen_Town_Battle_Attack_SinglePlayer.levelId, summary.percentageDestroyed);
             if (unlockedHenchman != null)
             {
-                AudioManager.Play("henchman_unlocked", null, -1f, null);
+                AudioManager.Play("henchman_unlocked");
                 UIControl_Container uIControl_Container = PopupWindow_BossSelect.DisplayBossInfoPopUp(unlockedHenchman, false, true);
                 if (uIControl_Container != null)
                 {
@@ -177,7 +177,7 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
                     if (!this.playedEffect && ((base.owner as UIControl_Container).FindControl<UIControl_Sprite>(true).info.spriteId != "star_flat"))
                     {
                         string name = "results_" + base.owner.parent.info.id;
-                        AudioManager.Play(name, null, -1f, null);
+                        AudioManager.Play(name);
                         base.owner.parent.Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/RaidEndedAwaredStar_" + base.owner.parent.id.Replace("star", string.Empty), 2f), true, -1);
                         this.playedEffect = true;
                     }
@@ -242,7 +242,7 @@ public class UIHandler_RateUsWindow : UIControlHandler
                     (actionButton as UIControl_Container).SetTextInChildLabels(UIText.Get("rate_us_send_us_feedback"));
                     ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(Color.red);
                     this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_improve");
-                    AudioManager.Play("recommend_select_few_stars", null, -1f, null);
+                    AudioManager.Play("recommend_select_few_stars");
                 }
                 else
                 {
@@ -250,7 +250,7 @@ public class UIHandler_RateUsWindow : UIControlHandler
                     ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(UIColor.green);
                     this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_text");
                     (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("star_4", true).Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/Recommend_5_Stars", 2f), true, -1);
-                    AudioManager.Play("recommend_select_5_stars", null, -1f, null);
+                    AudioManager.Play("recommend_select_5_stars");
                 }
                 actionButton.Realign();
                 actionButton.enabled = true;

@@ -17,7 +17,7 @@ public class DEExplosion
 		Create(world, explosionPosition, damage, explosionRadius, prefabEffect, audioEffect, damageAttackingUnits, FLAG_DAMAGE_DEFENDING_UNITS | FLAG_DAMAGE_ATTACKING_UNITS | FLAG_DAMAGE_DEFENDING_BUILDINGS, attacker, decayWithDistance, knockback, true);
 	}
 
-	public static void Create(DEGameState world, Vector3 explosionPosition, float damage, float explosionRadius, string prefabEffect, string audioEffect, bool damageAttackingUnits, int flags, DEObject attacker, bool decayWithDistance, bool knockback, bool allowTargetExplosionEffect)
+	public static void Create(DEGameState world, Vector3 explosionPosition, float damage, float explosionRadius, string prefabEffect, string audioEffect, bool damageAttackingUnits, int flags, DEObject attacker, bool decayWithDistance, bool knockback = true, bool allowTargetExplosionEffect = true)
 	{
 		for (int i = 0; i < world.ObjectCount(); ++i)
 		{

@@ -222,7 +222,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
                             copyAction();
                             
-                        }, delegate()
+                        }, onCancelDelegate: delegate()
                         {
 
                             EnableCopyArrows();

@@ -178,7 +178,13 @@ public abstract class UIGroup
   }
 
   public static UIControl_Container CreateIconButton(string lowerText, string upperText, string icon,
-    string currencyIcon, UIControlHandler handlerToAdd, Color tintColor, bool useClippingMaterial,
+    string currencyIcon, UIControlHandler handlerToAdd)
+  {
+    return CreateIconButton(lowerText, upperText, icon, currencyIcon, handlerToAdd, Color.white);
+  }
+
+  public static UIControl_Container CreateIconButton(string lowerText, string upperText, string icon,
+    string currencyIcon, UIControlHandler handlerToAdd, Color tintColor, bool useClippingMaterial = false,
     string customAtlasId = null)
   {
     return CreateIconButton(lowerText, upperText, icon, currencyIcon, handlerToAdd, tintColor, useClippingMaterial,
@@ -284,7 +290,7 @@ public abstract class UIGroup
   }
 
   public static void OverrideShaders(UIControl_Container container, string shaderName, bool enableClipping,
-    string drawCallIdToSkip)
+    string drawCallIdToSkip = null)
   {
     if (container == null)
     {
@@ -322,7 +328,7 @@ public abstract class UIGroup
     button.FindControl<UIControl_Sprite>("button_background", true).info.SetColor(color);
   }
 
-  public static void DisableButton(UIControl_Container button, bool skipInfoButton)
+  public static void DisableButton(UIControl_Container button, bool skipInfoButton = true)
   {
     string drawCallIdToSkip = null;
     if (skipInfoButton)

@@ -1,6 +1,5 @@
 using System;
 using Priralin;
-using Priralin.UnityView;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

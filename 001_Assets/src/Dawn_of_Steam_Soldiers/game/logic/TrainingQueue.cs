@@ -124,6 +124,24 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 		}
 	}
 
+	public bool FinishTrainingCurrentItemNow(DEGameState world, Vector2 unitProducerPosition, out TimeSpan extraTimeSpentTraining)
+	{
+		extraTimeSpentTraining = TimeLeftNextItem(world);
+		if(this.Size() == 0)
+			return false;
+
+		TrainingQueueItem item = GetAt(0);
+		DateTime dateTimeStarted = item.dateTimeStarted;
+		item.dateTimeStarted = world.now.Subtract(new SpreadsheetHelper_Int(item.objectTypeId, item.level).timeToTrain);
+		Update(world, unitProducerPosition);
+		if(this.Size() > 0 && GetAt(0) == item)
+		{
+			item.dateTimeStarted = dateTimeStarted;
+			return false;
+		}
+		return true;
+	}
+
 	/// <summary>
 	/// Returns true if the world has space for the next unit to be trained.
 	/// </summary>

@@ -4,6 +4,7 @@ using UnityEngine;
 
 public abstract class DEObject_Vehicle : DEObject_Unit
 {
+	public enum VehicleStates { GO_TO_STRUCTURE = StateId.Pursue_Position, STRUCTURE_BUILDING = StateId.Pursue, STRUCTURE_UPGRADING = StateId.Retreat_Pursue }
 	private bool initialised;
 	protected List<HousedUnit> _carriedUnits;
 
@@ -63,7 +64,7 @@ public abstract class DEObject_Vehicle : DEObject_Unit
 		}
 	}
 
-	public DEObject_Unit DeployUnit(bool useRandomOffset)
+	public DEObject_Unit DeployUnit(bool useRandomOffset = true)
 	{
 		Vector3 position = position3D;
 		if (useRandomOffset)

@@ -9,7 +9,9 @@ public class DEChatMessage
 		PlayerKicked,
 		PlayerPromoted,
 		PlayerDemoted,
-		PlayerWatchedBack
+		PlayerWatchedBack,
+		kGiftSent,
+		kGiftReceived
 	}
 	
 	public enum ChatMessageType {

@@ -484,7 +484,7 @@ public class DEGameState {
         return FindClosestNonConnectionObjectMatchingCriteria< T >( p, MatchAny< T > );
     }
 
-    public T[] GetObjects< T >( T[] output ) where T : DEObject {
+    public T[] GetObjects< T >( T[] output = null ) where T : DEObject {
         return GetObjects< T >( output, -1 );
     }
 

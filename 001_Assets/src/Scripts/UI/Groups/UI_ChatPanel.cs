@@ -311,7 +311,7 @@ public class UI_ChatPanel
 		
 		messageControl.FindControl<UIControl_Container>("button_accept").FindControl<UIControl_Button>().AddHandler(null, (UIControl owner)=>{
 			PopupWindows.DisplayConfirmPopUp(UIText.Get("confirm"), UIText.Get("join_player_confirm_approval", message.playerName), new UIButtonClickHandler_Delegate.OnClickHandlerDelegate(()=>{
-				if (Game.lastKnownHomeTown.groupStatus <= Group.GANGSTER) {
+				if (Game.lastKnownHomeTown.groupStatus <= PlayerSummary.GroupStatus.Member) {
 					PopupWindows.DisplayConfirmPopUp(UIText.Get("info"), UIText.Get("you_are_not_high_enough_hierarchy"), null);
 				}
 				else
@@ -329,7 +329,7 @@ public class UI_ChatPanel
 		
 		messageControl.FindControl<UIControl_Container>("button_reject").FindControl<UIControl_Button>().AddHandler(null, (UIControl owner)=>{
 			PopupWindows.DisplayConfirmPopUp(UIText.Get("confirm"), UIText.Get("join_player_confirm_disaproval", message.playerName), new UIButtonClickHandler_Delegate.OnClickHandlerDelegate(()=>{
-				if (Game.lastKnownHomeTown.groupStatus <= Group.GANGSTER) {
+				if (Game.lastKnownHomeTown.groupStatus <= PlayerSummary.GroupStatus.Member) {
 					PopupWindows.DisplayConfirmPopUp(UIText.Get("info"), UIText.Get("you_are_not_high_enough_hierarchy"), null);
 				}
 				else

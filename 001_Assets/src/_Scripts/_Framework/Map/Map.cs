@@ -112,6 +112,24 @@ public static class Map
 		return tileIndex < tilesPerRow || tileIndex > 2450 || tileIndex % tilesPerRow == 0 || (tileIndex % tilesPerRow == tilesPerRow - 1);
 	}
 
+	public static void FindClosestEdge(Vector2 position, out Vector2 edgePoint, out Vector2 outsidePoint)
+	{
+		float max = tilesPerRow - 0.5f;
+		edgePoint = new Vector2(Mathf.Clamp(position.x, 0.5f, max), Mathf.Clamp(position.y, 0.5f, max));
+		Vector2 normal;
+		if (Mathf.Min(edgePoint.x, tilesPerRow - edgePoint.x) < Mathf.Min(edgePoint.y, tilesPerRow - edgePoint.y))
+		{
+			normal = new Vector2(edgePoint.x < tilesPerRow / 2 ? -1f : 1f, 0f);
+			edgePoint.x = normal.x < 0f ? 0.5f : max;
+		}
+		else
+		{
+			normal = new Vector2(0f, edgePoint.y < tilesPerRow / 2 ? -1f : 1f);
+			edgePoint.y = normal.y < 0f ? 0.5f : max;
+		}
+		outsidePoint = edgePoint + normal * 2f;
+	}
+
 	public static int tileWidthPixels
 	{
 		get

@@ -3,6 +3,7 @@ using UnityEngine;
 // A unit that displays 'victorious' stuff.
 public class UnitState_Victorious : UnitState
 {
+    public const int UnitStateId = StateId.Victorious;
     public UnitState_Victorious(DEObject_Unit owner)
         : base(owner) 
     {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Minotro;
 
 [System.Serializable]
 public static class RenderZOffsets

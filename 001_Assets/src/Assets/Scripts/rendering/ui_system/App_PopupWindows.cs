@@ -436,7 +436,7 @@ public static class PopupWindows
 
     //if we've been sent invalid information, we can use this to quickly construct a valid popUpWindow with a confirm button
     public static UIControl_Container DisplayConfirmPopUp(string titleText, string bodyText,
-        UIButtonClickHandler_Delegate.OnClickHandlerDelegate onYesButtonClicked,
+        UIButtonClickHandler_Delegate.OnClickHandlerDelegate onYesButtonClicked = null,
         int widthPercentageSS = 60, int heightPercentageSS = 60,
         string confirmTextId = "okay_exclamation", UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate = null, 
         bool closeOnOutsideTap = true, bool allowCloseButon = true, string innerId = null)

@@ -17,7 +17,7 @@ internal class UnitState_CarBomb_Deploy : UnitState_Vehicle_Deploy
 
 	public override void Update()
 	{
-		explosionTimer -= Time.deltaTime;
+		explosionTimer -= UnityEngine.Time.deltaTime;
 		if (explosionTimer <= 0)
 		{
 			owner.hitPoints = 0;

@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class UnitState_Defeated : UnitState
 {
+	public const int UnitStateId = StateId.Defeated;
 	public UnitState_Defeated(DEObject_Unit owner) : base(owner)
 	{
 	}

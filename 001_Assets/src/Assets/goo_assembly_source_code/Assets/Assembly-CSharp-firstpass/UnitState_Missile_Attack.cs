@@ -2,6 +2,7 @@ using UnityEngine;
 
 internal class UnitState_Missile_Attack : UnitState
 {
+	public const int UnitStateId = StateId.EffectiveAttack;
 	public UnitState_Missile_Attack(DEObject_Unit owner) : base(owner)
 	{
 	}

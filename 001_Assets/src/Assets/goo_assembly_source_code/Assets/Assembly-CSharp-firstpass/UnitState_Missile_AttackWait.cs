@@ -2,6 +2,7 @@ using UnityEngine;
 
 internal class UnitState_Missile_AttackWait : UnitState
 {
+	public const int UnitStateId = StateId.Attack;
 	float timer;
 	public UnitState_Missile_AttackWait(DEObject_Unit owner) : base(owner)
 	{

@@ -2,6 +2,7 @@ using UnityEngine;
 
 internal class UnitState_Missile_Idle : UnitState
 {
+	public const int UnitStateId = StateId.Idle;
 	public UnitState_Missile_Idle(DEObject_Unit owner) : base(owner)
 	{
 	}

@@ -5,6 +5,7 @@ using Priralin;
 
 public abstract class DEObject_Unit : DEObject
 {
+	public const int STATE_IDLE = StateId.Idle, STATE_DIE = StateId.Dead;
 	/// <summary>
 	/// true if a unit belonging to your world, false if an enemy
 	/// </summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 
 public class UnitState_JailedMove : UnitState
 {
+    public const int UnitStateId = StateId.JailedMove;
     private Vector2 targetOffset = Vector2.zero;
 
     private DEObject_Prison prison { get {

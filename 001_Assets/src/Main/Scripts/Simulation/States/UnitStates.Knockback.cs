@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class UnitState_Knockback : UnitState
 {
+    public const int UnitStateId = StateId.Knockback;
     private const float totalKnockbackTime = 0.5f;
 
     private float timer;

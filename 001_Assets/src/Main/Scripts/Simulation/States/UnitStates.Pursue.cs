@@ -3,6 +3,7 @@ using UnityEngine;
 
 public class UnitState_Pursue : UnitState
 {
+    public const int UnitStateId = StateId.Pursue;
     public List<Waypoint> wayPoints;
     private const float flockingMinDistanceBetweenUnits = 0.3f;
     private const float flockingMinDistanceBetweenUnitsSq = flockingMinDistanceBetweenUnits*flockingMinDistanceBetweenUnits;

@@ -462,7 +462,7 @@ public static class PopupWindow_GroupView
     {
         if (data.GetBool("snitchCantLeave"))
         {
-            UserMessages.Report(UIText.Get("snitch_cant_leave", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(Game.lastKnownHomeTown.snitchCooldownTimeLeft, useMaxTwoUnits: true), Game.lastKnownHomeTown.groupName));
+            UserMessages.Report(UIText.Get("snitch_cant_leave", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(Game.lastKnownHomeTown.snitchCooldownTimeLeft), Game.lastKnownHomeTown.groupName));
         }
         else if (data.GetBool("success"))
         {

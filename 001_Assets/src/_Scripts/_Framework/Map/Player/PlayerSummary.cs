@@ -12,6 +12,8 @@ public class PlayerSummary : DataConvertible
 		Leader,
 		_Max = Leader,
 		Invalid,
+		NotInGroup = Invalid,
+		MafiaMember = Member,
 	}
 
 	public int id;

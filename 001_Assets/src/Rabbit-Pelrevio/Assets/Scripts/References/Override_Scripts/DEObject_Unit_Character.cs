@@ -1,5 +1,6 @@
 public abstract class DEObject_Unit_Character : DEObject_Unit
 {
+	public const int STATE_PRISONER = StateId.Jailed, STATE_FREE = StateId.JailedMove;
 	protected DEObject_Unit_Character ()
 	{
 	}

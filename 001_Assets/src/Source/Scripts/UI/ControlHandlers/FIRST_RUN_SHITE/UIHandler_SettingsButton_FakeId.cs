@@ -18,7 +18,7 @@ public class UIHandler_SettingsButton_FakeId : UIHandler_SettingsButton
 			}
 		}
 
-		int costToChangeName = Game.lastKnownHomeTown.ComputeCostToChangeName();
+		DECurrencyAmount costToChangeName = Game.lastKnownHomeTown.ComputeCostToChangeName();
 		PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, costToChangeName, delegate { UIHandler_TutorialController.DisplayEnterNameDialog("fake_id_title", "enter_new_name"); }, "changeName");
 	}
 

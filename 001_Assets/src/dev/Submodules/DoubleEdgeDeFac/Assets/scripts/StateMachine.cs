@@ -46,6 +46,11 @@ public class StateId
 }
 public class UnitState
 {
+    public const int Idle = StateId.Idle, IdleWithDelay = StateId.Idle_WithDelay, IdleSheltered = StateId.IdleSheltered, IdleMove = StateId.IdleMove, Knockback = StateId.Knockback;
+    public const int Attack_Melee = StateId.Attack, DistanceAttackFormation = StateId.Attack, Attack_Distance = StateId.EffectiveAttack, Pursue_Melee = StateId.Pursue, Pursue_Distance = StateId.Pursue, Pursue_Position = StateId.Pursue_Position;
+    public const int Die = StateId.Dead, Dying = StateId.Dead, DyingTransport = StateId.Knockback, Vehicle_Deploy = StateId.Deploy, Defeated = StateId.Defeated, Victorious = StateId.Victorious;
+    public const int Retreat = StateId.Retreat, RetreatAttack = StateId.Retreat_Attack, RetreatPursue = StateId.Retreat_Pursue, Jailed = StateId.Jailed, JailedMove = StateId.JailedMove;
+
     protected DEObject_Unit owner;
 
     public UnitState(DEObject_Unit owner)
@@ -73,6 +78,8 @@ public class UnitState
 }
 public class UnitStateMachine
 {
+    public const int Idle = StateId.Idle, Stand = StateId.IdleSheltered, IdleMove = StateId.IdleMove, Die = StateId.Dead, SpecialIdle = StateId.ClubDeploy;
+
     private UnitState[] states = new UnitState[21];
 
     private int _currentStateId = -1;

@@ -1,5 +1,6 @@
 public abstract class UnitState_Attack : UnitState
 {
+    public const int UnitStateId = StateId.Attack;
     protected int breakFromWallAttackCycles;
 
     public UnitState_Attack(DEObject_Unit owner) : base(owner)

@@ -2,6 +2,7 @@ using UnityEngine;
 using Priralin;
 public class UnitState_Attack_Distance : UnitState_Attack
 {
+    public const int UnitStateId = StateId.EffectiveAttack;
     private UISprite lastFrame;
 
     public UnitState_Attack_Distance(DEObject_Unit owner) : base(owner)

@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_Builder_Build : UnitState
 {
+    public const int UnitStateId = StateId.Build;
     private int updateCount;
 
     private bool playedBuildSound;

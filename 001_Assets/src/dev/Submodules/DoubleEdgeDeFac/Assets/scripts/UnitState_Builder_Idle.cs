@@ -1,5 +1,6 @@
 public class UnitState_Builder_Idle : UnitState
 {
+    public const int UnitStateId = StateId.Idle;
     public UnitState_Builder_Idle(DEObject_Unit owner) : base(owner)
     {
     }

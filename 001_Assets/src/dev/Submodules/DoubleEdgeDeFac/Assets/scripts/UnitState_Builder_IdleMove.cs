@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_Builder_IdleMove : UnitState
 {
+    public const int UnitStateId = StateId.IdleMove;
     private Vector2 targetPosition;
 
 	public UnitState_Builder_IdleMove(DEObject_Unit owner) : base(owner)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 public class UnitState_Builder_Pursue : UnitState
 {
+    public const int UnitStateId = StateId.Pursue;
     private List<Waypoint> wayPoints;
 
 	public UnitState_Builder_Pursue(DEObject_Unit owner) : base(owner)

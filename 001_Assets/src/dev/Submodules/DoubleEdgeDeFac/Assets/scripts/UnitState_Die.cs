@@ -2,6 +2,7 @@ using UnityEngine;
 using Priralin;
 public class UnitState_Die : UnitState
 {
+    public const int UnitStateId = StateId.Dead;
     public const int totalDeadFrames = 100;
 
     private const int movebackFrames = 30;

@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_Idle : UnitState
 {
+    public const int UnitStateId = StateId.Idle;
     public const string danceAnimName = "dance";
 
     private int idleTimer;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 public class UnitState_IdleMove : UnitState
 {
+    public const int UnitStateId = StateId.IdleMove;
     private List<Waypoint> wayPoints;
 
     private float movementPerCycle;

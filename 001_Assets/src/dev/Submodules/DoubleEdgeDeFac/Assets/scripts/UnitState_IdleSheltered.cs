@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_IdleSheltered : UnitState
 {
+    public const int UnitStateId = StateId.IdleSheltered;
     private FindTargetFunc findTarget;
 
 	private int findTargetLoadBalancer;

@@ -1,5 +1,6 @@
 public class UnitState_IdleWithDelay : UnitState
 {
+    public const int UnitStateId = StateId.Idle_WithDelay;
     private float updateCount;
 
 	public UnitState_IdleWithDelay(DEObject_Unit owner) : base(owner)

@@ -1,5 +1,6 @@
 public class UnitState_Jailed : UnitState
 {
+    public const int UnitStateId = StateId.Jailed;
     private int cyclesToGo;
 
 	public UnitState_Jailed(DEObject_Unit owner) : base(owner)

@@ -126,6 +126,8 @@ public class UIControl {
     #endregion
         
 
+    public T As<T>() where T : UIControl { return this as T; }
+
     public UIControlInfo MakeInfoUnique() {
       if (!infoUnique) {
         UIControlInfo newInfo = new UIControlInfo();

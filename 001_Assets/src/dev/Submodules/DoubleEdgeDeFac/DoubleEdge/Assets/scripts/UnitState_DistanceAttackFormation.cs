@@ -1,6 +1,7 @@
 using UnityEngine;
 public class UnitState_DistanceAttackFormation : UnitState
 {
+    public const int UnitStateId = StateId.Attack;
     private const float minDistanceForFormation = 0.5f;
 
     private const float formationLineSize = 8f;

@@ -130,7 +130,7 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 		return uiControl_Grid;
 	}
 
-	public static Priralin.UIControl_Container DisplayBossInfoPopUp(DEHenchman boss, bool showHireNewButton, bool forceDisplayUnlockedText)
+	public static Priralin.UIControl_Container DisplayBossInfoPopUp(DEHenchman boss, bool showHireNewButton, bool forceDisplayUnlockedText = false)
 	{
 		Priralin.UIControl_Container uiControl_Container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("info_bottom_text");
 		uiControl_Container.SetTextInChildLabels(Priralin.UIText.Get(boss.descriptionTextId));

@@ -1,0 +1,12 @@
+public enum Facing
+{
+	None,
+	North,
+	NorthEast,
+	East,
+	SouthEast,
+	South,
+	SouthWest,
+	West,
+	NorthWest
+}

@@ -1,0 +1,4 @@
+public enum MapMode
+{
+	BasicUtility = 4
+}

@@ -1,0 +1,4 @@
+public static class UnitState_AttackApproach
+{
+	public const int UnitStateId = StateId.Attack;
+}

@@ -1,0 +1,8 @@
+namespace Priralin {
+public enum UIAxis {
+	invalid,
+	horizontal,
+	vertical,
+	both
+}
+}

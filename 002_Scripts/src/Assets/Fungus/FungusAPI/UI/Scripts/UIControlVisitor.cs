@@ -1,0 +1,5 @@
+namespace Priralin {
+public interface UIControlVisitor {
+	VisitResult Visit(UIControl c, int depth);
+}
+}
