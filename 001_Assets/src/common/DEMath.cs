@@ -4,7 +4,7 @@ using UnityEngine;
 public static class DEMath
 {
 	// The same direction with the given length (a zero vector stays zero).
-	public static Vector2 MakeLength(Vector2 v, float length)
+	public static Vector2 MakeLength(this Vector2 v, float length)
 	{
 		float magnitude = v.magnitude;
 		return magnitude > 0f ? v * (length / magnitude) : v;

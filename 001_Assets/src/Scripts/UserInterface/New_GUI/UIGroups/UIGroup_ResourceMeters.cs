@@ -35,8 +35,9 @@ public class UIGroup_ResourceMeters : UIGroup
 			return;
 
 		container = UISystem.CreateControl<UIControl_Container>("resourceMeters");
-		if (this is UIGroup_ResourceMeters_NoRunes)
-			container.FindControl<UIControl_Container>("goldGauge", true).RemoveFromTree();
+		UIControl_Container goldGauge = container.FindControl<UIControl_Container>("goldGauge", true);
+		if (goldGauge != null && this is UIGroup_ResourceMeters_NoRunes)
+			goldGauge.RemoveFromTree();
 		Game.uiDrawCall.Add(container);
 		updateCount = 0;
 	}

@@ -1,0 +1,7 @@
+public class RenderObject_Cannon : RenderObject_DefensiveStructure_WithBarrel
+{
+	public RenderObject_Cannon(DEObject_Cannon obj) : base(obj)
+	{
+		this.AddChild(new RenderObject_StructureRange(obj, null));
+	}
+}
