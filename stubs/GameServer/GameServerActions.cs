@@ -1,0 +1,176 @@
+// Stands in for the game's server (the real one can't be had): the request actions, computed with the game's own classes.
+// Data folder: <worldId>.key (the player's key) and <worldId>.town (DEGameState.ToData() bytes) per player.
+using System;
+using System.IO;
+using System.IO.Compression;
+using Priralin;
+using UnityEngine;
+
+class GameServerActions {
+	const int firstWorldId = 1000; // below it: the single-player levels' ids (DESinglePlayerLevelInfo)
+
+	public readonly byte[] bundle;
+	readonly uint bundleCrc;
+	readonly string bundleUrl;
+	readonly string dataDir;
+	readonly DEGameSettings settings = DEGameSettings.FromData(new DEObjectData());
+
+	public GameServerActions(string dataDir, string bundleUrl) {
+		this.dataDir = dataDir;
+		this.bundleUrl = bundleUrl;
+		Directory.CreateDirectory(dataDir);
+		bundle = MakeSpreadsheetBundle();
+		bundleCrc = Crc32(bundle);
+		Middleware.InitSpreadsheetSystem();
+		DE.InitSettings(settings);
+	}
+
+	public DEObjectData Handle(DEObjectData request) {
+		ServerTime.Update();
+		DEObjectData response = new DEObjectData();
+		string action = request.GetString("action");
+		switch (action) {
+			case "new_game":
+				NewGame(response);
+				break;
+			case "server_status":
+				response.SetBool("maintenance", false);
+				response.SetString("version", "24");
+				response.SetString("spreadsheet_android", bundleUrl);
+				response.SetString("spreadsheet_crc_android", bundleCrc.ToString());
+				break;
+			case "timecheck":
+				response.SetDate("serverDateTime", DE.serverNow);
+				response.SetData("gameSettings_new", settings.ToData());
+				break;
+			case "load_intro":
+				response.SetData("targetWorld", IntroTargetTown().ToData());
+				response.SetData("attackerWorld", IntroAttackerTown().ToData());
+				break;
+			case "retrieve_for_editing":
+				if (IsPlayer(request))
+					response = DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId"))));
+				break;
+			case "edit_action":
+				if (IsPlayer(request))
+					EditTown(request.GetInt("worldId"), request.GetData("data"));
+				break;
+			default:
+				Console.WriteLine(action + ": acknowledged only");
+				return response;
+		}
+		Console.WriteLine(action + " (worldId " + request.GetInt("worldId") + ")");
+		return response;
+	}
+
+	void NewGame(DEObjectData response) {
+		int worldId = firstWorldId;
+		while (File.Exists(KeyFile(worldId)))
+			worldId++;
+		string playerKey = Guid.NewGuid().ToString("N");
+		DEGameState town = DEDefaultGameState.Create();
+		town.worldId = worldId;
+		SaveTown(town);
+		File.WriteAllText(KeyFile(worldId), playerKey);
+		response.SetInt("worldId", worldId);
+		response.SetString("playerKey", playerKey);
+		response.SetBool("isPlayersFirstSession", true);
+	}
+
+	bool IsPlayer(DEObjectData request) {
+		string keyFile = KeyFile(request.GetInt("worldId"));
+		if (File.Exists(keyFile) && File.ReadAllText(keyFile) == request.GetString("playerKey"))
+			return true;
+		Console.WriteLine("no player with this worldId and playerKey: " + request.GetInt("worldId"));
+		return false;
+	}
+
+	void EditTown(int worldId, DEObjectData commands) {
+		DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
+		for (int i = 0; commands.ContainsKey(i.ToString()); i++)
+			Console.WriteLine("  command " + commands.GetData(i.ToString()).GetString("id"));
+		if (!town.ProcessMessages(commands))
+			Console.WriteLine("  some commands failed");
+		SaveTown(town);
+	}
+
+	void SaveTown(DEGameState town) {
+		town.ProcessAddAndRemoveLists();
+		File.WriteAllBytes(TownFile(town.worldId), town.ToData().ToBytes());
+	}
+
+	string KeyFile(int worldId) { return Path.Combine(dataDir, worldId + ".key"); }
+	string TownFile(int worldId) { return Path.Combine(dataDir, worldId + ".town"); }
+
+	// The intro (GameScreen_Town_Battle_Attack_Intro): the target's mansion deploys the cop cars, snipers (deployed near 35,43)
+	// take out its shooting defence near 34.5,29.5, then the van robs its bank.
+	static DEGameState IntroTargetTown() {
+		DEGameState town = DEDefaultGameState.Create();
+		Place(town, "mansion", 25, 26);
+		Place(town, "bank", 26.5f, 20.5f);
+		Place(town, "machinegun", 34.5f, 29.5f);
+		town.ProcessAddAndRemoveLists();
+		return town;
+	}
+
+	// The intro offers only the attacker's snipers and its forces deployer (the club's units, carried by the van).
+	static DEGameState IntroAttackerTown() {
+		DEGameState town = DEDefaultGameState.Create();
+		House(Place(town, "house", 10.5f, 10.5f), "sniper", 4);
+		House(Place(town, "club", 15.5f, 10.5f), "thief", 2);
+		House(town.RetrieveObject(2), "demexp", 2);
+		town.ProcessAddAndRemoveLists();
+		return town;
+	}
+
+	static DEObject Place(DEGameState town, string objectTypeId, float x, float y) {
+		DEObject obj = DEObjectFactory.Create(objectTypeId);
+		obj.world = town;
+		obj.id = town.NextFixedObjectId();
+		obj.SetPosition(new Vector2(x, y));
+		obj.AlignToGrid();
+		obj.RestoreHitpoints();
+		town.AddObject(obj);
+		return obj;
+	}
+
+	static void House(DEObject storage, string unitTypeId, int count) {
+		for (int i = 0; i < count; i++) {
+			HousedUnit unit = new HousedUnit();
+			unit.objectTypeId = unitTypeId;
+			unit.level = 1;
+			unit.houseId = storage.id;
+			(storage as DEObject_UnitStorage).housedUnits.Add(unit);
+		}
+	}
+
+	// The WWW/AssetBundle stand-in's bundle: a zip of the local Resources/Spreadsheets/*.txt.
+	static byte[] MakeSpreadsheetBundle() {
+		string dir = Resources.rootPath == null ? null : Path.Combine(Resources.rootPath, "Spreadsheets");
+		string[] files = dir != null && Directory.Exists(dir) ? Directory.GetFiles(dir, "*.txt") : new string[0];
+		Array.Sort(files, StringComparer.Ordinal);
+		MemoryStream zip = new MemoryStream();
+		using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true)) {
+			foreach (string file in files) {
+				ZipArchiveEntry entry = archive.CreateEntry(Path.GetFileName(file));
+				entry.LastWriteTime = File.GetLastWriteTime(file);
+				using (Stream s = entry.Open()) {
+					byte[] text = File.ReadAllBytes(file);
+					s.Write(text, 0, text.Length);
+				}
+			}
+		}
+		Console.WriteLine("Spreadsheet bundle: " + files.Length + " sheets from " + (dir ?? "(no Resources folder found)"));
+		return zip.ToArray();
+	}
+
+	static uint Crc32(byte[] data) {
+		uint c = 0xFFFFFFFF;
+		foreach (byte b in data) {
+			c ^= b;
+			for (int k = 0; k < 8; k++)
+				c = (c & 1) != 0 ? (c >> 1) ^ 0xEDB88320 : c >> 1;
+		}
+		return ~c;
+	}
+}
