@@ -117,8 +117,9 @@ class GameServerActions {
 	static DEGameState IntroAttackerTown() {
 		DEGameState town = DEDefaultGameState.Create();
 		House(Place(town, "house", 10.5f, 10.5f), "sniper", 4);
-		House(Place(town, "club", 15.5f, 10.5f), "thief", 2);
-		House(town.RetrieveObject(2), "demexp", 2);
+		DEObject club = Place(town, "club", 15.5f, 10.5f);
+		House(club, "thief", 2);
+		House(club, "demexp", 2);
 		town.ProcessAddAndRemoveLists();
 		return town;
 	}

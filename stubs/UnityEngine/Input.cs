@@ -12,10 +12,9 @@ namespace UnityEngine
 {
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-	public enum KeyCode { None = 0, Escape = 27 }
+	public enum KeyCode { Escape = 27 }
 
 	public struct Touch {
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
@@ -61,7 +60,6 @@ namespace UnityEngine
 			for (int i = 0; i < touchPositions.Length; i++) {
 				bool isNew = i >= prevTouchPositions.Length;
 				Vector2 delta = isNew ? Vector2.zero : touchPositions[i] - prevTouchPositions[i];
-				_touches[i].fingerId = i;
 				_touches[i].position = touchPositions[i];
 				_touches[i].deltaPosition = delta;
 				_touches[i].phase = isNew ? TouchPhase.Began : delta == Vector2.zero ? TouchPhase.Stationary : TouchPhase.Moved;

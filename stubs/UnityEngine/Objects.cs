@@ -52,21 +52,9 @@ namespace UnityEngine
 			GameObject go = original as GameObject;
 			if (go != null)
 				return go.CloneTree(null);
-			Component c = original as Component;
-			if (c != null)
-				return c.gameObject.CloneTree(null).components[c.gameObject.components.IndexOf(c)];
 			Object copy = (Object)original.MemberwiseClone();
+			copy.pendingDestroy = false;
 			copy.name = original.name + "(Clone)";
-			return copy;
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			Object copy = Instantiate(original);
-			Transform t = copy is GameObject ? ((GameObject)copy).transform : copy is Component ? ((Component)copy).transform : null;
-			if (t != null) {
-				t.position = position;
-				t.rotation = rotation;
-			}
 			return copy;
 		}
 
@@ -89,7 +77,6 @@ namespace UnityEngine
 		public int layer;
 		public bool isStatic;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
 
 		internal GameObject(string name, bool inScene) {
@@ -103,7 +90,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return _transform; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return _activeSelf; } }
 		public bool activeInHierarchy { get { return _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -137,18 +123,6 @@ namespace UnityEngine
 				if (!c.destroyed && type.IsInstanceOfType(c))
 					return c;
 			return null;
-		}
-
-		public T GetComponentInChildren<T>() {
-			object c = GetComponent(typeof(T));
-			if (c != null && activeInHierarchy)
-				return (T)c;
-			foreach (Transform child in transform.children) {
-				T found = child.gameObject.GetComponentInChildren<T>();
-				if (found != null)
-					return found;
-			}
-			return default(T);
 		}
 
 		// "a/b/c" walks the hierarchy from any object named "a"; a leading '/' only matches root objects.
@@ -222,10 +196,6 @@ namespace UnityEngine
 		public Camera camera { get { return _gameObject.camera; } }
 		public Renderer renderer { get { return _gameObject.renderer; } }
 		public ParticleSystem particleSystem { get { return _gameObject.particleSystem; } }
-
-		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
-		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
 	}
 
 	public class Behaviour : Component {
@@ -270,10 +240,6 @@ namespace UnityEngine
 			if (p != null)
 				p.children.Add(this);
 		}
-
-		public Transform root { get { return _parent == null ? this : _parent.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 
 		public Transform Find(string path) {
 			Transform t = this;

@@ -9,12 +9,11 @@ using ReadComponents = StbImageSharp.ColorComponents;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum CameraClearFlags { Skybox = 1, Depth = 3, Nothing = 4 }
+	public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 	public enum FilterMode { Point, Bilinear, Trilinear }
 
 	public class Camera : Behaviour {
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 		public RenderTexture targetTexture;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
@@ -84,8 +83,6 @@ namespace UnityEngine
 			colors = new Color[0];
 			triangles = new int[0];
 		}
-
-		public void RecalculateBounds() { }
 	}
 
 	public class Shader : Object {
@@ -131,8 +128,6 @@ namespace UnityEngine
 		public void SetVector(string name, Vector4 value) { properties[name] = value; }
 		public void SetColor(string name, Color value) { properties[name] = value; }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
-		public float GetFloat(string name) { return Get(name, 0f); }
-		public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
 		public Color GetColor(string name) { return Get(name, Color.white); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 
@@ -174,7 +169,7 @@ namespace UnityEngine
 		}
 
 		public Color GetPixel(int x, int y) {
-			return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+			return pixels[System.Math.Clamp(y, 0, height - 1) * width + System.Math.Clamp(x, 0, width - 1)];
 		}
 
 		public void SetPixel(int x, int y, Color c) {
@@ -209,10 +204,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		public byte[] EncodeToPNG() { return Encode(false, 0); }
-		public byte[] EncodeToJPG(int quality) { return Encode(true, quality); }
-
-		byte[] Encode(bool jpg, int quality) {
+		public byte[] EncodeToJPG(int quality) {
 			byte[] data = new byte[width * height * 4];
 			for (int y = 0; y < height; y++)
 				for (int x = 0; x < width; x++) {
@@ -224,42 +216,18 @@ namespace UnityEngine
 					data[i + 3] = (byte)(Mathf.Clamp01(c.a) * 255f + 0.5f);
 				}
 			MemoryStream output = new MemoryStream();
-			ImageWriter writer = new ImageWriter();
-			if (jpg)
-				writer.WriteJpg(data, width, height, WriteComponents.RedGreenBlueAlpha, output, quality);
-			else
-				writer.WritePng(data, width, height, WriteComponents.RedGreenBlueAlpha, output);
+			new ImageWriter().WriteJpg(data, width, height, WriteComponents.RedGreenBlueAlpha, output, quality);
 			return output.ToArray();
 		}
 	}
 
-	public class AnimationClip : Object {
-		public float length;
-	}
+	public class AnimationClip : Object { }
 
-	// Plays a clip for its length (placeholder clips have none, so they end at once).
+	// Keeps its clips; Play answers whether the named clip is there (nothing moves).
 	public class Animation : Behaviour {
 		readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
-		float endTime = -1f;
-
-		public AnimationClip clip;
 
 		public void AddClip(AnimationClip clip, string newName) { clips[newName] = clip; }
-
-		public bool Play() { return Play(clip); }
-
-		public bool Play(string name) {
-			AnimationClip c;
-			return clips.TryGetValue(name, out c) && Play(c);
-		}
-
-		bool Play(AnimationClip c) {
-			if (c == null)
-				return false;
-			endTime = Time.time + c.length;
-			return true;
-		}
-
-		public bool isPlaying { get { return Time.time < endTime; } }
+		public bool Play(string name) { return clips.ContainsKey(name); }
 	}
 }

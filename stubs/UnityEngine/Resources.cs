@@ -50,7 +50,6 @@ namespace UnityEngine
 		}
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		public static Object Load(string path, Type type) {
 			string dir = rootPath == null ? null : Path.Combine(rootPath, Path.GetDirectoryName(path) ?? "");

@@ -46,7 +46,7 @@ public abstract class DEObject : DEObjectBase
 			}
 			if (_spreadsheet.objectTypeId != objectTypeId || _spreadsheet.level != _level)
 			{
-				_spreadsheet.Configure(objectTypeId, _level);
+				_spreadsheet.Configure(objectTypeId, _level, spreadsheetName);
 			}
 			return _spreadsheet;
 		}

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 public class SpreadsheetHelper_Int
 {
 	static Dictionary<string, string> sheetNames = new Dictionary<string, string>();
+	static int resolvingSheetNames = 0;
 
 	string sheetName;
 	string column;
@@ -21,22 +22,29 @@ public class SpreadsheetHelper_Int
 		Configure(objectTypeId, level);
 	}
 
-	public bool Configure(string objectTypeId, int level)
+	public bool Configure(string objectTypeId, int level, string sheetName = null)
 	{
 		this.objectTypeId = objectTypeId;
 		this.level = level;
 		column = "LVL" + level;
-		sheetName = objectTypeId != null ? FindSheetName(objectTypeId) : null;
+		this.sheetName = sheetName ?? (objectTypeId != null ? FindSheetName(objectTypeId) : null);
 		return rawSpreadsheet != null;
 	}
 
+	// A throwaway instance of the type's class names the sheet. Its constructor may read its own sheet before the name is known:
+	// those reads find no sheet and stay silent.
 	static string FindSheetName(string objectTypeId)
 	{
 		string name;
 		if (!sheetNames.TryGetValue(objectTypeId, out name)) {
-			sheetNames[objectTypeId] = null; // an object that configures its sheet while being constructed must not recurse here
-			DEObject obj = DEObjectFactory.Create(objectTypeId);
-			name = obj != null ? obj.spreadsheetName : null;
+			sheetNames[objectTypeId] = null;
+			resolvingSheetNames++;
+			try {
+				DEObject obj = DEObjectFactory.Create(objectTypeId);
+				name = obj != null ? obj.spreadsheetName : null;
+			} finally {
+				resolvingSheetNames--;
+			}
 			sheetNames[objectTypeId] = name;
 		}
 		return name;
@@ -54,7 +62,7 @@ public class SpreadsheetHelper_Int
 
 	void CheckPresent(string key)
 	{
-		if (GetString(key) == null)
+		if (resolvingSheetNames == 0 && GetString(key) == null)
 			DEDebug.LogError("Spreadsheet '" + sheetName + "' (object type '" + objectTypeId + "'): no value in row '" + key + "', column '" + column + "'");
 	}
 
