@@ -4,6 +4,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using Priralin;
 using UnityEngine;
 
@@ -22,6 +23,7 @@ static class Program {
 		new GameObject("GameCamera").AddComponent<Camera>().transform.parent = game.transform;
 		new GameObject("UI").AddComponent<Camera>();
 		new GameObject("3D Objects");
+		new GameObject("HoneyTracksManager").AddComponent<HoneyTracksManager>();
 		new GameObject("GameScripts").AddComponent<Game>();
 
 		string line;
@@ -41,6 +43,10 @@ static class Program {
 	static void Run(string[] a, string line) {
 		switch (a[0]) {
 			case "frames": Frames(int.Parse(a[1])); break;
+			case "wait":
+				for (DateTime end = DateTime.Now.AddSeconds(F(a[1])); DateTime.Now < end && !EngineLoop.hasQuit; Thread.Sleep((int)(frameTime * 1000)))
+					Frames(1);
+				break;
 			case "tap":
 				Touch(F(a[1]), F(a[2]));
 				Frames(1);
@@ -76,9 +82,12 @@ static class Program {
 				if (int.TryParse(a[2], out v))
 					PlayerPrefs.SetInt(a[1], v);
 				else
-					PlayerPrefs.SetString(a[1], line.Substring(line.IndexOf(a[1]) + a[1].Length).Trim());
+					PlayerPrefs.SetString(a[1], line.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2]);
 				break;
-			case "screen": PrintScreen(); break;
+			case "screen":
+				PrintScreen();
+				Console.WriteLine("== end of screen");
+				break;
 			case "quit": EngineLoop.Quit(); break;
 			default: Console.WriteLine("! unknown command: " + a[0]); break;
 		}

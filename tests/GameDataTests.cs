@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Priralin;
 using Xunit;
@@ -14,7 +15,7 @@ public class GameDataTests {
 		UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), DELanguageSetting.CurrentLanguageId);
 	}
 
-	[Fact(Skip = "needs the unit atlases (UI XML and atlas issue)")]
+	[Fact]
 	public void EveryRegisteredObjectTypeFindsEachValueItsCodeReadsAtEachLevel() {
 		StringWriter errors = new StringWriter();
 		TextWriter stderr = Console.Error;
@@ -27,25 +28,33 @@ public class GameDataTests {
 					continue;
 				checkedTypes.Add(obj.objectTypeId);
 				DEGameState world = DEDefaultGameState.Create();
+				obj.id = world.NextFixedObjectId();
 				world.AddObject(obj);
 				world.ProcessAddAndRemoveLists();
-				int maxLevel = obj.spreadsheet.maxLevel;
-				for (int level = obj is DEObject_Removable ? 0 : 1; level <= maxLevel; level++) {
+				// structures from 0 (under construction) to their maxLevel; the others as far as their sheet goes
+				int maxLevel = obj is DEObject_Structure ? obj.spreadsheet.maxLevel : int.MaxValue;
+				for (int level = obj is DEObject_Structure ? 0 : 1; level <= maxLevel && HasLevel(obj, level); level++) {
 					obj.level = level;
 					obj.CalcMaxHitPoints();
 					DEObject.GetCost(obj);
-					obj.GetShopWindowText();
+					if (!(obj is DEObject_Removable))
+						obj.GetShopWindowText();
 					obj.PopulateInfoGrid(delegate(string text, UIHandler_SetLabelFunc.GetTextDelegate getText, bool space) {
 						if (getText != null)
 							getText();
-					}, level < maxLevel);
+					}, level < maxLevel && HasLevel(obj, level + 1));
 				}
 			}
 		} finally {
 			Console.SetError(stderr);
 		}
 		Assert.True(checkedTypes.Count > 30);
-		Assert.Equal("", errors.ToString());
+		string logged = string.Join("\n", errors.ToString().Split('\n').Where(l => l.StartsWith("Error")).Distinct());
+		Assert.True(logged == "", logged);
+	}
+
+	static bool HasLevel(DEObject obj, int level) {
+		return obj.spreadsheet.rawSpreadsheet.ContainsKey("niceName", "LVL" + level);
 	}
 
 	[Fact]

@@ -22,7 +22,6 @@ public class GameModelTests {
 	[Fact]
 	public void AGameStateRestoresTheSameStructuresLevelsPositionsAndHitPoints() {
 		DEGameState world = DEDefaultGameState.Create();
-		Place(world, "mansion", 1, new Vector2(20, 20));
 		Place(world, "wall", 2, new Vector2(10, 14));
 		DEObject cannon = Place(world, "cannon", 1, new Vector2(30, 8));
 		cannon.TakeHit(cannon.hitPoints / 2, Vector2.zero, null, false);
@@ -32,7 +31,7 @@ public class GameModelTests {
 
 		string[] before = Structures(world).Select(Describe).OrderBy(s => s).ToArray();
 		string[] after = Structures(restored).Select(Describe).OrderBy(s => s).ToArray();
-		Assert.Equal(3, before.Length);
+		Assert.Equal(4, before.Length); // with the default town's mansion and hut
 		Assert.Equal(before, after);
 		Assert.True(Structures(restored).Single(s => s.objectTypeId == "cannon").CalcPercentageHealthy() < 1f);
 	}

@@ -70,6 +70,9 @@ class GameServerActions {
 		string playerKey = Guid.NewGuid().ToString("N");
 		DEGameState town = DEDefaultGameState.Create();
 		town.worldId = worldId;
+		town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
+		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
+			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
 		SaveTown(town);
 		File.WriteAllText(KeyFile(worldId), playerKey);
 		response.SetInt("worldId", worldId);
@@ -105,35 +108,25 @@ class GameServerActions {
 	// The intro (GameScreen_Town_Battle_Attack_Intro): the target's mansion deploys the cop cars, snipers (deployed near 35,43)
 	// take out its shooting defence near 34.5,29.5, then the van robs its bank.
 	static DEGameState IntroTargetTown() {
-		DEGameState town = DEDefaultGameState.Create();
-		Place(town, "mansion", 25, 26);
-		Place(town, "bank", 26.5f, 20.5f);
-		Place(town, "machinegun", 34.5f, 29.5f);
+		DEGameState town = new DEGameState();
+		DEDefaultGameState.Place(town, "mansion", new Vector2(25, 26));
+		DEDefaultGameState.Place(town, "bank", new Vector2(26.5f, 20.5f));
+		DEDefaultGameState.Place(town, "machinegun", new Vector2(34.5f, 29.5f));
 		town.ProcessAddAndRemoveLists();
 		return town;
 	}
 
 	// The intro offers only the attacker's snipers and its forces deployer (the club's units, carried by the van).
 	static DEGameState IntroAttackerTown() {
-		DEGameState town = DEDefaultGameState.Create();
-		House(Place(town, "house", 10.5f, 10.5f), "sniper", 4);
-		DEObject club = Place(town, "club", 15.5f, 10.5f);
+		DEGameState town = new DEGameState();
+		House(DEDefaultGameState.Place(town, "house", new Vector2(10.5f, 10.5f)), "sniper", 4);
+		DEObject club = DEDefaultGameState.Place(town, "club", new Vector2(15.5f, 10.5f));
 		House(club, "thief", 2);
 		House(club, "demexp", 2);
 		town.ProcessAddAndRemoveLists();
 		return town;
 	}
 
-	static DEObject Place(DEGameState town, string objectTypeId, float x, float y) {
-		DEObject obj = DEObjectFactory.Create(objectTypeId);
-		obj.world = town;
-		obj.id = town.NextFixedObjectId();
-		obj.SetPosition(new Vector2(x, y));
-		obj.AlignToGrid();
-		obj.RestoreHitpoints();
-		town.AddObject(obj);
-		return obj;
-	}
 
 	static void House(DEObject storage, string unitTypeId, int count) {
 		for (int i = 0; i < count; i++) {

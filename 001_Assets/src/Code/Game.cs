@@ -182,6 +182,10 @@ public class Game : MonoBehaviour {
 		if (offlineMode)
 		{
 			ServerTime.InitServerDateTime( DateTime.Now);
+			DE.InitSettings(DEGameSettings.FromData(new DEObjectData()));
+			Analytics.Init(configFileContents);
+			UIText.LoadAdditionalText(SpreadsheetCache.GetByName("Text_Objectives"));
+			GameInAppPurchaseManager.Init();
 			DEMessageClient.Reset();
 			DEChatClientManager.Reset();
 			DEBootProcess.RegisterAtlases();

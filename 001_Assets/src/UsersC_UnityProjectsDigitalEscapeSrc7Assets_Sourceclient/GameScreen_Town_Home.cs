@@ -55,7 +55,6 @@ public class GameScreen_Town_Home : GameScreen_Town_Editor
 		//-------------------------------
 		if(Game.offlineMode)
 		{
-			DefaultActivation();
 			world = DEDefaultGameState.Create();
 		}
 		else

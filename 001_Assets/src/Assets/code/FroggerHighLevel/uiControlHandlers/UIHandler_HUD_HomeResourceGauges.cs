@@ -14,7 +14,7 @@ internal class UIHandler_BadBlueBarDisplayChecker : UIControlHandler
 	}
 	public override bool Update ()
 	{
-		if (Game.currentScreenId != GameScreenId.Town_Home)
+		if (Game.currentScreenId != GameScreenId.Town_Home || otherOwner.parent == null)
 			return false;
 		
 		if (updateCount++ > 128)

@@ -11,8 +11,9 @@ public class UIControl_Container : UIControl {
 
 	#region Construction
 
+	// Children come first: the handlers' OnAdd looks them up
 	public override void Init(UIControlInfo info) {
-		BaseInit(info);
+		SetInfo(info);
 
 		int count = info.combinedChildrenCount;
 		for (int i = 0; i < count; i++) {
@@ -21,6 +22,7 @@ public class UIControl_Container : UIControl {
 				Add(UISystem.CreateControl(childInfo), false);
 		}
 
+		BaseInit(info);
 		ProcessAltSetups();
 	}
 

@@ -21,7 +21,7 @@ public class UITextureAtlas {
 		return CreateFromText(asset.text, resourcePath);
 	}
 
-	// Descriptor: "texture <width> <height>", then one "<spriteId> <x> <y> <width> <height>" a line.
+	// Descriptor: "texture <width> <height>", then one "<spriteId> <x> <y> <width> <height> [<tags>]" a line.
 	// The texture of "X/NameAtlas" is "X/NameTexture" (and its material "X/NameMaterial").
 	public static UITextureAtlas CreateFromText(string descriptor, string resourcePath) {
 		UITextureAtlas atlas = new UITextureAtlas();
@@ -45,6 +45,8 @@ public class UITextureAtlas {
 
 			UISprite s = new UISprite(f[0], int.Parse(f[1]), int.Parse(f[2]), int.Parse(f[3]), int.Parse(f[4]),
 			                          atlas.textureWidth, atlas.textureHeight);
+			if (f.Length > 5)
+				s.tags = f[5];
 			list.Add(s);
 			atlas.spritesById[s.id] = s;
 		}
