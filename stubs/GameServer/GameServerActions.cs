@@ -105,13 +105,18 @@ class GameServerActions {
 	string KeyFile(int worldId) { return Path.Combine(dataDir, worldId + ".key"); }
 	string TownFile(int worldId) { return Path.Combine(dataDir, worldId + ".town"); }
 
-	// The intro (GameScreen_Town_Battle_Attack_Intro): the target's mansion deploys the cop cars, snipers (deployed near 35,43)
+	// The intro (GameScreen_Town_Battle_Attack_Intro): the cop car and the van chase along its road (4,4 -> 9,4 -> 9,40 -> 24,40), its mansion deploys the cop cars, snipers (deployed near 35,43)
 	// take out its shooting defence near 34.5,29.5, then the van robs its bank.
 	static DEGameState IntroTargetTown() {
 		DEGameState town = new DEGameState();
 		DEDefaultGameState.Place(town, "mansion", new Vector2(25, 26));
 		DEDefaultGameState.Place(town, "bank", new Vector2(26.5f, 20.5f));
 		DEDefaultGameState.Place(town, "machinegun", new Vector2(34.5f, 29.5f));
+		for (int i = 4; i <= 40; i++)
+			DEDefaultGameState.Place(town, "connection", new Vector2(9.5f, i + 0.5f));
+		for (int i = 4; i <= 24; i++)
+			if (i != 9)
+				DEDefaultGameState.Place(town, "connection", new Vector2(i + 0.5f, i < 9 ? 4.5f : 40.5f));
 		town.ProcessAddAndRemoveLists();
 		return town;
 	}

@@ -1,0 +1,57 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+public class ServerBootTests {
+	// A copy of the game's Resources whose Config points at the stand-in on a free loopback port
+	static string GameFolder(int port) {
+		string root = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(root, "Game.csproj")))
+			root = Path.GetDirectoryName(root);
+		string folder = PlayerHost.TempDir();
+		string resources = Path.Combine(root, "001_Assets", "Resources");
+		foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories)) {
+			string copy = Path.Combine(folder, "001_Assets", "Resources", Path.GetRelativePath(resources, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		string config = Path.Combine(folder, "001_Assets", "Resources", "Config", "Config.txt");
+		File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1:8080", "127.0.0.1:" + port));
+		return folder;
+	}
+
+	static Process StartServer(int port, string folder) {
+		Process server = PlayerHost.Start("GameServer.dll", port + " data", folder);
+		while (!server.StandardOutput.ReadLine().StartsWith("Game server on"))
+			;
+		return server;
+	}
+
+	static string WaitForScreen(PlayerHost host, string screenId) {
+		string screen = host.Screen("wait 1");
+		for (int i = 0; i < 30 && !screen.StartsWith("== screen " + screenId); i++)
+			screen = host.Screen("wait 1");
+		return screen;
+	}
+
+	[Fact]
+	public void ANewPlayerBootsThroughTheServerToTheIntroAndComesBackToTheirTown() {
+		int port = PlayerHost.FreePort();
+		string folder = GameFolder(port);
+		string prefs = Path.Combine(folder, "prefs.json");
+		Process server = StartServer(port, folder);
+		try {
+			using (PlayerHost host = new PlayerHost(prefs, folder))
+				Assert.StartsWith("== screen Town_Intro", WaitForScreen(host, "Town_Intro"));
+			using (PlayerHost host = new PlayerHost(prefs, folder)) {
+				string screen = WaitForScreen(host, "Town_Home");
+				Assert.StartsWith("== screen Town_Home", screen);
+				Assert.Contains("highCommand L1", screen);
+				Assert.Contains("hutch L1", screen);
+			}
+		} finally {
+			server.Kill();
+		}
+	}
+}
