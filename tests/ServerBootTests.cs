@@ -29,9 +29,13 @@ public class ServerBootTests {
 	}
 
 	static string WaitForScreen(PlayerHost host, string screenId) {
-		string screen = host.Screen("wait 1");
-		for (int i = 0; i < 30 && !screen.StartsWith("== screen " + screenId); i++)
-			screen = host.Screen("wait 1");
+		return WaitFor(host, "wait 1", "== screen " + screenId);
+	}
+
+	static string WaitFor(PlayerHost host, string step, string shown) {
+		string screen = host.Screen(step);
+		for (int i = 0; i < 60 && !screen.Contains(shown); i++)
+			screen = host.Screen(step);
 		return screen;
 	}
 
@@ -49,6 +53,29 @@ public class ServerBootTests {
 				Assert.StartsWith("== screen Town_Home", screen);
 				Assert.Contains("highCommand L1", screen);
 				Assert.Contains("hutch L1", screen);
+			}
+		} finally {
+			server.Kill();
+		}
+	}
+
+	[Fact]
+	public void ACardDraggedOutOfTheIntroBattlesUnitBarIntoTheDeployableAreaDeploysThatUnit() {
+		int port = PlayerHost.FreePort();
+		string folder = GameFolder(port);
+		Process server = StartServer(port, folder);
+		try {
+			using (PlayerHost host = new PlayerHost(Path.Combine(folder, "prefs.json"), folder)) {
+				WaitForScreen(host, "Town_Intro");
+				// the intro points at the sniper card and waits for it
+				string screen = WaitFor(host, "frames 200", "tutorialArrow_Down");
+				Assert.Contains("upperText Label [478,538 87x31] \"x4\"", screen);
+				Assert.DoesNotContain("sniper L1", screen);
+
+				// tile 35,43, the middle of the intro's deployable area, is at 720,432 on its fixed camera
+				screen = host.Screen("drag " + PlayerHost.At(screen, "sniper_unitSelectionBar", "btn") + " 720 432 10", "frames 5");
+				Assert.Contains("upperText Label [478,538 87x31] \"x3\"", screen);
+				Assert.Contains("sniper L1", screen);
 			}
 		} finally {
 			server.Kill();

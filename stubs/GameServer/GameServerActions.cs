@@ -73,6 +73,15 @@ class GameServerActions {
 		town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
 		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
 			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
+		// as a new account's town: a house and a stocked warehouse for the tutorial's first goons, roads, gold for its "finish now"
+		DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 25.5f));
+		DEDefaultGameState.Place(town, "storageLifeForce", new Vector2(25, 31));
+		town.ProcessAddAndRemoveLists();
+		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
+			if (structure != null)
+				structure.SurroundWithConnectionsIfNecessary();
+		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.LifeForce, 500), "newGame", "newGame");
+		town.GiveGold(100, "newGame", "newGame");
 		SaveTown(town);
 		File.WriteAllText(KeyFile(worldId), playerKey);
 		response.SetInt("worldId", worldId);
@@ -105,13 +114,17 @@ class GameServerActions {
 	string KeyFile(int worldId) { return Path.Combine(dataDir, worldId + ".key"); }
 	string TownFile(int worldId) { return Path.Combine(dataDir, worldId + ".town"); }
 
-	// The intro (GameScreen_Town_Battle_Attack_Intro): the cop car and the van chase along its road (4,4 -> 9,4 -> 9,40 -> 24,40), its mansion deploys the cop cars, snipers (deployed near 35,43)
-	// take out its shooting defence near 34.5,29.5, then the van robs its bank.
+	// The intro (GameScreen_Town_Battle_Attack_Intro): the cop car chases the van along its road (4,4 -> 9,4 -> 9,40 -> 24,40),
+	// its mansion deploys the cop cars, snipers (deployed near 35,43) shoot the house's goons and its shooting defence
+	// near 34.5,29.5, then the van robs its bank; the shop and the warehouse keep the raid short of 100% until the retreat.
 	static DEGameState IntroTargetTown() {
 		DEGameState town = new DEGameState();
 		DEDefaultGameState.Place(town, "mansion", new Vector2(25, 26));
 		DEDefaultGameState.Place(town, "bank", new Vector2(26.5f, 20.5f));
 		DEDefaultGameState.Place(town, "machinegun", new Vector2(34.5f, 29.5f));
+		House(DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 35.5f)), "thief", 4);
+		DEDefaultGameState.Place(town, "shop", new Vector2(16.5f, 20.5f));
+		DEDefaultGameState.Place(town, "warehouse", new Vector2(20.5f, 14.5f));
 		for (int i = 4; i <= 40; i++)
 			DEDefaultGameState.Place(town, "connection", new Vector2(9.5f, i + 0.5f));
 		for (int i = 4; i <= 24; i++)

@@ -127,7 +127,7 @@ public static class Map
 			normal = new Vector2(0f, edgePoint.y < tilesPerRow / 2 ? -1f : 1f);
 			edgePoint.y = normal.y < 0f ? 0.5f : max;
 		}
-		outsidePoint = edgePoint + normal * 2f;
+		outsidePoint = edgePoint + normal * 5f;
 	}
 
 	public static int tileWidthPixels
