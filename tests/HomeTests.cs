@@ -30,6 +30,31 @@ public class HomeTests {
 	}
 }
 
+public class BuildTests {
+	[Fact]
+	public void AStructureChosenInTheShopAndPlacedOnAFreeSpotIsBuiltByTheBuilder() {
+		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"))) {
+			string screen = host.Screen("pref gameOfflineMode 1", "frames 500");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
+			string[] lines = screen.Split('\n');
+			int bank = System.Array.FindIndex(lines, l => l.EndsWith("\"Bank\""));
+			int card = System.Array.FindLastIndex(lines, bank, l => l.TrimStart().StartsWith("inner_button "));
+			screen = host.Screen("tap " + PlayerHost.At(lines[card], "inner_button"), "frames 30");
+
+			// the new bank waits above its build controls for a place to be chosen
+			string[] controls = PlayerHost.At(screen, "buildControls").Split(' ');
+			int x = int.Parse(controls[0]), top = int.Parse(controls[1]) - 38;
+			screen = host.Screen("drag " + x + " " + (top - 30) + " " + (x + 232) + " " + (top - 155) + " 10", "frames 5");
+			Assert.DoesNotContain("storageSilver", screen);
+			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30");
+			Assert.Contains("storageSilver L0", screen);
+			Assert.Contains("buildersText Label [216,47 102x43] \"1/1\"", screen);
+			Assert.Contains("builder L1", screen);
+			Assert.Empty(host.errors);
+		}
+	}
+}
+
 public class HomePanelTests {
 	[Theory]
 	[InlineData("raidButton", "sps_raid_button Container")]

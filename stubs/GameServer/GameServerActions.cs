@@ -8,6 +8,7 @@ using UnityEngine;
 
 class GameServerActions {
 	const int firstWorldId = 1000; // below it: the single-player levels' ids (DESinglePlayerLevelInfo)
+	const int levelCash = 500; // each single-player mission's loot
 
 	public readonly byte[] bundle;
 	readonly uint bundleCrc;
@@ -55,6 +56,16 @@ class GameServerActions {
 				if (IsPlayer(request))
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
 				break;
+			case "new_battle_singleplayer":
+				if (IsPlayer(request)) {
+					response.SetData("targetWorld", SinglePlayerLevelTown(request.GetInt("levelId")).ToData());
+					response.SetData("attackerWorld", DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId")))));
+				}
+				break;
+			case "battle_singleplayer_missionsummary":
+				if (IsPlayer(request))
+					MissionSummary(request.GetInt("worldId"), request.GetInt("levelId"), DEBattleSummary.FromData(request.GetData("battleSummary")));
+				break;
 			default:
 				Console.WriteLine(action + ": acknowledged only");
 				return response;
@@ -71,8 +82,10 @@ class GameServerActions {
 		DEGameState town = DEDefaultGameState.Create();
 		town.worldId = worldId;
 		town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
-		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
+		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++) {
 			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
+			town.gameStats.singlePlayerLevelInfo[i].currency0Available = levelCash;
+		}
 		// as a new account's town: a house and a stocked warehouse for the tutorial's first goons, roads, gold for its "finish now"
 		DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 25.5f));
 		DEDefaultGameState.Place(town, "storageLifeForce", new Vector2(25, 31));
@@ -104,6 +117,32 @@ class GameServerActions {
 		if (!town.ProcessMessages(commands))
 			Console.WriteLine("  some commands failed");
 		SaveTown(town);
+	}
+
+	// The mission's best destruction and loot taken, its loot deposited, the goons killed in it gone from their houses
+	void MissionSummary(int worldId, int levelId, DEBattleSummary summary) {
+		DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
+		DESinglePlayerLevelInfo level = town.gameStats.singlePlayerLevelInfo[levelId];
+		level.bestDestruction = Mathf.Max(level.bestDestruction, summary.percentageDestroyed);
+		level.currency0Taken += summary.currencyATaken;
+		level.currency1Taken += summary.currencyBTaken;
+		town.DepositLoot(summary);
+		for (int i = 0; i < summary.killedAttackingHousedUnits.Size(); i++)
+			foreach (DEObject_UnitStorage house in town.GetObjects<DEObject_UnitStorage>())
+				if (house != null && house.HasUnit(summary.killedAttackingHousedUnits.GetAt(i), true))
+					break;
+		SaveTown(town);
+	}
+
+	// A single-player mission's town (DESinglePlayerLevelInfo): no defence, its mansion holding the mission's cash
+	static DEGameState SinglePlayerLevelTown(int levelId) {
+		DEGameState town = new DEGameState();
+		town.worldId = DESinglePlayerLevelInfo.LevelIdToGameStateId(levelId);
+		DEDefaultGameState.Place(town, "mansion", new Vector2(25, 25));
+		DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 25.5f));
+		town.ProcessAddAndRemoveLists();
+		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, levelCash), "mission", "mission");
+		return town;
 	}
 
 	void SaveTown(DEGameState town) {
