@@ -15,6 +15,7 @@ class GameServerActions {
 	readonly string bundleUrl;
 	readonly string dataDir;
 	readonly DEGameSettings settings = DEGameSettings.FromData(new DEObjectData());
+	int lastBattleId;
 
 	public GameServerActions(string dataDir, string bundleUrl) {
 		this.dataDir = dataDir;
@@ -56,8 +57,12 @@ class GameServerActions {
 				if (IsPlayer(request))
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
 				break;
+			case "player_name_available":
+				response.SetBool("available", IsNameFree(request.GetString("playerName")));
+				break;
 			case "new_battle_singleplayer":
 				if (IsPlayer(request)) {
+					response.SetInt("battleId", ++lastBattleId);
 					response.SetData("targetWorld", SinglePlayerLevelTown(request.GetInt("levelId")).ToData());
 					response.SetData("attackerWorld", DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId")))));
 				}
@@ -119,6 +124,13 @@ class GameServerActions {
 		SaveTown(town);
 	}
 
+	bool IsNameFree(string playerName) {
+		foreach (string file in Directory.GetFiles(dataDir, "*.town"))
+			if (string.Equals(DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(file))).playerName, playerName, StringComparison.OrdinalIgnoreCase))
+				return false;
+		return true;
+	}
+
 	// The mission's best destruction and loot taken, its loot deposited, the goons killed in it gone from their houses
 	void MissionSummary(int worldId, int levelId, DEBattleSummary summary) {
 		DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
@@ -139,7 +151,6 @@ class GameServerActions {
 		DEGameState town = new DEGameState();
 		town.worldId = DESinglePlayerLevelInfo.LevelIdToGameStateId(levelId);
 		DEDefaultGameState.Place(town, "mansion", new Vector2(25, 25));
-		DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 25.5f));
 		town.ProcessAddAndRemoveLists();
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, levelCash), "mission", "mission");
 		return town;
