@@ -81,4 +81,48 @@ public class ServerBootTests {
 			server.Kill();
 		}
 	}
+
+	static int[] Position(string screen, string type) {
+		return Array.ConvertAll(PlayerHost.At(screen, type).Split(' '), int.Parse);
+	}
+
+	[Fact]
+	public void AStructureMovedOnHomeIsStillMovedAfterTheGameAndTheServerRestart() {
+		int port = PlayerHost.FreePort();
+		string folder = GameFolder(port);
+		string prefs = Path.Combine(folder, "prefs.json");
+		Process server = StartServer(port, folder);
+		int[] before, moved;
+		try {
+			using (PlayerHost host = new PlayerHost(prefs, folder))
+				WaitForScreen(host, "Town_Intro");
+			using (PlayerHost host = new PlayerHost(prefs, folder)) {
+				// the player's own setting that turns the guided tutorial off leaves Home free to edit
+				host.Screen("pref disableTutorials 1");
+				string screen = WaitForScreen(host, "Town_Home");
+				screen = host.Screen("frames 500", "wait 2");
+				if (screen.Contains("closeButton")) // the news window of the day
+					screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
+				before = Position(screen, "hutch");
+				screen = host.Screen("tap " + before[0] + " " + before[1], "frames 10",
+					"drag " + before[0] + " " + before[1] + " " + (before[0] - 132) + " " + (before[1] - 64) + " 10", "frames 10", "tap 900 250", "frames 10");
+				moved = Position(screen, "hutch");
+				Assert.NotEqual(before, moved);
+				host.Screen("wait 5");
+			}
+		} finally {
+			server.Kill();
+			server.WaitForExit();
+		}
+		server = StartServer(port, folder);
+		try {
+			using (PlayerHost host = new PlayerHost(prefs, folder)) {
+				WaitForScreen(host, "Town_Home");
+				int[] after = Position(host.Screen("frames 500"), "hutch");
+				Assert.True(Math.Abs(after[0] - moved[0]) <= 3 && Math.Abs(after[1] - moved[1]) <= 3, string.Join(",", after));
+			}
+		} finally {
+			server.Kill();
+		}
+	}
 }
