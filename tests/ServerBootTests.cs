@@ -100,9 +100,9 @@ public class ServerBootTests {
 				// the player's own setting that turns the guided tutorial off leaves Home free to edit
 				host.Screen("pref disableTutorials 1");
 				string screen = WaitForScreen(host, "Town_Home");
-				screen = host.Screen("frames 500", "wait 2");
-				if (screen.Contains("closeButton")) // the news window of the day
-					screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
+				// the news window opens by itself some 550 frames into Home
+				screen = host.Screen("frames 800");
+				screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
 				before = Position(screen, "hutch");
 				screen = host.Screen("tap " + before[0] + " " + before[1], "frames 10",
 					"drag " + before[0] + " " + before[1] + " " + (before[0] - 132) + " " + (before[1] - 64) + " 10", "frames 10", "tap 900 250", "frames 10");
