@@ -91,9 +91,7 @@ class GameServerActions {
 			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
 			town.gameStats.singlePlayerLevelInfo[i].currency0Available = levelCash;
 		}
-		// as a new account's town: a house and a stocked warehouse for the tutorial's first goons, roads, gold for its "finish now"
-		DEDefaultGameState.Place(town, "house", new Vector2(30.5f, 25.5f));
-		DEDefaultGameState.Place(town, "storageLifeForce", new Vector2(25, 31));
+		// a new account's town gets roads, bad blue for the tutorial's first goons and gold for its "finish now"
 		town.ProcessAddAndRemoveLists();
 		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
 			if (structure != null)

@@ -4,7 +4,7 @@ public class DEDefaultGameState
 {
 	public static string defaultGameState = string.Empty;
 	
-	// A new player's town: the mansion and a builder's hut
+	// A new player's town: the mansion, a builder's hut, a house and a warehouse
 	public static DEGameState Create()
 	{
 		DEGameState world = new DEGameState();
@@ -12,6 +12,8 @@ public class DEDefaultGameState
 		world.lastRemovableGiven = DE.serverNow;
 		Place(world, "mansion", new Vector2(25, 25));
 		Place(world, "hutch", new Vector2(19.5f, 25.5f));
+		Place(world, "house", new Vector2(30.5f, 25.5f));
+		Place(world, "storageLifeForce", new Vector2(25, 31));
 	    
 		return world;
 	}
