@@ -22,7 +22,7 @@ class GameServerActions {
 		this.bundleUrl = bundleUrl;
 		Directory.CreateDirectory(dataDir);
 		bundle = MakeSpreadsheetBundle();
-		bundleCrc = Crc32(bundle);
+		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
 		DE.InitSettings(settings);
 	}
@@ -114,7 +114,7 @@ class GameServerActions {
 	}
 
 	void EditTown(int worldId, DEObjectData commands) {
-		DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
+		DEGameState town = LoadTown(worldId);
 		for (int i = 0; commands.ContainsKey(i.ToString()); i++)
 			Console.WriteLine("  command " + commands.GetData(i.ToString()).GetString("id"));
 		if (!town.ProcessMessages(commands))
@@ -131,7 +131,7 @@ class GameServerActions {
 
 	// The mission's best destruction and loot taken, its loot deposited, the goons killed in it gone from their houses
 	void MissionSummary(int worldId, int levelId, DEBattleSummary summary) {
-		DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
+		DEGameState town = LoadTown(worldId);
 		DESinglePlayerLevelInfo level = town.gameStats.singlePlayerLevelInfo[levelId];
 		level.bestDestruction = Mathf.Max(level.bestDestruction, summary.percentageDestroyed);
 		level.currency0Taken += summary.currencyATaken;
@@ -152,6 +152,10 @@ class GameServerActions {
 		town.ProcessAddAndRemoveLists();
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, levelCash), "mission", "mission");
 		return town;
+	}
+
+	DEGameState LoadTown(int worldId) {
+		return DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(TownFile(worldId))));
 	}
 
 	void SaveTown(DEGameState town) {
@@ -222,15 +226,5 @@ class GameServerActions {
 		}
 		Console.WriteLine("Spreadsheet bundle: " + files.Length + " sheets from " + (dir ?? "(no Resources folder found)"));
 		return zip.ToArray();
-	}
-
-	static uint Crc32(byte[] data) {
-		uint c = 0xFFFFFFFF;
-		foreach (byte b in data) {
-			c ^= b;
-			for (int k = 0; k < 8; k++)
-				c = (c & 1) != 0 ? (c >> 1) ^ 0xEDB88320 : c >> 1;
-		}
-		return ~c;
 	}
 }

@@ -88,8 +88,9 @@ namespace UnityEngine
 					}
 				}
 				if (wantsBundle && _error == null) {
-					if (crc != 0 && Crc32(_bytes) != crc)
-						_error = "CRC Mismatch. Provided " + crc + ", calculated " + Crc32(_bytes) + " from data. Will not load AssetBundle '" + url + "'";
+					uint calculated = System.IO.Hashing.Crc32.HashToUInt32(_bytes);
+					if (crc != 0 && calculated != crc)
+						_error = "CRC Mismatch. Provided " + crc + ", calculated " + calculated + " from data. Will not load AssetBundle '" + url + "'";
 					else
 						_assetBundle = new AssetBundle(_bytes);
 				}
@@ -98,16 +99,6 @@ namespace UnityEngine
 				_error = se != null && se.SocketErrorCode == SocketError.HostNotFound ? "Could not resolve host: " + new Uri(url).Host : e.Message;
 			}
 			_isDone = true;
-		}
-
-		static uint Crc32(byte[] data) {
-			uint c = 0xFFFFFFFF;
-			foreach (byte b in data) {
-				c ^= b;
-				for (int k = 0; k < 8; k++)
-					c = (c & 1) != 0 ? (c >> 1) ^ 0xEDB88320 : c >> 1;
-			}
-			return ~c;
 		}
 	}
 

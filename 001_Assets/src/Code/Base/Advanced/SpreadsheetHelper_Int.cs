@@ -5,7 +5,6 @@ using System.Collections.Generic;
 public class SpreadsheetHelper_Int
 {
 	static Dictionary<string, string> sheetNames = new Dictionary<string, string>();
-	static int resolvingSheetNames = 0;
 
 	string sheetName;
 	string column;
@@ -31,20 +30,14 @@ public class SpreadsheetHelper_Int
 		return rawSpreadsheet != null;
 	}
 
-	// A throwaway instance of the type's class names the sheet. Its constructor may read its own sheet before the name is known:
-	// those reads find no sheet and stay silent.
+	// A throwaway instance of the type's class names the sheet (it reads its own sheet under that name while being built).
 	static string FindSheetName(string objectTypeId)
 	{
 		string name;
 		if (!sheetNames.TryGetValue(objectTypeId, out name)) {
-			sheetNames[objectTypeId] = null;
-			resolvingSheetNames++;
-			try {
-				DEObject obj = DEObjectFactory.Create(objectTypeId);
-				name = obj != null ? obj.spreadsheetName : null;
-			} finally {
-				resolvingSheetNames--;
-			}
+			sheetNames[objectTypeId] = null; // a constructor that asks for its own type by id must not recurse here
+			DEObject obj = DEObjectFactory.Create(objectTypeId);
+			name = obj != null ? obj.spreadsheetName : null;
 			sheetNames[objectTypeId] = name;
 		}
 		return name;
@@ -62,7 +55,7 @@ public class SpreadsheetHelper_Int
 
 	void CheckPresent(string key)
 	{
-		if (resolvingSheetNames == 0 && GetString(key) == null)
+		if (GetString(key) == null)
 			DEDebug.LogError("Spreadsheet '" + sheetName + "' (object type '" + objectTypeId + "'): no value in row '" + key + "', column '" + column + "'");
 	}
 

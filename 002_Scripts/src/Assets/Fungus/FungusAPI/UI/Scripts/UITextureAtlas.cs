@@ -9,6 +9,7 @@ public class UITextureAtlas {
 
 	private int textureWidth;
 	private int textureHeight;
+	private Texture texture;
 	private Dictionary<string, UISprite> spritesById = new Dictionary<string, UISprite>();
 
 	public static UITextureAtlas CreateFromResourcePath(string resourcePath) {
@@ -62,10 +63,14 @@ public class UITextureAtlas {
 		return null;
 	}
 
-	// Art is not shipped with every atlas: without a texture resource the atlas gets a blank texture of its size
+	// Art is not shipped with every atlas: without a texture resource the atlas gets a blank texture of its size, made once
 	public Texture LoadTexture() {
-		Texture t = Resources.Load(textureResourcePath) as Texture;
-		return t != null ? t : new Texture2D(textureWidth, textureHeight);
+		if (texture == null) {
+			texture = Resources.Load(textureResourcePath) as Texture;
+			if (texture == null)
+				texture = new Texture2D(textureWidth, textureHeight);
+		}
+		return texture;
 	}
 }
 }
