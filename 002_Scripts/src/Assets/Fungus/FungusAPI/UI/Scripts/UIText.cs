@@ -35,19 +35,14 @@ public static class UIText {
 	private static string Lookup(string textId) {
 		string languageId = (languageIdFunc != null) ? languageIdFunc() : defaultLanguageId;
 
+		// an empty or missing cell reads as null: the text falls back to the default language
 		for (int i = 0; i < sheets.Count; i++) {
-			string text = GetCell(sheets[i], textId, languageId);
-			if (text == null || text.Length == 0)
-				text = GetCell(sheets[i], textId, defaultLanguageId);
-			if (text != null && text.Length > 0)
+			string text = sheets[i].GetString(textId, languageId) ?? sheets[i].GetString(textId, defaultLanguageId);
+			if (text != null)
 				return text;
 		}
 
 		return null;
-	}
-
-	private static string GetCell(Spreadsheet sheet, string row, string column) {
-		return sheet.ContainsKey(row, column) ? sheet.GetString(row, column) : null;
 	}
 }
 }
