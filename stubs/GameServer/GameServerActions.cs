@@ -15,11 +15,13 @@ class GameServerActions {
 	readonly string bundleUrl;
 	readonly string dataDir;
 	readonly DEGameSettings settings = DEGameSettings.FromData(new DEObjectData());
+	readonly PlayerEvents events;
 	int lastBattleId;
 
 	public GameServerActions(string dataDir, string bundleUrl) {
 		this.dataDir = dataDir;
 		this.bundleUrl = bundleUrl;
+		events = new PlayerEvents(dataDir);
 		Directory.CreateDirectory(dataDir);
 		bundle = MakeSpreadsheetBundle();
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
@@ -56,6 +58,10 @@ class GameServerActions {
 			case "edit_action":
 				if (IsPlayer(request))
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
+				break;
+			case "request_messages":
+				if (IsPlayer(request))
+					events.Since(request.GetInt("worldId"), request.GetDate("fromTime"), response);
 				break;
 			case "player_name_available":
 				response.SetBool("available", IsNameFree(request.GetString("playerName")));
