@@ -5,7 +5,7 @@ using Xunit;
 
 public class ServerBootTests {
 	// A copy of the game's Resources whose Config points at the stand-in on a free loopback port
-	static string GameFolder(int port) {
+	internal static string GameFolder(int port) {
 		string root = AppContext.BaseDirectory;
 		while (!File.Exists(Path.Combine(root, "Game.csproj")))
 			root = Path.GetDirectoryName(root);
@@ -21,18 +21,18 @@ public class ServerBootTests {
 		return folder;
 	}
 
-	static Process StartServer(int port, string folder) {
+	internal static Process StartServer(int port, string folder) {
 		Process server = PlayerHost.Start("GameServer.dll", port + " data", folder);
 		while (!server.StandardOutput.ReadLine().StartsWith("Game server on"))
 			;
 		return server;
 	}
 
-	static string WaitForScreen(PlayerHost host, string screenId) {
+	internal static string WaitForScreen(PlayerHost host, string screenId) {
 		return WaitFor(host, "wait 1", "== screen " + screenId);
 	}
 
-	static string WaitFor(PlayerHost host, string step, string shown) {
+	internal static string WaitFor(PlayerHost host, string step, string shown) {
 		string screen = host.Screen(step);
 		for (int i = 0; i < 60 && !screen.Contains(shown); i++)
 			screen = host.Screen(step);
