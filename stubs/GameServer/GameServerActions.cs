@@ -6,7 +6,7 @@ using System.IO.Compression;
 using Priralin;
 using UnityEngine;
 
-class GameServerActions {
+partial class GameServerActions {
 	const int firstWorldId = 1000; // below it: the single-player levels' ids (DESinglePlayerLevelInfo)
 	const int levelCash = 500; // each single-player mission's loot
 
@@ -27,6 +27,7 @@ class GameServerActions {
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
 		DE.InitSettings(settings);
+		RenderObjectManager.enabled = false; // the game's own switch: no render objects or effects on the server
 	}
 
 	public DEObjectData Handle(DEObjectData request) {
@@ -42,10 +43,11 @@ class GameServerActions {
 				response.SetString("version", "24");
 				response.SetString("spreadsheet_android", bundleUrl);
 				response.SetString("spreadsheet_crc_android", bundleCrc.ToString());
+				OperatorServerStatus(response);
 				break;
 			case "timecheck":
 				response.SetDate("serverDateTime", DE.serverNow);
-				response.SetData("gameSettings_new", settings.ToData());
+				response.SetData("gameSettings_new", OperatorGameSettings().ToData());
 				break;
 			case "load_intro":
 				response.SetData("targetWorld", IntroTargetTown().ToData());
@@ -53,7 +55,7 @@ class GameServerActions {
 				break;
 			case "retrieve_for_editing":
 				if (IsPlayer(request))
-					response = DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId"))));
+					response = TownForEditing(request.GetInt("worldId"));
 				break;
 			case "edit_action":
 				if (IsPlayer(request))
@@ -62,6 +64,14 @@ class GameServerActions {
 			case "request_messages":
 				if (IsPlayer(request))
 					events.Since(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+				break;
+			case "retrieve_city_layout": case "cityplanner_edit_action": case "cityplanner_copy": case "cityplanner_import_main_city":
+			case "retrieve_for_editing_uselayouteditorindex":
+				if (IsPlayer(request))
+					response = CityPlanner(action, request);
+				break;
+			case "request_link_code": case "enter_link_code":
+				response = DeviceLink(action, request);
 				break;
 			case "player_name_available":
 				response.SetBool("available", IsNameFree(request.GetString("playerName")));

@@ -4,7 +4,8 @@
 //   .png .jpg .jpeg .tga .bmp          Texture2D (decoded when it is a real image, else a 1x1 placeholder)
 //   .wav .ogg .mp3                     AudioClip          .mat   Material          .anim   AnimationClip
 //   .prefab                            GameObject template; each non-blank line names a component type to add
-//                                      (e.g. "ParticleSystem", "ParticleSystemUV"); Instantiate it to use it
+//                                      (e.g. "ParticleSystem", "ParticleSystemUV"), then optionally FIELD=WxH: a RenderTexture
+//                                      of that size in that field (e.g. "Camera targetTexture=256x192"); Instantiate it to use it
 //   anything else (.txt .xml .json ...) TextAsset with .text and .bytes
 // Resources.rootPath: static, settable; by default the first folder containing 001_Assets/Resources found by walking up
 // from the current directory, then from AppContext.BaseDirectory (…/001_Assets/Resources itself is the root).
@@ -94,9 +95,16 @@ namespace UnityEngine
 					break;
 				case ".prefab":
 					GameObject go = new GameObject(name, false);
-					foreach (string line in File.ReadAllLines(file))
-						if (line.Trim().Length > 0)
-							go.AddComponent(FindType(line.Trim()));
+					foreach (string line in File.ReadAllLines(file)) {
+						string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+						if (words.Length == 0)
+							continue;
+						Component component = go.AddComponent(FindType(words[0]));
+						for (int i = 1; i < words.Length; i++) {
+							string[] size = words[i].Substring(words[i].IndexOf('=') + 1).Split('x');
+							component.GetType().GetField(words[i].Substring(0, words[i].IndexOf('='))).SetValue(component, new RenderTexture(int.Parse(size[0]), int.Parse(size[1]), 24));
+						}
+					}
 					asset = go;
 					break;
 				default:
