@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Priralin {
 // A press that starts inside the button and is released inside it calls OnClick on the button's handlers once.
 // Leaving it towards one of info.allowedDragOutDirections ("up,down,left,right") calls OnDragOut instead.
-// Hidden, disabled or outranked (CanInteract) buttons take no input.
+// Hidden, disabled or outranked (CanInteract) buttons take no input. Of the buttons under a press only the topmost one
+// (a descendant over its ancestors, a later sibling's branch over an earlier one's) keeps it.
 public class UIControl_Button : UIControl_Container {
 
 	private const float autoRepeatDelay = 0.5f;
@@ -17,6 +19,9 @@ public class UIControl_Button : UIControl_Container {
 	private bool autoRepeatCancelled = false;
 	private float autoRepeatTimer = 0.0f;
 	private Vector2 pressPosition;
+
+	private static UIControl_Button topmostPressed;
+	private static int topmostPressedFrame = -1;
 
 
 	public bool IsPressed() {
@@ -53,10 +58,19 @@ public class UIControl_Button : UIControl_Container {
 			repeated = false;
 			autoRepeatCancelled = false;
 			autoRepeatTimer = 0.0f;
+			if (topmostPressedFrame != Time.frameCount || IsAbove(this, topmostPressed)) {
+				topmostPressed = this;
+				topmostPressedFrame = Time.frameCount;
+			}
 		}
 
 		if (!pressed)
 			return;
+
+		if (topmostPressed != this) {
+			pressed = false;
+			return;
+		}
 
 		if (!UI.pointerHeld) {
 			pressed = false;
@@ -80,6 +94,34 @@ public class UIControl_Button : UIControl_Container {
 				Click();
 			}
 		}
+	}
+
+
+	// True when a is drawn over b
+	private static bool IsAbove(UIControl a, UIControl b) {
+		List<UIControl> pathA = PathFromRoot(a), pathB = PathFromRoot(b);
+		int i = 0;
+		while (i < pathA.Count && i < pathB.Count && pathA[i] == pathB[i])
+			i++;
+		if (i == pathA.Count || i == pathB.Count || i == 0)
+			return i == pathB.Count;
+
+		UIControl_Container parent = pathA[i - 1] as UIControl_Container;
+		for (int k = 0; k < parent.ChildCount(); k++) {
+			if (parent.GetChildByIndex(k) == pathB[i])
+				return true;
+			if (parent.GetChildByIndex(k) == pathA[i])
+				return false;
+		}
+		return true;
+	}
+
+
+	private static List<UIControl> PathFromRoot(UIControl c) {
+		List<UIControl> path = new List<UIControl>();
+		for (; c != null; c = c.parent)
+			path.Insert(0, c);
+		return path;
 	}
 
 
