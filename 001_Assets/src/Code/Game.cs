@@ -317,6 +317,16 @@ public class Game : MonoBehaviour {
 	void Update () {
 		Profiler.StartSection("Update");
 
+		// updates UI systems first: the screen's map input reads what the UI took this frame (UIHandler_AnyInteraction.check)
+		if (uiUpdateEnabled) {
+			Profiler.StartSection("uiRoot.Update()");
+
+			UIHandler_AnyInteraction.ResetState();
+			uiRoot.Update();
+
+			Profiler.EndSection();
+		}
+
 		if (gameUpdateEnabled) {
 			// updates the currently active game screen
 			if (currentScreen != null) {
@@ -326,16 +336,6 @@ public class Game : MonoBehaviour {
 
 				Profiler.EndSection();
 			}
-		}
-
-		// updates UI systems
-		if (uiUpdateEnabled) {
-			Profiler.StartSection("uiRoot.Update()");
-
-			UIHandler_AnyInteraction.ResetState();
-			uiRoot.Update();
-
-			Profiler.EndSection();
 		}
 		if (lateUpdateEnabled) {
 			// LateUpdate() on game screen
