@@ -1,7 +1,7 @@
 using UnityEngine;
 
 namespace Priralin {
-// Dragging inside the pane moves its children (along info.axis, within the children's extent); after release
+// Dragging inside the pane moves its children (along info.axis, within the extent of the children and theirs); after release
 // they glide on, slowed by info.momentumFactor each frame. Realigning puts the children back and starts a new state.
 public class UIControl_ScrollPane : UIControl_Container {
 
@@ -99,12 +99,18 @@ public class UIControl_ScrollPane : UIControl_Container {
 			return Vector2.zero;
 
 		float xMin = float.MaxValue, yMin = float.MaxValue, xMax = float.MinValue, yMax = float.MinValue;
+		// The children and their own children (a grid's cells may reach past the grid)
 		for (int i = 0; i < children.Count; i++) {
-			Rect r = children[i].dimensions;
-			xMin = Mathf.Min(xMin, r.xMin);
-			yMin = Mathf.Min(yMin, r.yMin);
-			xMax = Mathf.Max(xMax, r.xMax);
-			yMax = Mathf.Max(yMax, r.yMax);
+			UIControl_Container c = children[i] as UIControl_Container;
+			for (int k = -1; k < ((c != null) ? c.ChildCount() : 0); k++) {
+				Rect r = (k < 0) ? children[i].dimensions : c.GetChildByIndex(k).dimensions;
+				if (k >= 0)
+					r = new Rect(r.x + c.position.x, r.y + c.position.y, r.width, r.height);
+				xMin = Mathf.Min(xMin, r.xMin);
+				yMin = Mathf.Min(yMin, r.yMin);
+				xMax = Mathf.Max(xMax, r.xMax);
+				yMax = Mathf.Max(yMax, r.yMax);
+			}
 		}
 
 		t.x = (axis == UIAxis.vertical) ? 0.0f : ClampToExtent(t.x, xMin, xMax, width);
