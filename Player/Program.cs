@@ -62,6 +62,16 @@ static class Program {
 				Input.SetTouches();
 				Frames(1);
 				break;
+			case "pinch":
+				int m = a.Length > 5 ? Math.Max(1, int.Parse(a[5])) : 10;
+				for (int i = 0; i <= m; i++) {
+					float d = (F(a[3]) + (F(a[4]) - F(a[3])) * i / m) / 2;
+					Input.SetTouches(new Vector2(F(a[1]) - d, Screen.height - F(a[2])), new Vector2(F(a[1]) + d, Screen.height - F(a[2])));
+					Frames(1);
+				}
+				Input.SetTouches();
+				Frames(1);
+				break;
 			case "key":
 				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), a[1]);
 				Input.SetKey(key, true);
