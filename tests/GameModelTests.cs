@@ -31,7 +31,7 @@ public class GameModelTests {
 
 		string[] before = Structures(world).Select(Describe).OrderBy(s => s).ToArray();
 		string[] after = Structures(restored).Select(Describe).OrderBy(s => s).ToArray();
-		Assert.Equal(6, before.Length); // with the default town's four buildings
+		Assert.Equal(7, before.Length); // with the default town's five buildings
 		Assert.Equal(before, after);
 		Assert.True(Structures(restored).Single(s => s.objectTypeId == "cannon").CalcPercentageHealthy() < 1f);
 	}

@@ -4,7 +4,7 @@ public class DEDefaultGameState
 {
 	public static string defaultGameState = string.Empty;
 	
-	// A new player's town: the mansion, a builder's hut, a house and a warehouse
+	// A new player's town: the mansion, a builder's hut, a house, a warehouse and the prison (unit research)
 	public static DEGameState Create()
 	{
 		DEGameState world = new DEGameState();
@@ -14,6 +14,7 @@ public class DEDefaultGameState
 		Place(world, "hutch", new Vector2(19.5f, 25.5f));
 		Place(world, "house", new Vector2(30.5f, 25.5f));
 		Place(world, "storageLifeForce", new Vector2(25, 31));
+		Place(world, "prison", new Vector2(25, 17));
 	    
 		return world;
 	}
