@@ -54,7 +54,7 @@ partial class GameServerActions {
 				DEGameState home = LoadTown(worldId);
 				home.ProcessAddAndRemoveLists();
 				DEGameState used = LoadLayout(worldId, request.GetInt("layoutIndex"));
-				if (used.ObjectCount() > 0 && used.IsValidAlternativeRepresentationOf(home) && used.ImportObjectStatesFrom(home)) {
+				if (used.IsValidAlternativeRepresentationOf(home) && used.ImportObjectStatesFrom(home)) {
 					used.ImportRemovablesFrom(home);
 					home.UseObjectsFrom(used);
 					SaveTown(home);
