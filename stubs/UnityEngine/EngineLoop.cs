@@ -3,7 +3,7 @@
 // Host API:
 //   EngineLoop.Step(float dt)    one frame: Time advances by dt (time, deltaTime, unscaledDeltaTime, realtimeSinceStartup,
 //                                frameCount), then on every enabled MonoBehaviour of an active scene GameObject: Start (once,
-//                                before its first Update), Update, LateUpdate, OnGUI; then objects passed to Object.Destroy
+//                                before its first Update), Update, LateUpdate, OnGUI (GUI keeps what it drew); then objects passed to Object.Destroy
 //                                are destroyed, the per-frame input (button/key edges, inputString, axes) is cleared, and if
 //                                Application.Quit() was called, Quit() runs.
 //   EngineLoop.Quit()            sends OnApplicationQuit to every live MonoBehaviour (once); EngineLoop.hasQuit tells.
@@ -37,7 +37,9 @@ namespace UnityEngine
 				}
 			Send("Update", true);
 			Send("LateUpdate", true);
+			GUI.BeginFrame();
 			Send("OnGUI", true);
+			GUI.EndFrame();
 
 			while (pendingDestroy.Count > 0) {
 				Object[] list = pendingDestroy.ToArray();

@@ -241,6 +241,9 @@ namespace UnityEngine
 				p.children.Add(this);
 		}
 
+		public int childCount { get { return children.Count; } }
+		public Transform GetChild(int index) { return children[index]; }
+
 		public Transform Find(string path) {
 			Transform t = this;
 			foreach (string part in path.Split('/')) {

@@ -130,6 +130,8 @@ namespace UnityEngine
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Color GetColor(string name) { return Get(name, Color.white); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+		public float GetFloat(string name) { return Get(name, 0f); }
+		public Vector4 GetVector(string name) { return Get(name, default(Vector4)); }
 
 		T Get<T>(string name, T defaultValue) {
 			object v;
