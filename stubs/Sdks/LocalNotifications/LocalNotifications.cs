@@ -1,4 +1,5 @@
-// Stand-in for the device's local-notification plugin: keeps the notifications the game schedules, by id, until cancelled.
+// Stand-in for the device's local-notification plugin: keeps the notifications the game schedules, by id, until cancelled,
+// and logs each one scheduled.
 using System;
 using System.Collections.Generic;
 
@@ -12,6 +13,7 @@ public static class LocalNotifications {
 
 	public static void Schedule(string id, DateTime when, string message, string title, string extra) {
 		scheduled[id] = new Notification { when = when, message = message, title = title, extra = extra };
+		UnityEngine.Debug.Log("Local notification " + id + " at " + when.ToString("yyyy-MM-dd HH:mm:ss") + ": " + message);
 	}
 
 	public static void CancelAll() {
