@@ -25,8 +25,8 @@ public class PlayerHost : IDisposable {
 		return Process.Start(start);
 	}
 
-	public PlayerHost(string prefsFile, string workingDirectory = null) {
-		process = Start("Player.dll", "\"" + prefsFile + "\"", workingDirectory ?? AppContext.BaseDirectory);
+	public PlayerHost(string prefsFile, string workingDirectory = null, string startArguments = "") {
+		process = Start("Player.dll", "\"" + prefsFile + "\" " + startArguments, workingDirectory ?? AppContext.BaseDirectory);
 	}
 
 	// Sends the commands, then prints the screen and returns it
