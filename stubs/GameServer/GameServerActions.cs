@@ -26,6 +26,9 @@ class GameServerActions {
 		bundle = MakeSpreadsheetBundle();
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
+		// the game's classes run here report texts by id: the game's text tables, as Game.Start loads them
+		UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), null);
+		UIText.LoadAdditionalText(SpreadsheetCache.GetByName("Text_Objectives"));
 		DE.InitSettings(settings);
 	}
 
