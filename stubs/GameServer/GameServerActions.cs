@@ -26,9 +26,10 @@ class GameServerActions {
 		bundle = MakeSpreadsheetBundle();
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
-		// the game's classes run here report texts by id: the game's text tables, as Game.Start loads them
+		// the game's classes run here report texts and play clips by id: the game's text tables and audio config, as Game.Start loads them
 		UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), null);
 		UIText.LoadAdditionalText(SpreadsheetCache.GetByName("Text_Objectives"));
+		AudioManager.Init("Audio/AudioConfig");
 		DE.InitSettings(settings);
 	}
 
