@@ -160,9 +160,12 @@ public class OneTapTests {
 				card = Rect(screen, tab[1]);
 				Assert.True(card[0] >= pane[0] && card[0] + card[2] <= pane[0] + pane[2], string.Join(",", card));
 			}
-			screen = host.Screen("tap " + PlayerHost.At(screen, "missile_silo_Button", "info_button"), "frames 30");
-			Assert.Contains("popup_title Label [379,19 384x58] \"Missile Silo\"", screen);
-			Assert.DoesNotContain("buildControls", host.Screen("key Escape", "frames 30", "key Escape", "frames 30"));
+			screen = host.Screen("tap " + PlayerHost.At(screen, "machinegun_Button", "info_button"), "frames 30");
+			Assert.Contains("popup_title Label [379,19 384x58] \"Machine Gun\"", screen);
+			// closed, it leaves the shop as it was: the card's buy did not fire
+			screen = host.Screen("key Escape", "frames 30");
+			Assert.Contains("defensiveTabButton", screen);
+			Assert.DoesNotContain("buildControls", screen);
 		});
 	}
 }
