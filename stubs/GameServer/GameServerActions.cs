@@ -27,6 +27,8 @@ class GameServerActions {
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
 		DE.InitSettings(settings);
+		// the server draws nothing (the game's own switch, as DELocalNotificationScheduler sets it for a town without a view)
+		RenderObjectManager.enabled = false;
 	}
 
 	public DEObjectData Handle(DEObjectData request) {

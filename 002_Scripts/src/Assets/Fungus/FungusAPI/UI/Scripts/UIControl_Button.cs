@@ -5,7 +5,8 @@ namespace Priralin {
 // A press that starts inside the button and is released inside it calls OnClick on the button's handlers once.
 // Leaving it towards one of info.allowedDragOutDirections ("up,down,left,right") calls OnDragOut instead.
 // Hidden, disabled or outranked (CanInteract) buttons take no input. Of the buttons under a press only the topmost one
-// (a descendant over its ancestors, a later sibling's branch over an earlier one's) keeps it.
+// keeps it: the one whose DrawCalls' zOffsets add up lowest (RenderZOffsets: the lower, the nearer), then a descendant
+// over its ancestors and a later sibling's branch over an earlier one's.
 public class UIControl_Button : UIControl_Container {
 
 	private const float autoRepeatDelay = 0.5f;
@@ -99,6 +100,10 @@ public class UIControl_Button : UIControl_Container {
 
 	// True when a is drawn over b
 	private static bool IsAbove(UIControl a, UIControl b) {
+		float depthA = Depth(a), depthB = Depth(b);
+		if (depthA != depthB)
+			return depthA < depthB;
+
 		List<UIControl> pathA = PathFromRoot(a), pathB = PathFromRoot(b);
 		int i = 0;
 		while (i < pathA.Count && i < pathB.Count && pathA[i] == pathB[i])
@@ -114,6 +119,16 @@ public class UIControl_Button : UIControl_Container {
 				return false;
 		}
 		return true;
+	}
+
+
+	private static float Depth(UIControl c) {
+		float depth = 0.0f;
+		for (; c != null; c = c.parent) {
+			if (c is UIControl_DrawCall)
+				depth += c.info.zOffset;
+		}
+		return depth;
 	}
 
 
