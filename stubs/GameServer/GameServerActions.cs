@@ -31,6 +31,8 @@ class GameServerActions {
 		UIText.LoadAdditionalText(SpreadsheetCache.GetByName("Text_Objectives"));
 		AudioManager.Init("Audio/AudioConfig");
 		DE.InitSettings(settings);
+		// the server draws nothing (the game's own switch, as DELocalNotificationScheduler sets it for a town without a view)
+		RenderObjectManager.enabled = false;
 	}
 
 	public DEObjectData Handle(DEObjectData request) {
