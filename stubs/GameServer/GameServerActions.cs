@@ -26,8 +26,13 @@ partial class GameServerActions {
 		bundle = MakeSpreadsheetBundle();
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
+		// the game's classes run here report texts and play clips by id: the game's text tables and audio config, as Game.Start loads them
+		UIText.Init(SpreadsheetCache.GetByName("Text_GameText"), null);
+		UIText.LoadAdditionalText(SpreadsheetCache.GetByName("Text_Objectives"));
+		AudioManager.Init("Audio/AudioConfig");
 		DE.InitSettings(settings);
-		RenderObjectManager.enabled = false; // the game's own switch: no render objects or effects on the server
+		// the server draws nothing (the game's own switch, as DELocalNotificationScheduler sets it for a town without a view)
+		RenderObjectManager.enabled = false;
 	}
 
 	public DEObjectData Handle(DEObjectData request) {
