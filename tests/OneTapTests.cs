@@ -138,7 +138,7 @@ public class OneTapTests {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "card_character_noinfo", "inner_button"), "frames 30");
 			// the card's window, over the list
 			host.Screen("tap " + PlayerHost.At(Last(screen, "upgradeButton"), "upgradeButton", "btn"), "frames 30", "wait 5");
-			Assert.True(Stored(folder).RetrieveFirst<DEObject_ResearchFacility>().researching);
+			Assert.True(Stored(folder).RetrieveFirst<DEObject_Garage>().researching);
 		});
 	}
 
