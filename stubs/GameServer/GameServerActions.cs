@@ -6,7 +6,7 @@ using System.IO.Compression;
 using Priralin;
 using UnityEngine;
 
-class GameServerActions {
+partial class GameServerActions {
 	const int firstWorldId = 1000; // below it: the single-player levels' ids (DESinglePlayerLevelInfo)
 	const int levelCash = 500; // each single-player mission's loot
 
@@ -60,8 +60,10 @@ class GameServerActions {
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
 				break;
 			case "request_messages":
-				if (IsPlayer(request))
+				if (IsPlayer(request)) {
 					events.Since(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+					BattleLogSince(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+				}
 				break;
 			case "player_name_available":
 				response.SetBool("available", IsNameFree(request.GetString("playerName")));
@@ -76,6 +78,11 @@ class GameServerActions {
 			case "battle_singleplayer_missionsummary":
 				if (IsPlayer(request))
 					MissionSummary(request.GetInt("worldId"), request.GetInt("levelId"), DEBattleSummary.FromData(request.GetData("battleSummary")));
+				break;
+			case "new_battle": case "battle_revenge": case "battle_direct": case "gamestate_has_active_shield": case "battle_commands":
+			case "battle_request_reinforcements": case "retrieve_replay": case "retrieve_last_replay": case "retrieve": case "get_leaderboard":
+				if (IsPlayer(request))
+					HandleBattles(action, request, response);
 				break;
 			default:
 				Console.WriteLine(action + ": acknowledged only");

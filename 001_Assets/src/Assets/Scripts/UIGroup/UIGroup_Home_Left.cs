@@ -1,6 +1,6 @@
 using Priralin;
 
-// Home screen's left column: objectives, raid (opens the raid map) and settings
+// Home screen's left column: objectives, raid (opens the raid map), settings and news (the battle log, with the unread badge)
 public class UIGroup_Home_Left : UIGroup
 {
   private UIControl_Container container;
@@ -42,6 +42,8 @@ public class UIGroup_Home_Left : UIGroup
       .AddHandler(new UIButtonClickHandler_Delegate(() => UIGroupState.missionsScreen = true));
     container.FindControl<UIControl_Container>("settingsButton", true).FindControl<UIControl_Button>(true)
       .AddHandler(new UIButtonClickHandler_Delegate(PopupWindows.DisplaySettingsPopUp));
+    container.FindControl<UIControl_Container>("newsButton", true).FindControl<UIControl_Button>(true)
+      .AddHandler(new UIButtonClickHandler_Delegate(PopupWindow_News.Display));
     Game.uiDrawCall.Add(container);
   }
 }
