@@ -70,7 +70,7 @@ partial class GameServerActions {
 				break;
 			case "new_battle_singleplayer":
 				if (IsPlayer(request)) {
-					response.SetInt("battleId", ++lastBattleId);
+					response.SetInt("battleId", NextBattleId());
 					response.SetData("targetWorld", SinglePlayerLevelTown(request.GetInt("levelId")).ToData());
 					response.SetData("attackerWorld", DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId")))));
 				}

@@ -99,9 +99,7 @@ partial class GameServerActions {
 		int minSkulls, maxSkulls;
 		DEGameState.CalcAvailableSkullsForAttack(attacker.ComputePower(), target.ComputePower(), attacker.groupId, target.groupId,
 			attacker.totalPoints, target.totalPoints, out minSkulls, out maxSkulls);
-		do
-			lastBattleId++;
-		while (File.Exists(BattleFile(lastBattleId)));
+		int battleId = NextBattleId();
 		lastTargets[attacker.worldId] = targetId;
 
 		DEObjectData battle = new DEObjectData();
@@ -113,14 +111,22 @@ partial class GameServerActions {
 		battle.SetData("attackerData", attacker.ToData());
 		battle.SetData("targetData", target.ToData());
 		battle.SetData("battleData", new DEObjectData());
-		SaveBattle(lastBattleId, battle);
+		SaveBattle(battleId, battle);
 
-		response.SetInt("battleId", lastBattleId);
+		response.SetInt("battleId", battleId);
 		response.SetInt("minSkulls", minSkulls);
 		response.SetInt("maxSkulls", maxSkulls);
 		response.SetData("targetWorld", battle.GetData("targetData"));
 		response.SetData("attackerWorld", battle.GetData("attackerData"));
-		Console.WriteLine("  battle " + lastBattleId + ": " + attacker.worldId + " attacks " + targetId);
+		Console.WriteLine("  battle " + battleId + ": " + attacker.worldId + " attacks " + targetId);
+	}
+
+	// A battle id no stored battle has (single-player missions' battles too, as their commands come as battle_commands)
+	int NextBattleId() {
+		do
+			lastBattleId++;
+		while (File.Exists(BattleFile(lastBattleId)));
+		return lastBattleId;
 	}
 
 	// Another stored player's town, not shielded, not of the attacker's group; another than the last one when there is a choice
