@@ -140,6 +140,8 @@ public class BattleTests {
 	// deployed north of Bob's mansion and the summary, also in both players' battle logs
 	void StoredBattle() {
 		DEGameState a = Stored(alice), b = Stored(bob);
+		b.GetObjects<DEObject_Trap>().First(t => t != null).hitPoints = 0; // fired
+		Save(b);
 		b.battleMode = true;
 		DEBattleSummary summary = b.GetFinalBattleSummary(a, 1, -19, 21);
 		summary.currencyATaken = 50;
@@ -171,11 +173,14 @@ public class BattleTests {
 	}
 
 	[Fact]
-	public void TheDefenderFindsTheAttackInTheNewsBattleLogAndWatchesItsReplay() {
+	public void TheDefenderRearmsHisMineFindsTheAttackInTheNewsBattleLogAndWatchesItsReplay() {
 		StoredBattle();
 		WithServer(() => {
 			string screen;
 			using (PlayerHost host = Home(bob, out screen)) {
+				screen = host.Screen("tap " + PlayerHost.At(screen, "trap_mine"), "frames 10");
+				string rearm = screen.Split('\n').First(l => l.EndsWith("\"Rearm\""));
+				host.Screen("tap " + PlayerHost.At(rearm, "lowerText"), "frames 10", "tap 900 250", "frames 10");
 				host.Screen("tap " + PlayerHost.At(screen, "newsButton", "btn"));
 				screen = ServerBootTests.WaitFor(host, "frames 30", "battle_log_item");
 				Assert.Contains("playerName Label [332,166 173x35] \"Alice\"", screen);
@@ -186,6 +191,9 @@ public class BattleTests {
 				Assert.StartsWith("== screen Town_BattleReplay", screen);
 				Assert.Contains("soldier L1", screen);
 			}
+			DEGameState b = Stored(bob);
+			Assert.Equal(0, b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm());
+			Assert.Equal(600 - 10, Stored(b, DECurrencyType.Currency0));
 		});
 	}
 

@@ -27,6 +27,7 @@ partial class GameServerActions {
 		bundleCrc = System.IO.Hashing.Crc32.HashToUInt32(bundle);
 		Middleware.InitSpreadsheetSystem();
 		DE.InitSettings(settings);
+		RenderObjectManager.enabled = false; // nothing to draw: the game's switch for running a town unseen (DELocalNotificationScheduler)
 	}
 
 	public DEObjectData Handle(DEObjectData request) {
