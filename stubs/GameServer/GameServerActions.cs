@@ -67,8 +67,10 @@ partial class GameServerActions {
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
 				break;
 			case "request_messages":
-				if (IsPlayer(request))
+				if (IsPlayer(request)) {
 					events.Since(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+					BattleLogSince(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+				}
 				break;
 			case "retrieve_city_layout": case "cityplanner_edit_action": case "cityplanner_copy": case "cityplanner_import_main_city":
 			case "retrieve_for_editing_uselayouteditorindex":
@@ -83,7 +85,7 @@ partial class GameServerActions {
 				break;
 			case "new_battle_singleplayer":
 				if (IsPlayer(request)) {
-					response.SetInt("battleId", ++lastBattleId);
+					response.SetInt("battleId", NextBattleId());
 					response.SetData("targetWorld", SinglePlayerLevelTown(request.GetInt("levelId")).ToData());
 					response.SetData("attackerWorld", DEObjectData.FromBytes(File.ReadAllBytes(TownFile(request.GetInt("worldId")))));
 				}
@@ -91,6 +93,11 @@ partial class GameServerActions {
 			case "battle_singleplayer_missionsummary":
 				if (IsPlayer(request))
 					MissionSummary(request.GetInt("worldId"), request.GetInt("levelId"), DEBattleSummary.FromData(request.GetData("battleSummary")));
+				break;
+			case "new_battle": case "battle_revenge": case "battle_direct": case "gamestate_has_active_shield": case "battle_commands":
+			case "battle_request_reinforcements": case "retrieve_replay": case "retrieve_last_replay": case "retrieve": case "get_leaderboard":
+				if (IsPlayer(request))
+					HandleBattles(action, request, response);
 				break;
 			default:
 				Console.WriteLine(action + ": acknowledged only");
