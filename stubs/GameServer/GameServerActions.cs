@@ -6,7 +6,7 @@ using System.IO.Compression;
 using Priralin;
 using UnityEngine;
 
-class GameServerActions {
+partial class GameServerActions {
 	const int firstWorldId = 1000; // below it: the single-player levels' ids (DESinglePlayerLevelInfo)
 	const int levelCash = 500; // each single-player mission's loot
 
@@ -77,6 +77,14 @@ class GameServerActions {
 				if (IsPlayer(request))
 					MissionSummary(request.GetInt("worldId"), request.GetInt("levelId"), DEBattleSummary.FromData(request.GetData("battleSummary")));
 				break;
+			case "group_topgroups": case "group_search": case "group_getdata": case "group_name_available": case "group_create":
+			case "group_join": case "group_accept_join_request": case "group_reject_join_request": case "group_leave":
+			case "group_change_info": case "group_kick": case "group_promote": case "group_demote": case "get_public_messages":
+			case "get_group_messages": case "post_public_message": case "post_group_message": case "group_snitch_on_player":
+			case "group_watch_players_back": case "group_stop_watching_back":
+				if (IsPlayer(request))
+					response = Social(action, request.GetInt("worldId"), request);
+				break;
 			default:
 				Console.WriteLine(action + ": acknowledged only");
 				return response;
@@ -126,6 +134,7 @@ class GameServerActions {
 		if (!town.ProcessMessages(commands))
 			Console.WriteLine("  some commands failed");
 		SaveTown(town);
+		SocialCommands(town, commands);
 	}
 
 	bool IsNameFree(string playerName) {

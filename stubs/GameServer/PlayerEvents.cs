@@ -22,12 +22,13 @@ class PlayerEvents {
 		Console.WriteLine("  event " + message.GetString("id") + " for worldId " + worldId);
 	}
 
-	// The reply of request_messages: toTime, and the events after fromTime numbered "0", "1"...
+	// The reply of request_messages: toTime, and the events after fromTime numbered "0", "1"... A game's first request
+	// (fromTime DateTime.MinValue) gets none: its town, loaded from the stored one, already holds them.
 	public void Since(int worldId, DateTime fromTime, DEObjectData response) {
 		DateTime toTime = DE.serverNow;
 		DEObjectData events = Load(worldId);
 		int n = 0;
-		for (int i = 0; events.ContainsKey(i.ToString()); i++) {
+		for (int i = 0; fromTime != DateTime.MinValue && events.ContainsKey(i.ToString()); i++) {
 			DEObjectData entry = events.GetData(i.ToString());
 			DateTime time = entry.GetDate("time");
 			if (time > fromTime && time <= toTime)

@@ -289,6 +289,7 @@ public static class PopupWindow_GroupView
         var gameState = (Game.currentScreen as GameScreen_Town_Home).world;
         gameState.groupId = groupId;
         gameState.groupName = groupName;
+        gameState.groupStatus = PlayerSummary.GroupStatus.Leader;
         AudioManager.Play("mafia_action");
         Display(gameState.groupId);
     }
