@@ -1,0 +1,209 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Priralin;
+using UnityEngine;
+using Xunit;
+using Status = PlayerSummary.GroupStatus;
+
+// The alliance jobs through the Player: players A (Alice), B (Bob) and C (Carol) on one server stand-in, from stored towns
+public class SocialTests : IDisposable {
+	const int alice = 1000, bob = 1001, carol = 1002;
+	readonly string folder;
+	readonly string data;
+	readonly Process server;
+
+	public SocialTests() {
+		int port = PlayerHost.FreePort();
+		folder = ServerBootTests.GameFolder(port);
+		data = Path.Combine(folder, "data");
+		server = ServerBootTests.StartServer(port, folder);
+	}
+
+	public void Dispose() {
+		server.Kill();
+	}
+
+	// A town made with the game's own classes: the default town with its mansion at level 3, three banks at level 3 holding
+	// the Club's price, a Night Club on the mansion's roads and four soldiers in the house; in alliance 1 when given a status
+	void StoreTown(int worldId, string name, int points, Status? status = null) {
+		Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
+		DEGameState town = DEDefaultGameState.Create();
+		town.worldId = worldId;
+		town.playerName = name;
+		town.totalPoints = points;
+		town.ProcessAddAndRemoveLists();
+		town.RetrieveFirst<DEObject_Mansion>().level = 3;
+		DEDefaultGameState.Place(town, "embassy", new Vector2(25, 17));
+		foreach (float y in new float[] { 14, 20, 34 })
+			DEDefaultGameState.Place(town, "storageSilver", new Vector2(14, y)).level = 3;
+		DEObject_House house = town.RetrieveFirst<DEObject_House>();
+		for (int i = 0; i < 4; i++) {
+			HousedUnit soldier = new HousedUnit();
+			soldier.objectTypeId = "soldier";
+			soldier.level = 1;
+			soldier.houseId = house.id;
+			house.housedUnits.Add(soldier);
+		}
+		town.ProcessAddAndRemoveLists();
+		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
+			if (structure != null) {
+				structure.RestoreHitpoints();
+				structure.SurroundWithConnectionsIfNecessary();
+			}
+		town.ProcessAddAndRemoveLists();
+		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, DEObject_Club.requiredCurrency), "test", "test");
+		if (status != null) {
+			town.groupId = 1;
+			town.groupName = "Crooks";
+			town.groupStatus = status.Value;
+		}
+		File.WriteAllBytes(Path.Combine(data, worldId + ".town"), town.ToData().ToBytes());
+		File.WriteAllText(Path.Combine(data, worldId + ".key"), "key" + worldId);
+	}
+
+	// Alliance 1, Crooks, that players ask to join
+	void StoreAlliance() {
+		GroupData crooks = new GroupData();
+		crooks.id = 1;
+		crooks.name = "Crooks";
+		crooks.approvalNeeded = true;
+		DEObjectData alliances = new DEObjectData();
+		alliances.SetData("0", crooks.ToData());
+		File.WriteAllBytes(Path.Combine(data, "alliances"), alliances.ToBytes());
+	}
+
+	DEGameState Stored(int worldId) {
+		return DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(data, worldId + ".town"))));
+	}
+
+	// The player's town on Home, its camera settled and the news window closed
+	PlayerHost Home(int worldId, out string screen) {
+		PlayerHost host = new PlayerHost(Path.Combine(folder, worldId + ".json"), folder);
+		host.Screen("pref HomeTownID " + worldId, "pref playerKey key" + worldId, "pref disableTutorials 1");
+		ServerBootTests.WaitForScreen(host, "Town_Home");
+		screen = host.Screen("frames 800");
+		if (screen.Contains("\"News\""))
+			screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
+		return host;
+	}
+
+	// Taps the last control on the screen whose label reads this text (the newest pop-up's)
+	static string Tap(PlayerHost host, string screen, string text, string then = "frames 30") {
+		string line = screen.Split('\n').LastOrDefault(l => l.EndsWith("\"" + text + "\""));
+		Assert.True(line != null, text + " is not on the screen:\n" + screen);
+		Match m = Regex.Match(line, @"\[(-?\d+),(-?\d+) (\d+)x(\d+)\]");
+		int x = int.Parse(m.Groups[1].Value) + int.Parse(m.Groups[3].Value) / 2, y = int.Parse(m.Groups[2].Value) + int.Parse(m.Groups[4].Value) / 2;
+		return host.Screen("tap " + x + " " + y, then);
+	}
+
+	static string TapOn(PlayerHost host, string screen, string idOrType, string child = null) {
+		return host.Screen("tap " + PlayerHost.At(screen, idOrType, child), "frames 30");
+	}
+
+	static string Type(PlayerHost host, string screen, string text) {
+		return host.Screen("tap " + PlayerHost.At(screen, "textInput"), "frames 5", "type " + text, "frames 5");
+	}
+
+	[Fact]
+	public void APlayerFoundsAnAllianceAtTheClubAndTheTopAlliancesAndTheSearchListIt() {
+		StoreTown(alice, "Alice", 100);
+		string screen;
+		using (PlayerHost a = Home(alice, out screen)) {
+			screen = Tap(a, TapOn(a, screen, "mafiaInfoButton"), "New alliance");
+			screen = Tap(a, Type(a, screen, "Crooks"), "OK!");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "mafiaName Label [216,0 159x43] \"Crooks\"");
+			Assert.Contains("\"Leave\"", screen);
+			Assert.Contains("\"Edit\"", screen); // its founder leads it
+
+			screen = TapOn(a, a.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30"), "honourButton");
+			Tap(a, screen, "Top alliances");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Leader: Alice\"");
+			Assert.Contains("allianceName Label [292,243 230x35] \"Crooks\"", screen);
+
+			screen = Tap(a, screen, "Search");
+			screen = Tap(a, a.Screen("type crook", "frames 5"), "Search");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Leader: Alice\"");
+			Assert.Contains("allianceName Label [292,166 230x35] \"Crooks\"", screen);
+		}
+		DEGameState founder = Stored(alice);
+		int cash, storage;
+		founder.CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
+		Assert.Equal(0, cash); // the Club's price
+		Assert.Equal(Status.Leader, founder.groupStatus);
+	}
+
+	[Fact]
+	public void AJoinRequestAcceptedInAllianceChatPutsTheAllianceOnThePlayersHud() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 100);
+		string screen, screenB;
+		using (PlayerHost a = Home(alice, out screen))
+		using (PlayerHost b = Home(bob, out screenB)) {
+			Tap(b, TapOn(b, screenB, "honourButton"), "Top alliances");
+			screenB = Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"View alliance\""), "View alliance");
+			Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"Join\""), "Join");
+			ServerBootTests.WaitFor(b, "wait 1", "\"You asked to join Crooks.\"");
+
+			Tap(a, TapOn(a, screen, "openCloseButton"), "Alliance");
+			screen = Tap(a, ServerBootTests.WaitFor(a, "wait 1", "\"Bob would like to join.\""), "Accept");
+			Tap(a, screen, "OK!");
+			ServerBootTests.WaitFor(a, "wait 1", "\"Bob was accepted by Alice.\"");
+
+			screenB = ServerBootTests.WaitFor(b, "wait 1", "mafiaName Label [216,0 159x43] \"Crooks\"");
+			Assert.Contains("mafiaName Label [216,0 159x43] \"Crooks\"", screenB);
+		}
+		Assert.Equal(1, Stored(bob).groupId);
+	}
+
+	[Fact]
+	public void APublicMessageReachesAnotherPlayerAndAnAllianceMessageOnlyTheMembers() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 100, Status.Member);
+		StoreTown(carol, "Carol", 100);
+		string screen;
+		using (PlayerHost a = Home(alice, out screen)) {
+			screen = Type(a, TapOn(a, screen, "openCloseButton"), "Hello everyone");
+			screen = Tap(a, Type(a, Tap(a, TapOn(a, screen, "sendButton", "btn"), "Alliance"), "Only for us"), "Send", "wait 2");
+		}
+		using (PlayerHost b = Home(bob, out screen)) {
+			TapOn(b, screen, "openCloseButton");
+			screen = Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"Hello everyone\""), "Alliance");
+			Assert.Contains("\"Only for us\"", ServerBootTests.WaitFor(b, "wait 1", "\"Only for us\""));
+		}
+		using (PlayerHost c = Home(carol, out screen)) {
+			TapOn(c, screen, "openCloseButton");
+			screen = Tap(c, ServerBootTests.WaitFor(c, "wait 1", "\"Hello everyone\""), "Alliance", "wait 2");
+			Assert.Contains("\"Join an alliance to chat with its members.\"", screen);
+			Assert.DoesNotContain("Only for us", screen);
+		}
+	}
+
+	[Fact]
+	public void TroopsAPlayerRequestsAtTheClubAreSentByAnAllyAndLandInTheirStoredClub() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 100, Status.Member);
+		string screen, screenB;
+		using (PlayerHost a = Home(alice, out screen))
+		using (PlayerHost b = Home(bob, out screenB)) {
+			screenB = Tap(b, TapOn(b, screenB, "embassy"), "Request troops");
+			Tap(b, screenB, "OK!", "wait 5");
+
+			Tap(a, TapOn(a, screen, "openCloseButton"), "Alliance");
+			screen = TapOn(a, ServerBootTests.WaitFor(a, "wait 1", "\"Send me some goons!\""), "button_dispatch");
+			screen = TapOn(a, screen, "soldier_unitSelectionBar", "btn");
+			Assert.Contains("totalText Label [427,217 282x44] \"1/15\"", screen);
+			a.Screen("wait 5");
+
+			screenB = ServerBootTests.WaitFor(b, "wait 1", "Alice sent you a Soldier.");
+			Assert.Contains("Alice sent you a Soldier.", screenB);
+		}
+		Assert.Equal(1, Stored(bob).RetrieveFirst<DEObject_Club>().housedUnits.Size());
+		Assert.Equal(3, Stored(alice).RetrieveFirst<DEObject_House>().housedUnits.Size());
+	}
+}
