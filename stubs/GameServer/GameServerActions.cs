@@ -60,8 +60,10 @@ partial class GameServerActions {
 					EditTown(request.GetInt("worldId"), request.GetData("data"));
 				break;
 			case "request_messages":
-				if (IsPlayer(request))
+				if (IsPlayer(request)) {
 					events.Since(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+					BattleLogSince(request.GetInt("worldId"), request.GetDate("fromTime"), response);
+				}
 				break;
 			case "player_name_available":
 				response.SetBool("available", IsNameFree(request.GetString("playerName")));
@@ -84,6 +86,11 @@ partial class GameServerActions {
 			case "group_watch_players_back": case "group_stop_watching_back":
 				if (IsPlayer(request))
 					response = Social(action, request.GetInt("worldId"), request);
+				break;
+			case "new_battle": case "battle_revenge": case "battle_direct": case "gamestate_has_active_shield": case "battle_commands":
+			case "battle_request_reinforcements": case "retrieve_replay": case "retrieve_last_replay": case "retrieve": case "get_leaderboard":
+				if (IsPlayer(request))
+					HandleBattles(action, request, response);
 				break;
 			default:
 				Console.WriteLine(action + ": acknowledged only");
