@@ -85,7 +85,7 @@ public class SocialTests : IDisposable {
 		host.Screen("pref HomeTownID " + worldId, "pref playerKey key" + worldId, "pref disableTutorials 1");
 		ServerBootTests.WaitForScreen(host, "Town_Home");
 		screen = host.Screen("frames 800");
-		if (screen.Contains("\"News\""))
+		if (screen.Contains("closeButton "))
 			screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
 		return host;
 	}
@@ -169,15 +169,20 @@ public class SocialTests : IDisposable {
 		using (PlayerHost a = Home(alice, out screen)) {
 			screen = Type(a, TapOn(a, screen, "openCloseButton"), "Hello everyone");
 			screen = Tap(a, Type(a, Tap(a, TapOn(a, screen, "sendButton", "btn"), "Alliance"), "Only for us"), "Send", "wait 2");
+			Assert.Contains("message Label [0,83 512x45] \"Only for us\"", screen);
 		}
 		using (PlayerHost b = Home(bob, out screen)) {
 			TapOn(b, screen, "openCloseButton");
-			screen = Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"Hello everyone\""), "Alliance");
+			screen = ServerBootTests.WaitFor(b, "wait 1", "\"Hello everyone\"");
+			Assert.Contains("\"Hello everyone\"", screen);
+			Tap(b, screen, "Alliance");
 			Assert.Contains("\"Only for us\"", ServerBootTests.WaitFor(b, "wait 1", "\"Only for us\""));
 		}
 		using (PlayerHost c = Home(carol, out screen)) {
 			TapOn(c, screen, "openCloseButton");
-			screen = Tap(c, ServerBootTests.WaitFor(c, "wait 1", "\"Hello everyone\""), "Alliance", "wait 2");
+			screen = ServerBootTests.WaitFor(c, "wait 1", "\"Hello everyone\"");
+			Assert.Contains("\"Hello everyone\"", screen);
+			screen = Tap(c, screen, "Alliance", "wait 2");
 			Assert.Contains("\"Join an alliance to chat with its members.\"", screen);
 			Assert.DoesNotContain("Only for us", screen);
 		}
