@@ -211,4 +211,61 @@ public class SocialTests : IDisposable {
 		Assert.Equal(1, Stored(bob).RetrieveFirst<DEObject_Club>().housedUnits.Size());
 		Assert.Equal(3, Stored(alice).RetrieveFirst<DEObject_House>().housedUnits.Size());
 	}
+
+	[Fact]
+	public void ALeaderPromotesDemotesWatchesTheBackOfAndKicksAMemberSnitchesOnAnotherWhoThenLeaves() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 200, Status.Member);
+		StoreTown(carol, "Carol", 300, Status.Member); // the first member listed
+		string screen;
+		using (PlayerHost a = Home(alice, out screen)) {
+			TapOn(a, screen, "mafiaInfoButton");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Carol\"");
+			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Promote"), "OK!");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,294 202x45] \"Senior\"");
+			Assert.Contains("status Label [332,294 202x45] \"Senior\"", screen);
+			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Demote"), "OK!");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,294 202x45] \"Member\"");
+			Assert.Contains("status Label [332,294 202x45] \"Member\"", screen);
+
+			Tap(a, Tap(a, Tap(a, Tap(a, screen, "Carol"), "Watch the back of Carol"), "OK!"), "OK");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "protector_name Label [729,250 127x90] \"Alice\"");
+			Assert.Contains("protector_name Label [729,250 127x90] \"Alice\"", screen);
+
+			Tap(a, Tap(a, Tap(a, screen, "Bob"), "Snitch on Bob"), "OK!");
+			screen = Tap(a, ServerBootTests.WaitFor(a, "wait 1", "popup_title Label [446,128 243x58] \"Snitch\""), "OK!");
+
+			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Kick"), "OK!");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "playerName Label [332,250 202x45] \"Bob\"");
+			Assert.DoesNotContain("\"Carol\"", screen);
+		}
+		using (PlayerHost b = Home(bob, out screen)) {
+			Tap(b, Tap(b, TapOn(b, screen, "mafiaInfoButton"), "Leave"), "Yes");
+			Assert.Contains("mafiaName Label [216,0 159x43] \"No alliance\"", ServerBootTests.WaitFor(b, "frames 30", "\"No alliance\""));
+		}
+		DEGameState kicked = Stored(carol), snitchedOn = Stored(bob);
+		Assert.Equal(-1, kicked.groupId);
+		Assert.Equal(-1, snitchedOn.groupId);
+		Assert.Equal(1, snitchedOn.gameStats.snitchedOnCount);
+		Assert.Equal(carol, Stored(alice).protectedId);
+	}
+
+	[Fact]
+	public void AMemberCaughtSnitchingIsTaughtALessonInABattle() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 200, Status.Member);
+		DEGameState snitch = Stored(bob);
+		snitch.lastTimeSnitched = DateTime.Now;
+		snitch.attachedData.SetBool("lastSnitchGotAway", false);
+		File.WriteAllBytes(Path.Combine(data, bob + ".town"), snitch.ToData().ToBytes());
+		string screen;
+		using (PlayerHost a = Home(alice, out screen)) {
+			TapOn(a, screen, "mafiaInfoButton");
+			Tap(a, Tap(a, ServerBootTests.WaitFor(a, "wait 1", "\"Bob (snitch)\""), "Bob (snitch)"), "Teach a lesson");
+			screen = ServerBootTests.WaitForScreen(a, "Town_Battle");
+			Assert.StartsWith("== screen Town_Battle", screen);
+		}
+	}
 }

@@ -1,7 +1,8 @@
 // Stands in for the game server's social part (the real one can't be had): alliances, public and alliance chat, join requests,
 // troop requests and donations, snitching and watching a member's back, with the events they push to players (PlayerEvents).
 // Data folder: "alliances" (numbered GroupData without members, alliance N under "N-1"), "chat_public" and "chat_group<N>"
-// (numbered DEChatMessage data, message N under "N-1"). Who belongs to an alliance, and with which status, is kept in the
+// (numbered DEChatMessage data, message N under "N-1"), "lessons" (numbered lessons for members caught snitching: snitching,
+// key, attackerId, attackerName, targetId, taught). Who belongs to an alliance, and with which status, is kept in the
 // members' own towns (DEGameState groupId, groupName, groupStatus), which the events change through DEGameState.ProcessMessage.
 using System;
 using System.Collections.Generic;
@@ -214,6 +215,52 @@ partial class GameServerActions {
 				PushEvent(other.worldId, henchman);
 				PostSystem(me.groupId, DEChatMessage.SystemTextType.PlayerWatchedBack, me, other);
 				response.SetBool("success", true);
+				break;
+			case "group_snitch_revenge":
+				other = LoadTown(request.GetInt("gameStateIdToTakeRevengeOn"));
+				// a member caught snitching can be taught a lesson while it shows (PlayerSummary.caughtSnitchingCoolDownTime), once
+				if (me.groupId <= 0 || other.groupId != me.groupId || other.worldId == me.worldId
+					|| other.attachedData.GetBool("lastSnitchGotAway", true) || other.snitchCooldownTimeLeft.TotalSeconds <= 0) {
+					response.SetBool("unavailable", true);
+					break;
+				}
+				DEObjectData lessons = Load("lessons");
+				string snitching = other.worldId + "@" + other.lastTimeSnitched.Ticks;
+				int n = 0;
+				for (; lessons.ContainsKey(n.ToString()); n++) {
+					DEObjectData lesson = lessons.GetData(n.ToString());
+					if (lesson.GetString("snitching") != snitching)
+						continue;
+					if (lesson.GetInt("attackerId") != me.worldId)
+						response.SetString("revenge_in_progress_player_name", lesson.GetString("attackerName"));
+					else if (lesson.GetBool("taught"))
+						response.SetBool("revenge_already_taken", true);
+					else
+						response.SetString("revenge_key", lesson.GetString("key"));
+					return response;
+				}
+				DEObjectData taught = new DEObjectData();
+				taught.SetString("snitching", snitching);
+				taught.SetString("key", Guid.NewGuid().ToString("N"));
+				taught.SetInt("attackerId", me.worldId);
+				taught.SetString("attackerName", me.playerName);
+				taught.SetInt("targetId", other.worldId);
+				lessons.SetData(n.ToString(), taught);
+				File.WriteAllBytes(Path.Combine(dataDir, "lessons"), lessons.ToBytes());
+				response.SetString("revenge_key", taught.GetString("key"));
+				break;
+			case "battle_teachlesson":
+				DEObjectData lessonsGiven = Load("lessons");
+				for (int i = 0; lessonsGiven.ContainsKey(i.ToString()); i++) {
+					DEObjectData lesson = lessonsGiven.GetData(i.ToString());
+					if (lesson.GetString("key") == request.GetString("revenge_key") && lesson.GetInt("attackerId") == me.worldId && !lesson.GetBool("taught")) {
+						lesson.SetBool("taught", true);
+						File.WriteAllBytes(Path.Combine(dataDir, "lessons"), lessonsGiven.ToBytes());
+						StartBattle(request, lesson.GetInt("targetId"), response);
+						return response;
+					}
+				}
+				response.SetBool("noValidTarget", true);
 				break;
 			case "group_stop_watching_back":
 				StopWatchingBack(me);
