@@ -1,5 +1,6 @@
 // Stands in for the game server's social part (the real one can't be had): alliances, public and alliance chat, join requests,
-// troop requests and donations, snitching and watching a member's back, with the events they push to players (PlayerEvents).
+// troop requests and donations, snitching, watching a member's back and the lesson for a member caught snitching, with the events
+// they push to players (PlayerEvents).
 // Data folder: "alliances" (numbered GroupData without members, alliance N under "N-1"), "chat_public" and "chat_group<N>"
 // (numbered DEChatMessage data, message N under "N-1"), "lessons" (numbered lessons for members caught snitching: snitching,
 // key, attackerId, attackerName, targetId, taught). Who belongs to an alliance, and with which status, is kept in the
@@ -206,6 +207,8 @@ partial class GameServerActions {
 				other.protectorId = me.worldId;
 				SaveTown(other);
 				DEObjectData sendUnits = Event("send_units_to_protect", me);
+				me.Update(); // the houses' units join the town's objects, where CalcUnitsToSendToProtect looks
+				me.ProcessAddAndRemoveLists();
 				sendUnits.SetData("unitDescriptorList", me.CalcUnitsToSendToProtect());
 				sendUnits.SetString("protectedName", other.playerName);
 				PushEvent(me.worldId, sendUnits);
