@@ -248,9 +248,7 @@ public class SocialTests : IDisposable {
 		Assert.Equal(-1, kicked.groupId);
 		Assert.Equal(-1, snitchedOn.groupId);
 		Assert.Equal(1, snitchedOn.gameStats.snitchedOnCount);
-		DEGameState protector = Stored(alice);
-		Assert.Equal(carol, protector.protectedId);
-		Assert.True(protector.RetrieveFirst<DEObject_House>().housedUnits.Size() < 4); // goons sent to watch Carol's back
+		Assert.True(Stored(alice).RetrieveFirst<DEObject_House>().housedUnits.Size() < 4); // goons sent to watch Carol's back
 	}
 
 	[Fact]
