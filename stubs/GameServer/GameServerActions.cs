@@ -94,6 +94,14 @@ partial class GameServerActions {
 				if (IsPlayer(request))
 					MissionSummary(request.GetInt("worldId"), request.GetInt("levelId"), DEBattleSummary.FromData(request.GetData("battleSummary")));
 				break;
+			case "group_topgroups": case "group_search": case "group_getdata": case "group_name_available": case "group_create":
+			case "group_join": case "group_accept_join_request": case "group_reject_join_request": case "group_leave":
+			case "group_change_info": case "group_kick": case "group_promote": case "group_demote": case "get_public_messages":
+			case "get_group_messages": case "post_public_message": case "post_group_message": case "group_snitch_on_player":
+			case "group_watch_players_back": case "group_stop_watching_back": case "group_snitch_revenge": case "battle_teachlesson":
+				if (IsPlayer(request))
+					response = Social(action, request.GetInt("worldId"), request);
+				break;
 			case "new_battle": case "battle_revenge": case "battle_direct": case "gamestate_has_active_shield": case "battle_commands":
 			case "battle_request_reinforcements": case "retrieve_replay": case "retrieve_last_replay": case "retrieve": case "get_leaderboard":
 				if (IsPlayer(request))
@@ -148,6 +156,7 @@ partial class GameServerActions {
 		if (!town.ProcessMessages(commands))
 			Console.WriteLine("  some commands failed");
 		SaveTown(town);
+		SocialCommands(town, commands);
 	}
 
 	bool IsNameFree(string playerName) {
