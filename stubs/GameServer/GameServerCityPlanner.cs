@@ -8,7 +8,6 @@ using System.IO;
 partial class GameServerActions {
 	const string linkCodeChars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 	static readonly TimeSpan linkCodeLifetime = new TimeSpan(0, 10, 0);
-	readonly Random random = new Random();
 
 	// The town as the player edits it: removables given out first (DEObject_Removable's own timing), stored
 	DEObjectData TownForEditing(int worldId) {
