@@ -92,6 +92,8 @@ public class UIGroup_HomeButton : UIGroup
     button.info.align = "top center";
     button.info.offset = "0, 4%ss";
     button.info.size = "12%ss,12%ss";
+    // over the map: a tap on it is not the map's (Input_MapNavigation, the battle's deploy)
+    button.AddHandler<UIHandler_AnyInteraction>();
 
     button.FindControl<UIControl_Sprite>("icon", true).MakeInfoUnique().maxHeight = "90%";
     button.FindControl<UIControl_Sprite>("icon", true).MakeInfoUnique().width = "85%";
