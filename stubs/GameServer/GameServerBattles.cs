@@ -217,17 +217,7 @@ partial class GameServerActions {
 	DataItemList<PlayerSummary> Leaderboard() {
 		List<PlayerSummary> players = new List<PlayerSummary>();
 		foreach (string file in Directory.GetFiles(dataDir, "*.town")) {
-			DEGameState town = LoadTown(int.Parse(Path.GetFileNameWithoutExtension(file)));
-			PlayerSummary player = new PlayerSummary();
-			player.id = town.worldId;
-			player.totalPoints = town.totalPoints;
-			player.power = town.ComputePower();
-			player.playerName = town.playerName;
-			player.groupId = town.groupId;
-			player.groupName = town.groupName;
-			player.groupStatus = town.groupStatus;
-			player.protectorId = town.protectorId;
-			players.Add(player);
+			players.Add(PlayerSummaryOf(LoadTown(int.Parse(Path.GetFileNameWithoutExtension(file)))));
 		}
 		players.Sort((a, b) => b.totalPoints != a.totalPoints ? b.totalPoints.CompareTo(a.totalPoints) : a.id.CompareTo(b.id));
 		DataItemList<PlayerSummary> list = new DataItemList<PlayerSummary>();

@@ -361,22 +361,27 @@ partial class GameServerActions {
 			DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(file)));
 			if (town.groupId != group.id)
 				continue;
-			PlayerSummary member = new PlayerSummary();
-			member.id = town.worldId;
-			member.totalPoints = town.totalPoints;
-			member.power = town.ComputePower();
-			member.playerName = town.playerName;
-			member.groupId = town.groupId;
-			member.groupName = town.groupName;
-			member.groupStatus = town.groupStatus;
-			member.troopsDonated = town.gameStats.donatedTroops;
-			member.troopsReceived = town.gameStats.receivedTroops;
-			member.protectorId = town.protectorId;
-			if (!town.attachedData.GetBool("lastSnitchGotAway", true))
-				member.lastCaughtSnitching = town.lastTimeSnitched;
-			group.playerSummaryList.Add(member);
+			group.playerSummaryList.Add(PlayerSummaryOf(town));
 		}
 		return group;
+	}
+
+	// A player as the lists and the alliance view show them
+	static PlayerSummary PlayerSummaryOf(DEGameState town) {
+		PlayerSummary player = new PlayerSummary();
+		player.id = town.worldId;
+		player.totalPoints = town.totalPoints;
+		player.power = town.ComputePower();
+		player.playerName = town.playerName;
+		player.groupId = town.groupId;
+		player.groupName = town.groupName;
+		player.groupStatus = town.groupStatus;
+		player.troopsDonated = town.gameStats.donatedTroops;
+		player.troopsReceived = town.gameStats.receivedTroops;
+		player.protectorId = town.protectorId;
+		if (!town.attachedData.GetBool("lastSnitchGotAway", true))
+			player.lastCaughtSnitching = town.lastTimeSnitched;
+		return player;
 	}
 
 	// An alliance in the lists: its members' points and its leader; none for an alliance nobody is left in
