@@ -16,7 +16,8 @@ public class BattleTests {
 	readonly string data;
 
 	// Both players' stored towns, made with the game's own classes: the default town with roads, 600 cash, 600 bad blue and
-	// ten soldiers in the house; Alice has 500 gold, Bob a mine north of his mansion. Each player's prefs hold the account.
+	// ten soldiers in the house; Alice has 500 gold, Bob a mine north-east of his mansion (the default town's prison is north
+	// of it). Each player's prefs hold the account.
 	public BattleTests() {
 		Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
 		SpreadsheetCache.Reset();
@@ -27,7 +28,7 @@ public class BattleTests {
 		a.GiveGold(500, "test", "test");
 		Save(a);
 		DEGameState b = Town(bob, "Bob");
-		DEObject mine = DEDefaultGameState.Place(b, "trap_mine", new Vector2(25.5f, 18.5f));
+		DEObject mine = DEDefaultGameState.Place(b, "trap_mine", new Vector2(31.5f, 21f));
 		mine.hitPoints = mine.CalcMaxHitPoints(); // armed
 		Save(b);
 	}
@@ -113,7 +114,7 @@ public class BattleTests {
 				// a soldier tapped in west of Bob's town shoots at it, one dragged onto his mine dies there
 				string[] mansion = PlayerHost.At(screen, "highCommand").Split(' ');
 				screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn"), "frames 2",
-					"tap " + (int.Parse(mansion[0]) - 268) + " " + (int.Parse(mansion[1]) + 10), "frames 5",
+					"tap " + (int.Parse(mansion[0]) - 197) + " " + (int.Parse(mansion[1]) + 33), "frames 5",
 					"drag " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn") + " " + PlayerHost.At(screen, "trap_mine") + " 10", "frames 200");
 				Assert.Contains("\"x8\"", screen);
 				screen = host.Screen("tap " + PlayerHost.At(screen, "battle_end_button", "btn"), "frames 10");
@@ -137,7 +138,7 @@ public class BattleTests {
 	}
 
 	// A battle Alice won against Bob ten minutes ago, kept as the server keeps it: both towns as they were, one soldier
-	// deployed north of Bob's mansion and the summary, also in both players' battle logs
+	// deployed west of Bob's mansion and the summary, also in both players' battle logs
 	void StoredBattle() {
 		DEGameState a = Stored(alice), b = Stored(bob);
 		b.GetObjects<DEObject_Trap>().First(t => t != null).hitPoints = 0; // fired
@@ -152,7 +153,7 @@ public class BattleTests {
 		create.SetString("id", "create");
 		create.SetString("objectTypeId", "soldier");
 		create.SetInt("level", 1);
-		create.SetVector2("pos", new Vector2(25.5f, 14.5f));
+		create.SetVector2("pos", new Vector2(20.5f, 22f));
 		create.SetInt("houseId", a.GetObjects<DEObject_UnitStorage>().First(h => h != null && h.objectTypeId == "house").id);
 		DEObjectData battleData = new DEObjectData();
 		battleData.SetInt("preBattleUpdates", 0);
