@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Priralin;
 using UnityEngine;
 using Xunit;
 
@@ -15,59 +13,25 @@ public class BattleTests {
 	readonly string folder;
 	readonly string data;
 
-	// Both players' stored towns, made with the game's own classes: the default town with roads, 600 cash, 600 bad blue and
-	// ten soldiers in the house; Alice has 500 gold, Bob a mine north-east of his mansion (the default town's prison is north
-	// of it). Each player's prefs hold the account.
+	// Both players' stored towns: the default town with 600 cash, 600 bad blue and ten soldiers in the house; Alice has 500
+	// gold, Bob a mine north-east of his mansion (the default town's prison is north of it)
 	public BattleTests() {
-		Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
-		SpreadsheetCache.Reset();
 		folder = ServerBootTests.GameFolder(port);
 		data = Path.Combine(folder, "data");
-		Directory.CreateDirectory(data);
-		DEGameState a = Town(alice, "Alice");
-		a.GiveGold(500, "test", "test");
-		Save(a);
-		DEGameState b = Town(bob, "Bob");
+		StoredTowns.Store(folder, alice, "Alice", town => {
+			Supplies(town);
+			town.GiveGold(500, "test", "test");
+		});
+		DEGameState b = StoredTowns.Store(folder, bob, "Bob", Supplies);
 		DEObject mine = DEDefaultGameState.Place(b, "trap_mine", new Vector2(31.5f, 21f));
 		mine.hitPoints = mine.CalcMaxHitPoints(); // armed
-		Save(b);
+		StoredTowns.Save(folder, b);
 	}
 
-	DEGameState Town(int worldId, string name) {
-		DEGameState town = DEDefaultGameState.Create();
-		town.worldId = worldId;
-		town.playerName = name;
-		town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
-		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
-			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
-		town.ProcessAddAndRemoveLists();
-		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
-			if (structure != null)
-				structure.SurroundWithConnectionsIfNecessary();
-		town.ProcessAddAndRemoveLists();
+	static void Supplies(DEGameState town) {
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, 600), "test", "test");
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.LifeForce, 600), "test", "test");
-		DEObject_UnitStorage house = town.GetObjects<DEObject_UnitStorage>().First(h => h != null && h.objectTypeId == "house");
-		for (int i = 0; i < 10; i++) {
-			HousedUnit unit = new HousedUnit();
-			unit.objectTypeId = "soldier";
-			unit.level = 1;
-			unit.houseId = house.id;
-			house.housedUnits.Add(unit);
-		}
-		File.WriteAllText(Path.Combine(data, worldId + ".key"), "key" + worldId);
-		File.WriteAllText(Path.Combine(folder, worldId + ".json"), "{\"ints\": {\"HomeTownID\": " + worldId
-			+ ", \"disableTutorials\": 1, \"lastReadNewsMessage\": 1}, \"strings\": {\"playerKey\": \"key" + worldId + "\"}}");
-		return town;
-	}
-
-	void Save(DEGameState town) {
-		town.ProcessAddAndRemoveLists();
-		File.WriteAllBytes(Path.Combine(data, town.worldId + ".town"), town.ToData().ToBytes());
-	}
-
-	DEGameState Stored(int worldId) {
-		return DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(data, worldId + ".town"))));
+		StoredTowns.Soldiers(town, 10);
 	}
 
 	static int Stored(DEGameState town, DECurrencyType currencyType) {
@@ -80,69 +44,48 @@ public class BattleTests {
 		return DEBattleSummaryList.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(data, worldId + ".battlelog"))));
 	}
 
-	// The player's Home, with the server stand-in started
-	PlayerHost Home(int worldId, out string screen) {
-		PlayerHost host = new PlayerHost(Path.Combine(folder, worldId + ".json"), folder);
-		ServerBootTests.WaitForScreen(host, "Town_Home");
-		screen = host.Screen("frames 500");
-		return host;
-	}
-
-	void WithServer(Action test) {
-		Process server = ServerBootTests.StartServer(port, folder);
-		try {
-			test();
-		} finally {
-			server.Kill();
-			server.WaitForExit();
-		}
-	}
-
 	[Fact]
 	public void ARaidFromHomeTakesItsCostEachTimeAndItsLootAndLossesAreStoredForBothPlayers() {
-		WithServer(() => {
-			string screen;
-			using (PlayerHost host = Home(alice, out screen)) {
-				screen = host.Screen("tap " + PlayerHost.At(screen, "raidButton", "btn"), "frames 40");
-				host.Screen("tap " + PlayerHost.At(screen, "sps_raid_button", "btn"), "wait 2");
-				screen = ServerBootTests.WaitForScreen(host, "Town_Battle");
-				Assert.Contains("\"Alice vs Bob\"", screen);
-				host.Screen("tap " + PlayerHost.At(screen, "textCurrencyButton", "btn"), "wait 2");
-				screen = ServerBootTests.WaitFor(host, "wait 1", "\"Alice vs Bob\"");
-				Assert.Contains("\"x10\"", screen);
+		StoredTowns.Play(port, folder, alice, (host, screen) => {
+			screen = host.Screen("tap " + PlayerHost.At(screen, "raidButton", "btn"), "frames 40");
+			host.Screen("tap " + PlayerHost.At(screen, "sps_raid_button", "btn"), "wait 2");
+			screen = ServerBootTests.WaitForScreen(host, "Town_Battle");
+			Assert.Contains("\"Alice vs Bob\"", screen);
+			host.Screen("tap " + PlayerHost.At(screen, "textCurrencyButton", "btn"), "wait 2");
+			screen = ServerBootTests.WaitFor(host, "wait 1", "\"Alice vs Bob\"");
+			Assert.Contains("\"x10\"", screen);
 
-				// a soldier tapped in west of Bob's town shoots at it, one dragged onto his mine dies there
-				string[] mansion = PlayerHost.At(screen, "highCommand").Split(' ');
-				screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn"), "frames 2",
-					"tap " + (int.Parse(mansion[0]) - 197) + " " + (int.Parse(mansion[1]) + 33), "frames 5",
-					"drag " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn") + " " + PlayerHost.At(screen, "trap_mine") + " 10", "frames 200");
-				Assert.Contains("\"x8\"", screen);
-				screen = host.Screen("tap " + PlayerHost.At(screen, "battle_end_button", "btn"), "frames 10");
-				host.Screen("tap " + PlayerHost.At(screen, "confirm_button", "btn"), "frames 300");
-				ServerBootTests.WaitFor(host, "wait 1", "homeButtonContents");
-				host.Screen("wait 6");
-			}
-			DEBattleSummary summary = BattleLog(alice).GetAt(0);
-			Assert.Equal(2, summary.id);
-			Assert.True(summary.currencyATaken > 0 && summary.killedAttackingHousedUnits.Size() > 0, summary.currencyATaken + " taken, " + summary.killedAttackingHousedUnits.Size() + " killed, in " + folder);
-			Assert.Equal(summary.id, BattleLog(bob).GetAt(0).id);
-
-			DEGameState a = Stored(alice), b = Stored(bob);
-			Assert.Equal(600 - 2 * 20 + summary.currencyATaken, Stored(a, DECurrencyType.Currency0));
-			Assert.Equal(10 - summary.killedAttackingHousedUnits.Size(), a.ListAvailableUnits(false).Count);
-			Assert.Equal(100 + summary.attackersPointChange, a.totalPoints);
-			Assert.Equal(600 - summary.currencyATaken, Stored(b, DECurrencyType.Currency0));
-			Assert.Equal(100 - summary.attackersPointChange, b.totalPoints);
-			Assert.True(b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm() > 0);
+			// a soldier tapped in west of Bob's town shoots at it, one dragged onto his mine dies there
+			string[] mansion = PlayerHost.At(screen, "highCommand").Split(' ');
+			screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn"), "frames 2",
+				"tap " + (int.Parse(mansion[0]) - 197) + " " + (int.Parse(mansion[1]) + 33), "frames 5",
+				"drag " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn") + " " + PlayerHost.At(screen, "trap_mine") + " 10", "frames 200");
+			Assert.Contains("\"x8\"", screen);
+			screen = host.Screen("tap " + PlayerHost.At(screen, "battle_end_button", "btn"), "frames 10");
+			host.Screen("tap " + PlayerHost.At(screen, "confirm_button", "btn"), "frames 300");
+			ServerBootTests.WaitFor(host, "wait 1", "homeButtonContents");
+			host.Screen("wait 6");
 		});
+		DEBattleSummary summary = BattleLog(alice).GetAt(0);
+		Assert.Equal(2, summary.id);
+		Assert.True(summary.currencyATaken > 0 && summary.killedAttackingHousedUnits.Size() > 0, summary.currencyATaken + " taken, " + summary.killedAttackingHousedUnits.Size() + " killed, in " + folder);
+		Assert.Equal(summary.id, BattleLog(bob).GetAt(0).id);
+
+		DEGameState a = StoredTowns.Stored(folder, alice), b = StoredTowns.Stored(folder, bob);
+		Assert.Equal(600 - 2 * 20 + summary.currencyATaken, Stored(a, DECurrencyType.Currency0));
+		Assert.Equal(10 - summary.killedAttackingHousedUnits.Size(), a.ListAvailableUnits(false).Count);
+		Assert.Equal(100 + summary.attackersPointChange, a.totalPoints);
+		Assert.Equal(600 - summary.currencyATaken, Stored(b, DECurrencyType.Currency0));
+		Assert.Equal(100 - summary.attackersPointChange, b.totalPoints);
+		Assert.True(b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm() > 0);
 	}
 
 	// A battle Alice won against Bob ten minutes ago, kept as the server keeps it: both towns as they were, one soldier
 	// deployed west of Bob's mansion and the summary, also in both players' battle logs
 	void StoredBattle() {
-		DEGameState a = Stored(alice), b = Stored(bob);
+		DEGameState a = StoredTowns.Stored(folder, alice), b = StoredTowns.Stored(folder, bob);
 		b.GetObjects<DEObject_Trap>().First(t => t != null).hitPoints = 0; // fired
-		Save(b);
+		StoredTowns.Save(folder, b);
 		b.battleMode = true;
 		DEBattleSummary summary = b.GetFinalBattleSummary(a, 1, -19, 21);
 		summary.currencyATaken = 50;
@@ -176,66 +119,55 @@ public class BattleTests {
 	[Fact]
 	public void TheDefenderRearmsHisMineFindsTheAttackInTheNewsBattleLogAndWatchesItsReplay() {
 		StoredBattle();
-		WithServer(() => {
-			string screen;
-			using (PlayerHost host = Home(bob, out screen)) {
-				screen = host.Screen("tap " + PlayerHost.At(screen, "trap_mine"), "frames 10");
-				string rearm = screen.Split('\n').First(l => l.EndsWith("\"Rearm\""));
-				host.Screen("tap " + PlayerHost.At(rearm, "lowerText"), "frames 10", "tap 900 250", "frames 10");
-				host.Screen("tap " + PlayerHost.At(screen, "newsButton", "btn"));
-				screen = ServerBootTests.WaitFor(host, "frames 30", "battle_log_item");
-				Assert.Contains("playerName Label [332,166 173x35] \"Alice\"", screen);
-				Assert.Contains("currencyA Label [499,218 46x51] \"50\"", screen);
-				host.Screen("tap " + PlayerHost.At(screen, "replay_button", "btn"));
-				ServerBootTests.WaitForScreen(host, "Town_BattleReplay");
-				screen = ServerBootTests.WaitFor(host, "frames 30", "\"Alice vs Bob\"");
-				Assert.StartsWith("== screen Town_BattleReplay", screen);
-				Assert.Contains("soldier L1", screen);
-			}
-			DEGameState b = Stored(bob);
-			Assert.Equal(0, b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm());
-			Assert.Equal(600 - 10, Stored(b, DECurrencyType.Currency0));
+		StoredTowns.Play(port, folder, bob, (host, screen) => {
+			screen = host.Screen("tap " + PlayerHost.At(screen, "trap_mine"), "frames 10");
+			string rearm = screen.Split('\n').First(l => l.EndsWith("\"Rearm\""));
+			host.Screen("tap " + PlayerHost.At(rearm, "lowerText"), "frames 10", "tap 900 250", "frames 10");
+			host.Screen("tap " + PlayerHost.At(screen, "newsButton", "btn"));
+			screen = ServerBootTests.WaitFor(host, "frames 30", "battle_log_item");
+			Assert.Contains("playerName Label [332,166 173x35] \"Alice\"", screen);
+			Assert.Contains("currencyA Label [499,218 46x51] \"50\"", screen);
+			host.Screen("tap " + PlayerHost.At(screen, "replay_button", "btn"));
+			ServerBootTests.WaitForScreen(host, "Town_BattleReplay");
+			screen = ServerBootTests.WaitFor(host, "frames 30", "\"Alice vs Bob\"");
+			Assert.StartsWith("== screen Town_BattleReplay", screen);
+			Assert.Contains("soldier L1", screen);
 		});
+		DEGameState b = StoredTowns.Stored(folder, bob);
+		Assert.Equal(0, b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm());
+		Assert.Equal(600 - 10, Stored(b, DECurrencyType.Currency0));
 	}
 
 	// The menu of Bob's line in the top players
 	static string BobsMenu(PlayerHost host, string screen) {
 		host.Screen("tap " + PlayerHost.At(screen, "honourButton"));
 		screen = ServerBootTests.WaitFor(host, "frames 30", "\"Bob\"");
-		string[] lines = screen.Split('\n');
-		int bobsLine = Array.FindLastIndex(lines, Array.FindIndex(lines, l => l.EndsWith("\"Bob\"")), l => l.TrimStart().StartsWith("pop_up_button "));
-		return host.Screen("tap " + PlayerHost.At(lines[bobsLine], "pop_up_button"), "frames 10");
+		return host.Screen("tap " + PlayerHost.AtLabel(screen, "Bob", "pop_up_button"), "frames 10");
 	}
 
 	[Fact]
 	public void APlayerScoutsAnotherFromTheTopPlayers() {
-		WithServer(() => {
-			string screen;
-			using (PlayerHost host = Home(alice, out screen)) {
-				screen = BobsMenu(host, screen);
-				host.Screen("tap " + PlayerHost.At(screen, "popUpMenu", "btn"));
-				screen = ServerBootTests.WaitForScreen(host, "Town_Visit");
-				Assert.Contains("playerName Label [0,0 256x45] \"Bob\"", screen);
-				Assert.Contains("trap_mine L1", screen);
-			}
+		StoredTowns.Play(port, folder, alice, (host, screen) => {
+			screen = BobsMenu(host, screen);
+			host.Screen("tap " + PlayerHost.At(screen, "popUpMenu", "btn"));
+			screen = ServerBootTests.WaitForScreen(host, "Town_Visit");
+			Assert.Contains("playerName Label [0,0 256x45] \"Bob\"", screen);
+			Assert.Contains("trap_mine L1", screen);
 		});
 	}
 
 	[Fact]
 	public void ADirectAttackFromTheTopPlayersIsChargedItsGold() {
 		int cost = 0;
-		WithServer(() => {
-			string screen;
-			using (PlayerHost host = Home(alice, out screen)) {
-				screen = BobsMenu(host, screen);
-				cost = int.Parse(Regex.Match(screen, "currencyText Label .* \"(\\d+)\"").Groups[1].Value);
-				screen = host.Screen("tap " + PlayerHost.At(screen, "popUpMenu", "mainText"), "frames 10");
-				screen = host.Screen("tap " + PlayerHost.At(screen, "confirm_button", "btn"), "wait 2");
-				screen = ServerBootTests.WaitForScreen(host, "Town_Battle");
-				Assert.Contains("\"Alice vs Bob\"", screen);
-				Assert.DoesNotContain("\"Next\"", screen);
-			}
-			Assert.Equal(500 - cost, Stored(alice).gold);
+		StoredTowns.Play(port, folder, alice, (host, screen) => {
+			screen = BobsMenu(host, screen);
+			cost = int.Parse(Regex.Match(screen, "currencyText Label .* \"(\\d+)\"").Groups[1].Value);
+			screen = host.Screen("tap " + PlayerHost.At(screen, "popUpMenu", "mainText"), "frames 10");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "confirm_button", "btn"), "wait 2");
+			screen = ServerBootTests.WaitForScreen(host, "Town_Battle");
+			Assert.Contains("\"Alice vs Bob\"", screen);
+			Assert.DoesNotContain("\"Next\"", screen);
 		});
+		Assert.Equal(500 - cost, StoredTowns.Stored(folder, alice).gold);
 	}
 }

@@ -36,10 +36,7 @@ public class BuildTests {
 		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"))) {
 			string screen = host.Screen("pref gameOfflineMode 1", "frames 500");
 			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
-			string[] lines = screen.Split('\n');
-			int bank = System.Array.FindIndex(lines, l => l.EndsWith("\"Bank\""));
-			int card = System.Array.FindLastIndex(lines, bank, l => l.TrimStart().StartsWith("inner_button "));
-			screen = host.Screen("tap " + PlayerHost.At(lines[card], "inner_button"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Bank", "inner_button"), "frames 30");
 
 			// the new bank waits above its build controls for a place to be chosen
 			string[] controls = PlayerHost.At(screen, "buildControls").Split(' ');

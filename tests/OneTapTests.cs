@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Priralin;
 using UnityEngine;
 using Xunit;
 
@@ -11,43 +8,23 @@ using Xunit;
 public class OneTapTests {
 	const int worldId = 1000;
 
-	public OneTapTests() {
-		// as Game.Start joins the sheets to the data files
-		Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
-		SpreadsheetCache.Reset();
-	}
+	readonly int port = PlayerHost.FreePort();
+	readonly string folder;
 
-	// A player's stored town in the server's data folder: the default town with a Law Office, a Garage, a row of walls along
-	// the bottom of the screen (something beneath each panel button) and full storage; the prefs name the player
-	static string StoredTown(string folder) {
-		DEGameState town = DEDefaultGameState.Create();
-		town.worldId = worldId;
-		town.gameStats.singlePlayerLevelInfo = new DESinglePlayerLevelInfo[DESinglePlayerLevelInfo.maxSinglePlayerLevels];
-		for (int i = 0; i < town.gameStats.singlePlayerLevelInfo.Length; i++)
-			town.gameStats.singlePlayerLevelInfo[i] = new DESinglePlayerLevelInfo();
-		DEDefaultGameState.Place(town, "lawOffice", new Vector2(20.5f, 20.5f));
-		DEDefaultGameState.Place(town, "garage", new Vector2(30.5f, 20.5f));
-		town.ProcessAddAndRemoveLists();
-		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
-			if (structure != null)
-				structure.SurroundWithConnectionsIfNecessary();
+	// The player's stored town: the default town with a Law Office, a Garage, a row of walls along the bottom of the screen
+	// (something beneath each panel button) and full storage
+	public OneTapTests() {
+		folder = ServerBootTests.GameFolder(port);
+		DEGameState town = StoredTowns.Store(folder, worldId, null, delegate(DEGameState t) {
+			DEDefaultGameState.Place(t, "lawOffice", new Vector2(20.5f, 20.5f));
+			DEDefaultGameState.Place(t, "garage", new Vector2(30.5f, 20.5f));
+		});
 		for (int i = -9; i <= 3; i++)
 			DEDefaultGameState.Place(town, "wall", new Vector2(25.5f + i, 33.5f + i));
-		town.ProcessAddAndRemoveLists();
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, 100000), "test", "test");
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.LifeForce, 100000), "test", "test");
 		town.GiveGold(1000, "test", "test");
-		string data = Path.Combine(folder, "data");
-		Directory.CreateDirectory(data);
-		File.WriteAllBytes(Path.Combine(data, worldId + ".town"), town.ToData().ToBytes());
-		File.WriteAllText(Path.Combine(data, worldId + ".key"), "testkey");
-		string prefs = Path.Combine(folder, "prefs.json");
-		File.WriteAllText(prefs, "{\"ints\":{\"HomeTownID\":" + worldId + ",\"disableTutorials\":1,\"lastReadNewsMessage\":99},\"strings\":{\"playerKey\":\"testkey\"}}");
-		return prefs;
-	}
-
-	static DEGameState Stored(string folder) {
-		return DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(folder, "data", worldId + ".town"))));
+		StoredTowns.Save(folder, town);
 	}
 
 	static int[] Numbers(string text) {
@@ -87,58 +64,40 @@ public class OneTapTests {
 		return Math.Sqrt((a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]));
 	}
 
-	static void Run(Action<PlayerHost, string> steps) {
-		int port = PlayerHost.FreePort();
-		string folder = ServerBootTests.GameFolder(port);
-		string prefs = StoredTown(folder);
-		Process server = ServerBootTests.StartServer(port, folder);
-		try {
-			using (PlayerHost host = new PlayerHost(prefs, folder)) {
-				ServerBootTests.WaitForScreen(host, "Town_Home");
-				steps(host, folder);
-			}
-		} finally {
-			server.Kill();
-		}
-	}
-
 	[Fact]
 	public void UpgradeOnTheMansionsPanelUpgradesTheMansionNotTheStructureBeneath() {
-		Run((host, folder) => {
-			string screen = host.Screen("frames 500");
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "highCommand"), "frames 10");
 			screen = host.Screen("tap " + OverAnotherObject(screen, "Upgrade", "highCommand"), "frames 30");
 			Assert.Contains("popup_title Label [379,19 384x58] \"Upgrade\"", screen);
 			host.Screen("tap " + PlayerHost.At(Last(screen, "upgradeButton"), "upgradeButton", "btn"), "frames 30", "wait 5");
-			string[] upgrading = Stored(folder).GetObjects<DEObject_Structure>().Where(o => o != null && o.upgrading).Select(o => o.objectTypeId).ToArray();
+			string[] upgrading = StoredTowns.Stored(folder, worldId).GetObjects<DEObject_Structure>().Where(o => o != null && o.upgrading).Select(o => o.objectTypeId).ToArray();
 			Assert.Equal(new[] { "highCommand" }, upgrading);
 		});
 	}
 
 	[Fact]
 	public void TrainUnitsOnTheLawOfficesPanelTrainsThere() {
-		Run((host, folder) => {
-			string screen = host.Screen("frames 500");
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "lawOffice"), "frames 10");
 			screen = host.Screen("tap " + OverAnotherObject(screen, "Train units", "lawOffice"), "frames 30");
 			Assert.Contains("soldier_TrainButton", screen);
 			screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_TrainButton", "inner_button"), "frames 30", "wait 5");
-			DEObject_UnitProducer lawOffice = Stored(folder).RetrieveFirst<DEObject_UnitProducer>();
+			DEObject_UnitProducer lawOffice = StoredTowns.Stored(folder, worldId).RetrieveFirst<DEObject_UnitProducer>();
 			Assert.Equal("soldier", lawOffice.trainingQueue.GetAt(0).objectTypeId);
 		});
 	}
 
 	[Fact]
 	public void ResearchOnTheGaragesPanelResearchesThere() {
-		Run((host, folder) => {
-			string screen = host.Screen("frames 500");
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "garage"), "frames 10");
 			screen = host.Screen("tap " + OverAnotherObject(screen, "Research", "garage"), "frames 30");
 			Assert.Contains("\"Cop Car\"", screen);
 			screen = host.Screen("tap " + PlayerHost.At(screen, "card_character_noinfo", "inner_button"), "frames 30");
 			// the card's window, over the list
 			host.Screen("tap " + PlayerHost.At(Last(screen, "upgradeButton"), "upgradeButton", "btn"), "frames 30", "wait 5");
-			Assert.True(Stored(folder).RetrieveFirst<DEObject_Garage>().researching);
+			Assert.True(StoredTowns.Stored(folder, worldId).RetrieveFirst<DEObject_Garage>().researching);
 		});
 	}
 
@@ -148,8 +107,7 @@ public class OneTapTests {
 
 	[Fact]
 	public void EachShopTabsListScrollsItsLastCardIntoThePopupAndItsInfoButtonShowsOnlyTheInfo() {
-		Run((host, folder) => {
-			string screen = host.Screen("frames 500");
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
 			foreach (string[] tab in new[] { new[] { "productionTabButton", "scrapyard_Button" }, new[] { "defensiveTabButton", "missile_silo_Button" } }) {
 				screen = host.Screen("tap " + PlayerHost.At(screen, tab[0]), "frames 30");

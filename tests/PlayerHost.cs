@@ -59,6 +59,13 @@ public class PlayerHost : IDisposable {
 		return m.Groups[1].Value + " " + m.Groups[2].Value;
 	}
 
+	// The centre of the control with this id that holds the last label reading text (the nearest such control above it)
+	public static string AtLabel(string screen, string text, string id) {
+		string[] lines = screen.Split('\n');
+		int label = Array.FindLastIndex(lines, l => l.EndsWith("\"" + text + "\""));
+		return At(lines[Array.FindLastIndex(lines, label, l => l.TrimStart().StartsWith(id + " "))], id);
+	}
+
 	public string[] errors {
 		get { return output.Where(l => l.StartsWith("Error") || l.StartsWith("Exception") || l.StartsWith("! ")).ToArray(); }
 	}

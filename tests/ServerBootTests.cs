@@ -28,6 +28,17 @@ public class ServerBootTests {
 		return server;
 	}
 
+	// The test with the server stand-in started, stopped after it
+	internal static void WithServer(int port, string folder, Action test) {
+		Process server = StartServer(port, folder);
+		try {
+			test();
+		} finally {
+			server.Kill();
+			server.WaitForExit();
+		}
+	}
+
 	internal static string WaitForScreen(PlayerHost host, string screenId) {
 		return WaitFor(host, "wait 1", "== screen " + screenId);
 	}
@@ -44,8 +55,7 @@ public class ServerBootTests {
 		int port = PlayerHost.FreePort();
 		string folder = GameFolder(port);
 		string prefs = Path.Combine(folder, "prefs.json");
-		Process server = StartServer(port, folder);
-		try {
+		WithServer(port, folder, () => {
 			using (PlayerHost host = new PlayerHost(prefs, folder))
 				Assert.StartsWith("== screen Town_Intro", WaitForScreen(host, "Town_Intro"));
 			using (PlayerHost host = new PlayerHost(prefs, folder)) {
@@ -54,17 +64,14 @@ public class ServerBootTests {
 				Assert.Contains("highCommand L1", screen);
 				Assert.Contains("hutch L1", screen);
 			}
-		} finally {
-			server.Kill();
-		}
+		});
 	}
 
 	[Fact]
 	public void ACardDraggedOutOfTheIntroBattlesUnitBarIntoTheDeployableAreaDeploysThatUnit() {
 		int port = PlayerHost.FreePort();
 		string folder = GameFolder(port);
-		Process server = StartServer(port, folder);
-		try {
+		WithServer(port, folder, () => {
 			using (PlayerHost host = new PlayerHost(Path.Combine(folder, "prefs.json"), folder)) {
 				WaitForScreen(host, "Town_Intro");
 				// the intro points at the sniper card and waits for it
@@ -77,9 +84,7 @@ public class ServerBootTests {
 				Assert.Contains("upperText Label [478,538 87x31] \"x3\"", screen);
 				Assert.Contains("sniper L1", screen);
 			}
-		} finally {
-			server.Kill();
-		}
+		});
 	}
 
 	static int[] Position(string screen, string type) {
@@ -91,9 +96,8 @@ public class ServerBootTests {
 		int port = PlayerHost.FreePort();
 		string folder = GameFolder(port);
 		string prefs = Path.Combine(folder, "prefs.json");
-		Process server = StartServer(port, folder);
-		int[] before, moved;
-		try {
+		int[] moved = null;
+		WithServer(port, folder, () => {
 			using (PlayerHost host = new PlayerHost(prefs, folder))
 				WaitForScreen(host, "Town_Intro");
 			using (PlayerHost host = new PlayerHost(prefs, folder)) {
@@ -103,26 +107,20 @@ public class ServerBootTests {
 				// the news window opens by itself some 550 frames into Home
 				screen = host.Screen("frames 800");
 				screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
-				before = Position(screen, "hutch");
+				int[] before = Position(screen, "hutch");
 				screen = host.Screen("tap " + before[0] + " " + before[1], "frames 10",
 					"drag " + before[0] + " " + before[1] + " " + (before[0] - 132) + " " + (before[1] - 64) + " 10", "frames 10", "tap 900 250", "frames 10");
 				moved = Position(screen, "hutch");
 				Assert.NotEqual(before, moved);
 				host.Screen("wait 5");
 			}
-		} finally {
-			server.Kill();
-			server.WaitForExit();
-		}
-		server = StartServer(port, folder);
-		try {
+		});
+		WithServer(port, folder, () => {
 			using (PlayerHost host = new PlayerHost(prefs, folder)) {
 				WaitForScreen(host, "Town_Home");
 				int[] after = Position(host.Screen("frames 500"), "hutch");
 				Assert.True(Math.Abs(after[0] - moved[0]) <= 3 && Math.Abs(after[1] - moved[1]) <= 3, string.Join(",", after));
 			}
-		} finally {
-			server.Kill();
-		}
+		});
 	}
 }

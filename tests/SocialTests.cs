@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Priralin;
 using UnityEngine;
 using Xunit;
 using Status = PlayerSummary.GroupStatus;
@@ -12,13 +11,11 @@ using Status = PlayerSummary.GroupStatus;
 public class SocialTests : IDisposable {
 	const int alice = 1000, bob = 1001, carol = 1002;
 	readonly string folder;
-	readonly string data;
 	readonly Process server;
 
 	public SocialTests() {
 		int port = PlayerHost.FreePort();
 		folder = ServerBootTests.GameFolder(port);
-		data = Path.Combine(folder, "data");
 		server = ServerBootTests.StartServer(port, folder);
 	}
 
@@ -28,40 +25,24 @@ public class SocialTests : IDisposable {
 
 	// A town made with the game's own classes: the default town with its mansion at level 3, three banks at level 3 holding
 	// the Club's price, a Night Club on the mansion's roads and four soldiers in the house; in alliance 1 when given a status
-	void StoreTown(int worldId, string name, int points, Status? status = null) {
-		Spreadsheet.loadStringFromResource = DERemoteSpreadsheets.LoadStringFromResource;
-		DEGameState town = DEDefaultGameState.Create();
-		town.worldId = worldId;
-		town.playerName = name;
-		town.totalPoints = points;
-		town.ProcessAddAndRemoveLists();
-		town.RetrieveFirst<DEObject_Mansion>().level = 3;
-		DEDefaultGameState.Place(town, "embassy", new Vector2(25, 17));
-		foreach (float y in new float[] { 14, 20, 34 })
-			DEDefaultGameState.Place(town, "storageSilver", new Vector2(14, y)).level = 3;
-		DEObject_House house = town.RetrieveFirst<DEObject_House>();
-		for (int i = 0; i < 4; i++) {
-			HousedUnit soldier = new HousedUnit();
-			soldier.objectTypeId = "soldier";
-			soldier.level = 1;
-			soldier.houseId = house.id;
-			house.housedUnits.Add(soldier);
-		}
-		town.ProcessAddAndRemoveLists();
-		foreach (DEObject_Structure structure in town.GetObjects<DEObject_Structure>())
-			if (structure != null) {
-				structure.RestoreHitpoints();
-				structure.SurroundWithConnectionsIfNecessary();
+	DEGameState StoreTown(int worldId, string name, int points, Status? status = null) {
+		DEGameState town = StoredTowns.Store(folder, worldId, name, delegate(DEGameState t) {
+			t.totalPoints = points;
+			t.RetrieveFirst<DEObject_Mansion>().level = 3;
+			DEDefaultGameState.Place(t, "embassy", new Vector2(25, 17));
+			foreach (float y in new float[] { 14, 20, 34 })
+				DEDefaultGameState.Place(t, "storageSilver", new Vector2(14, y)).level = 3;
+			StoredTowns.Soldiers(t, 4);
+			if (status != null) {
+				t.groupId = 1;
+				t.groupName = "Crooks";
+				t.groupStatus = status.Value;
 			}
-		town.ProcessAddAndRemoveLists();
+		});
+		// into the banks made whole
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, DEObject_Club.requiredCurrency), "test", "test");
-		if (status != null) {
-			town.groupId = 1;
-			town.groupName = "Crooks";
-			town.groupStatus = status.Value;
-		}
-		File.WriteAllBytes(Path.Combine(data, worldId + ".town"), town.ToData().ToBytes());
-		File.WriteAllText(Path.Combine(data, worldId + ".key"), "key" + worldId);
+		StoredTowns.Save(folder, town);
+		return town;
 	}
 
 	// Alliance 1, Crooks, that players ask to join
@@ -72,22 +53,7 @@ public class SocialTests : IDisposable {
 		crooks.approvalNeeded = true;
 		DEObjectData alliances = new DEObjectData();
 		alliances.SetData("0", crooks.ToData());
-		File.WriteAllBytes(Path.Combine(data, "alliances"), alliances.ToBytes());
-	}
-
-	DEGameState Stored(int worldId) {
-		return DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(data, worldId + ".town"))));
-	}
-
-	// The player's town on Home, its camera settled and the news window closed
-	PlayerHost Home(int worldId, out string screen) {
-		PlayerHost host = new PlayerHost(Path.Combine(folder, worldId + ".json"), folder);
-		host.Screen("pref HomeTownID " + worldId, "pref playerKey key" + worldId, "pref disableTutorials 1");
-		ServerBootTests.WaitForScreen(host, "Town_Home");
-		screen = host.Screen("frames 800");
-		if (screen.Contains("closeButton "))
-			screen = host.Screen("tap " + PlayerHost.At(screen, "closeButton"), "frames 30");
-		return host;
+		File.WriteAllBytes(Path.Combine(folder, "data", "alliances"), alliances.ToBytes());
 	}
 
 	// Taps the last control on the screen whose label reads this text (the newest pop-up's)
@@ -111,7 +77,7 @@ public class SocialTests : IDisposable {
 	public void APlayerFoundsAnAllianceAtTheClubAndTheTopAlliancesAndTheSearchListIt() {
 		StoreTown(alice, "Alice", 100);
 		string screen;
-		using (PlayerHost a = Home(alice, out screen)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
 			screen = Tap(a, TapOn(a, screen, "mafiaInfoButton"), "New alliance");
 			screen = Tap(a, Type(a, screen, "Crooks"), "OK!");
 			screen = ServerBootTests.WaitFor(a, "wait 1", "mafiaName Label [216,0 159x43] \"Crooks\"");
@@ -128,7 +94,7 @@ public class SocialTests : IDisposable {
 			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Leader: Alice\"");
 			Assert.Contains("allianceName Label [292,166 230x35] \"Crooks\"", screen);
 		}
-		DEGameState founder = Stored(alice);
+		DEGameState founder = StoredTowns.Stored(folder, alice);
 		int cash, storage;
 		founder.CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
 		Assert.Equal(0, cash); // the Club's price
@@ -141,8 +107,8 @@ public class SocialTests : IDisposable {
 		StoreTown(alice, "Alice", 100, Status.Leader);
 		StoreTown(bob, "Bob", 100);
 		string screen, screenB;
-		using (PlayerHost a = Home(alice, out screen))
-		using (PlayerHost b = Home(bob, out screenB)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen))
+		using (PlayerHost b = StoredTowns.Home(folder, bob, out screenB)) {
 			Tap(b, TapOn(b, screenB, "honourButton"), "Top alliances");
 			screenB = Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"View alliance\""), "View alliance");
 			Tap(b, ServerBootTests.WaitFor(b, "wait 1", "\"Join\""), "Join");
@@ -156,7 +122,7 @@ public class SocialTests : IDisposable {
 			screenB = ServerBootTests.WaitFor(b, "wait 1", "mafiaName Label [216,0 159x43] \"Crooks\"");
 			Assert.Contains("mafiaName Label [216,0 159x43] \"Crooks\"", screenB);
 		}
-		Assert.Equal(1, Stored(bob).groupId);
+		Assert.Equal(1, StoredTowns.Stored(folder, bob).groupId);
 	}
 
 	[Fact]
@@ -166,19 +132,19 @@ public class SocialTests : IDisposable {
 		StoreTown(bob, "Bob", 100, Status.Member);
 		StoreTown(carol, "Carol", 100);
 		string screen;
-		using (PlayerHost a = Home(alice, out screen)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
 			screen = Type(a, TapOn(a, screen, "openCloseButton"), "Hello everyone");
 			screen = Tap(a, Type(a, Tap(a, TapOn(a, screen, "sendButton", "btn"), "Alliance"), "Only for us"), "Send", "wait 2");
 			Assert.Contains("message Label [0,83 512x45] \"Only for us\"", screen);
 		}
-		using (PlayerHost b = Home(bob, out screen)) {
+		using (PlayerHost b = StoredTowns.Home(folder, bob, out screen)) {
 			TapOn(b, screen, "openCloseButton");
 			screen = ServerBootTests.WaitFor(b, "wait 1", "\"Hello everyone\"");
 			Assert.Contains("\"Hello everyone\"", screen);
 			Tap(b, screen, "Alliance");
 			Assert.Contains("\"Only for us\"", ServerBootTests.WaitFor(b, "wait 1", "\"Only for us\""));
 		}
-		using (PlayerHost c = Home(carol, out screen)) {
+		using (PlayerHost c = StoredTowns.Home(folder, carol, out screen)) {
 			TapOn(c, screen, "openCloseButton");
 			screen = ServerBootTests.WaitFor(c, "wait 1", "\"Hello everyone\"");
 			Assert.Contains("\"Hello everyone\"", screen);
@@ -194,8 +160,8 @@ public class SocialTests : IDisposable {
 		StoreTown(alice, "Alice", 100, Status.Leader);
 		StoreTown(bob, "Bob", 100, Status.Member);
 		string screen, screenB;
-		using (PlayerHost a = Home(alice, out screen))
-		using (PlayerHost b = Home(bob, out screenB)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen))
+		using (PlayerHost b = StoredTowns.Home(folder, bob, out screenB)) {
 			screenB = Tap(b, TapOn(b, screenB, "embassy"), "Request troops");
 			Tap(b, screenB, "OK!", "wait 5");
 
@@ -208,8 +174,8 @@ public class SocialTests : IDisposable {
 			screenB = ServerBootTests.WaitFor(b, "wait 1", "Alice sent you a Soldier.");
 			Assert.Contains("Alice sent you a Soldier.", screenB);
 		}
-		Assert.Equal(1, Stored(bob).RetrieveFirst<DEObject_Club>().housedUnits.Size());
-		Assert.Equal(3, Stored(alice).RetrieveFirst<DEObject_House>().housedUnits.Size());
+		Assert.Equal(1, StoredTowns.Stored(folder, bob).RetrieveFirst<DEObject_Club>().housedUnits.Size());
+		Assert.Equal(3, StoredTowns.Stored(folder, alice).RetrieveFirst<DEObject_House>().housedUnits.Size());
 	}
 
 	[Fact]
@@ -219,7 +185,7 @@ public class SocialTests : IDisposable {
 		StoreTown(bob, "Bob", 200, Status.Member);
 		StoreTown(carol, "Carol", 300, Status.Member); // the first member listed
 		string screen;
-		using (PlayerHost a = Home(alice, out screen)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
 			TapOn(a, screen, "mafiaInfoButton");
 			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Carol\"");
 			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Promote"), "OK!");
@@ -240,28 +206,27 @@ public class SocialTests : IDisposable {
 			screen = ServerBootTests.WaitFor(a, "wait 1", "playerName Label [332,250 202x45] \"Bob\"");
 			Assert.DoesNotContain("\"Carol\"", screen);
 		}
-		using (PlayerHost b = Home(bob, out screen)) {
+		using (PlayerHost b = StoredTowns.Home(folder, bob, out screen)) {
 			Tap(b, Tap(b, TapOn(b, screen, "mafiaInfoButton"), "Leave"), "Yes");
 			Assert.Contains("mafiaName Label [216,0 159x43] \"No alliance\"", ServerBootTests.WaitFor(b, "frames 30", "\"No alliance\""));
 		}
-		DEGameState kicked = Stored(carol), snitchedOn = Stored(bob);
+		DEGameState kicked = StoredTowns.Stored(folder, carol), snitchedOn = StoredTowns.Stored(folder, bob);
 		Assert.Equal(-1, kicked.groupId);
 		Assert.Equal(-1, snitchedOn.groupId);
 		Assert.Equal(1, snitchedOn.gameStats.snitchedOnCount);
-		Assert.True(Stored(alice).RetrieveFirst<DEObject_House>().housedUnits.Size() < 4); // goons sent to watch Carol's back
+		Assert.True(StoredTowns.Stored(folder, alice).RetrieveFirst<DEObject_House>().housedUnits.Size() < 4); // goons sent to watch Carol's back
 	}
 
 	[Fact]
 	public void AMemberCaughtSnitchingIsTaughtALessonInABattle() {
 		StoreAlliance();
 		StoreTown(alice, "Alice", 100, Status.Leader);
-		StoreTown(bob, "Bob", 200, Status.Member);
-		DEGameState snitch = Stored(bob);
+		DEGameState snitch = StoreTown(bob, "Bob", 200, Status.Member);
 		snitch.lastTimeSnitched = DateTime.Now;
 		snitch.attachedData.SetBool("lastSnitchGotAway", false);
-		File.WriteAllBytes(Path.Combine(data, bob + ".town"), snitch.ToData().ToBytes());
+		StoredTowns.Save(folder, snitch);
 		string screen;
-		using (PlayerHost a = Home(alice, out screen)) {
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
 			TapOn(a, screen, "mafiaInfoButton");
 			Tap(a, Tap(a, ServerBootTests.WaitFor(a, "wait 1", "\"Bob (snitch)\""), "Bob (snitch)"), "Teach a lesson");
 			screen = ServerBootTests.WaitForScreen(a, "Town_Battle");
