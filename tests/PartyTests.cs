@@ -1,0 +1,25 @@
+using System.Linq;
+using Xunit;
+
+// A party thrown from the house's panel: paid, kept by the server, and running with the house still selected, no error in the game's output
+public class PartyTests {
+	const int worldId = 1800;
+
+	[Fact]
+	public void APartyThrownAtTheHouseIsStoredAndRunsWithoutErrors() {
+		int port = PlayerHost.FreePort();
+		string folder = ServerBootTests.GameFolder(port);
+		DEGameState town = StoredTowns.Store(folder, worldId);
+		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, 1000), "test", "test");
+		StoredTowns.Save(folder, town);
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
+			screen = host.Screen("tap " + PlayerHost.At(screen, "house"), "frames 10");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Party", "btn"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "OK!", "btn"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "OK", "btn"), "frames 30", "wait 5");
+			Assert.Contains("housingText Label [329,47 102x43] \"0/30\"", screen);
+			Assert.True(StoredTowns.Stored(folder, worldId).RetrieveFirst<DEObject_House>().isThereAPartyGoingOn);
+			Assert.Empty(host.errors.Where(e => !e.StartsWith("Error: Advertising ID")));
+		});
+	}
+}
