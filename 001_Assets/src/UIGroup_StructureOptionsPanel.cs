@@ -308,7 +308,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
         var button =  UIGroup.CreateIconButton(Priralin.UIText.Get("party"), cost.amount.ToString(), "icon_party", cost.iconName,
         	new UIControlHandler_Delegate(control =>
         	{
-				SetButtonEnabled(control.FindParent<Priralin.UIControl_Container>("iconButton"), 
+				SetButtonEnabled(control as Priralin.UIControl_Container, 
 					!building.isThereAPartyGoingOn, ref wasEnabled);
 
 				return true;

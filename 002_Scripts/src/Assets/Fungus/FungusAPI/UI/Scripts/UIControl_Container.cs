@@ -114,8 +114,11 @@ public class UIControl_Container : UIControl {
 
 	#region Search
 
-	// Direct children are tried before any grandchild
+	// This control first (as a button's own handlers look up their button), then direct children before any grandchild
 	public T FindControl<T>(string id = null, bool recursive = true) where T : UIControl {
+		if (this is T && (id == null || this.id == id))
+			return this as T;
+
 		for (int i = 0; i < children.Count; i++) {
 			T t = children[i] as T;
 			if (t != null && (id == null || t.id == id))
