@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 // A party thrown from the house's panel: paid, kept by the server, and running with the house still selected, no error in the game's output
@@ -19,7 +18,7 @@ public class PartyTests {
 			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "OK", "btn"), "frames 30", "wait 5");
 			Assert.Contains("housingText Label [329,47 102x43] \"0/30\"", screen);
 			Assert.True(StoredTowns.Stored(folder, worldId).RetrieveFirst<DEObject_House>().isThereAPartyGoingOn);
-			Assert.Empty(host.errors.Where(e => !e.StartsWith("Error: Advertising ID")));
+			Assert.DoesNotContain(host.errors, e => !e.StartsWith("Error: Advertising ID"));
 		});
 	}
 }
