@@ -1,6 +1,7 @@
 // Stands in for the game's server (the real one can't be had): the request actions, computed with the game's own classes.
 // Data folder: <worldId>.key (the player's key) and <worldId>.town (DEGameState.ToData() bytes) per player.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using Priralin;
@@ -160,8 +161,8 @@ partial class GameServerActions {
 	}
 
 	bool IsNameFree(string playerName) {
-		foreach (string file in Directory.GetFiles(dataDir, "*.town"))
-			if (string.Equals(DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(file))).playerName, playerName, StringComparison.OrdinalIgnoreCase))
+		foreach (DEGameState town in StoredTowns())
+			if (string.Equals(town.playerName, playerName, StringComparison.OrdinalIgnoreCase))
 				return false;
 		return true;
 	}
@@ -189,6 +190,12 @@ partial class GameServerActions {
 		town.ProcessAddAndRemoveLists();
 		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, levelCash), "mission", "mission");
 		return town;
+	}
+
+	// Every stored player's town
+	IEnumerable<DEGameState> StoredTowns() {
+		foreach (string file in Directory.GetFiles(dataDir, "*.town"))
+			yield return LoadTown(int.Parse(Path.GetFileNameWithoutExtension(file)));
 	}
 
 	DEGameState LoadTown(int worldId) {

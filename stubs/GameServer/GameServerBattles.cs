@@ -133,8 +133,7 @@ partial class GameServerActions {
 	int RandomTarget(int attackerId) {
 		DEGameState attacker = LoadTown(attackerId);
 		List<int> targets = new List<int>();
-		foreach (string file in Directory.GetFiles(dataDir, "*.town")) {
-			DEGameState town = LoadTown(int.Parse(Path.GetFileNameWithoutExtension(file)));
+		foreach (DEGameState town in StoredTowns()) {
 			if (town.worldId != attackerId && town.shieldTimeLeft <= TimeSpan.Zero && (town.groupId < 0 || town.groupId != attacker.groupId))
 				targets.Add(town.worldId);
 		}
@@ -216,9 +215,8 @@ partial class GameServerActions {
 	// The stored players, most skulls first
 	DataItemList<PlayerSummary> Leaderboard() {
 		List<PlayerSummary> players = new List<PlayerSummary>();
-		foreach (string file in Directory.GetFiles(dataDir, "*.town")) {
-			players.Add(PlayerSummaryOf(LoadTown(int.Parse(Path.GetFileNameWithoutExtension(file)))));
-		}
+		foreach (DEGameState town in StoredTowns())
+			players.Add(PlayerSummaryOf(town));
 		players.Sort((a, b) => b.totalPoints != a.totalPoints ? b.totalPoints.CompareTo(a.totalPoints) : a.id.CompareTo(b.id));
 		DataItemList<PlayerSummary> list = new DataItemList<PlayerSummary>();
 		players.ForEach(list.Add);

@@ -357,8 +357,7 @@ partial class GameServerActions {
 
 	// The alliance with its members' summaries, from the members' towns
 	GroupData WithMembers(GroupData group) {
-		foreach (string file in Directory.GetFiles(dataDir, "*.town")) {
-			DEGameState town = DEGameState.FromData(DEObjectData.FromBytes(File.ReadAllBytes(file)));
+		foreach (DEGameState town in StoredTowns()) {
 			if (town.groupId != group.id)
 				continue;
 			group.playerSummaryList.Add(PlayerSummaryOf(town));
@@ -459,7 +458,7 @@ partial class GameServerActions {
 
 	void Post(string chat, DEChatMessage message) {
 		DEObjectData data = Load(chat);
-		message.id = NextMessageId(chat);
+		message.id = data.CountItems("") + 1;
 		data.SetData((message.id - 1).ToString(), message.ToData());
 		File.WriteAllBytes(Path.Combine(dataDir, chat), data.ToBytes());
 		Console.WriteLine("  " + chat + ": " + message.chatMessageType + " from " + message.playerName);
