@@ -14,13 +14,16 @@ public class BattleTests {
 	readonly string data;
 
 	// Both players' stored towns: the default town with 600 cash, 600 bad blue and ten soldiers in the house; Alice has 500
-	// gold, Bob a mine north-east of his mansion (the default town's prison is north of it)
+	// gold and a Law Office whose eleventh soldier finished training after her last edit, Bob a mine north-east of his
+	// mansion (the default town's prison is north of it)
 	public BattleTests() {
 		folder = ServerBootTests.GameFolder(port);
 		data = Path.Combine(folder, "data");
 		StoredTowns.Store(folder, alice, "Alice", town => {
 			Supplies(town);
 			town.GiveGold(500, "test", "test");
+			TrainingQueueItem soldier = new TrainingQueueItem { objectTypeId = "soldier", level = 1, dateTimeStarted = DateTime.Now.AddDays(-1) };
+			((DEObject_LawOffice)DEDefaultGameState.Place(town, "lawOffice", new Vector2(20.5f, 20.5f))).trainingQueue.Add(soldier);
 		});
 		DEGameState b = StoredTowns.Store(folder, bob, "Bob", Supplies);
 		DEObject mine = DEDefaultGameState.Place(b, "trap_mine", new Vector2(31.5f, 21f));
@@ -53,14 +56,14 @@ public class BattleTests {
 			Assert.Contains("\"Alice vs Bob\"", screen);
 			host.Screen("tap " + PlayerHost.At(screen, "textCurrencyButton", "btn"), "wait 2");
 			screen = ServerBootTests.WaitFor(host, "wait 1", "\"Alice vs Bob\"");
-			Assert.Contains("\"x10\"", screen);
+			Assert.Contains("\"x11\"", screen);
 
 			// a soldier tapped in west of Bob's town shoots at it, one dragged onto his mine dies there
 			string[] mansion = PlayerHost.At(screen, "highCommand").Split(' ');
 			screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn"), "frames 2",
 				"tap " + (int.Parse(mansion[0]) - 197) + " " + (int.Parse(mansion[1]) + 33), "frames 5",
 				"drag " + PlayerHost.At(screen, "soldier_unitSelectionBar", "btn") + " " + PlayerHost.At(screen, "trap_mine") + " 10", "frames 200");
-			Assert.Contains("\"x8\"", screen);
+			Assert.Contains("\"x9\"", screen);
 			screen = host.Screen("tap " + PlayerHost.At(screen, "battle_end_button", "btn"), "frames 10");
 			host.Screen("tap " + PlayerHost.At(screen, "confirm_button", "btn"), "frames 300");
 			ServerBootTests.WaitFor(host, "wait 1", "homeButtonContents");
@@ -73,7 +76,7 @@ public class BattleTests {
 
 		DEGameState a = StoredTowns.Stored(folder, alice), b = StoredTowns.Stored(folder, bob);
 		Assert.Equal(600 - 2 * 20 + summary.currencyATaken, Stored(a, DECurrencyType.Currency0));
-		Assert.Equal(10 - summary.killedAttackingHousedUnits.Size(), a.ListAvailableUnits(false).Count);
+		Assert.Equal(11 - summary.killedAttackingHousedUnits.Size(), a.ListAvailableUnits(false).Count);
 		Assert.Equal(100 + summary.attackersPointChange, a.totalPoints);
 		Assert.Equal(600 - summary.currencyATaken, Stored(b, DECurrencyType.Currency0));
 		Assert.Equal(100 - summary.attackersPointChange, b.totalPoints);

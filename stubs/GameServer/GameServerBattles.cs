@@ -88,12 +88,16 @@ partial class GameServerActions {
 
 	// The battle of the request's player against targetId: the reply of new_battle/battle_revenge/battle_direct (battleId,
 	// minSkulls, maxSkulls, targetWorld in battle mode, attackerWorld), kept in <battleId>.battle for battle_commands and replays.
-	// The attacker's shield ends, as the client warned (protection_removal_confirm).
+	// The attacker's shield ends, as the client warned (protection_removal_confirm). Both towns are first brought up to the
+	// present (training, research, building, production), as edit_action's ProcessMessages does, and stored so.
 	void StartBattle(DEObjectData request, int targetId, DEObjectData response) {
 		DEGameState attacker = LoadTown(request.GetInt("worldId"));
 		attacker.shieldExpiresOn = DateTime.MinValue;
+		attacker.Update();
 		SaveTown(attacker);
 		DEGameState target = LoadTown(targetId);
+		target.Update();
+		SaveTown(target);
 		target.battleMode = true;
 		target.battleDateTime = DE.serverNow;
 		int minSkulls, maxSkulls;
