@@ -141,6 +141,19 @@ public class BattleTests {
 		Assert.Equal(600 - 10, Stored(b, DECurrencyType.Currency0));
 	}
 
+	// Revenge lies over the row's own button, which opens the attacker's menu: only Revenge takes the tap
+	[Fact]
+	public void TheDefenderTakesRevengeFromTheNewsBattleLog() {
+		StoredBattle();
+		StoredTowns.Play(port, folder, bob, (host, screen) => {
+			host.Screen("tap " + PlayerHost.At(screen, "newsButton", "btn"));
+			screen = ServerBootTests.WaitFor(host, "frames 30", "battle_log_item");
+			Assert.DoesNotContain("\"Scout\"", host.Screen("tap " + PlayerHost.At(screen, "revenge_button", "btn"), "frames 5"));
+			ServerBootTests.WaitForScreen(host, "Town_Battle");
+			Assert.Contains("\"Bob vs Alice\"", ServerBootTests.WaitFor(host, "wait 1", "\"Bob vs Alice\""));
+		});
+	}
+
 	// The menu of Bob's line in the top players
 	static string BobsMenu(PlayerHost host, string screen) {
 		host.Screen("tap " + PlayerHost.At(screen, "honourButton"));
