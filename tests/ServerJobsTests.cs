@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The city planner, the device link, obstacles, the operator's settings and research, each from the player's own taps against
+// The city planner, the device link, the Facebook login, obstacles, the operator's settings and research, each from the player's own taps against
 // the server stand-in, starting from players stored as new_game makes them.
 public class ServerJobsTests {
 	readonly int port = PlayerHost.FreePort();
@@ -135,6 +135,36 @@ public class ServerJobsTests {
 				Assert.Contains("playerName Label [0,0 204x43] \"Alice\"", screen);
 			}
 			Assert.Contains("\"HomeTownID\":1000", File.ReadAllText(Path.Combine(folder, "1001.json")));
+		});
+	}
+
+	// Settings' Facebook button, which logs in or out
+	static string Facebook(PlayerHost host, string home) {
+		return Tap(host, Tap(host, home, "settingsButton"), "btn_facebook", "btn");
+	}
+
+	[Fact]
+	public void AFacebookUserMovedToAnotherTownOffersItAtTheNextLoginAndYesOpensIt() {
+		StoredTowns.Store(folder, 1000, "Alice");
+		StoredTowns.Store(folder, 1001, "Bob");
+		ServerBootTests.WithServer(port, folder, () => {
+			string alice, bob;
+			using (PlayerHost aliceHost = StoredTowns.Home(folder, 1000, out alice))
+			using (PlayerHost bobHost = StoredTowns.Home(folder, 1001, out bob)) {
+				// Alice's login makes the Facebook user hers; Bob, offered her town, moves the user to his own instead
+				alice = Facebook(aliceHost, alice);
+				Assert.Contains("\"Logged in\"", aliceHost.Screen("wait 2"));
+				Facebook(bobHost, bob);
+				bob = ServerBootTests.WaitFor(bobHost, "wait 1", "\"No\"");
+				bob = bobHost.Screen("tap " + PlayerHost.AtLabel(bob, "No", "btn"), "frames 30");
+				Assert.DoesNotContain("Could not switch", bobHost.Screen("tap " + PlayerHost.AtLabel(bob, "Yes", "btn"), "frames 30", "wait 2"));
+
+				// Alice logs out and in again: offered Bob's town, Yes opens it
+				alice = Tap(aliceHost, Tap(aliceHost, alice, "btn_facebook", "btn"), "btn_facebook", "btn");
+				alice = ServerBootTests.WaitFor(aliceHost, "wait 1", "\"Yes\"");
+				aliceHost.Screen("tap " + PlayerHost.AtLabel(alice, "Yes", "btn"), "frames 30");
+				Assert.Contains("playerName Label [0,0 204x43] \"Bob\"", ServerBootTests.WaitFor(aliceHost, "wait 1", "\"Bob\""));
+			}
 		});
 	}
 

@@ -81,6 +81,10 @@ partial class GameServerActions {
 			case "request_link_code": case "enter_link_code":
 				response = DeviceLink(action, request);
 				break;
+			case "fb_login": case "fb_reassign":
+				if (IsPlayer(request))
+					response = Facebook(action, request);
+				break;
 			case "player_name_available":
 				response.SetBool("available", IsNameFree(request.GetString("playerName")));
 				break;

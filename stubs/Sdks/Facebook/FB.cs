@@ -1,15 +1,19 @@
-// Stand-in for the Facebook SDK for Unity: there is no Facebook here, so the user is never logged in
-// and every login answers that the user cancelled it. App events are accepted and go nowhere.
+// Stand-in for the Facebook SDK for Unity: there is no Facebook here, so a login signs in one local Facebook user, the same
+// on every device, and gives its access token ("local-" and the user's id, read so by the server stand-in); a logout signs out.
+// App events are accepted and go nowhere.
 using System;
 using System.Collections.Generic;
 
 public static class FB {
+	const string localUserId = "100000000000001";
+	static bool loggedIn;
+
 	public static bool IsLoggedIn {
-		get { return false; }
+		get { return loggedIn; }
 	}
 
 	public static string AccessToken {
-		get { return null; }
+		get { return loggedIn ? "local-" + localUserId : null; }
 	}
 
 	public static void Init(Action onInitComplete, Action<bool> onHideUnity, string authResponse) {
@@ -20,10 +24,12 @@ public static class FB {
 	}
 
 	public static void Login(string scope, Action<FBResult> callback) {
-		callback(new FBResult("{\"cancelled\":true}", null));
+		loggedIn = true;
+		callback(new FBResult("{\"is_logged_in\":true,\"user_id\":\"" + localUserId + "\",\"access_token\":\"" + AccessToken + "\"}", null));
 	}
 
 	public static void Logout() {
+		loggedIn = false;
 	}
 
 	public static class AppEvents {

@@ -1,4 +1,5 @@
-// Stand-in for Amazon GameCircle's Unity social platform: no one can sign in, so nothing is reported.
+// Stand-in for Amazon GameCircle's Unity social platform: the local player signs in, and a reported score is accepted and logged;
+// achievements are not.
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -15,7 +16,8 @@ public class GameCircleSocial : ISocialPlatform {
 	}
 
 	public void ReportScore(long score, string board, Action<bool> callback) {
-		callback(false);
+		UnityEngine.Debug.Log("GameCircle: score " + score + " reported to leaderboard " + board);
+		callback(true);
 	}
 
 	public void ReportProgress(string achievementID, double progress, Action<bool> callback) {
