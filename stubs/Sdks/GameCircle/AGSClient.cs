@@ -1,4 +1,4 @@
-// Stand-in for Amazon GameCircle (AGSClient): the GameCircle service of this device, ready as soon as Init is called.
+// Stand-in for Amazon GameCircle (AGSClient): the GameCircle service is not on this device, so Init answers "not ready".
 using System;
 
 public static class AGSClient {
@@ -6,7 +6,7 @@ public static class AGSClient {
 	public static event Action<string> ServiceNotReadyEvent;
 
 	public static void Init(bool supportsLeaderboards, bool supportsAchievements, bool supportsWhispersync) {
-		if (ServiceReadyEvent != null)
-			ServiceReadyEvent();
+		if (ServiceNotReadyEvent != null)
+			ServiceNotReadyEvent("GameCircle service is not available");
 	}
 }
