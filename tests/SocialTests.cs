@@ -183,21 +183,23 @@ public class SocialTests : IDisposable {
 		StoreAlliance();
 		StoreTown(alice, "Alice", 100, Status.Leader);
 		StoreTown(bob, "Bob", 200, Status.Member);
-		StoreTown(carol, "Carol", 300, Status.Member); // the first member listed
+		StoreTown(carol, "Carol", 50, Status.Member); // the last member listed, its menu kept on screen
 		string screen;
 		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
 			TapOn(a, screen, "mafiaInfoButton");
 			screen = ServerBootTests.WaitFor(a, "wait 1", "\"Carol\"");
 			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Promote"), "OK!");
-			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,294 202x45] \"Senior\"");
-			Assert.Contains("status Label [332,294 202x45] \"Senior\"", screen);
+			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,486 202x45] \"Senior\"");
+			Assert.Contains("status Label [332,486 202x45] \"Senior\"", screen);
 			Tap(a, Tap(a, Tap(a, screen, "Carol"), "Demote"), "OK!");
-			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,294 202x45] \"Member\"");
-			Assert.Contains("status Label [332,294 202x45] \"Member\"", screen);
+			screen = ServerBootTests.WaitFor(a, "wait 1", "status Label [332,486 202x45] \"Member\"");
+			Assert.Contains("status Label [332,486 202x45] \"Member\"", screen);
 
-			Tap(a, Tap(a, Tap(a, Tap(a, screen, "Carol"), "Watch the back of Carol"), "OK!"), "OK");
-			screen = ServerBootTests.WaitFor(a, "wait 1", "protector_name Label [729,250 127x90] \"Alice\"");
-			Assert.Contains("protector_name Label [729,250 127x90] \"Alice\"", screen);
+			screen = Tap(a, screen, "Carol");
+			Assert.Contains("lbl Label [408,563 160x64] \"Watch the back of Carol\"", screen); // the menu's last entry on the screen
+			Tap(a, Tap(a, Tap(a, screen, "Watch the back of Carol"), "OK!"), "OK");
+			screen = ServerBootTests.WaitFor(a, "wait 1", "protector_name Label [729,442 127x90] \"Alice\"");
+			Assert.Contains("protector_name Label [729,442 127x90] \"Alice\"", screen);
 
 			Tap(a, Tap(a, Tap(a, screen, "Bob"), "Snitch on Bob"), "OK!");
 			screen = Tap(a, ServerBootTests.WaitFor(a, "wait 1", "popup_title Label [446,128 243x58] \"Snitch\""), "OK!");
@@ -215,6 +217,25 @@ public class SocialTests : IDisposable {
 		Assert.Equal(-1, snitchedOn.groupId);
 		Assert.Equal(1, snitchedOn.gameStats.snitchedOnCount);
 		Assert.True(StoredTowns.Stored(folder, alice).RetrieveFirst<DEObject_House>().housedUnits.Size() < 4); // goons sent to watch Carol's back
+	}
+
+	[Fact]
+	public void APartyThrownInAnAllysHouseOnAVisitStartsInTheirStoredTownAndIsPaidByTheThrower() {
+		StoreAlliance();
+		StoreTown(alice, "Alice", 100, Status.Leader);
+		StoreTown(bob, "Bob", 200, Status.Member);
+		string screen;
+		using (PlayerHost a = StoredTowns.Home(folder, alice, out screen)) {
+			TapOn(a, screen, "mafiaInfoButton");
+			Tap(a, Tap(a, ServerBootTests.WaitFor(a, "wait 1", "\"Bob\""), "Bob"), "Scout");
+			ServerBootTests.WaitForScreen(a, "Town_Visit");
+			Tap(a, Tap(a, Tap(a, TapOn(a, a.Screen("frames 500"), "house"), "Party"), "OK!"), "OK", "wait 5");
+		}
+		DEObject_House house = StoredTowns.Stored(folder, bob).RetrieveFirst<DEObject_House>();
+		Assert.True(house.isThereAPartyGoingOn);
+		int cash, storage;
+		StoredTowns.Stored(folder, alice).CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
+		Assert.Equal(DEObject_Club.requiredCurrency - house.costToThrowParty.amount, cash);
 	}
 
 	[Fact]

@@ -100,6 +100,7 @@ partial class GameServerActions {
 			case "group_change_info": case "group_kick": case "group_promote": case "group_demote": case "get_public_messages":
 			case "get_group_messages": case "post_public_message": case "post_group_message": case "group_snitch_on_player":
 			case "group_watch_players_back": case "group_stop_watching_back": case "group_snitch_revenge": case "battle_teachlesson":
+			case "group_throw_remote_party":
 				if (IsPlayer(request))
 					response = Social(action, request.GetInt("worldId"), request);
 				break;

@@ -1,6 +1,6 @@
 // Stands in for the game server's social part (the real one can't be had): alliances, public and alliance chat, join requests,
-// troop requests and donations, snitching, watching a member's back and the lesson for a member caught snitching, with the events
-// they push to players (PlayerEvents).
+// troop requests and donations, snitching, watching a member's back, the lesson for a member caught snitching and a party thrown in
+// an ally's town, with the events they push to players (PlayerEvents).
 // Data folder: "alliances" (numbered GroupData without members, alliance N under "N-1"), "chat_public" and "chat_group<N>"
 // (numbered DEChatMessage data, message N under "N-1"), "lessons" (numbered lessons for members caught snitching: snitching,
 // key, attackerId, attackerName, targetId, taught). Who belongs to an alliance, and with which status, is kept in the
@@ -268,6 +268,19 @@ partial class GameServerActions {
 			case "group_stop_watching_back":
 				StopWatchingBack(me);
 				response.SetBool("success", true);
+				break;
+			case "group_throw_remote_party":
+				// an ally's unit storage, paid by the thrower; the party starts as the ally's game starts it (DEObject_UnitStorage.ProcessMessage)
+				other = LoadTown(request.GetInt("targetGameStateId"));
+				DEObject_UnitStorage building = other.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
+				if (me.groupId <= 0 || other.groupId != me.groupId || building == null || !me.DeductCurrency(building.costToThrowParty, "throw_party", "another_city"))
+					break;
+				SaveTown(me);
+				DEObjectData party = Event(action, me);
+				party.SetInt("objectId", building.id);
+				party.SetString("actorName", me.playerName);
+				PushEvent(other.worldId, party);
+				response.SetString("status", "OK");
 				break;
 		}
 		return response;

@@ -640,7 +640,18 @@ public class UIControl {
 
     protected void KeepWithinView() {
 
+        // the whole control: its visible descendants too (a grid that fits its children may reach past the control)
         Rect screenRect = ComputeScreenRect();
+        Accept(delegate(UIControl c, int depth) {
+            if (!c.visible)
+                return VisitResult.DontDescend;
+            Rect r = c.ComputeScreenRect();
+            screenRect.xMin = Mathf.Min(screenRect.xMin, r.xMin);
+            screenRect.yMin = Mathf.Min(screenRect.yMin, r.yMin);
+            screenRect.xMax = Mathf.Max(screenRect.xMax, r.xMax);
+            screenRect.yMax = Mathf.Max(screenRect.yMax, r.yMax);
+            return VisitResult.Continue;
+        });
         
         Vector2 offset = Vector2.zero;
 
