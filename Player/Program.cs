@@ -95,6 +95,10 @@ static class Program {
 					Input.inputString = text;
 				Frames(1);
 				break;
+			case "erase":
+				TouchScreenKeyboard.Erase(int.Parse(a[1]));
+				Frames(1);
+				break;
 			case "pref":
 				int v;
 				if (int.TryParse(a[2], out v))

@@ -24,6 +24,19 @@ public class ComponentStartTests {
 		}
 	}
 
+	// A clip plays for as long as its file (0.1 s), the music on until "Stop All"
+	[Fact]
+	public void TheAudioTestPlaysAClipForItsLengthAndTheMusicUntilStopAll() {
+		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"), null, "--component AudioTest")) {
+			host.Screen("frames 1", "click Audio", "pref __AudioDebug 1", "click Debug = Off");
+			Assert.Contains(" car_horn  V=100 0\n", host.Screen("click car_horn"));
+			string screen = host.Screen("click music_home", "frames 30");
+			Assert.Contains(" car_horn  V=100 [stopped]", screen);
+			Assert.Contains(" music_home  V=100 1\n", screen);
+			Assert.Contains(" music_home  V=100 [stopped]", host.Screen("click Stop All"));
+		}
+	}
+
 	[Fact]
 	public void TheBlendedSpriteAnimatorStepsItsParticleSystemThroughTheAtlasFramesAsFramesRun() {
 		string prefs = Path.Combine(PlayerHost.TempDir(), "prefs.json");

@@ -1,4 +1,5 @@
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class HomeTests {
@@ -50,6 +51,19 @@ public class BuildTests {
 			Assert.Empty(host.errors);
 		}
 	}
+
+	// A new structure starts on the grid at the screen's centre: the map dragged so the centre is tile 30.75,18.8, the bank
+	// appears at 31,19, a free spot; off the grid it and its roads would reach into the prison
+	[Fact]
+	public void AStructureConfirmedWhereItAppearsOnAFreeSpotIsBuilt() {
+		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"))) {
+			string screen = host.Screen("pref gameOfflineMode 1", "pref lastReadNewsMessage 1", "frames 600", "drag 900 200 895 308 30", "frames 30");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Bank", "inner_button"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30");
+			Assert.Contains("storageSilver L0", screen);
+		}
+	}
 }
 
 public class HomePanelTests {
@@ -66,5 +80,30 @@ public class HomePanelTests {
 			Assert.Contains(opened, screen);
 			Assert.Empty(host.errors);
 		}
+	}
+}
+
+public class CardTests {
+	// A card says "Locked" only where its window shows it: on a training card for a unit the Law Office cannot train yet,
+	// not on an unlocked henchman's card
+	[Fact]
+	public void OnlyATrainingCardForAUnitNotYetAvailableSaysLocked() {
+		int port = PlayerHost.FreePort();
+		string folder = ServerBootTests.GameFolder(port);
+		StoredTowns.Store(folder, 1000, null, delegate(DEGameState town) {
+			town.unlockAllHenchmen = true;
+			DEDefaultGameState.Place(town, "lawOffice", new Vector2(20.5f, 20.5f));
+		});
+		StoredTowns.Play(port, folder, 1000, (host, screen) => {
+			string lawOffice = PlayerHost.At(screen, "lawOffice");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "highCommand"), "frames 10");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Henchman", "btn"), "frames 30");
+			Assert.Contains("\"Inspector Jones\"", screen);
+			Assert.DoesNotContain("text_topleft", screen);
+			screen = host.Screen("key Escape", "frames 30", "tap " + lawOffice, "frames 10");
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Train units", "btn"), "frames 30");
+			Assert.DoesNotMatch("\"Soldier\"\n *text_topleft", screen);
+			Assert.Matches("\"Sniper\"\n *text_topleft Label .* \"Locked\"", screen);
+		});
 	}
 }

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The city planner, the device link, obstacles, the operator's settings and research, each from the player's own taps against
+// The city planner, the device link, obstacles, the operator's settings, the name dialog and research, each from the player's own taps against
 // the server stand-in, starting from players stored as new_game makes them.
 public class ServerJobsTests {
 	readonly int port = PlayerHost.FreePort();
@@ -168,6 +168,22 @@ public class ServerJobsTests {
 				Assert.Contains("popup_title Label", screen);
 				Assert.Contains(shown, screen);
 			}
+		});
+	}
+
+	// A refused name is replaced by Player_<worldId> in the name dialog, which the keyboard's backspace erases
+	[Fact]
+	public void ANameRefusedInTheFakeIdDialogIsErasedAndAValidOneTaken() {
+		StoredTowns.Store(folder, 1000, "Alice", town => town.GiveGold(500, "test", "test"));
+		StoredTowns.Play(port, folder, 1000, (host, screen) => {
+			screen = Tap(host, Tap(host, screen, "settingsButton"), "btn_fake_id", null);
+			Tap(host, screen, "textInput", null, 5);
+			screen = Tap(host, host.Screen("type Al", "frames 5"), "ok_button", "btn", 10);
+			Assert.Contains("input Label [398,222 346x59] \"Player_1000\"", screen);
+			Tap(host, screen, "textInput", null, 5);
+			screen = Tap(host, host.Screen("erase 11", "type Rocco", "frames 5"), "ok_button", "btn", 10);
+			screen = ServerBootTests.WaitFor(host, "wait 1", "\"Rocco\"");
+			Assert.Contains("playerName Label [0,0 204x43] \"Rocco\"", screen);
 		});
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.dll): audio. Nothing is heard; a source plays its clip along the game clock
-// (Time.time) for the clip's length, or until stopped when it loops. Placeholder clips have no length.
+// (Time.time) for the clip's length, or until stopped when it loops.
 namespace UnityEngine
 {
 	public class AudioClip : Object {

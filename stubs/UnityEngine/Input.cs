@@ -4,7 +4,7 @@
 //                                                  the first touch also drives mousePosition and mouse button 0;
 //   Input.inputString = "..."; Input.SetAxis("Mouse ScrollWheel", v);   both last one frame;
 //   Screen.width / Screen.height = ...;
-//   TouchScreenKeyboard.TypeText(text), TouchScreenKeyboard.Submit()     type into / close the keyboard the game opened.
+//   TouchScreenKeyboard.TypeText(text), Erase(count), Submit()   type into / erase in / close the keyboard the game opened.
 // GetMouseButtonDown/Up and GetKeyUp compare the current state with the one of the previous frame (EngineLoop.Step).
 using System.Collections.Generic;
 
@@ -119,6 +119,11 @@ namespace UnityEngine
 		public static void TypeText(string text) {
 			if (visible)
 				current.text += text;
+		}
+
+		public static void Erase(int count) {
+			if (visible)
+				current.text = current.text.Substring(0, System.Math.Max(0, current.text.Length - count));
 		}
 
 		public static void Submit() {

@@ -2,7 +2,7 @@
 //
 // Resources.Load("X/Y") finds the file <rootPath>/X/Y.<any extension>. The extension decides the asset:
 //   .png .jpg .jpeg .tga .bmp          Texture2D (decoded when it is a real image, else a 1x1 placeholder)
-//   .wav .ogg .mp3                     AudioClip          .mat   Material          .anim   AnimationClip
+//   .wav .ogg .mp3                     AudioClip (a .wav as long as its data)   .mat Material   .anim AnimationClip
 //   .prefab                            GameObject template; each non-blank line names a component type to add
 //                                      (e.g. "ParticleSystem", "ParticleSystemUV"), then optionally FIELD=WxH: a RenderTexture
 //                                      of that size in that field (e.g. "Camera targetTexture=256x192"); Instantiate it to use it
@@ -84,7 +84,14 @@ namespace UnityEngine
 					tex.LoadImage(bytes);
 					asset = tex;
 					break;
-				case ".wav": case ".ogg": case ".mp3":
+				case ".wav":
+					// the data chunk's size over the fmt chunk's bytes per second
+					int chunk = 12;
+					while (Encoding.ASCII.GetString(bytes, chunk, 4) != "data")
+						chunk += 8 + BitConverter.ToInt32(bytes, chunk + 4);
+					asset = new AudioClip { length = BitConverter.ToInt32(bytes, chunk + 4) / (float)BitConverter.ToInt32(bytes, 28) };
+					break;
+				case ".ogg": case ".mp3":
 					asset = new AudioClip();
 					break;
 				case ".mat":

@@ -1214,6 +1214,7 @@ public static class Input_StructureMovement
 			s.hitPoints = s.CalcMaxHitPoints();
 			s.CreateRenderObject();
 			s.SetPosition(pos);
+			s.AlignToGrid();
 			SelectStructure(s, true);
 			return s;
 		}

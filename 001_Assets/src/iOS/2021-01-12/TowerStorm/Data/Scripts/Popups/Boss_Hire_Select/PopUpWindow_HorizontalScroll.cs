@@ -139,6 +139,7 @@ public class PopUpWindow_HorizontalScroll<T>
 		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_topright", textTopRight);
 		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_bottom", textBottom);
 		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_price", textPrice);
+		uiControl_Container.FindControl<Priralin.UIControl_Label>("text_topleft", true).visible = false;
 		uiControl_Container.Accept(delegate(Priralin.UIControl c, int level)
 		{
 			if(c != null && c.id == "currency_icon" && c is Priralin.UIControl_Sprite)
