@@ -4,8 +4,8 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The city planner, the device link, the Facebook login, obstacles, the operator's settings, the name dialog and research, each from the player's own taps against
-// the server stand-in, starting from players stored as new_game makes them.
+// The city planner, the device link, the Facebook login, obstacles, the operator's settings, the name dialog and research, each
+// from the player's own taps against the server stand-in, starting from players stored as new_game makes them.
 public class ServerJobsTests {
 	readonly int port = PlayerHost.FreePort();
 	readonly string folder;
