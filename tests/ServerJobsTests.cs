@@ -179,7 +179,9 @@ public class ServerJobsTests {
 		StoredTowns.Play(port, folder, 1000, (host, screen) => {
 			Assert.Equal(2, StoredTowns.Stored(folder, 1000).CountObjectsOfType<DEObject_Removable>());
 			screen = host.Screen("pinch 568 320 400 100 10", "frames 30");
-			Assert.Contains("removable L", screen);
+			// the map dragged to bring the first one out from under the HUD
+			string[] at = PlayerHost.At(screen, "removable").Split(' ');
+			screen = host.Screen("drag 568 320 " + (1136 - int.Parse(at[0])) + " " + (640 - int.Parse(at[1])) + " 10", "frames 30");
 			screen = host.Screen("tap " + PlayerHost.At(screen, "removable"), "frames 10");
 			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Remove", "btn"), "frames 10", "wait 5");
 			Assert.Equal(1, StoredTowns.Stored(folder, 1000).CountObjectsOfType<DEObject_Removable>());
