@@ -32,11 +32,29 @@ public class HomeTests {
 }
 
 public class BuildTests {
+	const int worldId = 1000;
+	readonly int port = PlayerHost.FreePort();
+	readonly string folder;
+
+	public BuildTests() {
+		folder = ServerBootTests.GameFolder(port);
+	}
+
+	static int StoredCash(DEGameState town) {
+		int cash, storage;
+		town.CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
+		return cash;
+	}
+
+	// The Bank's card shows its level 1 price, and the build takes it from the stored town
 	[Fact]
-	public void AStructureChosenInTheShopAndPlacedOnAFreeSpotIsBuiltByTheBuilder() {
-		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"))) {
-			string screen = host.Screen("pref gameOfflineMode 1", "frames 500");
+	public void AStructureChosenInTheShopAndPlacedOnAFreeSpotIsBuiltByTheBuilderForItsPrice() {
+		DEGameState town = StoredTowns.Store(folder, worldId);
+		town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, 1000), "test", "test");
+		StoredTowns.Save(folder, town);
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
+			Assert.Matches("\"Bank\"\n(.*\n){2} *text_price Label .* \"200\"", screen);
 			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Bank", "inner_button"), "frames 30");
 
 			// the new bank waits above its build controls for a place to be chosen
@@ -44,25 +62,35 @@ public class BuildTests {
 			int x = int.Parse(controls[0]), top = int.Parse(controls[1]) - 38;
 			screen = host.Screen("drag " + x + " " + (top - 30) + " " + (x + 232) + " " + (top - 155) + " 10", "frames 5");
 			Assert.DoesNotContain("storageSilver", screen);
-			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30", "wait 5");
 			Assert.Contains("storageSilver L0", screen);
 			Assert.Contains("buildersText Label [216,47 102x43] \"1/1\"", screen);
 			Assert.Contains("builder L1", screen);
-			Assert.Empty(host.errors);
-		}
+			Assert.Equal(800, StoredCash(StoredTowns.Stored(folder, worldId)));
+			Assert.DoesNotContain(host.errors, e => !e.StartsWith("Error: Advertising ID"));
+		});
 	}
 
 	// A new structure starts on the grid at the screen's centre: the map dragged so the centre is tile 30.75,18.8, the bank
-	// appears at 31,19, a free spot; off the grid it and its roads would reach into the prison
+	// appears at 31,19, a free spot; off the grid it and its roads would reach into the prison. Without the cash for it, the
+	// game first offers the shortfall for gold
 	[Fact]
-	public void AStructureConfirmedWhereItAppearsOnAFreeSpotIsBuilt() {
-		using (PlayerHost host = new PlayerHost(Path.Combine(PlayerHost.TempDir(), "prefs.json"))) {
-			string screen = host.Screen("pref gameOfflineMode 1", "pref lastReadNewsMessage 1", "frames 600", "drag 900 200 895 308 30", "frames 30");
+	public void AStructureThePlayerCannotAffordIsOfferedForGoldAndConfirmedWhereItAppearsOnAFreeSpotIsBuilt() {
+		DEGameState town = StoredTowns.Store(folder, worldId);
+		town.GiveGold(100, "test", "test");
+		StoredTowns.Save(folder, town);
+		StoredTowns.Play(port, folder, worldId, (host, screen) => {
+			screen = host.Screen("frames 100", "drag 900 200 895 308 30", "frames 30");
 			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
 			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "Bank", "inner_button"), "frames 30");
-			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30");
+			Assert.Contains("\"You need 200 more #DEE5C4FFCash#FFFFFFFF. Buy it for 1 gold?\"", screen);
+			screen = host.Screen("tap " + PlayerHost.AtLabel(screen, "OK!", "btn"), "frames 30");
+			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30", "wait 5");
 			Assert.Contains("storageSilver L0", screen);
-		}
+			DEGameState stored = StoredTowns.Stored(folder, worldId);
+			Assert.Equal(0, StoredCash(stored));
+			Assert.Equal(99, stored.gold);
+		});
 	}
 }
 

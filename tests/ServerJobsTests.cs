@@ -157,7 +157,7 @@ public class ServerJobsTests {
 				Facebook(bobHost, bob);
 				bob = ServerBootTests.WaitFor(bobHost, "wait 1", "\"No\"");
 				bob = bobHost.Screen("tap " + PlayerHost.AtLabel(bob, "No", "btn"), "frames 30");
-				Assert.DoesNotContain("Could not switch", bobHost.Screen("tap " + PlayerHost.AtLabel(bob, "Yes", "btn"), "frames 30", "wait 2"));
+				Assert.DoesNotContain("Could not link", bobHost.Screen("tap " + PlayerHost.AtLabel(bob, "Yes", "btn"), "frames 30", "wait 2"));
 
 				// Alice logs out and in again: offered Bob's town, Yes opens it
 				alice = Tap(aliceHost, Tap(aliceHost, alice, "btn_facebook", "btn"), "btn_facebook", "btn");

@@ -11,6 +11,7 @@ public class TutorialTests {
 			town.RetrieveFirst<DEObject_Mansion>().level = 2;
 			DEDefaultGameState.Place(town, "house", new Vector2(14, 14));
 			DEDefaultGameState.Place(town, "house", new Vector2(14, 20));
+			town.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.Currency0, 200), "test", "test");
 		});
 		StoredTowns.Play(port, folder, 31, (host, screen) => {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "buildButton", "btn"), "frames 30");
