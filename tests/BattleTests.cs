@@ -37,12 +37,6 @@ public class BattleTests {
 		StoredTowns.Soldiers(town, 10);
 	}
 
-	static int Stored(DEGameState town, DECurrencyType currencyType) {
-		int stored, storage;
-		town.CalcTotalCurrency(currencyType, out stored, out storage);
-		return stored;
-	}
-
 	DEBattleSummaryList BattleLog(int worldId) {
 		return DEBattleSummaryList.FromData(DEObjectData.FromBytes(File.ReadAllBytes(Path.Combine(data, worldId + ".battlelog"))));
 	}
@@ -75,10 +69,10 @@ public class BattleTests {
 		Assert.Equal(summary.id, BattleLog(bob).GetAt(0).id);
 
 		DEGameState a = StoredTowns.Stored(folder, alice), b = StoredTowns.Stored(folder, bob);
-		Assert.Equal(600 - 2 * 20 + summary.currencyATaken, Stored(a, DECurrencyType.Currency0));
+		Assert.Equal(600 - 2 * 20 + summary.currencyATaken, StoredTowns.Currency(a, DECurrencyType.Currency0));
 		Assert.Equal(11 - summary.killedAttackingHousedUnits.Size(), a.ListAvailableUnits(false).Count);
 		Assert.Equal(100 + summary.attackersPointChange, a.totalPoints);
-		Assert.Equal(600 - summary.currencyATaken, Stored(b, DECurrencyType.Currency0));
+		Assert.Equal(600 - summary.currencyATaken, StoredTowns.Currency(b, DECurrencyType.Currency0));
 		Assert.Equal(100 - summary.attackersPointChange, b.totalPoints);
 		Assert.True(b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm() > 0);
 	}
@@ -138,7 +132,7 @@ public class BattleTests {
 		});
 		DEGameState b = StoredTowns.Stored(folder, bob);
 		Assert.Equal(0, b.GetObjects<DEObject_Trap>().First(t => t != null).CalcCostToRearm());
-		Assert.Equal(600 - 10, Stored(b, DECurrencyType.Currency0));
+		Assert.Equal(600 - 10, StoredTowns.Currency(b, DECurrencyType.Currency0));
 	}
 
 	// Revenge lies over the row's own button, which opens the attacker's menu: only Revenge takes the tap

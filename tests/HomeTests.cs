@@ -40,12 +40,6 @@ public class BuildTests {
 		folder = ServerBootTests.GameFolder(port);
 	}
 
-	static int StoredCash(DEGameState town) {
-		int cash, storage;
-		town.CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
-		return cash;
-	}
-
 	// The Bank's card shows its level 1 price, and the build takes it from the stored town
 	[Fact]
 	public void AStructureChosenInTheShopAndPlacedOnAFreeSpotIsBuiltByTheBuilderForItsPrice() {
@@ -66,7 +60,7 @@ public class BuildTests {
 			Assert.Contains("storageSilver L0", screen);
 			Assert.Contains("buildersText Label [216,47 102x43] \"1/1\"", screen);
 			Assert.Contains("builder L1", screen);
-			Assert.Equal(800, StoredCash(StoredTowns.Stored(folder, worldId)));
+			Assert.Equal(800, StoredTowns.Currency(StoredTowns.Stored(folder, worldId), DECurrencyType.Currency0));
 			Assert.DoesNotContain(host.errors, e => !e.StartsWith("Error: Advertising ID"));
 		});
 	}
@@ -88,7 +82,7 @@ public class BuildTests {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "build_confirm", "btn"), "frames 30", "wait 5");
 			Assert.Contains("storageSilver L0", screen);
 			DEGameState stored = StoredTowns.Stored(folder, worldId);
-			Assert.Equal(0, StoredCash(stored));
+			Assert.Equal(0, StoredTowns.Currency(stored, DECurrencyType.Currency0));
 			Assert.Equal(99, stored.gold);
 		});
 	}

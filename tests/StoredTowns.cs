@@ -45,6 +45,13 @@ static class StoredTowns {
 		return town;
 	}
 
+	// What the town's storages hold of the currency
+	internal static int Currency(DEGameState town, DECurrencyType currencyType) {
+		int stored, storage;
+		town.CalcTotalCurrency(currencyType, out stored, out storage);
+		return stored;
+	}
+
 	// Level 1 soldiers in the town's house
 	internal static void Soldiers(DEGameState town, int count) {
 		DEObject_House house = town.RetrieveFirst<DEObject_House>();
