@@ -71,7 +71,7 @@ public class DEObject_Mortar : DEObject_RangeDefenseStructure
             if (target == null ||
                 magAdjusted > attackRange * attackRange ||
                 magAdjusted < attackRangeMin * attackRangeMin ||
-                target.hitPoints == 0)
+                target.hitPoints <= 0)
             {
                 target = null;
             }
