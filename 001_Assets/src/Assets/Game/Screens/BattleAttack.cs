@@ -478,10 +478,10 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
             defenderPositionSum += unit.position2D;
             defenderCount++;
         }
-        Vector2 averageDefenderPosition = defenderPositionSum * (1f / defenderCount);
-        if (defenderPositionSum == Vector2.zero)
+        Vector2 averageDefenderPosition = defenderCount > 0f ? defenderPositionSum * (1f / defenderCount) : Vector2.zero;
+        if (averageDefenderPosition == Vector2.zero)
         {
-            defenderPositionSum = Vector2.one;
+            averageDefenderPosition = Vector2.one;
         }
         Vector2 spawnPos;
         Vector2 normal;
