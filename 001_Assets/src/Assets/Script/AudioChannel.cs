@@ -73,7 +73,7 @@ public class AudioChannel
 				// Set the elapsed time to whatever time it would have if we'd been fading out with this 
 				// new time so the current volume remains the same
 				fadeOutTime = time;
-				fadeOutTimeElapsed = oldVolume * fadeOutTime;
+				fadeOutTimeElapsed = (1.0f - oldVolume) * fadeOutTime;
 			}
 		}else{
 			fadeOutTime = time;
