@@ -189,7 +189,7 @@ public class FShape_Rect : FShape
 	
 	public override string ToString()
 	{
-		return centre.ToString() + "/" + centre.ToString();
+		return centre.ToString() + "/" + size.ToString();
 	}
 	
 	public static bool TryParse(string s, out FShape_Rect r)
