@@ -325,6 +325,7 @@ public abstract class DEObject_Structure : DEObject
         {
             // store off the original position
             Vector2 originalPosition = this.position2D;
+            UpdateNavigationGrid(false); // clear the navigation cells at the original position
 
             this.SetPosition(message.GetVector2("position"));
 
