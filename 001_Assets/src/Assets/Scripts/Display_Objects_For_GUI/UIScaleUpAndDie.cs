@@ -55,7 +55,7 @@ public class UIHandler_ScaleDownAndDie : UIControlHandler
             {
                 this.drawCalls = uIControl_Container.FindControls<UIControl_DrawCall>(null, true);
             }
-            if (this.drawCalls.Count == 0)
+            if (this.drawCalls != null && this.drawCalls.Count == 0)
             {
                 this.Die();
                 return false;
