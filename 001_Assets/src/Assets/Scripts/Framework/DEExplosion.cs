@@ -51,7 +51,7 @@ public class DEExplosion
 
 			if (decayWithDistance && diffMagnitudeSquared > explosionRadius * explosionRadius * 0.25f)
 			{
-				float multiplier = DE.Clamp01(diffMagnitudeSquared / (explosionRadius * explosionRadius));
+				float multiplier = DE.Clamp01(1f - diffMagnitudeSquared / (explosionRadius * explosionRadius));
 				o.TakeHit(damage * multiplier, (Vector2)effectPosition, attacker, false);
 
 				if (!allowTargetExplosionEffect)
