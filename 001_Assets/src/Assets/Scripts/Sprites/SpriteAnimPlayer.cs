@@ -502,7 +502,7 @@ public class SpriteAnimPlayer
 			{
 				if (uiSprite.geometryData.pointCount > 0)
 				{
-					UISprite3DPoint outpoint = uiSprite.geometryData.GetPointById("out");
+					UISprite3DPoint outpoint = uiSprite.geometryData.GetPointById(id);
 					if (outpoint != null)
 					{
 						outPoint = outpoint.Get();
