@@ -171,7 +171,11 @@ public abstract class UIGroup
     var container = UISystem.CreateControl<UIControl_Container>("textCurrencyButton");
     if (container != null)
     {
-      SetupTextCurrencyButton(container, text, currencyAmount, UIColor.green);
+      SetupTextCurrencyButton(container, text, currencyAmount, tintColor);
+      TintButton(container, tintColor);
+
+      if (handlerToAdd != null)
+        container.FindControl<UIControl_Button>(true).AddHandler(handlerToAdd);
     }
 
     return container;
