@@ -84,7 +84,11 @@ public class UIGroup_CurrentObjective : UIGroup
     {
       visibleTimer += Time.deltaTime;
       if (visibleTimer >= 2f)
-        currentPanel.FindControl<UIControl_DrawCall>("tag_exclamation", true).AddHandler<UIHandler_QuickScale>();
+      {
+        var exclamation = currentPanel.FindControl<UIControl_DrawCall>("tag_exclamation", true);
+        if (exclamation != null)
+          exclamation.AddHandler<UIHandler_QuickScale>();
+      }
     }
   }
 
