@@ -663,7 +663,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
             
             // When buildings are selected they now have the start upgrade button on them...
 
-            if (mansion.upgrading)
+            if (mansion != null && mansion.upgrading)
             {
                 return true;
             }
@@ -686,7 +686,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 
             // When buildings are selected they now have the start upgrade button on them...
 
-            if (mansion.upgrading)
+            if (mansion != null && mansion.upgrading)
             {
                 return true;
             }
@@ -1053,7 +1053,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                     DEObject_Vehicle_CopCar copCar = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Vehicle_CopCar>();
                     DEObject_Cannon cannon = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Cannon>();
 
-                    if (cannon != null)
+                    if (cannon != null && copCar != null)
                     {
                         if ((cannon.position2D - copCar.position2D).sqrMagnitude < 25f)
                         {
