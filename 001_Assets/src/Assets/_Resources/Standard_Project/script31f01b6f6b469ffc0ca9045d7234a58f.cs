@@ -95,6 +95,10 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		if (this.parent != null && this.parent is RenderObject_Renderable && (this.parent as RenderObject_Renderable).GetDrawCall() != null)
 		{
 			this.drawCall = this.CreateDrawCallControl();
+			if (this.drawCall == null)
+			{
+				return;
+			}
 			this.UpdatePosition();
 			(this.parent as RenderObject_Renderable).GetDrawCall().Add<UIControl_DrawCall>(this.drawCall, true, -1);
 			this.UpdateDrawOrder();
