@@ -52,7 +52,11 @@ public class DEBufferReader {
 		
 		pos++;
 		
-		return	Encoding.UTF8.GetString(tmp.ToArray(),0,tmp.Count);
+		char[] chars = new char[tmp.Count];
+		for (int i = 0; i < chars.Length; i++) {
+			chars[i] = (char) tmp[i];
+		}
+		return new string(chars);
 	}
 	
 	public string ReadStringStoredAsUnicode_Legacy() {
