@@ -173,6 +173,7 @@ public abstract class DEObject_Unit : DEObject
 		Vector2 newPosition2D = position2D; 
 		newPosition2D.x = DE.Round(newPosition2D.x+0.5f) - 0.5f;
 		newPosition2D.y = DE.Round(newPosition2D.y+0.5f) - 0.5f;
+		SetPosition(new Vector3(newPosition2D.x, newPosition2D.y, position3D.z));
 	}
 
 	/// <summary>
@@ -370,7 +371,7 @@ public abstract class DEObject_Unit : DEObject
 
 		found = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Unit>(position2D, delegate(DEObject o) {
 			DEObject_Unit u = o as DEObject_Unit;
-			return u != null && u.friendly != friendly && u.hitPoints > 0;
+			return u != null && u.friendly != friendly && u.hitPoints > 0 && u.isTargetable;
 		});
 		if(found == null)
 		{
