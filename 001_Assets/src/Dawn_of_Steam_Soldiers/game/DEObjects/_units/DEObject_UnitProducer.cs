@@ -83,6 +83,8 @@ public abstract class DEObject_UnitProducer : DEObject_PopulatableStructure
 		{
 			if(!world.DeductCurrency(DECurrencyType.Currency0, theUnit.spreadsheet.currencyACost))
 			{
+				if(theUnit.spreadsheet.currencyBCost > 0)
+					world.DepositCurrency(DECurrencyAmount.Create(DECurrencyType.LifeForce, theUnit.spreadsheet.currencyBCost), "cancelTraining", "cancelTraining");
 				UserMessages.ReportId("not_enough_currency_a");
 				return false;
 			}
