@@ -232,7 +232,7 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 	}
 
 	/// <summary>
-	/// Calculates the total training time of all the queued units.
+	/// Calculates the total remaining training time of all the queued units.
 	/// </summary>
 	/// <returns>
 	/// A <see cref="TimeSpan"/>
@@ -249,7 +249,13 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 			TrainingQueueItem queueItem = this.GetAt(i);
 			SpreadsheetHelper_Int helper = new SpreadsheetHelper_Int(queueItem.objectTypeId, queueItem.level);
 			
-			timeLeft = timeLeft.Add(helper.timeToTrain);
+			if(i == 0)
+			{
+				TimeSpan firstItemTimeLeft = TimeLeftNextItem(world);
+				timeLeft = timeLeft.Add(firstItemTimeLeft > TimeSpan.Zero ? firstItemTimeLeft : TimeSpan.Zero);
+			}
+			else
+				timeLeft = timeLeft.Add(helper.timeToTrain);
 		}
 		
 		return timeLeft;
