@@ -29,6 +29,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
 	{
 		if( owner.hitPoints <= 0 ) {
 			SetState( 9 );
+			return;
 		}
 
 		if( owner.animPlayer.GetCurrentFrameNumber() == 0 ) {
