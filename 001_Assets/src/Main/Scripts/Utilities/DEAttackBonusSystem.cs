@@ -21,7 +21,7 @@ public static class DEAttackBonusSystem
     private static float GetCachedResult( DEObject attacker, DEObject target )
     {
         //Check cache
-        int lookupIndex = attacker.objectTypeId.GetHashCode() + attacker.level + target.objectTypeId.GetHashCode() + attacker.level;
+        int lookupIndex = unchecked( ( ( ( attacker.objectTypeId.GetHashCode() * 397 ) ^ attacker.level ) * 397 ^ target.objectTypeId.GetHashCode() ) * 397 ^ target.level );
         if( !cachedResults.ContainsKey( lookupIndex ) ) {
             lock( cachedResults ) {
                 cachedResults.Add( lookupIndex, CalcAttackMultiplier( attacker, target ) );
@@ -81,8 +81,9 @@ public static class DEAttackBonusSystem
         multiplier = 1;
         names = GetLowercaseSplitArray( s );
         for( int j = 0; j < names.Length; j++ ) {
-            if( float.TryParse( names[j], out multiplier ) ) {
-                multiplier = 1 + multiplier * 0.01f;
+            float parsed;
+            if( float.TryParse( names[j], out parsed ) ) {
+                multiplier = 1 + parsed * 0.01f;
                 List<string> newNames = new List<string>( names );
                 newNames.RemoveAt( j );
                 names = newNames.ToArray();
