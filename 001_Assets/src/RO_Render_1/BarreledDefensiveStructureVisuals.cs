@@ -66,6 +66,10 @@ public class BarreledDefensiveStructureVisuals
 		}
 
 		int[] angles = availableAngles;
+		if (angles == null)
+		{
+			return 0;
+		}
 
 		float closestDiff = 360f;
 		int closestIndex = 0;
