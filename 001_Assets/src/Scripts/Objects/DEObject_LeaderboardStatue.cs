@@ -44,7 +44,10 @@ public class DEObject_LeaderboardStatue : DEObject_Monument
                 text = string.Empty;
             }
         }
-        text = UIText.Get("leaderboard_statue_short");
+        if (text == string.Empty)
+        {
+            text = UIText.Get("leaderboard_statue_short");
+        }
         return text;
     }
 }
