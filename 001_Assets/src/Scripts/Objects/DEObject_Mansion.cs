@@ -94,6 +94,7 @@ public class DEObject_Mansion : DEObject_Storage
         DEObject_Vehicle_CopCar copCar = DEObjectFactory.Create<DEObject_Vehicle_CopCar>("copcar");
         copCar.SetPosition(location);
         copCar.friendly = true;
+        copCar.level = level;
         world.AddObject(copCar);
         return copCar;
     }
