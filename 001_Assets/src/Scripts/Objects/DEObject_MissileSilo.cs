@@ -215,14 +215,14 @@ public class DEObject_MissileSilo : DEObject_UnitStorage
         if (forUpgrade)
         {
             float origValue = missile.spreadsheet.damagePerAttack;
-            ++level;
+            ++missile.level;
             float newValue = missile.spreadsheet.damagePerAttack;
-            --level;
+            --missile.level;
             addContentLine(UIText.Get("damage_missile"), DEObject.UpgradeDeltaDelegate(origValue, newValue), false);
             origValue = missile.spreadsheet.attackRange;
-            ++level;
+            ++missile.level;
             newValue = missile.spreadsheet.attackRange;
-            --level;
+            --missile.level;
             addContentLine(UIText.Get("damage_missile_radius"), DEObject.UpgradeDeltaDelegate(origValue, newValue), false);
 
             addContentLine(null, null, true);
