@@ -45,6 +45,7 @@ public class UI_ChatPanel
 	public void Recreate()
 	{
 		Shutdown();
+		lastMessageHashCode = 0;
 		CreatePanel();
 	}
 
