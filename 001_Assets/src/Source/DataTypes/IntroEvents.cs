@@ -465,6 +465,9 @@ public class IE_TrackVehicle : IE_Camera {
 		if (vehicle == null) {
 			vehicle = func();
 		}
+		if (vehicle == null) {
+			return true;
+		}
 		targetPos = vehicle.position2D;
 		base.Update();
 		if (timeout > 0) {
