@@ -73,6 +73,10 @@ public class UIHandler_TextInput : UIControlHandler
 
 		if(hideOnNextFrame)
 		{
+			if(keyboard!=null && inputCompleteCallback != null)
+			{
+				inputCompleteCallback(keyboard.text);
+			}
 			HideKeyboard();
 			hideOnNextFrame = false;
 			return base.Update();
