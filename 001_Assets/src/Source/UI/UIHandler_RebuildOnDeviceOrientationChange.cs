@@ -20,6 +20,7 @@ public class UIHandler_RebuildOnDeviceOrientationChange : UIControlHandler
 				}
 				owner.Init(owner.info);
 				owner.Realign();
+				currentOrientation = UIControlInfo.deviceOrientation;
 			}
 		}
 		else
