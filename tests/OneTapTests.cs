@@ -82,7 +82,10 @@ public class OneTapTests {
 			screen = host.Screen("tap " + PlayerHost.At(screen, "lawOffice"), "frames 10");
 			screen = host.Screen("tap " + OverAnotherObject(screen, "Train units", "lawOffice"), "frames 30");
 			Assert.Contains("soldier_TrainButton", screen);
-			screen = host.Screen("tap " + PlayerHost.At(screen, "soldier_TrainButton", "inner_button"), "frames 30", "wait 5");
+			string train = "tap " + PlayerHost.At(screen, "soldier_TrainButton", "inner_button");
+			// a second soldier counts in the queue's item, which keeps one icon
+			Assert.Matches(@"trainingQueueInner .*\n\s+soldier DrawCall .*\n\s+quantity Label .* ""x2""", host.Screen(train, "frames 30", train, "frames 30"));
+			host.Screen("wait 5");
 			DEObject_UnitProducer lawOffice = StoredTowns.Stored(folder, worldId).RetrieveFirst<DEObject_UnitProducer>();
 			Assert.Equal("soldier", lawOffice.trainingQueue.GetAt(0).objectTypeId);
 		});

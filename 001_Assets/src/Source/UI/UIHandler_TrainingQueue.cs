@@ -59,6 +59,7 @@ public class UIHandler_TrainingQueue : UIControlHandler
 				currentTypeId = item.objectTypeId;
 				currentQuantity = 0;
 				currentTrainingQueueItem = grid.FindControl<UIControl_Container>(currentTypeId + "_trainingQueueItem", true);
+				bool isNewItem = currentTrainingQueueItem == null;
 				if (currentTrainingQueueItem == null)
 				{
 					currentTrainingQueueItem = UISystem.CreateControl<UIControl_Container>("trainingQueueItem");
@@ -103,15 +104,18 @@ public class UIHandler_TrainingQueue : UIControlHandler
 					}
 				}
 				
-				var unit = item.InstantiateAsUnit();
-				var unitIconDrawCall = PopupWindows.CreateUnitIconDrawCall(unit);
-				unitIconDrawCall.MakeInfoUnique();
-				unitIconDrawCall.info.maxHeight = "100%";
-				unitIconDrawCall.info.maxWidth = "100%";
-				unitIconDrawCall.info.zOffset = -.5f;
-				unitIconDrawCall.info.zOffsetId = string.Empty;
-				
-				currentTrainingQueueItem.FindControl<UIControl_Container>("trainingQueueInner", true).Add<UIControl>(unitIconDrawCall);
+				if (isNewItem)
+				{
+					var unit = item.InstantiateAsUnit();
+					var unitIconDrawCall = PopupWindows.CreateUnitIconDrawCall(unit);
+					unitIconDrawCall.MakeInfoUnique();
+					unitIconDrawCall.info.maxHeight = "100%";
+					unitIconDrawCall.info.maxWidth = "100%";
+					unitIconDrawCall.info.zOffset = -.5f;
+					unitIconDrawCall.info.zOffsetId = string.Empty;
+					
+					currentTrainingQueueItem.FindControl<UIControl_Container>("trainingQueueInner", true).Add<UIControl>(unitIconDrawCall);
+				}
 			}
 			
 			currentQuantity++;
