@@ -174,6 +174,8 @@ public class DEStressTestClient
                         if (recordedMessage.chatMessageType != DEChatMessage.ChatMessageType.Text)
                         {
                             DEDebug.LogError("Unable to handle message of type: " + recordedMessage.chatMessageType);
+                            eventList.Next();
+                            lastEventTime = DateTime.Now;
                             return;
                         }
 
