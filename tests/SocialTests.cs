@@ -235,7 +235,7 @@ public class SocialTests : IDisposable {
 		Assert.True(house.isThereAPartyGoingOn);
 		int cash, storage;
 		StoredTowns.Stored(folder, alice).CalcTotalCurrency(DECurrencyType.Currency0, out cash, out storage);
-		Assert.Equal(DEObject_Club.requiredCurrency - house.costToThrowParty.amount, cash);
+		Assert.Equal(DEObject_Club.requiredCurrency - house.costToThrowParty.amount / 2, cash);
 	}
 
 	[Fact]

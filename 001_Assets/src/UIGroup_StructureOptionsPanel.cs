@@ -243,7 +243,10 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 
 		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building)=>
 		{
-			if(Game.lastKnownHomeTown.DeductCurrency(building.costToThrowParty, "throw_party", "another_city"))
+			var partyCost = building.costToThrowParty;
+			if(Game.currentScreen is GameScreen_Town_Visit) // Half Off!
+				partyCost = DECurrencyAmount.Create(partyCost.currencyType, partyCost.amount/2);
+			if(Game.lastKnownHomeTown.DeductCurrency(partyCost, "throw_party", "another_city"))
 			{
 				var request = new DEServerRequest();
 

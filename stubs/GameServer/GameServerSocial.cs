@@ -270,10 +270,11 @@ partial class GameServerActions {
 				response.SetBool("success", true);
 				break;
 			case "group_throw_remote_party":
-				// an ally's unit storage, paid by the thrower; the party starts as the ally's game starts it (DEObject_UnitStorage.ProcessMessage)
+				// an ally's unit storage, paid by the thrower at the visit's half price; the party starts as the ally's game starts it (DEObject_UnitStorage.ProcessMessage)
 				other = LoadTown(request.GetInt("targetGameStateId"));
 				DEObject_UnitStorage building = other.RetrieveObject(request.GetInt("objectId")) as DEObject_UnitStorage;
-				if (me.groupId <= 0 || other.groupId != me.groupId || building == null || !me.DeductCurrency(building.costToThrowParty, "throw_party", "another_city"))
+				if (me.groupId <= 0 || other.groupId != me.groupId || building == null
+					|| !me.DeductCurrency(DECurrencyAmount.Create(building.costToThrowParty.currencyType, building.costToThrowParty.amount / 2), "throw_party", "another_city"))
 					break;
 				SaveTown(me);
 				DEObjectData party = Event(action, me);
