@@ -188,6 +188,11 @@ public class UnitState_Retreat : UnitState
 			ResetAttackTimer();
 		}
 
+		if (wayPoints.Count == 0)
+		{
+			return;
+		}
+
 		float m = owner.spreadsheet.movementPerCycle;
 		Vector2 v = wayPoints[0].GetPosition() - owner.position2D;
 		if (v.sqrMagnitude > m * m)
