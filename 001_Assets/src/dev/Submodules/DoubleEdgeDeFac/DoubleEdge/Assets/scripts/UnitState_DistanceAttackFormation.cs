@@ -47,7 +47,7 @@ public class UnitState_DistanceAttackFormation : UnitState
                 }
                 continue;
             }
-            int num3 = -4 + (int)owner.world.random.nextUint % 10;
+            int num3 = -4 + (int)(owner.world.random.nextUint % 10);
             float offsetAngle2 = num / 9f * num3;
             targetPosition = vector + DE.Rotate(vector2, offsetAngle2);
             if (CanMoveInStraightLineTo(targetPosition))
