@@ -626,7 +626,7 @@ public class UIControl {
     public virtual void Reposition() {
 
         if (info == null) {
-            Debug.Log("Control " + id + " has null info");
+            Debug.Log("Control " + GetType().Name + " has null info");
             return;
         }
 
