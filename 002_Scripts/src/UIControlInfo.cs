@@ -740,7 +740,7 @@ namespace Priralin
 				return _GetCombinedChild(idx);
 			}
 			
-			int lenCombinedChildren = this.combinedChildrenCount;
+			int lenCombinedChildren = this.combinedChildrenCount + combinedChildrenToIgnore.Count;
 			for (int i = 0; i < lenCombinedChildren; i++) {
 				UIControlInfo rawChild = _GetCombinedChild(i);
 				if (ShouldIgnoreChild(rawChild)) {
