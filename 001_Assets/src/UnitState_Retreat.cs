@@ -60,7 +60,7 @@ public class UnitState_Retreat : UnitState
 	}
 
 	void ResetLocateVehicleTimer() {
-		locateVehicleTimer = 10 + ((int)owner.world.random.nextUint % 10);
+		locateVehicleTimer = 10 + (int)(owner.world.random.nextUint % 10);
 	}
 
 
