@@ -254,7 +254,7 @@ public class Game : MonoBehaviour {
 		// Each configuration file can specify below it any of the controls it needs their alt states from, but cannot state
 		// beyond that point. This is because the registration process is all single pass.
 		// Example: container group MainUI starts with controls declared in UIDefs, then appends MainUI names to these controls
-		// hence the requirement for UIDefs.js.tct to go in first
+		// hence the requirement for UIDefs.xml to go in first
 		// MapUI requires the refernce to MainUI (which also includes UIDefs by its authoring) and so must be loaded third
 
 		UISystem.RegisterConfig("UI/UIDefs");
