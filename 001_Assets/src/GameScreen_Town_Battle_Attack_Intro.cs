@@ -26,9 +26,9 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
     public override void OnActivate(){
       this.DefaultActivation();
       GameScreen_Town_Battle_Attack.messageQueue = null;
-      DEObjectData data1 = GameScreen_Load.loadedData.GetData("targetWorld");
-      data1.SetBool("battleMode", false);
-      GameScreen_Load.loadedData.SetData("targetWorld", data1);
+      DEObjectData targetWorldData = GameScreen_Load.loadedData.GetData("targetWorld");
+      targetWorldData.SetBool("battleMode", false);
+      GameScreen_Load.loadedData.SetData("targetWorld", targetWorldData);
       world = DEGameState.FromData(GameScreen_Load.loadedData.GetData("targetWorld"));
       attackerWorld = DEGameState.FromData(GameScreen_Load.loadedData.GetData("attackerWorld"));
       if (attackerWorld == null)
@@ -36,14 +36,14 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       attackerWorld.ProcessAddAndRemoveLists();
       world.attacker = attackerWorld;
       _availableUnits = DEObjectQuantity.MakeAvailableUnitsList(attackerWorld, true);
-      List<string> stringList = new List<string>();
-      foreach (KeyValuePair<string, DEObjectQuantity> keyValuePair in availableUnits)
+      List<string> unitTypesToRemove = new List<string>();
+      foreach (KeyValuePair<string, DEObjectQuantity> unitEntry in availableUnits)
       {
-        if (!keyValuePair.Key.Contains("sniper") && !keyValuePair.Key.Contains("forcesdeployer"))
-          stringList.Add(keyValuePair.Key);
+        if (!unitEntry.Key.Contains("sniper") && !unitEntry.Key.Contains("forcesdeployer"))
+          unitTypesToRemove.Add(unitEntry.Key);
       }
-      for (int index = 0; index < stringList.Count; ++index)
-        availableUnits.Remove(stringList[index]);
+      for (int index = 0; index < unitTypesToRemove.Count; ++index)
+        availableUnits.Remove(unitTypesToRemove[index]);
       battleEndedStateSet = false;
       uiGroupManager.Add(new UIGroup_BattleEndButton());
       _currentCycle = 0;
@@ -55,8 +55,8 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       world.customDeploymentFunc = (DEGameState.DeploymentFunc) ((Vector2 pos) => (pos - new Vector2(35f, 43f)).sqrMagnitude < 9f);
       this.CreateDeployableAreaControl();
       this.InitIntroEvents();
-      UIControl child = UISystem.CreateControl("intro_screenfade_in");
-      Game.uiDrawCall.Add(child, true, -1);
+      UIControl fadeIn = UISystem.CreateControl("intro_screenfade_in");
+      Game.uiDrawCall.Add(fadeIn, true, -1);
       Analytics.LogScreen("Intro");
     }
     public override void Update(){
@@ -79,13 +79,13 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       base.OnDeactivate();
     }
     private void KillAllGroundEnemies(){
-      for (int index1 = 0; index1 < world.UnitCount(); ++index1)
+      for (int unitIndex = 0; unitIndex < world.UnitCount(); ++unitIndex)
       {
-        DEObject_Unit unitByIndex = world.GetUnitByIndex(index1);
+        DEObject_Unit unitByIndex = world.GetUnitByIndex(unitIndex);
         if (unitByIndex != null && unitByIndex.friendly && ((double) unitByIndex.hitPoints > 0.0 && !(unitByIndex is DEObject_Unit_Soldier)))
         {
-          int index2 = Map.PositionToTileIndex(unitByIndex.position2D);
-          if (!Map.IsValidTileIndex(index2) || !(world.navigationGrid[index2] is DEObject_Prison))
+          int tileIndex = Map.PositionToTileIndex(unitByIndex.position2D);
+          if (!Map.IsValidTileIndex(tileIndex) || !(world.navigationGrid[tileIndex] is DEObject_Prison))
             unitByIndex.hitPoints = 0;
         }
       }
@@ -138,32 +138,32 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_ShowTalkBubbleI("intro_text_0", 4f, false));
       this.events.Add((IntroEvent) new IE_HideCharacter());
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step2", "Cop Siren Start"));
-      Vector2 vanWaypoint0 = new Vector2(9.5f, 35.5f);
+      Vector2 vanFirstWaypoint = new Vector2(9.5f, 35.5f);
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
         DEObject_Vehicle_CopCar copCar = world.RetrieveFirst<DEObject_Mansion>().DeployCopCar(1, new Vector2(4.5f, 4.5f));
-        DEObject_Vehicle_Van van1 = DEObjectFactory.Create<DEObject_Vehicle_Van>("forcesdeployer");
-        van1.level = 1;
-        van1.friendly = true;
-        van1.SetPosition(new Vector2(6.5f, 4.5f));
-        world.AddObject((DEObject) van1);
-        (van1.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanWaypoint0;
-        van1.SetState(6);
+        DEObject_Vehicle_Van deployerVan = DEObjectFactory.Create<DEObject_Vehicle_Van>("forcesdeployer");
+        deployerVan.level = 1;
+        deployerVan.friendly = true;
+        deployerVan.SetPosition(new Vector2(6.5f, 4.5f));
+        world.AddObject((DEObject) deployerVan);
+        (deployerVan.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
+        deployerVan.SetState(6);
         (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(24.5f, 40.5f);
         copCar.SetState(6);
         float timer = 0f;
         Game.uiDrawCall.AddHandler((UIControlHandler) new UIControlHandler_Delegate((UIControlHandler_Delegate.UpdateDelegateFunc) (owner =>
         {
-          DEObject_Unit retrieveFirst = world.RetrieveFirst<DEObject_Vehicle_Van>();
-          if (retrieveFirst != null)
+          DEObject_Unit van = world.RetrieveFirst<DEObject_Vehicle_Van>();
+          if (van != null)
           {
             timer += 0.01666667f;
             if ((double) timer > 7.0)
             {
               AudioManager.Play("intro_van_nitro");
-              GameObject gameObject = RenderObjectManager.Create3DEffect("Effects/IntroVanNitro", retrieveFirst.position3D);
-              gameObject.AddComponent<FollowVan>().van = retrieveFirst as DEObject_Vehicle_Van;
-              (retrieveFirst.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).speedMultiplier = 1.5f;
+              GameObject gameObject = RenderObjectManager.Create3DEffect("Effects/IntroVanNitro", van.position3D);
+              gameObject.AddComponent<FollowVan>().van = van as DEObject_Vehicle_Van;
+              (van.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).speedMultiplier = 1.5f;
               return false;
             }
           }
@@ -174,13 +174,13 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_TrackVan());
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
-        DEObject_Unit retrieveFirst1 = world.RetrieveFirst<DEObject_Vehicle_Van>();
-        DEObject_Vehicle_CopCar retrieveFirst2 = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
-        (retrieveFirst1.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(9.9f, 33.9f);
-        retrieveFirst1.SetState(6);
-        RenderObjectManager.CreatePrefabEffect("Effects/VehicleMoveOffroad", (Vector3) retrieveFirst1.position2D, 2f);
-        (retrieveFirst2.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanWaypoint0;
-        retrieveFirst2.SetState(6);
+        DEObject_Unit van = world.RetrieveFirst<DEObject_Vehicle_Van>();
+        DEObject_Vehicle_CopCar copCar = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
+        (van.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(9.9f, 33.9f);
+        van.SetState(6);
+        RenderObjectManager.CreatePrefabEffect("Effects/VehicleMoveOffroad", (Vector3) van.position2D, 2f);
+        (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
+        copCar.SetState(6);
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_TrackVan());
@@ -192,11 +192,11 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       }), -1f));
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
-        DEObject_Vehicle_CopCar retrieveFirst = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
-        if ((double) (retrieveFirst.position2D - vanWaypoint0).sqrMagnitude > 0.5)
+        DEObject_Vehicle_CopCar copCar = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
+        if ((double) (copCar.position2D - vanFirstWaypoint).sqrMagnitude > 0.5)
           return false;
-        (retrieveFirst.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(2.5f, 9.5f);
-        retrieveFirst.SetState(6);
+        (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(2.5f, 9.5f);
+        copCar.SetState(6);
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step3", "Van Stopped"));
@@ -290,42 +290,42 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
         GameScreen_Town_Battle_Attack currentScreen = Game.currentScreen as GameScreen_Town_Battle_Attack;
-        int num1 = 0;
-        int index1;
-        for (index1 = 0; index1 < world.ObjectCount(); ++index1)
+        int sniperCount = 0;
+        int objectIndex;
+        for (objectIndex = 0; objectIndex < world.ObjectCount(); ++objectIndex)
         {
-          DEObject_Unit_Sniper d = world.GetObjectByIndex(index1) as DEObject_Unit_Sniper;
-          if (d != null)
+          DEObject_Unit_Sniper sniper = world.GetObjectByIndex(objectIndex) as DEObject_Unit_Sniper;
+          if (sniper != null)
           {
-            ++num1;
-            if (d.renderObject == null)
+            ++sniperCount;
+            if (sniper.renderObject == null)
             {
-              d.Update();
-              d.Update();
-              d.CreateRenderObject();
+              sniper.Update();
+              sniper.Update();
+              sniper.CreateRenderObject();
             }
-            if (d.stateMachine.GetState(5) is UnitState_Pursue_Distance)
-              (d.stateMachine.GetState(5) as UnitState_Pursue_Distance).allowFallbackToStructure = false;
+            if (sniper.stateMachine.GetState(5) is UnitState_Pursue_Distance)
+              (sniper.stateMachine.GetState(5) as UnitState_Pursue_Distance).allowFallbackToStructure = false;
           }
-          else if (world.GetObjectByIndex(index1) is DEObject_ShootingDefensiveStructure)
-            (world.GetObjectByIndex(index1) as DEObject_ShootingDefensiveStructure).forceDisabled = true;
+          else if (world.GetObjectByIndex(objectIndex) is DEObject_ShootingDefensiveStructure)
+            (world.GetObjectByIndex(objectIndex) as DEObject_ShootingDefensiveStructure).forceDisabled = true;
         }
-        if (num1 < 4 && currentScreen.selectedUnitType != null && currentScreen.selectedUnitType.current > 0)
+        if (sniperCount < 4 && currentScreen.selectedUnitType != null && currentScreen.selectedUnitType.current > 0)
         {
-          UIControl_Container child = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
-          if (child == null)
+          UIControl_Container tutorialHand = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
+          if (tutorialHand == null)
           {
-            child = UISystem.CreateControl<UIControl_Container>("tutorial_hand");
-            child.MakeInfoUnique().size = "125,125";
-            ((UIControl) child.FindControl<UIControl_Sprite>(true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
-            ((UIControl_Container) Map.mapRoot).Add<UIControl_Container>(child, true, -1);
+            tutorialHand = UISystem.CreateControl<UIControl_Container>("tutorial_hand");
+            tutorialHand.MakeInfoUnique().size = "125,125";
+            ((UIControl) tutorialHand.FindControl<UIControl_Sprite>(true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
+            ((UIControl_Container) Map.mapRoot).Add<UIControl_Container>(tutorialHand, true, -1);
           }
-          child.position = new Vector2(5068f, 367f);
+          tutorialHand.position = new Vector2(5068f, 367f);
           return false;
         }
-        UIControl_Container child1 = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
-        if (child1 != null)
-          child1.RemoveFromTree();
+        UIControl_Container handToRemove = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
+        if (handToRemove != null)
+          handToRemove.RemoveFromTree();
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step11", "Deployed Snipers"));
@@ -347,14 +347,14 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
         UIGroupState.allowUserMapNavigation = true;
-        int num = 0;
+        int aliveFriendlyCount = 0;
         for (int index = 0; index < world.UnitCount(); ++index)
         {
           DEObject_Unit unitByIndex = world.GetUnitByIndex(index);
           if (unitByIndex != null && unitByIndex.friendly && (double) unitByIndex.hitPoints > 0.0)
-            ++num;
+            ++aliveFriendlyCount;
         }
-        if (num <= 2)
+        if (aliveFriendlyCount <= 2)
           return true;
         return false;
       }), 3f));
@@ -373,15 +373,15 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_Camera(10.31f, new Vector2(34.5f, 29.5f), 0.4f, false, false));
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
-        DEObject_ShootingDefensiveStructure retrieveFirst = world.RetrieveFirst<DEObject_ShootingDefensiveStructure>();
-        retrieveFirst.forceDisabled = false;
+        DEObject_ShootingDefensiveStructure defensiveStructure = world.RetrieveFirst<DEObject_ShootingDefensiveStructure>();
+        defensiveStructure.forceDisabled = false;
         UIGroupState.allowUserMapNavigation = true;
         for (int index = 0; index < world.UnitCount(); ++index)
         {
           DEObject_Unit_Sniper unitByIndex = world.GetUnitByIndex(index) as DEObject_Unit_Sniper;
-          if (unitByIndex != null && (object) unitByIndex.targetObject != (object) retrieveFirst)
+          if (unitByIndex != null && (object) unitByIndex.targetObject != (object) defensiveStructure)
           {
-            unitByIndex.targetObject = retrieveFirst;
+            unitByIndex.targetObject = defensiveStructure;
             unitByIndex.stateMachine.SetState(5);
           }
         }
@@ -457,21 +457,21 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
         GameScreen_Town_Battle_Attack currentScreen = Game.currentScreen as GameScreen_Town_Battle_Attack;
         if (currentScreen.world.CountObjectsOfType<DEObject_Vehicle_Van>() < 1 && currentScreen.selectedUnitType != null && currentScreen.selectedUnitType.current > 0)
         {
-          UIControl_Container child = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
-          if (child == null)
+          UIControl_Container tutorialHand = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
+          if (tutorialHand == null)
           {
-            child = UISystem.CreateControl<UIControl_Container>("tutorial_hand");
-            child.MakeInfoUnique().size = "125,125";
-            ((UIControl) child.FindControl<UIControl_Sprite>(true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
-            child.RemoveHandlersOfTypeRecursively<UIHandler_TranslateTutorialHand>();
-            ((UIControl_Container) Map.mapRoot).Add<UIControl_Container>(child, true, -1);
+            tutorialHand = UISystem.CreateControl<UIControl_Container>("tutorial_hand");
+            tutorialHand.MakeInfoUnique().size = "125,125";
+            ((UIControl) tutorialHand.FindControl<UIControl_Sprite>(true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
+            tutorialHand.RemoveHandlersOfTypeRecursively<UIHandler_TranslateTutorialHand>();
+            ((UIControl_Container) Map.mapRoot).Add<UIControl_Container>(tutorialHand, true, -1);
           }
-          child.position = new Vector2(5068f, 367f);
+          tutorialHand.position = new Vector2(5068f, 367f);
           return false;
         }
-        UIControl_Container child1 = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
-        if (child1 != null)
-          child1.RemoveFromTree();
+        UIControl_Container handToRemove = ((UIControl_Container) Map.mapRoot).FindControl<UIControl_Container>("tutorial_hand", true);
+        if (handToRemove != null)
+          handToRemove.RemoveFromTree();
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step17", "Van Deployed"));
@@ -486,13 +486,13 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
         this.KeepAttackersAlive();
-        DEObject_Bank retrieveFirst1 = world.RetrieveFirst<DEObject_Bank>();
-        if ((float) retrieveFirst1.hitPoints / retrieveFirst1.CalcMaxHitPoints() < 0.9f)
+        DEObject_Bank bank = world.RetrieveFirst<DEObject_Bank>();
+        if ((float) bank.hitPoints / bank.CalcMaxHitPoints() < 0.9f)
         {
-          DEObject_Mansion retrieveFirst2 = world.RetrieveFirst<DEObject_Mansion>();
-          retrieveFirst2.DeployCopCar(1, new Vector2(5f, 25f));
-          retrieveFirst2.DeployCopCar(1, new Vector2(44f, 25f));
-          retrieveFirst2.DeployCopCar(1, new Vector2(25f, 44f));
+          DEObject_Mansion mansion = world.RetrieveFirst<DEObject_Mansion>();
+          mansion.DeployCopCar(1, new Vector2(5f, 25f));
+          mansion.DeployCopCar(1, new Vector2(44f, 25f));
+          mansion.DeployCopCar(1, new Vector2(25f, 44f));
           AudioManager.Play("cop_siren_intro");
           UIGroupState.allowUserMapNavigation = true;
           return true;
@@ -538,18 +538,18 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_ResumeGame());
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
-        bool flag = true;
+        bool allEnemiesDead = true;
         for (int index = 0; index < world.UnitCount(); ++index)
         {
           DEObject_Unit unitByIndex = world.GetUnitByIndex(index);
           if (unitByIndex != null && (double) unitByIndex.hitPoints > 0.0 && (!unitByIndex.friendly && !(unitByIndex is DEObject_Vehicle_Van)))
           {
-            flag = false;
+            allEnemiesDead = false;
             break;
           }
         }
         world.RetrieveFirst<DEObject_Vehicle_Van>().RestoreHitpoints();
-        if (flag)
+        if (allEnemiesDead)
           return true;
         return false;
       }), -1f));
@@ -557,8 +557,8 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
         UIGroupState.allowUserMapNavigation = false;
-        DEObject_Vehicle_Van retrieveFirst = world.RetrieveFirst<DEObject_Vehicle_Van>();
-        retrieveFirst.friendly = true;
+        DEObject_Vehicle_Van van = world.RetrieveFirst<DEObject_Vehicle_Van>();
+        van.friendly = true;
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step21", "Tracking Van"));
@@ -568,13 +568,13 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step22", "Intro Ended!"));
     }
     private void KeepAttackersAlive(){
-      DEObject_Vehicle_Van retrieveFirst1 = world.RetrieveFirst<DEObject_Vehicle_Van>();
-      retrieveFirst1.RestoreHitpoints();
-      DEObject_Bank retrieveFirst2 = world.RetrieveFirst<DEObject_Bank>();
+      DEObject_Vehicle_Van van = world.RetrieveFirst<DEObject_Vehicle_Van>();
+      van.RestoreHitpoints();
+      DEObject_Bank bank = world.RetrieveFirst<DEObject_Bank>();
       for (int index = 0; index < world.UnitCount(); ++index)
       {
         DEObject_Unit unitByIndex = world.GetUnitByIndex(index);
-        if (unitByIndex != null && !unitByIndex.friendly && ((double) unitByIndex.hitPoints < (double) unitByIndex.CalcMaxHitPoints() / 2.0 && (double) unitByIndex.hitPoints > 0.0) && (retrieveFirst2 == null || (double) retrieveFirst2.hitPoints >= (double) retrieveFirst2.CalcMaxHitPoints() / 2.0 || !(unitByIndex is DEObject_Unit_DemExp)))
+        if (unitByIndex != null && !unitByIndex.friendly && ((double) unitByIndex.hitPoints < (double) unitByIndex.CalcMaxHitPoints() / 2.0 && (double) unitByIndex.hitPoints > 0.0) && (bank == null || (double) bank.hitPoints >= (double) bank.CalcMaxHitPoints() / 2.0 || !(unitByIndex is DEObject_Unit_DemExp)))
           unitByIndex.hitPoints = unitByIndex.CalcMaxHitPoints() / 2f;
       }
     }

@@ -36,32 +36,32 @@ public class PopUpWindow_HorizontalScroll<T>
 	
 	protected static Priralin.UIControl_Container CreateHorizoltalListContainer(bool startLeftAligned)
 	{
-		Priralin.UIControl_Container uiControl_Container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("horizontal_scrolling_list");
-		uiControl_Container.MakeInfoUnique().width = "100%sw";
-		uiControl_Container.FindControl<Priralin.UIControl_Grid>(true).MakeInfoUnique().fitChildren = !startLeftAligned;
-		return uiControl_Container;
+		Priralin.UIControl_Container listContainer = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("horizontal_scrolling_list");
+		listContainer.MakeInfoUnique().width = "100%sw";
+		listContainer.FindControl<Priralin.UIControl_Grid>(true).MakeInfoUnique().fitChildren = !startLeftAligned;
+		return listContainer;
 	}
 	
 	public static void AddFadeInCardsEffect(Priralin.UIControl_Container c)
 	{
 		if(PopUpWindow_HorizontalScroll<T>.doAlphaFadeInEffect)
 		{
-			Priralin.UIControl_Grid uiControl_Grid = c.FindControl<Priralin.UIControl_Grid>("horizontal_list_grid", true);
-			if(uiControl_Grid != null)
+			Priralin.UIControl_Grid listGrid = c.FindControl<Priralin.UIControl_Grid>("horizontal_list_grid", true);
+			if(listGrid != null)
 			{
-				int num = 0;
-				for(int i = 0; i < uiControl_Grid.ChildCount(); i++)
+				int cardOrder = 0;
+				for(int i = 0; i < listGrid.ChildCount(); i++)
 				{
-					Priralin.UIControl_DrawCall uiControl_DrawCall = (uiControl_Grid.GetChildByIndex(i) as Priralin.UIControl_Container).FindControl<Priralin.UIControl_DrawCall>(true);
-					if(uiControl_DrawCall != null)
+					Priralin.UIControl_DrawCall cardDrawCall = (listGrid.GetChildByIndex(i) as Priralin.UIControl_Container).FindControl<Priralin.UIControl_DrawCall>(true);
+					if(cardDrawCall != null)
 					{
-						num++;
-						uiControl_DrawCall.AddHandler(new UIHandler_AlphaFadeIn());
-						uiControl_DrawCall.FindHandler<UIHandler_AlphaFadeIn>().delay = (float)num * 0.05f;
-						UIHandler_HighlightWhenButtonPressed uIHandler_HighlightWhenButtonPressed = uiControl_DrawCall.FindHandler<UIHandler_HighlightWhenButtonPressed>();
-						if(uIHandler_HighlightWhenButtonPressed != null)
+						cardOrder++;
+						cardDrawCall.AddHandler(new UIHandler_AlphaFadeIn());
+						cardDrawCall.FindHandler<UIHandler_AlphaFadeIn>().delay = (float)cardOrder * 0.05f;
+						UIHandler_HighlightWhenButtonPressed highlighter = cardDrawCall.FindHandler<UIHandler_HighlightWhenButtonPressed>();
+						if(highlighter != null)
 						{
-							uIHandler_HighlightWhenButtonPressed.interpolationCountdown = (float)num * 0.08f + 0.2f;
+							highlighter.interpolationCountdown = (float)cardOrder * 0.08f + 0.2f;
 						}
 					}
 				}
@@ -84,13 +84,13 @@ public class PopUpWindow_HorizontalScroll<T>
 	
 	public static void AddHandlerToInfoButton(Priralin.UIControl_Container button, UIButtonClickHandler_Delegate.OnClickHandlerDelegate action)
 	{
-		Priralin.UIControl_Container uiControl_Container = button.FindControl<Priralin.UIControl_Container>("info_button", true);
-		if(uiControl_Container != null)
+		Priralin.UIControl_Container infoButtonContainer = button.FindControl<Priralin.UIControl_Container>("info_button", true);
+		if(infoButtonContainer != null)
 		{
-			Priralin.UIControl_Button uiControl_Button = uiControl_Container.FindControl<Priralin.UIControl_Button>(true);
-			if(uiControl_Button != null)
+			Priralin.UIControl_Button infoButton = infoButtonContainer.FindControl<Priralin.UIControl_Button>(true);
+			if(infoButton != null)
 			{
-				uiControl_Button.AddHandler(null, delegate(Priralin.UIControl owner)
+				infoButton.AddHandler(null, delegate(Priralin.UIControl owner)
 				{
 					if(action != null)
 					{
@@ -105,11 +105,11 @@ public class PopUpWindow_HorizontalScroll<T>
 	{
 		if(button != null)
 		{
-			UIHandler_ButtonScaler uIHandler_ButtonScaler = button.FindControl<Priralin.UIControl_Button>(true).FindHandler<UIHandler_ButtonScaler>();
-			if(uIHandler_ButtonScaler != null)
+			UIHandler_ButtonScaler scaler = button.FindControl<Priralin.UIControl_Button>(true).FindHandler<UIHandler_ButtonScaler>();
+			if(scaler != null)
 			{
-				uIHandler_ButtonScaler.smallScale = 0.950f;
-				uIHandler_ButtonScaler.largeScale = 1.025f;
+				scaler.smallScale = 0.950f;
+				scaler.largeScale = 1.025f;
 			}
 		}
 	}
@@ -117,7 +117,7 @@ public class PopUpWindow_HorizontalScroll<T>
 	public static Priralin.UIControl_Container CreateCardButton(string templateToUse, string textTitle, string textTopRight, string textPrice, string textBottom, string currencyIconId, Priralin.UIControl_Container iconDrawCall, Priralin.UIControlHandler handlerToAdd, bool alignIconToBottom = true)
 	{
 		
-		Priralin.UIControl_Container uiControl_Container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>(templateToUse);
+		Priralin.UIControl_Container card = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>(templateToUse);
 		if(PopUpWindow_HorizontalScroll<T>.hiddenControlRemover == null)
 		{
 			PopUpWindow_HorizontalScroll<T>.hiddenControlRemover = new Priralin.UIControlVisitorDel.VisitDelegate((c, depth) =>
@@ -134,13 +134,13 @@ public class PopUpWindow_HorizontalScroll<T>
 				return Priralin.VisitResult.CONTINUE;
 			} );
 		}
-		uiControl_Container.Accept(PopUpWindow_HorizontalScroll<T>.hiddenControlRemover);
-		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_title", textTitle);
-		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_topright", textTopRight);
-		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_bottom", textBottom);
-		PopUpWindow_HorizontalScroll<T>.SetLabelText(uiControl_Container, "text_price", textPrice);
-		uiControl_Container.FindControl<Priralin.UIControl_Label>("text_topleft", true).visible = false;
-		uiControl_Container.Accept(delegate(Priralin.UIControl c, int level)
+		card.Accept(PopUpWindow_HorizontalScroll<T>.hiddenControlRemover);
+		PopUpWindow_HorizontalScroll<T>.SetLabelText(card, "text_title", textTitle);
+		PopUpWindow_HorizontalScroll<T>.SetLabelText(card, "text_topright", textTopRight);
+		PopUpWindow_HorizontalScroll<T>.SetLabelText(card, "text_bottom", textBottom);
+		PopUpWindow_HorizontalScroll<T>.SetLabelText(card, "text_price", textPrice);
+		card.FindControl<Priralin.UIControl_Label>("text_topleft", true).visible = false;
+		card.Accept(delegate(Priralin.UIControl c, int level)
 		{
 			if(c != null && c.id == "currency_icon" && c is Priralin.UIControl_Sprite)
 			{
@@ -158,7 +158,7 @@ public class PopUpWindow_HorizontalScroll<T>
 		});
 		if(handlerToAdd != null)
 		{
-			uiControl_Container.FindControl<Priralin.UIControl_Button>(true).AddHandler(handlerToAdd);
+			card.FindControl<Priralin.UIControl_Button>(true).AddHandler(handlerToAdd);
 		}
 		if(iconDrawCall != null)
 		{
@@ -166,18 +166,18 @@ public class PopUpWindow_HorizontalScroll<T>
 			{
 				iconDrawCall.MakeInfoUnique().align = "bottom";
 			}
-			uiControl_Container.FindControl<Priralin.UIControl_Container>("icon_container", true).Add<Priralin.UIControl_Container>(iconDrawCall, true);
+			card.FindControl<Priralin.UIControl_Container>("icon_container", true).Add<Priralin.UIControl_Container>(iconDrawCall, true);
 		}
-		return uiControl_Container;
+		return card;
 	}
 	
 	public static void SetLabelText(Priralin.UIControl_Container container, string labelControlId, string text)
 	{
-		Priralin.UIControl_Label uiControl_Label = container.FindControl<Priralin.UIControl_Label>(labelControlId, true);
-		if(uiControl_Label != null)
+		Priralin.UIControl_Label label = container.FindControl<Priralin.UIControl_Label>(labelControlId, true);
+		if(label != null)
 		{
-			uiControl_Label.MakeInfoUnique().text = text;
-			uiControl_Label.text = text;
+			label.MakeInfoUnique().text = text;
+			label.text = text;
 		}
 	}
 }

@@ -11,33 +11,33 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 	public static void Display()
 	{
 		PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_Start();
-		Priralin.UIControl_Container uiControl_Container = PopupWindows.CreateWindowWithTopBar(Priralin.UIText.Get("henchmen"));
-		uiControl_Container.FindControl<Priralin.UIControl_Container>("popUpContents", true).Add<Priralin.UIControl_Container>(PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateHorizoltalListContainer(true), true);
+		Priralin.UIControl_Container window = PopupWindows.CreateWindowWithTopBar(Priralin.UIText.Get("henchmen"));
+		window.FindControl<Priralin.UIControl_Container>("popUpContents", true).Add<Priralin.UIControl_Container>(PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateHorizoltalListContainer(true), true);
 
-		uiControl_Container.FindControl<Priralin.UIControl_Container>("topBar", true).MakeInfoUnique().size = "100%ss,17.5%ss";
-		uiControl_Container.FindControl<Priralin.UIControl_Container>("popUpContents", true).MakeInfoUnique().sizeDeduction = "0,17.5%ss";
-		uiControl_Container.FindControl<Priralin.UIControl_Container>("topBarContents", true).Add<Priralin.UIControl_Label>(PopupWindow_BossSelect.CreateDescriptionLabel(), true);
+		window.FindControl<Priralin.UIControl_Container>("topBar", true).MakeInfoUnique().size = "100%ss,17.5%ss";
+		window.FindControl<Priralin.UIControl_Container>("popUpContents", true).MakeInfoUnique().sizeDeduction = "0,17.5%ss";
+		window.FindControl<Priralin.UIControl_Container>("topBarContents", true).Add<Priralin.UIControl_Label>(PopupWindow_BossSelect.CreateDescriptionLabel(), true);
 
-		PopupWindow_BossSelect.CreateAndAddCards(uiControl_Container.FindControl<Priralin.UIControl_Grid>("horizontal_list_grid", true));
+		PopupWindow_BossSelect.CreateAndAddCards(window.FindControl<Priralin.UIControl_Grid>("horizontal_list_grid", true));
 
-		PopupWindows.BindPopupToVariable(uiControl_Container, () => UIGroupState.selectBossWindow, delegate(bool b)
+		PopupWindows.BindPopupToVariable(window, () => UIGroupState.selectBossWindow, delegate(bool b)
 		{
 			UIGroupState.selectBossWindow = b;
 		});
 
-		Game.uiDrawCall.Add<Priralin.UIControl_Container>(uiControl_Container, true);
-		PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_End(uiControl_Container, 65);
+		Game.uiDrawCall.Add<Priralin.UIControl_Container>(window, true);
+		PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_End(window, 65);
 	}
 	
 	private static Priralin.UIControl_Label CreateDescriptionLabel()
 	{
-		Priralin.UIControl_Label uiControl_Label = Priralin.UISystem.CreateControl<Priralin.UIControl_Label>("mediumCleanText");
-		uiControl_Label.MakeInfoUnique().fitToParentWidth = true;
-		uiControl_Label.info.align = "centre";
-		uiControl_Label.info.textAlign = "centre";
-		uiControl_Label.info.textId = "henchmen_description";
-		uiControl_Label.text = Priralin.UIText.Get("henchmen_description");
-		return uiControl_Label;
+		Priralin.UIControl_Label descriptionLabel = Priralin.UISystem.CreateControl<Priralin.UIControl_Label>("mediumCleanText");
+		descriptionLabel.MakeInfoUnique().fitToParentWidth = true;
+		descriptionLabel.info.align = "centre";
+		descriptionLabel.info.textAlign = "centre";
+		descriptionLabel.info.textId = "henchmen_description";
+		descriptionLabel.text = Priralin.UIText.Get("henchmen_description");
+		return descriptionLabel;
 	}
 	
 	private static void CreateAndAddCards(Priralin.UIControl_Grid grid)
@@ -56,67 +56,67 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 	
 	public static Priralin.UIControl_Container CreateBossInfoButton(DEHenchman boss)
 	{
-		Priralin.UIControl_Container uiControl_Container = PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateCardButton("card_henchmen", Priralin.UIText.Get(boss.nameTextId), string.Empty, boss.cost.amount.ToString(), string.Empty, boss.cost.iconName, PopupWindows.CreateUnitIconDrawCall(boss.iconSpriteId), new UIButtonClickHandler_Delegate(delegate
+		Priralin.UIControl_Container bossButton = PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateCardButton("card_henchmen", Priralin.UIText.Get(boss.nameTextId), string.Empty, boss.cost.amount.ToString(), string.Empty, boss.cost.iconName, PopupWindows.CreateUnitIconDrawCall(boss.iconSpriteId), new UIButtonClickHandler_Delegate(delegate
 		{
 			PopupWindow_BossSelect.DisplayBossHirePopUp(boss);
 		}), true);
-		PopUpWindow_HorizontalScroll<DEObject_Structure>.SetupButtonDimensions(uiControl_Container);
-		PopUpWindow_HorizontalScroll<DEObject_Structure>.SetupButtonScaler(uiControl_Container);
+		PopUpWindow_HorizontalScroll<DEObject_Structure>.SetupButtonDimensions(bossButton);
+		PopUpWindow_HorizontalScroll<DEObject_Structure>.SetupButtonScaler(bossButton);
 
-		uiControl_Container.AddHandler(delegate(Priralin.UIControl control)
+		bossButton.AddHandler(delegate(Priralin.UIControl control)
 		{
-			bool flag = boss.UnlockConditionMet(Game.lastKnownHomeTown);
-			if(!uiControl_Container.FindControl<Priralin.UIControl_Button>(true).enabled && flag)
+			bool unlocked = boss.UnlockConditionMet(Game.lastKnownHomeTown);
+			if(!bossButton.FindControl<Priralin.UIControl_Button>(true).enabled && unlocked)
 			{
-				UIGroup.EnableButton(uiControl_Container);
+				UIGroup.EnableButton(bossButton);
 			}
-			if(uiControl_Container.FindControl<Priralin.UIControl_Button>(true).enabled && !flag)
+			if(bossButton.FindControl<Priralin.UIControl_Button>(true).enabled && !unlocked)
 			{
-				UIGroup.DisableButton(uiControl_Container, true);
+				UIGroup.DisableButton(bossButton, true);
 			}
 			return true;
 		}, null, null);
-		PopUpWindow_HorizontalScroll<DEObject_Structure>.AddHandlerToInfoButton(uiControl_Container, delegate()
+		PopUpWindow_HorizontalScroll<DEObject_Structure>.AddHandlerToInfoButton(bossButton, delegate()
 		{
 			PopupWindow_BossSelect.DisplayBossInfoPopUp(boss, false, false);
 		});
-		uiControl_Container.MakeInfoUnique().id = boss.nameTextId + "_button";
-		return uiControl_Container;
+		bossButton.MakeInfoUnique().id = boss.nameTextId + "_button";
+		return bossButton;
 	}
 	
 	private static string PercentageStringFromMultiplier(float multiplier)
 	{
-		string str = string.Empty;
+		string sign = string.Empty;
 		if(multiplier > 0f)
 		{
-			str = "+";
+			sign = "+";
 		}
 		if(multiplier < 0f)
 		{
-			str = "-";
+			sign = "-";
 		}
-		return str + (int)System.Math.Round((double)((multiplier - 1f) * 100f)) + "%";
+		return sign + (int)System.Math.Round((double)((multiplier - 1f) * 100f)) + "%";
 	}
 	
 	private static Priralin.UIControl_Grid CreateBossInfoGridControl(DEHenchman boss)
 	{
-		Priralin.UIControl_Grid uiControl_Grid = Priralin.UISystem.CreateControl<Priralin.UIControl_Grid>("double_column_grid");
-		uiControl_Grid.MakeInfoUnique().align = "top left";
+		Priralin.UIControl_Grid bonusGrid = Priralin.UISystem.CreateControl<Priralin.UIControl_Grid>("double_column_grid");
+		bonusGrid.MakeInfoUnique().align = "top left";
 		if(boss.cashProductionBonusMultiplier > 1f)
 		{
-			PopupWindows.AddContentLine(uiControl_Grid, Priralin.UIText.Get("henchmaninfo_cash_collections"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.cashProductionBonusMultiplier));
+			PopupWindows.AddContentLine(bonusGrid, Priralin.UIText.Get("henchmaninfo_cash_collections"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.cashProductionBonusMultiplier));
 		}
 		if(boss.badBlueProductionBonusMultiplier > 1f)
 		{
-			PopupWindows.AddContentLine(uiControl_Grid, Priralin.UIText.Get("henchmaninfo_bad_blue_production"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.badBlueProductionBonusMultiplier));
+			PopupWindows.AddContentLine(bonusGrid, Priralin.UIText.Get("henchmaninfo_bad_blue_production"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.badBlueProductionBonusMultiplier));
 		}
 		if(boss.goldProductionBonusMultiplier > 1f)
 		{
-			PopupWindows.AddContentLine(uiControl_Grid, Priralin.UIText.Get("henchmaninfo_golden_luck"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.goldProductionBonusMultiplier));
+			PopupWindows.AddContentLine(bonusGrid, Priralin.UIText.Get("henchmaninfo_golden_luck"), () => PopupWindow_BossSelect.PercentageStringFromMultiplier(boss.goldProductionBonusMultiplier));
 		}
 		if(boss.armorBonus > 0)
 		{
-			PopupWindows.AddContentLine(uiControl_Grid, Priralin.UIText.Get("henchmaninfo_health_bonus"), () => boss.armorBonus.ToString());
+			PopupWindows.AddContentLine(bonusGrid, Priralin.UIText.Get("henchmaninfo_health_bonus"), () => boss.armorBonus.ToString());
 		}
 		string objectsUnlocked = string.Empty;
 		for(int i = 0; i < boss.objectsUnlocked.Length; i++)
@@ -125,29 +125,29 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 		}
 		if(objectsUnlocked.Length > 0)
 		{
-			PopupWindows.AddContentLine(uiControl_Grid, Priralin.UIText.Get("henchmaninfo_unlock_units"), () => objectsUnlocked);
+			PopupWindows.AddContentLine(bonusGrid, Priralin.UIText.Get("henchmaninfo_unlock_units"), () => objectsUnlocked);
 		}
-		return uiControl_Grid;
+		return bonusGrid;
 	}
 
 	public static Priralin.UIControl_Container DisplayBossInfoPopUp(DEHenchman boss, bool showHireNewButton, bool forceDisplayUnlockedText = false)
 	{
-		Priralin.UIControl_Container uiControl_Container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("info_bottom_text");
-		uiControl_Container.SetTextInChildLabels(Priralin.UIText.Get(boss.descriptionTextId));
-		return Game.uiDrawCall.Add<Priralin.UIControl_Container>(PopupWindow_BossSelect.CreateBossInfoPopUpBase(boss, uiControl_Container, showHireNewButton, forceDisplayUnlockedText), true);
+		Priralin.UIControl_Container bottomText = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("info_bottom_text");
+		bottomText.SetTextInChildLabels(Priralin.UIText.Get(boss.descriptionTextId));
+		return Game.uiDrawCall.Add<Priralin.UIControl_Container>(PopupWindow_BossSelect.CreateBossInfoPopUpBase(boss, bottomText, showHireNewButton, forceDisplayUnlockedText), true);
 	}
 	
 	public static Priralin.UIControl_Container DisplayBossHirePopUp(DEHenchman boss)
 	{
-		Priralin.UIControl_Container uiControl_Container = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("upgrade_panel_bottom");
-		uiControl_Container.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl c)
+		Priralin.UIControl_Container bottomPanel = Priralin.UISystem.CreateControl<Priralin.UIControl_Container>("upgrade_panel_bottom");
+		bottomPanel.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl c)
 		{
 			PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, boss.cost, delegate
 			{
-				DEObjectData dEObjectData = new DEObjectData();
-				dEObjectData.SetString("id", "hire_henchman");
-				dEObjectData.SetInt("henchmanId", boss.id);
-				if(GameScreen_Town_Home.sendMessageFunc(dEObjectData, false))
+				DEObjectData hireMessage = new DEObjectData();
+				hireMessage.SetString("id", "hire_henchman");
+				hireMessage.SetInt("henchmanId", boss.id);
+				if(GameScreen_Town_Home.sendMessageFunc(hireMessage, false))
 				{
 					UserMessages.Report(Priralin.UIText.Get("you_have_hired_henchman_name", Priralin.UIText.Get(boss.nameTextId)));
 					AudioManager.Play("hired_henchman");
@@ -156,17 +156,17 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 				UIGroupState.selectBossWindow = false;
 			}, "Hire Henchman");
 		}, null);
-		uiControl_Container.FindControl<Priralin.UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(delegate
+		bottomPanel.FindControl<Priralin.UIControl_Button>(true).AddHandler(new UIButtonClickHandler_Delegate(delegate
 		{
-			uiControl_Container.FindParent<Priralin.UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
+			bottomPanel.FindParent<Priralin.UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
 		}));
-		Priralin.UIControl_Container uiControl_Container2 = uiControl_Container.FindControl<Priralin.UIControl_Container>("upgradeButton", true);
-		uiControl_Container2.SetTextIdInChildLabels("hire");
-		uiControl_Container2.MakeInfoUnique().id = "hire_henchman_button";
-		uiControl_Container.FindControl<Priralin.UIControl_Label>("time", true).text = Priralin.UIText.Get("cost_to_hire");
-		uiControl_Container.FindControl<Priralin.UIControl_Sprite>("currency", true).MakeInfoUnique().spriteId = boss.cost.iconName;
-		uiControl_Container.FindControl<Priralin.UIControl_Label>("cost", true).text = boss.cost.amount.ToString();
-		return Game.uiDrawCall.Add<Priralin.UIControl_Container>(PopupWindow_BossSelect.CreateBossInfoPopUpBase(boss, uiControl_Container, false, false), true);
+		Priralin.UIControl_Container hireButton = bottomPanel.FindControl<Priralin.UIControl_Container>("upgradeButton", true);
+		hireButton.SetTextIdInChildLabels("hire");
+		hireButton.MakeInfoUnique().id = "hire_henchman_button";
+		bottomPanel.FindControl<Priralin.UIControl_Label>("time", true).text = Priralin.UIText.Get("cost_to_hire");
+		bottomPanel.FindControl<Priralin.UIControl_Sprite>("currency", true).MakeInfoUnique().spriteId = boss.cost.iconName;
+		bottomPanel.FindControl<Priralin.UIControl_Label>("cost", true).text = boss.cost.amount.ToString();
+		return Game.uiDrawCall.Add<Priralin.UIControl_Container>(PopupWindow_BossSelect.CreateBossInfoPopUpBase(boss, bottomPanel, false, false), true);
 	}
 	
 	public static Priralin.UIControl_Container CreateBossInfoPopUpBase(DEHenchman boss, Priralin.UIControl_Container bottomContents, bool showHireNewButton, bool forceDisplayUnlockedText)
@@ -176,32 +176,32 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 		iconDrawCall.info.zOffset = -0.5f;
 		iconDrawCall.MakeInfoUnique().size = "75%,75%";
 		string popupWindowTemplateName = "popup_contents_infolayout";
-		Priralin.UIControl_Container uiControl_Container = PopupWindows.CreateInfoLayoutPopUp((!showHireNewButton) ? Priralin.UIText.Get("henchman") : Priralin.UIText.Get("henchman_current"), 99, 95, rightContents, iconDrawCall, bottomContents, popupWindowTemplateName, Priralin.UIText.Get(boss.nameTextId));
-		Priralin.UIControl_Container uiControl_Container2 = uiControl_Container.FindControl<Priralin.UIControl_Container>("bottom_panel", true);
-		if(uiControl_Container2 != null)
+		Priralin.UIControl_Container popUp = PopupWindows.CreateInfoLayoutPopUp((!showHireNewButton) ? Priralin.UIText.Get("henchman") : Priralin.UIText.Get("henchman_current"), 99, 95, rightContents, iconDrawCall, bottomContents, popupWindowTemplateName, Priralin.UIText.Get(boss.nameTextId));
+		Priralin.UIControl_Container bottomPanel = popUp.FindControl<Priralin.UIControl_Container>("bottom_panel", true);
+		if(bottomPanel != null)
 		{
-			uiControl_Container2.MakeInfoUnique();
-			uiControl_Container2.info.size = "80%,40%";
-			uiControl_Container2.info.align = "bottom";
+			bottomPanel.MakeInfoUnique();
+			bottomPanel.info.size = "80%,40%";
+			bottomPanel.info.align = "bottom";
 		}
-		Priralin.UIControl_Container uiControl_Container3 = uiControl_Container.FindControl<Priralin.UIControl_Container>("right_panel", true);
+		Priralin.UIControl_Container rightPanel = popUp.FindControl<Priralin.UIControl_Container>("right_panel", true);
 		if(showHireNewButton)
 		{
-			Priralin.UIControl_Container uiControl_Container4 = UIGroup.CreateTextButton(Priralin.UIText.Get("henchman_fire"), UnityEngine.Color.red, "20%ss, 6%ss");
-			Priralin.UIControl_Container uiControl_Container5 = UIGroup.CreateTextButton(Priralin.UIText.Get("henchman_hire_new"), UnityEngine.Color.cyan, "20%ss, 6%ss");
-			uiControl_Container4.MakeInfoUnique().align = "left bottom";
-			uiControl_Container5.MakeInfoUnique().align = "left bottom";
-			uiControl_Container4.info.offset = "0,    -2%ss";
-			uiControl_Container5.info.offset = "22%ss,-2%ss";
-			uiControl_Container3.Add<Priralin.UIControl_Container>(uiControl_Container4, true);
-			uiControl_Container3.Add<Priralin.UIControl_Container>(uiControl_Container5, true);
-			uiControl_Container4.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl owner)
+			Priralin.UIControl_Container fireButton = UIGroup.CreateTextButton(Priralin.UIText.Get("henchman_fire"), UnityEngine.Color.red, "20%ss, 6%ss");
+			Priralin.UIControl_Container hireNewButton = UIGroup.CreateTextButton(Priralin.UIText.Get("henchman_hire_new"), UnityEngine.Color.cyan, "20%ss, 6%ss");
+			fireButton.MakeInfoUnique().align = "left bottom";
+			hireNewButton.MakeInfoUnique().align = "left bottom";
+			fireButton.info.offset = "0,    -2%ss";
+			hireNewButton.info.offset = "22%ss,-2%ss";
+			rightPanel.Add<Priralin.UIControl_Container>(fireButton, true);
+			rightPanel.Add<Priralin.UIControl_Container>(hireNewButton, true);
+			fireButton.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl owner)
 			{
 				PopupWindows.DisplayConfirmPopUp(Priralin.UIText.Get("confirm"), Priralin.UIText.Get("henchman_fire_confirm", Priralin.UIText.Get(boss.nameTextId)), delegate()
 				{
-					DEObjectData dEObjectData = new DEObjectData();
-					dEObjectData.SetString("id", "fire_henchman");
-					if(GameScreen_Town_Home.sendMessageFunc(dEObjectData, false))
+					DEObjectData fireMessage = new DEObjectData();
+					fireMessage.SetString("id", "fire_henchman");
+					if(GameScreen_Town_Home.sendMessageFunc(fireMessage, false))
 					{
 						UserMessages.Report(Priralin.UIText.Get("henchman_fired", Priralin.UIText.Get(boss.nameTextId)));
 						AudioManager.Play("fired_henchman");
@@ -209,7 +209,7 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 					}
 				}, 60, 60, "okay_exclamation", null, true, true, null);
 			}, null);
-			uiControl_Container5.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl owner)
+			hireNewButton.FindControl<Priralin.UIControl_Button>(true).AddHandler(null, delegate(Priralin.UIControl owner)
 			{
 				rightContents.FindParent<Priralin.UIControl_DrawCall>("popUpWindow").FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
 				PopupWindow_BossSelect.Display();
@@ -219,17 +219,17 @@ public class PopupWindow_BossSelect : PopUpWindow_HorizontalScroll<DEObject_Stru
 		{
 			if(boss.UnlockConditionMet(Game.lastKnownHomeTown) || forceDisplayUnlockedText)
 			{
-				PopupWindows.AddHighlightTextToRightPanel(uiControl_Container3, Priralin.UIText.Get("henchman_unlocked"), Priralin.UIColor.green);
+				PopupWindows.AddHighlightTextToRightPanel(rightPanel, Priralin.UIText.Get("henchman_unlocked"), Priralin.UIColor.green);
 			}
 			else if(boss.unlockOnLevel >= 0)
 			{
-				PopupWindows.AddHighlightTextToRightPanel(uiControl_Container3, Priralin.UIText.Get("henchman_found_in_town", Priralin.UIText.Get("level_" + boss.unlockOnLevel + "_title")), UnityEngine.Color.yellow);
+				PopupWindows.AddHighlightTextToRightPanel(rightPanel, Priralin.UIText.Get("henchman_found_in_town", Priralin.UIText.Get("level_" + boss.unlockOnLevel + "_title")), UnityEngine.Color.yellow);
 			}
 			else
 			{
-				PopupWindows.AddHighlightTextToRightPanel(uiControl_Container3, Priralin.UIText.Get("henchman_whereabouts_unknown"), UnityEngine.Color.yellow);
+				PopupWindows.AddHighlightTextToRightPanel(rightPanel, Priralin.UIText.Get("henchman_whereabouts_unknown"), UnityEngine.Color.yellow);
 			}
 		}
-		return uiControl_Container;
+		return popUp;
 	}
 }
