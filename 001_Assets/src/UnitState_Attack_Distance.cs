@@ -11,10 +11,10 @@ public class UnitState_Attack_Distance : UnitState_Attack
 
     protected void DoFire()
     {
-        DEObject_Unit_RangeAttack dEObject_Unit_RangeAttack = owner as DEObject_Unit_RangeAttack;
-        if (dEObject_Unit_RangeAttack != null)
+        DEObject_Unit_RangeAttack rangedUnit = owner as DEObject_Unit_RangeAttack;
+        if (rangedUnit != null)
         {
-            dEObject_Unit_RangeAttack.DoFire();
+            rangedUnit.DoFire();
         }
         else
         {
@@ -26,9 +26,9 @@ public class UnitState_Attack_Distance : UnitState_Attack
     {
         base.OnStart(previousState);
         lastFrame = null;
-        Vector3 vector = owner.targetObject.position2D - owner.position2D;
-        owner.animPlayer.SetAnim("attack", vector);
-        owner.animPlayer.UpdateFacing(vector);
+        Vector3 toTarget = owner.targetObject.position2D - owner.position2D;
+        owner.animPlayer.SetAnim("attack", toTarget);
+        owner.animPlayer.UpdateFacing(toTarget);
     }
 
     public override void Update()
@@ -46,8 +46,8 @@ public class UnitState_Attack_Distance : UnitState_Attack
             }
             return;
         }
-        float num = owner.ComputeAttackRange() + 0.1f;
-        if ((owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D).sqrMagnitude > num * num)
+        float attackRange = owner.ComputeAttackRange() + 0.1f;
+        if ((owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D).sqrMagnitude > attackRange * attackRange)
         {
             SetState(0);
             return;

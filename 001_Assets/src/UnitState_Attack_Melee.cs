@@ -30,9 +30,9 @@ public class UnitState_Attack_Melee : UnitState_Attack
             }
             return;
         }
-        float num = owner.ComputeAttackRange() + 0.1f;
-        Vector3 vector = owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D;
-        if (vector.sqrMagnitude > num * num)
+        float attackRange = owner.ComputeAttackRange() + 0.1f;
+        Vector3 toTarget = owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D;
+        if (toTarget.sqrMagnitude > attackRange * attackRange)
         {
             SetState(0);
             return;
@@ -48,7 +48,7 @@ public class UnitState_Attack_Melee : UnitState_Attack
             }
         }
         lastFrame = currentFrame;
-        owner.animPlayer.UpdateFacing(vector);
+        owner.animPlayer.UpdateFacing(toTarget);
         UpdateBreakFromWallAttack();
     }
 }

@@ -31,8 +31,8 @@ public class UnitState_Builder_Build : UnitState
             SetState(9);
             return;
         }
-        DEObject_Structure dEObject_Structure = owner.targetObject as DEObject_Structure;
-        if (dEObject_Structure == null || !dEObject_Structure.upgrading || dEObject_Structure.hitPoints <= 0f)
+        DEObject_Structure building = owner.targetObject as DEObject_Structure;
+        if (building == null || !building.upgrading || building.hitPoints <= 0f)
         {
             owner.targetObject = null;
             SetState(5);
@@ -48,7 +48,7 @@ public class UnitState_Builder_Build : UnitState
         {
             SetState(8);
         }
-        Vector2 vector = owner.targetObject.position2D - owner.position2D;
-        owner.animPlayer.UpdateFacing(vector);
+        Vector2 toTarget = owner.targetObject.position2D - owner.position2D;
+        owner.animPlayer.UpdateFacing(toTarget);
     }
 }

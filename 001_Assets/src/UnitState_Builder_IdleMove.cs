@@ -25,9 +25,9 @@ public class UnitState_Builder_IdleMove : UnitState
 	{
 		if (owner.targetObject != null)
 		{
-			FShape_Rect fShape_Rect = FShape_Rect.CreateBoundingRect(owner.targetObject.shape);
-			fShape_Rect.size *= 0.9f;
-			pos = fShape_Rect.ClockwiseEdgePosition(owner.world.random.next * 0.25f + 0.5f);
+			FShape_Rect targetBounds = FShape_Rect.CreateBoundingRect(owner.targetObject.shape);
+			targetBounds.size *= 0.9f;
+			pos = targetBounds.ClockwiseEdgePosition(owner.world.random.next * 0.25f + 0.5f);
 			return true;
 		}
 		pos = owner.position2D;
@@ -41,15 +41,15 @@ public class UnitState_Builder_IdleMove : UnitState
 			SetState(9);
 			return;
 		}
-		float num = owner.spreadsheet.movementPerCycle;
-		Vector2 vector = targetPosition - owner.position2D;
-		if (vector.sqrMagnitude <= num * 1.1f)
+		float maxStep = owner.spreadsheet.movementPerCycle;
+		Vector2 toTarget = targetPosition - owner.position2D;
+		if (toTarget.sqrMagnitude <= maxStep * 1.1f)
 		{
 			SetState(11);
 			return;
 		}
-		vector = DEMath.MakeLength(vector, owner.spreadsheet.movementPerCycle);
-		owner.SetPosition(owner.position2D + vector);
+		toTarget = DEMath.MakeLength(toTarget, owner.spreadsheet.movementPerCycle);
+		owner.SetPosition(owner.position2D + toTarget);
 		owner.animPlayer.UpdateFacing(targetPosition - owner.position2D);
 	}
 }

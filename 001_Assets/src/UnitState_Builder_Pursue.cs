@@ -11,28 +11,28 @@ public class UnitState_Builder_Pursue : UnitState
 
 	private DEObject_Structure FindTarget()
 	{
-		DEObject_Structure tmp = owner.world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Structure>(owner.position2D, delegate(DEObject o)
+		DEObject_Structure target = owner.world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Structure>(owner.position2D, delegate(DEObject o)
 		{
-			DEObject_Structure dEObject_Structure = o as DEObject_Structure;
-			if (dEObject_Structure == null || !dEObject_Structure.upgrading)
+			DEObject_Structure candidate = o as DEObject_Structure;
+			if (candidate == null || !candidate.upgrading)
 			{
 				return false;
 			}
 			DEObject_Unit_NPC_Builder[] objects = owner.world.GetObjects<DEObject_Unit_NPC_Builder>(null, 4);
 			for (int i = 0; objects != null && i < objects.Length && objects[i] != null; i++)
 			{
-				if (objects[i].targetObject == dEObject_Structure)
+				if (objects[i].targetObject == candidate)
 				{
 					return false;
 				}
 			}
 			return true;
 		});
-		if (tmp == null)
+		if (target == null)
 		{
-			tmp = owner.house;
+			target = owner.house;
 		}
-		return tmp;
+		return target;
 	}
 
 	public override void OnStart(int previousState)
@@ -68,29 +68,29 @@ public class UnitState_Builder_Pursue : UnitState
 			SetState(9);
 			return;
 		}
-		DEObject_Structure dEObject_Structure = owner.targetObject as DEObject_Structure;
-		if ((dEObject_Structure == null || !dEObject_Structure.upgrading || dEObject_Structure.hitPoints <= 0f) && dEObject_Structure != owner.house && !owner.world.battleMode)
+		DEObject_Structure target = owner.targetObject as DEObject_Structure;
+		if ((target == null || !target.upgrading || target.hitPoints <= 0f) && target != owner.house && !owner.world.battleMode)
 		{
 			owner.targetObject = null;
 			SetState(5);
 			return;
 		}
-		if (dEObject_Structure == owner.house && !owner.world.battleMode)
+		if (target == owner.house && !owner.world.battleMode)
 		{
-			DEObject_Structure dEObject_Structure2 = FindTarget();
-			if (dEObject_Structure2 != dEObject_Structure)
+			DEObject_Structure newTarget = FindTarget();
+			if (newTarget != target)
 			{
 				owner.targetObject = null;
 				SetState(5);
 				return;
 			}
 		}
-		float num = owner.spreadsheet.movementPerCycle;
-		Vector2 vector = wayPoints[0].GetPosition() - owner.position2D;
-		if (vector.sqrMagnitude > num * num)
+		float maxStep = owner.spreadsheet.movementPerCycle;
+		Vector2 step = wayPoints[0].GetPosition() - owner.position2D;
+		if (step.sqrMagnitude > maxStep * maxStep)
 		{
-			vector = DEMath.MakeLength(vector, num);
-			owner.SetPosition(owner.position2D + vector);
+			step = DEMath.MakeLength(step, maxStep);
+			owner.SetPosition(owner.position2D + step);
 		}
 		else
 		{
@@ -99,28 +99,28 @@ public class UnitState_Builder_Pursue : UnitState
 			{
 				if (owner.targetObject == owner.house)
 				{
-					DEObject_Hutch dEObject_Hutch = owner.house as DEObject_Hutch;
+					DEObject_Hutch hutch = owner.house as DEObject_Hutch;
 					owner.RemoveFromWorld();
-					dEObject_Hutch.builder = null;
+					hutch.builder = null;
 					owner.hitPoints = 0f;
 					return;
 				}
 				SetState(8);
 				return;
 			}
-			int num2 = Map.PositionToTileIndex(owner.position2D);
-			if (num2 >= 0 && num2 < owner.world.navigationGrid.Length && owner.world.navigationGrid[num2] == owner.targetObject && owner.world.navigationGrid[num2] != owner.house)
+			int tileIndex = Map.PositionToTileIndex(owner.position2D);
+			if (tileIndex >= 0 && tileIndex < owner.world.navigationGrid.Length && owner.world.navigationGrid[tileIndex] == owner.targetObject && owner.world.navigationGrid[tileIndex] != owner.house)
 			{
 				SetState(8);
 				return;
 			}
-			vector = wayPoints[0].GetPosition() - owner.position2D;
-			if (vector.sqrMagnitude > 0.0001f)
+			step = wayPoints[0].GetPosition() - owner.position2D;
+			if (step.sqrMagnitude > 0.0001f)
 			{
-				vector = DEMath.MakeLength(vector, num);
-				owner.SetPosition(owner.position2D + vector);
+				step = DEMath.MakeLength(step, maxStep);
+				owner.SetPosition(owner.position2D + step);
 			}
 		}
-		owner.animPlayer.UpdateFacing(vector);
+		owner.animPlayer.UpdateFacing(step);
 	}
 }

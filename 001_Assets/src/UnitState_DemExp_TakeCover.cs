@@ -11,20 +11,20 @@ public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 		wayPoints = (owner as DEObject_Unit_DemExp).coverPath;
 		if (wayPoints != null)
 		{
-			float num = float.MaxValue;
-			int num2 = -1;
+			float closestDistSq = float.MaxValue;
+			int closestWaypointIndex = -1;
 			for (int i = 0; i < wayPoints.Count; i++)
 			{
 				float sqrMagnitude = (wayPoints[i].position - owner.position2D).sqrMagnitude;
-				if (sqrMagnitude < num)
+				if (sqrMagnitude < closestDistSq)
 				{
-					num = sqrMagnitude;
-					num2 = i;
+					closestDistSq = sqrMagnitude;
+					closestWaypointIndex = i;
 				}
 			}
-			if (num2 > 0)
+			if (closestWaypointIndex > 0)
 			{
-				wayPoints.RemoveRange(0, num2);
+				wayPoints.RemoveRange(0, closestWaypointIndex);
 			}
 			if (wayPoints.Count > 1)
 			{
@@ -49,12 +49,12 @@ public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 		}
 		else
 		{
-			float num = owner.spreadsheet.movementPerCycle;
-			Vector2 vector = wayPoints[0].GetPosition() - owner.position2D;
-			if (vector.sqrMagnitude > num * num)
+			float maxStep = owner.spreadsheet.movementPerCycle;
+			Vector2 step = wayPoints[0].GetPosition() - owner.position2D;
+			if (step.sqrMagnitude > maxStep * maxStep)
 			{
-				vector = DEMath.MakeLength(vector, num);
-				owner.SetPosition(owner.position2D + vector);
+				step = DEMath.MakeLength(step, maxStep);
+				owner.SetPosition(owner.position2D + step);
 			}
 			else
 			{
@@ -64,11 +64,11 @@ public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 					SetState(0);
 					return;
 				}
-				vector = wayPoints[0].GetPosition() - owner.position2D;
-				vector = DEMath.MakeLength(vector, num);
-				owner.SetPosition(owner.position2D + vector);
+				step = wayPoints[0].GetPosition() - owner.position2D;
+				step = DEMath.MakeLength(step, maxStep);
+				owner.SetPosition(owner.position2D + step);
 			}
-			owner.animPlayer.UpdateFacing(vector);
+			owner.animPlayer.UpdateFacing(step);
 		}
 	}
 }

@@ -17,19 +17,19 @@ public class UnitState_Die : UnitState
 
 	public override void OnStart(int previousState)
 	{
-		Vector2 vector = owner.lastHitDirection;
-		if (vector.sqrMagnitude < 1E-07f)
+		Vector2 hitDirection = owner.lastHitDirection;
+		if (hitDirection.sqrMagnitude < 1E-07f)
 		{
 			if (owner.targetObject != null)
 			{
-				vector = owner.targetObject.position2D - owner.position2D;
+				hitDirection = owner.targetObject.position2D - owner.position2D;
 			}
 			else
 			{
-				vector = Vector2.one;
+				hitDirection = Vector2.one;
 			}
 		}
-		if (!owner.animPlayer.SetAnim("die", vector) && !owner.animPlayer.SetAnim("die"))
+		if (!owner.animPlayer.SetAnim("die", hitDirection) && !owner.animPlayer.SetAnim("die"))
 		{
 			DEDebug.LogError("Failed setting die anim");
 		}
@@ -40,25 +40,25 @@ public class UnitState_Die : UnitState
 
 	public override void Update()
 	{
-		Vector2 vector = owner.lastHitDirection;
-		if (vector.sqrMagnitude < 1E-07f)
+		Vector2 fallDirection = owner.lastHitDirection;
+		if (fallDirection.sqrMagnitude < 1E-07f)
 		{
 			if (owner.targetObject != null)
 			{
-				vector = owner.position2D - owner.targetObject.position2D;
+				fallDirection = owner.position2D - owner.targetObject.position2D;
 			}
 			else
 			{
-				vector = Vector2.one;
+				fallDirection = Vector2.one;
 			}
 		}
-		int num = 30 - deadUpdateCount;
-		if (num < 0)
+		int framesLeft = 30 - deadUpdateCount;
+		if (framesLeft < 0)
 		{
-			num = 0;
+			framesLeft = 0;
 		}
-		vector = vector.normalized * 0.0028f * num;
-		owner.SetPosition(owner.position2D + vector);
+		fallDirection = fallDirection.normalized * 0.0028f * framesLeft;
+		owner.SetPosition(owner.position2D + fallDirection);
 		float x = (float)deadUpdateCount / 30f;
 		float z = DE.BounceFunction(x, 0.5f, 1f, 0.75f, 0.5f, 0f) + startingZ;
 		owner.SetPosition(new Vector3(owner.position2D.x, owner.position2D.y, z));

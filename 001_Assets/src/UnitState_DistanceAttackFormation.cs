@@ -24,32 +24,32 @@ public class UnitState_DistanceAttackFormation : UnitState
             SetState(4);
             return;
         }
-        Vector2 vector = owner.targetObject.shape.ClosestPoint(owner.position2D);
-        Vector2 vector2 = owner.position2D - vector;
-        if (vector2.sqrMagnitude < 0.25f || !IsThereAnotherAttackingUnitAtPos(owner.position2D))
+        Vector2 closestPoint = owner.targetObject.shape.ClosestPoint(owner.position2D);
+        Vector2 fromTarget = owner.position2D - closestPoint;
+        if (fromTarget.sqrMagnitude < 0.25f || !IsThereAnotherAttackingUnitAtPos(owner.position2D))
         {
             SetState(4);
             return;
         }
-        float magnitude = vector2.magnitude;
-        float num = 8f / (2f * magnitude);
+        float magnitude = fromTarget.magnitude;
+        float spreadAngle = 8f / (2f * magnitude);
         targetPosition = owner.position2D;
         for (int i = 0; i < 18; i++)
         {
             if (i < 9)
             {
-                int num2 = (i + 2) / 2 * ((i % 2 <= 0) ? 1 : (-1));
-                float offsetAngle = num / 9f * num2;
-                targetPosition = vector + DE.Rotate(vector2, offsetAngle);
+                int slotOffset = (i + 2) / 2 * ((i % 2 <= 0) ? 1 : (-1));
+                float offsetAngle = spreadAngle / 9f * slotOffset;
+                targetPosition = closestPoint + DE.Rotate(fromTarget, offsetAngle);
                 if (!IsThereAnotherAttackingUnitAtPos(targetPosition) && CanMoveInStraightLineTo(targetPosition) && (!requireCleanShot || owner.HasPositionGotClearShotToTarget(targetPosition)))
                 {
                     break;
                 }
                 continue;
             }
-            int num3 = -4 + (int)(owner.world.random.nextUint % 10);
-            float offsetAngle2 = num / 9f * num3;
-            targetPosition = vector + DE.Rotate(vector2, offsetAngle2);
+            int randomSlot = -4 + (int)(owner.world.random.nextUint % 10);
+            float randomOffsetAngle = spreadAngle / 9f * randomSlot;
+            targetPosition = closestPoint + DE.Rotate(fromTarget, randomOffsetAngle);
             if (CanMoveInStraightLineTo(targetPosition))
             {
                 if (!requireCleanShot || owner.HasPositionGotClearShotToTarget(targetPosition))
@@ -83,17 +83,17 @@ public class UnitState_DistanceAttackFormation : UnitState
                 int currentStateId = unitByIndex.stateMachine.currentStateId;
                 if (currentStateId == 3 || currentStateId == 4)
                 {
-                    Vector2 vector;
-                    UnitState_DistanceAttackFormation unitState_DistanceAttackFormation = unitByIndex.stateMachine.GetState(currentStateId) as UnitState_DistanceAttackFormation;
-                    if (unitState_DistanceAttackFormation != null)
+                    Vector2 otherPos;
+                    UnitState_DistanceAttackFormation otherFormationState = unitByIndex.stateMachine.GetState(currentStateId) as UnitState_DistanceAttackFormation;
+                    if (otherFormationState != null)
                     {
-                        vector = unitState_DistanceAttackFormation.targetPosition;
+                        otherPos = otherFormationState.targetPosition;
                     }
                     else
                     {
-                        vector = unitByIndex.position2D;
+                        otherPos = unitByIndex.position2D;
                     }
-                    if ((vector - pos).sqrMagnitude < 0.25f)
+                    if ((otherPos - pos).sqrMagnitude < 0.25f)
                     {
                         return true;
                     }
@@ -105,28 +105,28 @@ public class UnitState_DistanceAttackFormation : UnitState
 
     private bool CanMoveInStraightLineTo(Vector2 target)
     {
-        float num = 0.05f;
-        Vector2 vector = owner.position2D;
-        Vector2 normalized = (target - vector).normalized;
-        Vector2 vector2 = normalized * num;
-        int num2 = -1;
+        float stepLength = 0.05f;
+        Vector2 probePos = owner.position2D;
+        Vector2 normalized = (target - probePos).normalized;
+        Vector2 step = normalized * stepLength;
+        int lastTileIndex = -1;
         Vector2 vector4;
         do
         {
-            vector += vector2;
-            int num3 = Map.PositionToTileIndex(vector);
-            if (num3 != num2)
+            probePos += step;
+            int tileIndex = Map.PositionToTileIndex(probePos);
+            if (tileIndex != lastTileIndex)
             {
-                if (!owner.world.IsWalkable(num3))
+                if (!owner.world.IsWalkable(tileIndex))
                 {
                     return false;
                 }
-                num2 = num3;
+                lastTileIndex = tileIndex;
             }
-            Vector2 vector3 = vector - target;
+            Vector2 vector3 = probePos - target;
             vector4 = vector3;
         }
-        while (vector4.sqrMagnitude > num);
+        while (vector4.sqrMagnitude > stepLength);
         return true;
     }
 
@@ -138,15 +138,15 @@ public class UnitState_DistanceAttackFormation : UnitState
             SetState(9);
             return;
         }
-        float num = owner.spreadsheet.movementPerCycle;
-        Vector2 vector = targetPosition - owner.position2D;
-        if (vector.sqrMagnitude <= num * 1.1f)
+        float maxStep = owner.spreadsheet.movementPerCycle;
+        Vector2 toTarget = targetPosition - owner.position2D;
+        if (toTarget.sqrMagnitude <= maxStep * 1.1f)
         {
             SetState(4);
             return;
         }
-        vector = DEMath.MakeLength(vector, owner.spreadsheet.movementPerCycle);
-        owner.SetPosition(owner.position2D + vector);
+        toTarget = DEMath.MakeLength(toTarget, owner.spreadsheet.movementPerCycle);
+        owner.SetPosition(owner.position2D + toTarget);
         owner.animPlayer.UpdateFacing(targetPosition - owner.position2D);
     }
 }

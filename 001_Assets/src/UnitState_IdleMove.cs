@@ -20,10 +20,10 @@ public class UnitState_IdleMove : UnitState
     public override void OnStart(int previousState)
     {
         movementPerCycle = owner.spreadsheet.movementPerCycle;
-        Vector3 vector;
-        if (selectIdlePositionFunc(owner, out vector))
+        Vector3 idlePosition;
+        if (selectIdlePositionFunc(owner, out idlePosition))
         {
-            wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, vector, false, true, true);
+            wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, idlePosition, false, true, true);
             if (wayPoints == null)
             {
                 SetState(1);
@@ -66,8 +66,8 @@ public class UnitState_IdleMove : UnitState
             reachDestinationFunc();
             return;
         }
-        Vector2 vector = wayPoints[0].GetPosition() - owner.position2D;
-        if (vector.sqrMagnitude <= movementPerCycle * 1.1f)
+        Vector2 step = wayPoints[0].GetPosition() - owner.position2D;
+        if (step.sqrMagnitude <= movementPerCycle * 1.1f)
         {
             wayPoints.RemoveAt(0);
             if (wayPoints.Count == 0)
@@ -76,8 +76,8 @@ public class UnitState_IdleMove : UnitState
                 return;
             }
         }
-        vector = DEMath.MakeLength(vector, movementPerCycle);
-        owner.SetPosition(owner.position2D + vector);
+        step = DEMath.MakeLength(step, movementPerCycle);
+        owner.SetPosition(owner.position2D + step);
         owner.animPlayer.UpdateFacing(wayPoints[0].GetPosition() - owner.position2D);
     }
 

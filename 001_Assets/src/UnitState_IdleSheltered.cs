@@ -50,13 +50,13 @@ public class UnitState_IdleSheltered : UnitState
 		if (findTargetLoadBalancer == 60)
 		{
 			findTargetLoadBalancer = 0;
-			DEObject dEObject = findTarget();
-			if (dEObject != null)
+			DEObject target = findTarget();
+			if (target != null)
 			{
-				float num = owner.ComputeAttackRange();
-				if ((dEObject.position2D - owner.position2D).sqrMagnitude <= num * num)
+				float attackRange = owner.ComputeAttackRange();
+				if ((target.position2D - owner.position2D).sqrMagnitude <= attackRange * attackRange)
 				{
-					owner.targetObject = dEObject;
+					owner.targetObject = target;
 					SetState(3);
 					return;
 				}
@@ -94,11 +94,11 @@ public class UnitState_IdleSheltered : UnitState
 
 	private void SetAimingAnim()
 	{
-		Vector2 vector;
-		for (vector = Vector2.zero; vector.sqrMagnitude < 0.01f; vector = new Vector2(-1f + 2f * owner.world.random.next, -1f + 2f * owner.world.random.next))
+		Vector2 aimDirection;
+		for (aimDirection = Vector2.zero; aimDirection.sqrMagnitude < 0.01f; aimDirection = new Vector2(-1f + 2f * owner.world.random.next, -1f + 2f * owner.world.random.next))
 		{
 		}
-		owner.animPlayer.SetAnim("attack", vector);
+		owner.animPlayer.SetAnim("attack", aimDirection);
 		timer = 1f + 1f * owner.world.random.next;
 		aiming = true;
 	}
