@@ -77,10 +77,10 @@ public class AStarSolver
 
     float Heuristic(int a, int b)
     {
-    	Vector2 aa = GetPos(a);
-		Vector2 bb = GetPos(b);
+    	Vector2 posA = GetPos(a);
+		Vector2 posB = GetPos(b);
 
-    	return (aa - bb).magnitude;
+    	return (posA - posB).magnitude;
     }
 
     float Heuristic(DEObject_Structure[] grid, int current, int neighbor)

@@ -7,7 +7,7 @@ public class DEBufferReader {
 	private int pos;
 	private byte[] buffer;
 	private byte[] _tmp4Bytes;
-	private List<byte> tmp = new List<byte>();
+	private List<byte> stringBytes = new List<byte>();
 	
 	public DEBufferReader(byte[] buffer) {
 		this.buffer = buffer;
@@ -44,17 +44,17 @@ public class DEBufferReader {
 	}
 	
 	public string ReadStringStoredAsUTF8_Legacy()  {
-		tmp.Clear();
+		stringBytes.Clear();
 		while(pos < buffer.Length && buffer[pos] != 0) {
-			tmp.Add(buffer[pos]);	
+			stringBytes.Add(buffer[pos]);	
 			pos++;
 		}
 		
 		pos++;
 		
-		char[] chars = new char[tmp.Count];
+		char[] chars = new char[stringBytes.Count];
 		for (int i = 0; i < chars.Length; i++) {
-			chars[i] = (char) tmp[i];
+			chars[i] = (char) stringBytes[i];
 		}
 		return new string(chars);
 	}

@@ -7,10 +7,10 @@ public static class DEJenkinsHash
  
     public static int ComputeHash(string key) {
 		int hash = _ComputeHash(key);
-		int hash2 = hash;
+		int hashKey = hash;
 
-		if (allStrings.ContainsKey(hash2)) {
-			string a = allStrings[hash2];
+		if (allStrings.ContainsKey(hashKey)) {
+			string a = allStrings[hashKey];
 			if (a != key) {
 				DEDebug.LogErrorWithStackTrace("ERROR: Hash collision with strings: "
 				+ "a=" + a + " "
@@ -18,7 +18,7 @@ public static class DEJenkinsHash
 			}
 		}
 		else {
-			allStrings.Add(hash2, key);
+			allStrings.Add(hashKey, key);
 		}
 		return hash;
 	}

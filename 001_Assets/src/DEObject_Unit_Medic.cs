@@ -45,10 +45,10 @@ public class DEObject_Unit_Medic : DEObject_Unit_Character
 		if (world.battleMode) {
 			DEObject unit = world.FindClosestNonConnectionObjectMatchingCriteria<DEObject_Unit>(position2D, 
 				delegate(DEObject o) {
-					DEObject_Unit unit2 = o as DEObject_Unit;
-					return unit2 != null && unit2 != this && unit2.friendly == friendly && 
-						unit2.hitPoints > 0 && !(unit2 is DEObject_Unit_Medic)
-					&& !(unit2 is DEObject_Vehicle);
+					DEObject_Unit otherUnit = o as DEObject_Unit;
+					return otherUnit != null && otherUnit != this && otherUnit.friendly == friendly && 
+						otherUnit.hitPoints > 0 && !(otherUnit is DEObject_Unit_Medic)
+					&& !(otherUnit is DEObject_Vehicle);
 				});
 			return unit;
 		} else {

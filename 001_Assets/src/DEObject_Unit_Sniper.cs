@@ -58,32 +58,32 @@ public class DEObject_Unit_Sniper : DEObject_Unit_RangeAttack_Shoot
 		otherUnits.Sort((u1, u2) =>
 				{
 						    Vector2 delta = (position2D - u1.position2D);
-						float num1 = delta.sqrMagnitude;
+						float distSqA = delta.sqrMagnitude;
 				 delta = (position2D - u2.position2D);
-				float sqrMagnitude = delta.sqrMagnitude;
-				return num1.CompareTo(sqrMagnitude);
+				float distSqB = delta.sqrMagnitude;
+				return distSqA.CompareTo(distSqB);
 				});
 		DEObject target = null;
 		for (int index = 0; index < otherUnits.Count; ++index)
 		{
 			target = otherUnits[index];
-			float num = 3f;
-			if ((target.position2D - otherUnits[0].position2D).sqrMagnitude > num * num)
+			float maxDistFromClosest = 3f;
+			if ((target.position2D - otherUnits[0].position2D).sqrMagnitude > maxDistFromClosest * maxDistFromClosest)
 			{
 				target = otherUnits[0];
 				break;
 			}
-			bool flag = false;
+			bool alreadyTargeted = false;
 			int i;
 			for (i = 0; i < friendlySniperUnits.Count; ++i)
 			{
 				if (friendlySniperUnits[i].targetObject == target)
 				{
 					target = otherUnits[0];
-					flag = true;
+					alreadyTargeted = true;
 				}
 			}
-			if (!flag)
+			if (!alreadyTargeted)
 				break;
 		}
 		if (target == null)

@@ -100,17 +100,17 @@ public abstract class DEObject_Vehicle : DEObject_Unit
 	{
 		for (int index = 0; spreadsheet.HasRow(this, "carried_units_" + index); ++index)
 		{
-			string[] str = spreadsheet.GetString("carried_units_" + index, string.Empty).Split(',');
-			int result1;
-			int result2;
-			if (str.Length < 3 || !int.TryParse(str[1], out result2) || !int.TryParse(str[2], out result1))
+			string[] entryFields = spreadsheet.GetString("carried_units_" + index, string.Empty).Split(',');
+			int unitCount;
+			int unitLevel;
+			if (entryFields.Length < 3 || !int.TryParse(entryFields[1], out unitLevel) || !int.TryParse(entryFields[2], out unitCount))
 			{
 				DEDebug.LogError("Error on carried_units_" + index + " entry of " + objectTypeId);
 			}
 			else
 			{
-				string typeId = str[0];
-				for (int i = 0; i < result1; ++i)
+				string typeId = entryFields[0];
+				for (int i = 0; i < unitCount; ++i)
 				{
 					DEObject_Unit obj = DEObjectFactory.Create(typeId) as DEObject_Unit;
 					if (obj == null)
@@ -118,7 +118,7 @@ public abstract class DEObject_Vehicle : DEObject_Unit
 						DEDebug.LogError("cannot create unit type '" + typeId + "' (parent vehicle is " + objectTypeId + ")");
 						break;
 					}
-					obj.level = result2;
+					obj.level = unitLevel;
 					Enter(obj);
 				}
 			}

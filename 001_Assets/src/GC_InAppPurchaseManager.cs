@@ -12,17 +12,17 @@ public static class GameInAppPurchaseManager
 	public static void Init()
 	{
 		InAppPurchaseManagerPlaySupport.Init(DEInAppPurchases.googlePlayKey);
-		List<InAppPurchaseItemData> list = new List<InAppPurchaseItemData>();
-		int num = default(int);
-		for (num = 0; num < DEInAppPurchases.Count(); num++)
+		List<InAppPurchaseItemData> items = new List<InAppPurchaseItemData>();
+		int iapIndex = default(int);
+		for (iapIndex = 0; iapIndex < DEInAppPurchases.Count(); iapIndex++)
 		{
-			DEInAppPurchases.IAPData data = DEInAppPurchases.GetData(num);
+			DEInAppPurchases.IAPData data = DEInAppPurchases.GetData(iapIndex);
 			if (data != null)
 			{
-				list.Add(new InAppPurchaseItemData(data.productId, data.titleTextId, data.runes + Priralin.UIText.Get("crystals"), string.Empty, string.Empty, true));
+				items.Add(new InAppPurchaseItemData(data.productId, data.titleTextId, data.runes + Priralin.UIText.Get("crystals"), string.Empty, string.Empty, true));
 			}
 		}
-		InAppPurchaseManager.Get().InitWithItems(list.ToArray());
+		InAppPurchaseManager.Get().InitWithItems(items.ToArray());
 	}
 
 	public static bool IsBusy()
@@ -66,12 +66,12 @@ public static class GameInAppPurchaseManager
 		{
 			return false;
 		}
-		string[] array = productPrice.Split(' ');
-		if (array == null || array.Length < 2)
+		string[] priceParts = productPrice.Split(' ');
+		if (priceParts == null || priceParts.Length < 2)
 		{
 			return false;
 		}
-		if (!float.TryParse(array[1], out value))
+		if (!float.TryParse(priceParts[1], out value))
 		{
 			return false;
 		}
@@ -110,10 +110,10 @@ public static class GameInAppPurchaseManager
 
 	private static void VerifyIAPs()
 	{
-		GameScreen_Town_Home gameScreen_Town_Home = Game.currentScreen as GameScreen_Town_Home;
-		if (gameScreen_Town_Home != null)
+		GameScreen_Town_Home homeScreen = Game.currentScreen as GameScreen_Town_Home;
+		if (homeScreen != null)
 		{
-			UpdateDeliverItems(gameScreen_Town_Home.world, GameScreen_Town_Home.sendMessageFunc);
+			UpdateDeliverItems(homeScreen.world, GameScreen_Town_Home.sendMessageFunc);
 		}
 	}
 

@@ -29,12 +29,12 @@ public class GameScreen_Town_Battle_Attack_SinglePlayer : GameScreen_Town_Battle
 		messageQueue = null;
 		
 		DESinglePlayerLevelInfo levelInfo = Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[levelId];
-		int availableCurr0, availableCurr1, aw;
-		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.Currency0, out availableCurr0, out aw);
-		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.LifeForce, out availableCurr1, out aw);
+		int availableCash, availableLifeForce, unusedStorage;
+		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.Currency0, out availableCash, out unusedStorage);
+		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.LifeForce, out availableLifeForce, out unusedStorage);
 		// Remove currency until we have 'left' amounts left
-		DeductCurrencyIncludingStorages(world, DECurrencyType.Currency0, (availableCurr0 - levelInfo.currency0Left));
-		DeductCurrencyIncludingStorages(world, DECurrencyType.LifeForce, (availableCurr1 - levelInfo.currency1Left));
+		DeductCurrencyIncludingStorages(world, DECurrencyType.Currency0, (availableCash - levelInfo.currency0Left));
+		DeductCurrencyIncludingStorages(world, DECurrencyType.LifeForce, (availableLifeForce - levelInfo.currency1Left));
 		
 		UIHandler_TutorialController.AutoInitSinglePlayerMission(world);
 		

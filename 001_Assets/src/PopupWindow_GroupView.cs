@@ -260,11 +260,11 @@ public static class PopupWindow_GroupView
                         return;
                     }
                     
-                    var ro2 = new DEServerRequest();
-                    ro2.SetString("action", "group_create");
-                    ro2.SetString("groupName", groupName);
-                    ro2.SetResponseCallback(new DEServerRequest.ServerResponseCallback(GroupCreationResponse));
-                    Game.serverConnection.Enqueue(ro2);
+                    var createGroupRequest = new DEServerRequest();
+                    createGroupRequest.SetString("action", "group_create");
+                    createGroupRequest.SetString("groupName", groupName);
+                    createGroupRequest.SetResponseCallback(new DEServerRequest.ServerResponseCallback(GroupCreationResponse));
+                    Game.serverConnection.Enqueue(createGroupRequest);
                 }));
                 Game.serverConnection.Enqueue(ro);
             }, null, 13, "okay_exclamation", 75, 75);

@@ -101,54 +101,54 @@ public class UIHandler_HUD : UIControlHandler
 		
 	protected static DEGameState GetGameState()
 	{
-		GameScreen_Town gameScreen_Town = Game.currentScreen as GameScreen_Town;
-		if (gameScreen_Town == null || gameScreen_Town.world == null) 
+		GameScreen_Town townScreen = Game.currentScreen as GameScreen_Town;
+		if (townScreen == null || townScreen.world == null) 
 			return null;
-		return gameScreen_Town.world;
+		return townScreen.world;
 	}
 	
 	void UpdateElements()
 	{
-		UIControl_Container me = owner as UIControl_Container;
+		UIControl_Container hud = owner as UIControl_Container;
 		
 		DEGameState gameState = GetGameState();
 
 		if (gameState == null) 
 			return;
 		
-		UIControl_Label playerName = me.FindControl<UIControl_Label>("playerName", true);
+		UIControl_Label playerName = hud.FindControl<UIControl_Label>("playerName", true);
 		if (playerName == null) return;
 		playerName.text = gameState.playerName;
 		string mafiaName = gameState.groupName;
 		if (mafiaName == null || mafiaName.Length <= 0)
 			mafiaName = UIText.Get("no_mafia");
-		me.FindControl<UIControl_Label>("mafiaName", true).text = mafiaName;
+		hud.FindControl<UIControl_Label>("mafiaName", true).text = mafiaName;
 		
-		me.FindControl<UIControl_Label>("housingText", true).text = gameState.CalcHousingSpace(false, true) + "/" + gameState.CalcHousingSpace(true, true);
+		hud.FindControl<UIControl_Label>("housingText", true).text = gameState.CalcHousingSpace(false, true) + "/" + gameState.CalcHousingSpace(true, true);
 
 		string partA;
 		string partB;
 		RenderObject_TimeDisplay.SimplifiedTimeDisplay(gameState.shieldTimeLeft, out partA, out partB);
-		me.FindControl<UIControl_Label>("protectionTimePartA", true).text = partA;
-		me.FindControl<UIControl_Label>("protectionTimePartB", true).text = partB;
+		hud.FindControl<UIControl_Label>("protectionTimePartA", true).text = partA;
+		hud.FindControl<UIControl_Label>("protectionTimePartB", true).text = partB;
 		
 		int numberOfBuilders = gameState.CountObjectsOfType<DEObject_Hutch>();
 		int upgradingCount = gameState.CountUpgradingBuildings();
-		me.FindControl<UIControl_Label>("buildersText", true).text = upgradingCount + "/" + numberOfBuilders;
+		hud.FindControl<UIControl_Label>("buildersText", true).text = upgradingCount + "/" + numberOfBuilders;
 	}
 	
 	void UpdateCurrency()
 	{
-		UIControl_Container me = owner as UIControl_Container;
+		UIControl_Container hud = owner as UIControl_Container;
 		
 		DEGameState gameState = GetGameState();
 
 		if (gameState == null) 
 			return;
 		
-		UpdateCurrencyHud(me, gameState, DECurrencyType.Currency0, "maxCash", "meterA", true, UpdateCurrency_firstUpdate);
-		UpdateCurrencyHud(me, gameState, DECurrencyType.LifeForce, "maxBadBlue", "meterB", true, UpdateCurrency_firstUpdate);
-		UpdateCurrencyHud(me, gameState, DECurrencyType.CurrencyP, null, "goldGauge", false, UpdateCurrency_firstUpdate);
+		UpdateCurrencyHud(hud, gameState, DECurrencyType.Currency0, "maxCash", "meterA", true, UpdateCurrency_firstUpdate);
+		UpdateCurrencyHud(hud, gameState, DECurrencyType.LifeForce, "maxBadBlue", "meterB", true, UpdateCurrency_firstUpdate);
+		UpdateCurrencyHud(hud, gameState, DECurrencyType.CurrencyP, null, "goldGauge", false, UpdateCurrency_firstUpdate);
 		UpdateCurrency_firstUpdate = false;
 	}
 	
