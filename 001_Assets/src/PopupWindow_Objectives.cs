@@ -10,13 +10,13 @@ public static class PopupWindow_Objectives {
     }
 
     private static UIControl_Container CreateObjectivesList(bool activeObjectives) {
-        UIControl_Container uiControl_Container = UISystem.CreateControl<UIControl_Container>("central_scrolling_panel");
+        UIControl_Container objectivesPanel = UISystem.CreateControl<UIControl_Container>("central_scrolling_panel");
         List<DEObjective> listCopy = Game.lastKnownHomeTown.objectives.GetListCopy();
         listCopy.Sort((DEObjective o1, DEObjective o2) => {
-            bool flag1 = o1.IsClaimable(Game.lastKnownHomeTown);
-            bool flag2 = o2.IsClaimable(Game.lastKnownHomeTown);
-            if (flag1 == flag2) return o1.sortOrder.CompareTo(o2.sortOrder);
-            return (flag1 ? -1 : 1);
+            bool firstClaimable = o1.IsClaimable(Game.lastKnownHomeTown);
+            bool secondClaimable = o2.IsClaimable(Game.lastKnownHomeTown);
+            if (firstClaimable == secondClaimable) return o1.sortOrder.CompareTo(o2.sortOrder);
+            return (firstClaimable ? -1 : 1);
         });
 
         for (int i = 0; i < listCopy.Count; i++) {
@@ -24,57 +24,57 @@ public static class PopupWindow_Objectives {
 
             if ((activeObjectives && objective.claimed) || (!activeObjectives && !objective.claimed) || objective.disabled) continue;
 
-            int num = objective.preRequisite;
-            if (num >= 0 && activeObjectives) {
-                DEObjective dEObjective = Game.lastKnownHomeTown.objectives.GetById(num);
-                if (dEObjective != null) {
-                    if (!dEObjective.claimed && !dEObjective.IsClaimable(Game.lastKnownHomeTown)) continue;
+            int prerequisiteId = objective.preRequisite;
+            if (prerequisiteId >= 0 && activeObjectives) {
+                DEObjective prerequisite = Game.lastKnownHomeTown.objectives.GetById(prerequisiteId);
+                if (prerequisite != null) {
+                    if (!prerequisite.claimed && !prerequisite.IsClaimable(Game.lastKnownHomeTown)) continue;
                 } else {
                     DEDebug.LogError("Invalid pre_req for objective: " + objective.ToString());
                 }
             }
 
-            UIControl_Container uiControl_Container2 = UISystem.CreateControl<UIControl_Container>("objective_item");
+            UIControl_Container objectiveItem = UISystem.CreateControl<UIControl_Container>("objective_item");
             if (activeObjectives && objective.IsClaimable(Game.lastKnownHomeTown)) {
-                uiControl_Container2.FindControl<UIControl_Button>(true).AddHandler(null, (UIControl control) => { PopupWindow_Objectives.ClaimObjective(objective.id, uiControl_Container2); }, null);
-                uiControl_Container2.FindControl<UIControl_Container>("rewardContainer", true).MakeInfoUnique().visible = false;
-                uiControl_Container2.FindControl<UIControl_Container>("claim_button", true).MakeInfoUnique().visible = true;
+                objectiveItem.FindControl<UIControl_Button>(true).AddHandler(null, (UIControl control) => { PopupWindow_Objectives.ClaimObjective(objective.id, objectiveItem); }, null);
+                objectiveItem.FindControl<UIControl_Container>("rewardContainer", true).MakeInfoUnique().visible = false;
+                objectiveItem.FindControl<UIControl_Container>("claim_button", true).MakeInfoUnique().visible = true;
             } else {
-                uiControl_Container2.FindControl<UIControl_Container>("claim_button", true).RemoveFromTree();
+                objectiveItem.FindControl<UIControl_Container>("claim_button", true).RemoveFromTree();
             }
 
             if (objective.claimed) {
-                PopupWindow_Objectives.MakeRewardContainerClaimed(uiControl_Container2);
+                PopupWindow_Objectives.MakeRewardContainerClaimed(objectiveItem);
             }
 
             if (objective.isAchievement) {
-                uiControl_Container2.FindControl<UIControl_DrawCall>("achievementIcon", true).FindControl<UIControl_Sprite>(true).MakeInfoUnique().spriteId = "objective_" + objective.id;
+                objectiveItem.FindControl<UIControl_DrawCall>("achievementIcon", true).FindControl<UIControl_Sprite>(true).MakeInfoUnique().spriteId = "objective_" + objective.id;
             } else {
-                uiControl_Container2.FindControl<UIControl_DrawCall>("achievementIcon", true).RemoveFromTree();
+                objectiveItem.FindControl<UIControl_DrawCall>("achievementIcon", true).RemoveFromTree();
             }
 
-            uiControl_Container2.FindControl<UIControl_Label>("objective_title", true).text = objective.localizedTitle;
-            uiControl_Container2.FindControl<UIControl_Label>("objective_description", true).text = objective.localizedDescription;
+            objectiveItem.FindControl<UIControl_Label>("objective_title", true).text = objective.localizedTitle;
+            objectiveItem.FindControl<UIControl_Label>("objective_description", true).text = objective.localizedDescription;
 
             DECurrencyAmount reward = objective.reward;
-            uiControl_Container2.FindControl<UIControl_Sprite>("reward_icon", true).MakeInfoUnique().spriteId = reward.iconName;
-            uiControl_Container2.FindControl<UIControl_Label>("reward_amount", true).text = reward.amount + " x";
-            uiControl_Container.FindControl<UIControl_Grid>(true).Add(uiControl_Container2, true, -1);
+            objectiveItem.FindControl<UIControl_Sprite>("reward_icon", true).MakeInfoUnique().spriteId = reward.iconName;
+            objectiveItem.FindControl<UIControl_Label>("reward_amount", true).text = reward.amount + " x";
+            objectivesPanel.FindControl<UIControl_Grid>(true).Add(objectiveItem, true, -1);
         }
 
-        return uiControl_Container;
+        return objectivesPanel;
     }
 
     private static void ClaimObjective(int objectiveId, UIControl_Container item) {
-        DEObjective byId = Game.lastKnownHomeTown.objectives.GetById(objectiveId);
-        int num;
-        if (!Game.lastKnownHomeTown.HasSpaceToDeposit(byId.reward, out num) && ((UIControl_Container)Map.mapRoot).FindHandler<UIHandler_TutorialController>() == null) {
-            DECurrencyAmount amountLeftInStorage = DECurrencyAmount.Create(byId.reward.currencyType, byId.reward.amount - num);
-            PopupWindows.DisplayConfirmPopUp(Priralin.UIText.Get("info"), Priralin.UIText.Get("objective_collect_warning", byId.reward.ToUIString(), amountLeftInStorage.ToUIString()), () => {
-                PopupWindow_Objectives.SendClaimObjectiveMessage(byId, item);
+        DEObjective objective = Game.lastKnownHomeTown.objectives.GetById(objectiveId);
+        int freeSpace;
+        if (!Game.lastKnownHomeTown.HasSpaceToDeposit(objective.reward, out freeSpace) && ((UIControl_Container)Map.mapRoot).FindHandler<UIHandler_TutorialController>() == null) {
+            DECurrencyAmount amountLeftInStorage = DECurrencyAmount.Create(objective.reward.currencyType, objective.reward.amount - freeSpace);
+            PopupWindows.DisplayConfirmPopUp(Priralin.UIText.Get("info"), Priralin.UIText.Get("objective_collect_warning", objective.reward.ToUIString(), amountLeftInStorage.ToUIString()), () => {
+                PopupWindow_Objectives.SendClaimObjectiveMessage(objective, item);
             }, 60, 60, "okay_exclamation", null, true, true, null);
         } else {
-            PopupWindow_Objectives.SendClaimObjectiveMessage(byId, item);
+            PopupWindow_Objectives.SendClaimObjectiveMessage(objective, item);
         }
     }
 
@@ -104,10 +104,10 @@ public static class PopupWindow_Objectives {
     }
 
     private static void MakeRewardContainerClaimed(UIControl_Container item) {
-        UIControl_Container uIControl_Container = item.FindControl<UIControl_Container>("rewardContainer", true);
-        uIControl_Container.MakeInfoUnique().visible = true;
-        uIControl_Container.FindControl<UIControl_Label>("claimedText", true).MakeInfoUnique().visible = true;
-        uIControl_Container.FindControl<UIControl_Container>("inner", true).MakeInfoUnique().offset = "0,-15%";
-        uIControl_Container.Realign();
+        UIControl_Container rewardContainer = item.FindControl<UIControl_Container>("rewardContainer", true);
+        rewardContainer.MakeInfoUnique().visible = true;
+        rewardContainer.FindControl<UIControl_Label>("claimedText", true).MakeInfoUnique().visible = true;
+        rewardContainer.FindControl<UIControl_Container>("inner", true).MakeInfoUnique().offset = "0,-15%";
+        rewardContainer.Realign();
     }
 }

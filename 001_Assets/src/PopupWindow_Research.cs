@@ -14,60 +14,60 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
     public static void Display() {
         PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_Start();
 
-        UIControl_Container uIControl_Container = PopupWindows.CreateWindowWithTopBar(Priralin.UIText.Get("research"));
-        uIControl_Container.FindControl<UIControl_Container>("popUpContents", true).Add(PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateHorizoltalListContainer(true), true, -1);
-        uIControl_Container.FindControl<UIControl_Container>("topBar", true).MakeInfoUnique().size = "100%ss,17.5%ss";
-        uIControl_Container.FindControl<UIControl_Container>("popUpContents", true).MakeInfoUnique().sizeDeduction = "0,17.5%ss";
+        UIControl_Container window = PopupWindows.CreateWindowWithTopBar(Priralin.UIText.Get("research"));
+        window.FindControl<UIControl_Container>("popUpContents", true).Add(PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateHorizoltalListContainer(true), true, -1);
+        window.FindControl<UIControl_Container>("topBar", true).MakeInfoUnique().size = "100%ss,17.5%ss";
+        window.FindControl<UIControl_Container>("popUpContents", true).MakeInfoUnique().sizeDeduction = "0,17.5%ss";
 
-        UIControl_Label uIControl_Label = PopupWindow_Research.CreateUpgradeProgressLabel();
-        if (uIControl_Label != null) {
-            uIControl_Container.FindControl<UIControl_Container>("topBarContents", true).Add(uIControl_Label, true, -1);
+        UIControl_Label progressLabel = PopupWindow_Research.CreateUpgradeProgressLabel();
+        if (progressLabel != null) {
+            window.FindControl<UIControl_Container>("topBarContents", true).Add(progressLabel, true, -1);
         }
 
         string[] cardList = UIHandler_TrainingCardList.orderLawOffice;
         if (researchFacility is DEObject_Garage) {
             cardList = UIHandler_TrainingCardList.orderScrapyard;
         }
-        PopupWindow_Research.CreateAndAddCards(uIControl_Container.FindControl<UIControl_Grid>("horizontal_list_grid", true), cardList);
+        PopupWindow_Research.CreateAndAddCards(window.FindControl<UIControl_Grid>("horizontal_list_grid", true), cardList);
 
-        PopupWindows.BindPopupToVariable(uIControl_Container,
+        PopupWindows.BindPopupToVariable(window,
             () => UIGroupState.researchWindow,
             (bool v) => UIGroupState.researchWindow = v);
 
-        (Game.uiDrawCall as UIControl_Container).Add(uIControl_Container, true, -1);
+        (Game.uiDrawCall as UIControl_Container).Add(window, true, -1);
 
-        PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_End(uIControl_Container, 65);
+        PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_End(window, 65);
     }
 
     private static UIControl_Label CreateUpgradeProgressLabel() {
-        UIControl_Label uIControl_Label = UISystem.CreateControl<UIControl_Label>("mediumCleanText");
-        uIControl_Label.MakeInfoUnique();
-        uIControl_Label.info.fitToParentWidth = true;
-        uIControl_Label.info.align = "centre";
-        uIControl_Label.info.textAlign = "centre";
+        UIControl_Label progressLabel = UISystem.CreateControl<UIControl_Label>("mediumCleanText");
+        progressLabel.MakeInfoUnique();
+        progressLabel.info.fitToParentWidth = true;
+        progressLabel.info.align = "centre";
+        progressLabel.info.textAlign = "centre";
 
         DEObject_ResearchFacility researchFacility = PopupWindow_Research.researchFacility;
         if (researchFacility == null) {
             return null;
         }
 
-        uIControl_Label.AddHandler(
+        progressLabel.AddHandler(
             new UIControlHandler_Delegate((UIControl control) => {
-                string text = null;
+                string progressText = null;
                 if (!researchFacility.researching) {
-                    text = Priralin.UIText.Get("no_research_in_progress");
+                    progressText = Priralin.UIText.Get("no_research_in_progress");
                 } else if (PopupWindow_Research.researchFacility != null) {
                     TimeSpan researchTimeLeft = PopupWindow_Research.researchFacility.researchTimeLeft;
                     string niceName = DEObject.FindNiceName(PopupWindow_Research.researchFacility.currentlyResearchingTech);
                     int techLevel = PopupWindow_Research.researchFacility.GetCurrentTechLevelForObjectType(PopupWindow_Research.researchFacility.currentlyResearchingTech) + 1;
-                    text = Priralin.UIText.Get("research_in_progress", niceName + " " + Priralin.UIText.Get("level_lower").Trim() + " " + techLevel) + "\n" + Priralin.UIText.Get("time_left") + " " + RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(researchTimeLeft, true);
+                    progressText = Priralin.UIText.Get("research_in_progress", niceName + " " + Priralin.UIText.Get("level_lower").Trim() + " " + techLevel) + "\n" + Priralin.UIText.Get("time_left") + " " + RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(researchTimeLeft, true);
                 }
-                (control as UIControl_Label).text = text;
+                (control as UIControl_Label).text = progressText;
                 return true;
             }, (UIControlHandler_Delegate.ClickDelegateFunc)null, (UIControlHandler_Delegate.DragOutDelegateFunc)null)
         );
 
-        return uIControl_Label;
+        return progressLabel;
     }
 
     private static void CreateAndAddCards(UIControl_Grid grid, string[] cardList) {
@@ -82,13 +82,13 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
     public static UIControl_Container CreateUpgradeUnitButton(string objectTypeId) {
         int currencyAmount;
 
-        DEObject dEObject = DEObjectFactory.Create(objectTypeId);
-        if (dEObject == null) {
+        DEObject techSample = DEObjectFactory.Create(objectTypeId);
+        if (techSample == null) {
             DEDebug.LogError("Unable to create button for object with type id=" + objectTypeId);
             return null;
         }
 
-        dEObject.level = PopupWindow_Research.researchFacility.GetCurrentTechLevelForObjectType(objectTypeId);
+        techSample.level = PopupWindow_Research.researchFacility.GetCurrentTechLevelForObjectType(objectTypeId);
         bool maxLevelReached = PopupWindow_Research.researchFacility.MaxLevelReached(objectTypeId);
 
         string iconBottomText = string.Empty;
@@ -109,18 +109,18 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
         }
 
         UIControl_Container button = PopUpWindow_HorizontalScroll<DEObject_Structure>.CreateCardButton(
-            "card_character_noinfo", dEObject.spreadsheet.niceName, iconBottomText,
+            "card_character_noinfo", techSample.spreadsheet.niceName, iconBottomText,
             (currencyAmount <= 0) ? string.Empty : currencyAmount.ToString(), string.Empty, DECurrencyTypeName.IconName(currencyType),
-            PopupWindows.CreateUnitIconDrawCall(dEObject), new UIButtonClickHandler_Delegate(delegate {
-                PopupWindows.DisplayUnitUpgradePopUp(dEObject, researchTime, currencyType, currencyAmount,
+            PopupWindows.CreateUnitIconDrawCall(techSample), new UIButtonClickHandler_Delegate(delegate {
+                PopupWindows.DisplayUnitUpgradePopUp(techSample, researchTime, currencyType, currencyAmount,
                         new UIButtonClickHandler_Delegate(delegate () {
                             PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, DECurrencyAmount.Create(currencyType, currencyAmount), delegate () {
-                                DEObjectData dEObjectData = new DEObjectData();
-                                dEObjectData.SetString("id", "researchTech");
-                                dEObjectData.SetInt("objectId", PopupWindow_Research.researchFacility.id);
-                                dEObjectData.SetString("objectTypeId", objectTypeId);
+                                DEObjectData researchMessage = new DEObjectData();
+                                researchMessage.SetString("id", "researchTech");
+                                researchMessage.SetInt("objectId", PopupWindow_Research.researchFacility.id);
+                                researchMessage.SetString("objectTypeId", objectTypeId);
 
-                                if (GameScreen_Town_Home.sendMessageFunc(dEObjectData, false)) {
+                                if (GameScreen_Town_Home.sendMessageFunc(researchMessage, false)) {
                                     UIGroupState.researchWindow = false;
                                     Input_StructureMovement.SelectStructure(null, false);
                                 }
@@ -133,13 +133,13 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
         PopUpWindow_HorizontalScroll<DEObject_Structure>.SetupButtonScaler(button);
 
         button.AddHandler(new UIControlHandler_Delegate.UpdateDelegateFunc(delegate (UIControl a) {
-            bool flag = PopupWindow_Research.researchFacility != null && !PopupWindow_Research.researchFacility.researching && !maxLevelReached;
+            bool canResearch = PopupWindow_Research.researchFacility != null && !PopupWindow_Research.researchFacility.researching && !maxLevelReached;
             if (!button.FindControl<UIControl_Button>(true).enabled) {
-                if (flag) {
+                if (canResearch) {
                     UIGroup.EnableButton(button);
                 }
             }
-            if (button.FindControl<UIControl_Button>(true).enabled && !flag) {
+            if (button.FindControl<UIControl_Button>(true).enabled && !canResearch) {
                 UIGroup.DisableButton(button, true);
             }
             return true;

@@ -10,31 +10,31 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		{
 			DEDebug.LogError.Invoke("spriteDescriptor is invalid");
 		}
-		string text = spriteDescriptor;
-		int num = spriteDescriptor.IndexOf("@");
-		if (num >= 0)
+		string spritePath = spriteDescriptor;
+		int separatorIndex = spriteDescriptor.IndexOf("@");
+		if (separatorIndex >= 0)
 		{
 			this.hasCustomOffset = true;
-			text = spriteDescriptor.Substring(0, num).Trim();
-			UnityEngine.Vector2 zero = UnityEngine.Vector2.zero;
-			if (DEMath.TryParse(spriteDescriptor.Substring(num + 1), out zero))
+			spritePath = spriteDescriptor.Substring(0, separatorIndex).Trim();
+			UnityEngine.Vector2 parsedOffset = UnityEngine.Vector2.zero;
+			if (DEMath.TryParse(spriteDescriptor.Substring(separatorIndex + 1), out parsedOffset))
 			{
-				this.customOffset = zero;
+				this.customOffset = parsedOffset;
 			}
 			else
 			{
 				DEDebug.Log.Invoke("Failed parsing custom offset for spriteDescriptor: " + spriteDescriptor);
 			}
 		}
-		num = text.IndexOf("/");
-		if (num >= 0)
+		separatorIndex = spritePath.IndexOf("/");
+		if (separatorIndex >= 0)
 		{
-			this.atlasId = text.Substring(0, num).Trim();
-			this.spriteId = text.Substring(num + 1);
+			this.atlasId = spritePath.Substring(0, separatorIndex).Trim();
+			this.spriteId = spritePath.Substring(separatorIndex + 1);
 		}
 		else
 		{
-			this.spriteId = text;
+			this.spriteId = spritePath;
 		}
 	}
 
@@ -51,20 +51,20 @@ public class RenderObject_Sprite : RenderObject_Renderable
 
 	protected UITextureAtlas GetTextureAtlas()
 	{
-		UITextureAtlas uITextureAtlas = null;
+		UITextureAtlas atlas = null;
 		if (this.atlasId != null)
 		{
-			uITextureAtlas = UISystem.GetTextureAtlas(this.atlasId, true);
+			atlas = UISystem.GetTextureAtlas(this.atlasId, true);
 		}
 		else
 		{
-			uITextureAtlas = UISystem.GetAtlasFromPath(this.deObject.spreadsheet.atlasPath);
+			atlas = UISystem.GetAtlasFromPath(this.deObject.spreadsheet.atlasPath);
 		}
-		if (uITextureAtlas == null)
+		if (atlas == null)
 		{
 			UnityEngine.Debug.LogError("Unable to find atlas " + this.deObject.spreadsheet.atlasPath);
 		}
-		return uITextureAtlas;
+		return atlas;
 	}
 
 	public virtual UISprite GetSprite()
@@ -72,12 +72,12 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		UITextureAtlas textureAtlas = this.GetTextureAtlas();
 		if (textureAtlas != null)
 		{
-			UISprite uISprite = textureAtlas.FindSprite(this.spriteId);
-			if (uISprite == null)
+			UISprite sprite = textureAtlas.FindSprite(this.spriteId);
+			if (sprite == null)
 			{
 				DEDebug.LogError.Invoke("Couldn't locate sprite " + this.spriteId);
 			}
-			return uISprite;
+			return sprite;
 		}
 		return null;
 	}
@@ -85,9 +85,9 @@ public class RenderObject_Sprite : RenderObject_Renderable
 	private string GetMaterialPathFromAtlas()
 	{
 		UITextureAtlas textureAtlas = this.GetTextureAtlas();
-		string text = textureAtlas.texturePath;
-		text = text.Substring("Assets/Resources/".Length, textureAtlas.texturePath.Length - "Texture.png".Length - "Assets/Resources/".Length) + "Material";
-		return text;
+		string materialPath = textureAtlas.texturePath;
+		materialPath = materialPath.Substring("Assets/Resources/".Length, textureAtlas.texturePath.Length - "Texture.png".Length - "Assets/Resources/".Length) + "Material";
+		return materialPath;
 	}
 
 	protected void CreateDrawCall()
@@ -116,27 +116,27 @@ public class RenderObject_Sprite : RenderObject_Renderable
 			DEDebug.LogError.Invoke("Couldn't find sprite for object: " + this.deObject.objectTypeId);
 			return null;
 		}
-		UIControl_DrawCall uIControl_DrawCall = UISystem.CreateControl<UIControl_DrawCall>("sprite_drawcall");
-		if (uIControl_DrawCall == null || this.deObject == null)
+		UIControl_DrawCall spriteDrawCall = UISystem.CreateControl<UIControl_DrawCall>("sprite_drawcall");
+		if (spriteDrawCall == null || this.deObject == null)
 		{
 			UnityEngine.Debug.LogError("Unable to create drawcall");
 			return null;
 		}
-		uIControl_DrawCall.MakeInfoUnique();
-		uIControl_DrawCall.info.atlasId = ((this.atlasId == null) ? UISystem.MakeIdFromResourcePath(this.deObject.spreadsheet.atlasPath) : this.atlasId);
-		uIControl_DrawCall.info.materialPath = this.GetMaterialPathFromAtlas();
-		uIControl_DrawCall.info.size = sprite.originalWidth + "," + sprite.originalHeight;
-		uIControl_DrawCall.info.id = this.deObject.objectTypeId;
-		UIControl_Sprite uIControl_Sprite = uIControl_DrawCall.FindControl<UIControl_Sprite>(true);
-		if (uIControl_Sprite == null)
+		spriteDrawCall.MakeInfoUnique();
+		spriteDrawCall.info.atlasId = ((this.atlasId == null) ? UISystem.MakeIdFromResourcePath(this.deObject.spreadsheet.atlasPath) : this.atlasId);
+		spriteDrawCall.info.materialPath = this.GetMaterialPathFromAtlas();
+		spriteDrawCall.info.size = sprite.originalWidth + "," + sprite.originalHeight;
+		spriteDrawCall.info.id = this.deObject.objectTypeId;
+		UIControl_Sprite spriteControl = spriteDrawCall.FindControl<UIControl_Sprite>(true);
+		if (spriteControl == null)
 		{
 			UnityEngine.Debug.Log("Unable to find sprite control");
 			return null;
 		}
-		uIControl_Sprite.MakeInfoUnique();
-		uIControl_Sprite.info.spriteId = sprite.id;
-		uIControl_Sprite.info.offset = "-50%,-100%";
-		return uIControl_DrawCall;
+		spriteControl.MakeInfoUnique();
+		spriteControl.info.spriteId = sprite.id;
+		spriteControl.info.offset = "-50%,-100%";
+		return spriteDrawCall;
 	}
 
 	protected void DestroyDrawCall()
@@ -164,10 +164,10 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		{
 			if (this.autoZOffset)
 			{
-				UnityEngine.Vector2 vector = this.GetOffset() + Map.MapToUI(this.deObject.position2D);
-				UnityEngine.Vector2 vector2 = Map.UIToMap(vector);
-				float num = RenderObject.ComputeZOffset(vector2, 173.018f, -973.02f) - RenderObject.ComputeZOffset(this.deObject.position2D, 173.018f, -973.02f);
-				this.drawCall.info.zOffset = num;
+				UnityEngine.Vector2 offsetUiPos = this.GetOffset() + Map.MapToUI(this.deObject.position2D);
+				UnityEngine.Vector2 offsetMapPos = Map.UIToMap(offsetUiPos);
+				float relativeZOffset = RenderObject.ComputeZOffset(offsetMapPos, 173.018f, -973.02f) - RenderObject.ComputeZOffset(this.deObject.position2D, 173.018f, -973.02f);
+				this.drawCall.info.zOffset = relativeZOffset;
 			}
 			else
 			{
