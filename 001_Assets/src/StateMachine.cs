@@ -139,9 +139,9 @@ public class UnitStateMachine
             {
                 states[_currentStateId].OnEnd(nextStateId);
             }
-            int currentStateId = _currentStateId;
+            int previousStateId = _currentStateId;
             _currentStateId = nextStateId;
-            states[_currentStateId].OnStart(currentStateId);
+            states[_currentStateId].OnStart(previousStateId);
             return true;
         }
         return false;
