@@ -112,7 +112,7 @@ public class AStarSolver
         }
         else
         {
-            dist = 1.4142135f;
+            dist = DE.SQRT2;
         }
 
         return dist * mult;

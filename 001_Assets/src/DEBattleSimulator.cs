@@ -130,7 +130,7 @@ public class DEBattleSimulator {
     }
     
     public static System.TimeSpan CyclesToTimeSpan(int cycles) {
-        int s = (int)((1f / 60f) * (float)cycles);
+        int s = (int)(DE.gameFrameLength * (float)cycles);
         return new System.TimeSpan(0, 0, 0, s);
     }
 

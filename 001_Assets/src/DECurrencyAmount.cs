@@ -66,7 +66,7 @@ public class DECurrencyAmount
 	}
 
 	public static DECurrencyAmount Create(DECurrencyType ct, int amount) {
-		if ((int)ct < 3) {
+		if (ct < DECurrencyType._Count) {
 			return new DECurrencyAmount(ct,amount);
         } else {
 			DEDebug.LogErrorWithStackTrace("DECurrencyAmount: Invalid DECurrencyType: " + ct);

@@ -46,7 +46,7 @@ public class DEObject_Projectile_Grenade : DEObject_Projectile
     {
         base.Update();
 
-        timer += 1.0f / 60;
+        timer += DE.gameFrameLength;
 
         float realTime = timer / timeToTarget;
         float z = initialPosition.z;
@@ -56,7 +56,7 @@ public class DEObject_Projectile_Grenade : DEObject_Projectile
         {
             DEExplosion.Create(world, position3D, damageCaused, 1.5f, "Effects/GrenadeExplode", "game_grenade_explode",
                true,
-                (isFromAttackingFaction) ? 5 : 2,
+                (isFromAttackingFaction) ? FRAction.Damage : FRAction.HarmFriendlies,
                 owner,
                 true,
                 false,

@@ -47,7 +47,7 @@ public class DEObject_Projectile_Mortar : DEObject_Projectile
     {
         base.Update();
 
-        timer += 1.0f / 60;
+        timer += DE.gameFrameLength;
 
         float realTime = timer / timeToTarget;
         SetPosition((UnityEngine.Vector3)position2D + new UnityEngine.Vector3(0, 0, DE.BounceFunction(realTime, 1f, 18, 1f, 0f, 0f)));
@@ -56,7 +56,7 @@ public class DEObject_Projectile_Mortar : DEObject_Projectile
         {
             DEExplosion.Create(world, position2D, (float)damageCaused, timeToTarget, "Effects/MortarExplode", "game_mortar_explode",
                 true,
-               2,
+               DEExplosion.FLAG_DAMAGE_ATTACKING_UNITS,
                 owner,                
                 true,
                 true,

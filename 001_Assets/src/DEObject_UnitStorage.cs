@@ -130,7 +130,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		for (int i = 0; housedUnits != null && i < housedUnits.Size (); i++) {
 			DEObject_Unit unit = housedUnits.GetAt (i) == null ? null : housedUnits.GetAt (i).obj;
 			if (unit != null && unit.stateMachine != null) {
-				unit.SetState (0); //"Idle"
+				unit.SetState (StateId.Idle); //"Idle"
 			}
 		}
 

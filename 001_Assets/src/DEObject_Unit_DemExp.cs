@@ -71,7 +71,7 @@ public class DEObject_Unit_DemExp : DEObject_Unit_RangeAttack_Shoot
 		if (friendly && plantBombMode) {
 			ConfigureStates_SoldierMode ();
 		} else {
-			timer += 1f / 60f;
+			timer += DE.gameFrameLength;
 			if (stateMachine.currentStateId == UnitState_DistanceAttackFormation.UnitStateId || stateMachine.currentStateId == UnitState_Attack_Distance.UnitStateId) {
 				if (timer > 3.5f) {
 					ConfigureStates_PlantBombMode ();

@@ -5,7 +5,7 @@ public class DEObject_Warehouse : DEObject_Storage
 	public DEObject_Warehouse()
 	{
 		shape = new FShape_Rect(new Vector2(4f, 4f));
-		storages[1] = new DECurrencyStorage(DECurrencyType.LifeForce, this);
+		storages[(int)DECurrencyType.LifeForce] = new DECurrencyStorage(DECurrencyType.LifeForce, this);
 	}
 
 	//META{"objectTypeId":"storageLifeForce"}

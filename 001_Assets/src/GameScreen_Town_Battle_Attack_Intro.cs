@@ -147,10 +147,10 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
         deployerVan.friendly = true;
         deployerVan.SetPosition(new Vector2(6.5f, 4.5f));
         world.AddObject((DEObject) deployerVan);
-        (deployerVan.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
-        deployerVan.SetState(6);
-        (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(24.5f, 40.5f);
-        copCar.SetState(6);
+        (deployerVan.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
+        deployerVan.SetState(StateId.Pursue_Position);
+        (copCar.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(24.5f, 40.5f);
+        copCar.SetState(StateId.Pursue_Position);
         float timer = 0f;
         Game.uiDrawCall.AddHandler((UIControlHandler) new UIControlHandler_Delegate((UIControlHandler_Delegate.UpdateDelegateFunc) (owner =>
         {
@@ -163,7 +163,7 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
               AudioManager.Play("intro_van_nitro");
               GameObject gameObject = RenderObjectManager.Create3DEffect("Effects/IntroVanNitro", van.position3D);
               gameObject.AddComponent<FollowVan>().van = van as DEObject_Vehicle_Van;
-              (van.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).speedMultiplier = 1.5f;
+              (van.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).speedMultiplier = 1.5f;
               return false;
             }
           }
@@ -176,17 +176,17 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
       {
         DEObject_Unit van = world.RetrieveFirst<DEObject_Vehicle_Van>();
         DEObject_Vehicle_CopCar copCar = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
-        (van.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(9.9f, 33.9f);
-        van.SetState(6);
+        (van.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(9.9f, 33.9f);
+        van.SetState(StateId.Pursue_Position);
         RenderObjectManager.CreatePrefabEffect("Effects/VehicleMoveOffroad", (Vector3) van.position2D, 2f);
-        (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
-        copCar.SetState(6);
+        (copCar.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).targetPosition = vanFirstWaypoint;
+        copCar.SetState(StateId.Pursue_Position);
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_TrackVan());
       this.events.Add((IntroEvent) new IE_Delegate((IE_Delegate.Action) (() =>
       {
-        (world.RetrieveFirst<DEObject_Vehicle_Van>().stateMachine.GetState(0) as UnitState_Vehicle_Idle).timer = 100000f;
+        (world.RetrieveFirst<DEObject_Vehicle_Van>().stateMachine.GetState(StateId.Idle) as UnitState_Vehicle_Idle).timer = 100000f;
         AudioManager.Play("intro_van_break");
         return true;
       }), -1f));
@@ -195,8 +195,8 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
         DEObject_Vehicle_CopCar copCar = world.RetrieveFirst<DEObject_Vehicle_CopCar>();
         if ((double) (copCar.position2D - vanFirstWaypoint).sqrMagnitude > 0.5)
           return false;
-        (copCar.stateMachine.GetState(6) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(2.5f, 9.5f);
-        copCar.SetState(6);
+        (copCar.stateMachine.GetState(StateId.Pursue_Position) as UnitState_Vehicle_PursuePosition).targetPosition = new Vector2(2.5f, 9.5f);
+        copCar.SetState(StateId.Pursue_Position);
         return true;
       }), -1f));
       this.events.Add((IntroEvent) new IE_AnalyticsFunnelEvent("intro", "step3", "Van Stopped"));
@@ -304,8 +304,8 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
               sniper.Update();
               sniper.CreateRenderObject();
             }
-            if (sniper.stateMachine.GetState(5) is UnitState_Pursue_Distance)
-              (sniper.stateMachine.GetState(5) as UnitState_Pursue_Distance).allowFallbackToStructure = false;
+            if (sniper.stateMachine.GetState(StateId.Pursue) is UnitState_Pursue_Distance)
+              (sniper.stateMachine.GetState(StateId.Pursue) as UnitState_Pursue_Distance).allowFallbackToStructure = false;
           }
           else if (world.GetObjectByIndex(objectIndex) is DEObject_ShootingDefensiveStructure)
             (world.GetObjectByIndex(objectIndex) as DEObject_ShootingDefensiveStructure).forceDisabled = true;
@@ -382,7 +382,7 @@ public class GameScreen_Town_Battle_Attack_Intro : GameScreen_Town_Battle_Attack
           if (unitByIndex != null && (object) unitByIndex.targetObject != (object) defensiveStructure)
           {
             unitByIndex.targetObject = defensiveStructure;
-            unitByIndex.stateMachine.SetState(5);
+            unitByIndex.stateMachine.SetState(StateId.Pursue);
           }
         }
         return true;

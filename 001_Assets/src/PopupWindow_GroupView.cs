@@ -9,7 +9,7 @@ public static class PopupWindow_GroupView
     public static UIControl_Container Display(int groupId)
     {
         var placeHolderWindow = UISystem.CreateControl<UIControl_Container>("popUpBlankContents");
-        var popUpWindow = PopupWindows.CreatePopUpWindowWithContents(UIText.Get("mafia_info"), 100, 100, placeHolderWindow, null, false, 10, -1040f, 0, true, true, null);
+        var popUpWindow = PopupWindows.CreatePopUpWindowWithContents(UIText.Get("mafia_info"), 100, 100, placeHolderWindow, null, false, 10, RenderZOffsets.FULL_SCREEN_WINDOW, 0, true, true, null);
         activeGroupViewWindow = popUpWindow;
         activeGroupId = groupId;
         if (groupId < 0)
@@ -397,7 +397,7 @@ public static class PopupWindow_GroupView
                     UI_ChatPanel.AddWatchOrStopWatchingPlayersBackButton(builder, player.playerName, player.id, RefreshPopUpContents);
                 }
 
-                builder.Display(20, -1055);
+                builder.Display(20, RenderZOffsets.POP_UP_MENUS);
             }));
 
             widget.FindControl<UIControl_Grid>(true).Add(taskInfoWidget);
@@ -491,7 +491,7 @@ public static class PopupWindow_GroupView
     public static void DisplayMafiaSettingsPopUp(GroupData groupData)
     {
         var placeHolderWindow = UISystem.CreateControl<UIControl_Container>("mafiaEditContents");
-        var popUpWindow = PopupWindows.CreatePopUpWindowWithContents(UIText.Get("mafia_info"), 80, 80, placeHolderWindow, null, false, 30, -1050f, 0, true, true, null);
+        var popUpWindow = PopupWindows.CreatePopUpWindowWithContents(UIText.Get("mafia_info"), 80, 80, placeHolderWindow, null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null);
         popUpWindow.FindControl<UIControl_Container>("animatedFrame", true).MakeInfoUnique().offset = "0,-10%ss";
 
         var inputLabel = popUpWindow.FindControl<UIControl_Label>("input", true);

@@ -296,7 +296,7 @@ public class RenderObject
 		return null;
 	}
 
-	public static float ComputeZOffset(Vector2 position, float farZOffset = 173.018f, float nearZOffset = -973.02f)
+	public static float ComputeZOffset(Vector2 position, float farZOffset = RenderZOffsets.STRUCTURES_BACK, float nearZOffset = RenderZOffsets.STRUCTURES_FRONT)
 	{
 		float originalPositionZOffset = farZOffset - nearZOffset;
 		
@@ -307,7 +307,7 @@ public class RenderObject
 		return finalZOffset;
 	}
 
-	public static float ComputeZOffset(Vector3 position, float farZOffset = 173.018f, float nearZOffset = -973.02f)
+	public static float ComputeZOffset(Vector3 position, float farZOffset = RenderZOffsets.STRUCTURES_BACK, float nearZOffset = RenderZOffsets.STRUCTURES_FRONT)
 	{
 		float originalPositionZOffset = farZOffset - nearZOffset;
 

@@ -166,7 +166,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 			{
 				UnityEngine.Vector2 offsetUiPos = this.GetOffset() + Map.MapToUI(this.deObject.position2D);
 				UnityEngine.Vector2 offsetMapPos = Map.UIToMap(offsetUiPos);
-				float relativeZOffset = RenderObject.ComputeZOffset(offsetMapPos, 173.018f, -973.02f) - RenderObject.ComputeZOffset(this.deObject.position2D, 173.018f, -973.02f);
+				float relativeZOffset = RenderObject.ComputeZOffset(offsetMapPos, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT) - RenderObject.ComputeZOffset(this.deObject.position2D, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT);
 				this.drawCall.info.zOffset = relativeZOffset;
 			}
 			else

@@ -80,7 +80,7 @@ public class UnitStateMachine
 {
     public const int Idle = StateId.Idle, Stand = StateId.IdleSheltered, IdleMove = StateId.IdleMove, Die = StateId.Dead, SpecialIdle = StateId.ClubDeploy;
 
-    private UnitState[] states = new UnitState[21];
+    private UnitState[] states = new UnitState[StateId.MAX];
 
     private int _currentStateId = -1;
     public int currentStateId
@@ -127,7 +127,7 @@ public class UnitStateMachine
 
     public bool SetState(int nextStateId)
     {
-        if (nextStateId >= 21 || nextStateId < 0)
+        if (nextStateId >= StateId.MAX || nextStateId < 0)
         {
             DEDebug.LogError("Invalid stateId");
             return false;
@@ -148,7 +148,7 @@ public class UnitStateMachine
     }
     public virtual UnitState GetState(int stateId)
     {
-        if (stateId >= 0 && stateId < 21)
+        if (stateId >= 0 && stateId < StateId.MAX)
         {
             return states[stateId];
         }

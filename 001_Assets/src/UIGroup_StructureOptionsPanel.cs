@@ -876,8 +876,8 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 		// start from top
 		List<DEObject_Structure> list = new List<DEObject_Structure>();
 
-    	SelectMultipleContiguous(list, structure, (step)=> step*50);
-    	SelectMultipleContiguous(list, structure, (step)=> -step*50);
+    	SelectMultipleContiguous(list, structure, (step)=> step*Map.tilesPerRow);
+    	SelectMultipleContiguous(list, structure, (step)=> -step*Map.tilesPerRow);
 
     	if(list.Count <= 1)
     		return null;

@@ -54,7 +54,7 @@ public class UIGroup_UserMessages : UIGroup
 		if (drawCall == null)
 		{
 			drawCall = UISystem.CreateControl<UIControl_DrawCall>("userMessage");
-			drawCall.info.zOffset = -1070f;
+			drawCall.info.zOffset = RenderZOffsets.UI_MESSAGES;
 			((UIControl_Container)Game.uiDrawCall).Add<UIControl_DrawCall>(drawCall, true, -1);
 		}		
 		if (drawCall != null)

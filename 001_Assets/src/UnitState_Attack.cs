@@ -20,7 +20,7 @@ public abstract class UnitState_Attack : UnitState
             breakFromWallAttackCycles++;
             if (breakFromWallAttackCycles > 60 && owner.animPlayer.GetCurrentFrameNumber() == owner.animPlayer.GetCurrentAnimTotalFrames() - 1)
             {
-                SetState(0);
+                SetState(StateId.Idle);
             }
         }
     }

@@ -35,21 +35,21 @@ public class UnitState_Attack_Distance : UnitState_Attack
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
         {
             if (!owner.spreadsheet.attackBreakLoopWait || owner.animPlayer.GetCurrentFrameNumber() == 0)
             {
-                SetState(0);
+                SetState(StateId.Idle);
             }
             return;
         }
         float attackRange = owner.ComputeAttackRange() + 0.1f;
         if ((owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D).sqrMagnitude > attackRange * attackRange)
         {
-            SetState(0);
+            SetState(StateId.Idle);
             return;
         }
         UISprite currentFrame = owner.animPlayer.GetCurrentFrame();

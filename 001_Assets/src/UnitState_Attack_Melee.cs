@@ -19,14 +19,14 @@ public class UnitState_Attack_Melee : UnitState_Attack
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
         {
             if (owner.animPlayer.GetCurrentFrameNumber() == 0)
             {
-                SetState(0);
+                SetState(StateId.Idle);
             }
             return;
         }
@@ -34,7 +34,7 @@ public class UnitState_Attack_Melee : UnitState_Attack
         Vector3 toTarget = owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D;
         if (toTarget.sqrMagnitude > attackRange * attackRange)
         {
-            SetState(0);
+            SetState(StateId.Idle);
             return;
         }
         UISprite currentFrame = owner.animPlayer.GetCurrentFrame();

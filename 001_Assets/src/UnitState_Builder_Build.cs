@@ -28,25 +28,25 @@ public class UnitState_Builder_Build : UnitState
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         DEObject_Structure building = owner.targetObject as DEObject_Structure;
         if (building == null || !building.upgrading || building.hitPoints <= 0f)
         {
             owner.targetObject = null;
-            SetState(5);
+            SetState(StateId.Pursue);
             return;
         }
         if (owner.world.battleMode && owner.world.HasAttackingUnits())
         {
-            SetState(5);
+            SetState(StateId.Pursue);
             return;
         }
         updateCount++;
         if (updateCount > 101)
         {
-            SetState(8);
+            SetState(StateId.IdleMove);
         }
         Vector2 toTarget = owner.targetObject.position2D - owner.position2D;
         owner.animPlayer.UpdateFacing(toTarget);

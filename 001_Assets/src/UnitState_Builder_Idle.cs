@@ -12,6 +12,6 @@ public class UnitState_Builder_Idle : UnitState
 
     public override void Update()
     {
-        SetState(5);
+        SetState(StateId.Pursue);
     }
 }

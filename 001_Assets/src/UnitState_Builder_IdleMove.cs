@@ -38,14 +38,14 @@ public class UnitState_Builder_IdleMove : UnitState
 	{
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 			return;
 		}
 		float maxStep = owner.spreadsheet.movementPerCycle;
 		Vector2 toTarget = targetPosition - owner.position2D;
 		if (toTarget.sqrMagnitude <= maxStep * 1.1f)
 		{
-			SetState(11);
+			SetState(StateId.Build);
 			return;
 		}
 		toTarget = DEMath.MakeLength(toTarget, owner.spreadsheet.movementPerCycle);

@@ -48,7 +48,7 @@ public class UnitState_Builder_Pursue : UnitState
 		else if (owner.targetObject != null && owner.world.updateCount <= 1)
 		{
 			owner.SetPosition(owner.targetObject.position2D);
-			SetState(11);
+			SetState(StateId.Build);
 			return;
 		}
 		wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, owner.targetObject.position2D, true, true, true);
@@ -65,14 +65,14 @@ public class UnitState_Builder_Pursue : UnitState
 	{
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 			return;
 		}
 		DEObject_Structure target = owner.targetObject as DEObject_Structure;
 		if ((target == null || !target.upgrading || target.hitPoints <= 0f) && target != owner.house && !owner.world.battleMode)
 		{
 			owner.targetObject = null;
-			SetState(5);
+			SetState(StateId.Pursue);
 			return;
 		}
 		if (target == owner.house && !owner.world.battleMode)
@@ -81,7 +81,7 @@ public class UnitState_Builder_Pursue : UnitState
 			if (newTarget != target)
 			{
 				owner.targetObject = null;
-				SetState(5);
+				SetState(StateId.Pursue);
 				return;
 			}
 		}
@@ -105,13 +105,13 @@ public class UnitState_Builder_Pursue : UnitState
 					owner.hitPoints = 0f;
 					return;
 				}
-				SetState(8);
+				SetState(StateId.IdleMove);
 				return;
 			}
 			int tileIndex = Map.PositionToTileIndex(owner.position2D);
 			if (tileIndex >= 0 && tileIndex < owner.world.navigationGrid.Length && owner.world.navigationGrid[tileIndex] == owner.targetObject && owner.world.navigationGrid[tileIndex] != owner.house)
 			{
-				SetState(8);
+				SetState(StateId.IdleMove);
 				return;
 			}
 			step = wayPoints[0].GetPosition() - owner.position2D;

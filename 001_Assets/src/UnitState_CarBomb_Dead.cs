@@ -7,7 +7,7 @@ public class UnitState_CarBomb_Dead : UnitState_Vehicle_Dead {
 	}
 
 	public override void OnStart(int previousState) {
-		DEExplosion.Create(owner.world, owner.position2D, owner.spreadsheet.damagePerAttack, 3.5f, "Effects/CarBombExplode", "carbomb_explode", false, 5, owner, false);
+		DEExplosion.Create(owner.world, owner.position2D, owner.spreadsheet.damagePerAttack, 3.5f, "Effects/CarBombExplode", "carbomb_explode", false, FRAction.Damage, owner, false);
 		RenderObjectManager.CameraShakeEffect();
 		AudioManager.Play("game_vehicle_destroyed", owner);
 		owner.animPlayer.SetAnim("die");

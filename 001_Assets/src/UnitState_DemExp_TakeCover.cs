@@ -37,15 +37,15 @@ public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 	{
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 		}
 		else if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
 		{
-			SetState(0);
+			SetState(StateId.Idle);
 		}
 		else if (wayPoints == null || wayPoints.Count == 0)
 		{
-			SetState(0);
+			SetState(StateId.Idle);
 		}
 		else
 		{
@@ -61,7 +61,7 @@ public class UnitState_DemExp_TakeCover : UnitState_Pursue_Melee
 				wayPoints.RemoveAt(0);
 				if (wayPoints.Count == 0)
 				{
-					SetState(0);
+					SetState(StateId.Idle);
 					return;
 				}
 				step = wayPoints[0].GetPosition() - owner.position2D;

@@ -52,18 +52,18 @@ public class UnitState_Die : UnitState
 				fallDirection = Vector2.one;
 			}
 		}
-		int framesLeft = 30 - deadUpdateCount;
+		int framesLeft = movebackFrames - deadUpdateCount;
 		if (framesLeft < 0)
 		{
 			framesLeft = 0;
 		}
 		fallDirection = fallDirection.normalized * 0.0028f * framesLeft;
 		owner.SetPosition(owner.position2D + fallDirection);
-		float x = (float)deadUpdateCount / 30f;
+		float x = (float)deadUpdateCount / movebackFrames;
 		float z = DE.BounceFunction(x, 0.5f, 1f, 0.75f, 0.5f, 0f) + startingZ;
 		owner.SetPosition(new Vector3(owner.position2D.x, owner.position2D.y, z));
 		deadUpdateCount++;
-		if (deadUpdateCount >= 100)
+		if (deadUpdateCount >= totalDeadFrames)
 		{
 			owner.RemoveFromWorld();
 		}

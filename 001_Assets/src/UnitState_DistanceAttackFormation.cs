@@ -21,25 +21,25 @@ public class UnitState_DistanceAttackFormation : UnitState
         base.OnStart(previousState);
         if (owner.house != null)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
         Vector2 closestPoint = owner.targetObject.shape.ClosestPoint(owner.position2D);
         Vector2 fromTarget = owner.position2D - closestPoint;
         if (fromTarget.sqrMagnitude < 0.25f || !IsThereAnotherAttackingUnitAtPos(owner.position2D))
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
         float magnitude = fromTarget.magnitude;
-        float spreadAngle = 8f / (2f * magnitude);
+        float spreadAngle = formationLineSize / (2f * magnitude);
         targetPosition = owner.position2D;
         for (int i = 0; i < 18; i++)
         {
-            if (i < 9)
+            if (i < formationLinePositions)
             {
                 int slotOffset = (i + 2) / 2 * ((i % 2 <= 0) ? 1 : (-1));
-                float offsetAngle = spreadAngle / 9f * slotOffset;
+                float offsetAngle = spreadAngle / formationLinePositions * slotOffset;
                 targetPosition = closestPoint + DE.Rotate(fromTarget, offsetAngle);
                 if (!IsThereAnotherAttackingUnitAtPos(targetPosition) && CanMoveInStraightLineTo(targetPosition) && (!requireCleanShot || owner.HasPositionGotClearShotToTarget(targetPosition)))
                 {
@@ -48,7 +48,7 @@ public class UnitState_DistanceAttackFormation : UnitState
                 continue;
             }
             int randomSlot = -4 + (int)(owner.world.random.nextUint % 10);
-            float randomOffsetAngle = spreadAngle / 9f * randomSlot;
+            float randomOffsetAngle = spreadAngle / formationLinePositions * randomSlot;
             targetPosition = closestPoint + DE.Rotate(fromTarget, randomOffsetAngle);
             if (CanMoveInStraightLineTo(targetPosition))
             {
@@ -64,7 +64,7 @@ public class UnitState_DistanceAttackFormation : UnitState
         }
         if (targetPosition == owner.position2D)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
         }
         else
         {
@@ -81,7 +81,7 @@ public class UnitState_DistanceAttackFormation : UnitState
             if (unitByIndex != null && unitByIndex != owner && unitByIndex.friendly == owner.friendly)
             {
                 int currentStateId = unitByIndex.stateMachine.currentStateId;
-                if (currentStateId == 3 || currentStateId == 4)
+                if (currentStateId == StateId.Attack || currentStateId == StateId.EffectiveAttack)
                 {
                     Vector2 otherPos;
                     UnitState_DistanceAttackFormation otherFormationState = unitByIndex.stateMachine.GetState(currentStateId) as UnitState_DistanceAttackFormation;
@@ -135,14 +135,14 @@ public class UnitState_DistanceAttackFormation : UnitState
         base.Update();
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         float maxStep = owner.spreadsheet.movementPerCycle;
         Vector2 toTarget = targetPosition - owner.position2D;
         if (toTarget.sqrMagnitude <= maxStep * 1.1f)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
         toTarget = DEMath.MakeLength(toTarget, owner.spreadsheet.movementPerCycle);

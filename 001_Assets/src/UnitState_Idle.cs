@@ -52,7 +52,7 @@ public class UnitState_Idle : UnitState
             idleTimer = 0;
         }
         findTargetLoadBalancer = 1000000;
-        if (previousState == 5 && DoFindTargetAndPursue())
+        if (previousState == StateId.Pursue && DoFindTargetAndPursue())
         {
             return;
         }
@@ -80,7 +80,7 @@ public class UnitState_Idle : UnitState
             owner.targetObject = findTarget();
             if (owner.targetObject != null)
             {
-                SetState(5);
+                SetState(StateId.Pursue);
                 return true;
             }
             if (findSecondaryTarget != null)
@@ -88,7 +88,7 @@ public class UnitState_Idle : UnitState
                 owner.targetObject = findSecondaryTarget();
                 if (owner.targetObject != null)
                 {
-                    SetState(5);
+                    SetState(StateId.Pursue);
                     return true;
                 }
             }
@@ -98,13 +98,13 @@ public class UnitState_Idle : UnitState
 
     public override void Update()
     {
-        if (owner.IsSheltered() && SetState(2))
+        if (owner.IsSheltered() && SetState(StateId.IdleSheltered))
         {
             return;
         }
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         findTargetLoadBalancer++;
@@ -126,12 +126,12 @@ public class UnitState_Idle : UnitState
             int num = --idleTimer;
             if (num <= 0)
             {
-                SetState(8);
+                SetState(StateId.IdleMove);
             }
         }
-        if (owner.house != null && !(owner.house is DEObject_House) && owner.house.hitPoints > 0f && owner.stateMachine.GetState(2) != null)
+        if (owner.house != null && !(owner.house is DEObject_House) && owner.house.hitPoints > 0f && owner.stateMachine.GetState(StateId.IdleSheltered) != null)
         {
-            SetState(8);
+            SetState(StateId.IdleMove);
         }
     }
 

@@ -26,7 +26,7 @@ public class UnitState_IdleMove : UnitState
             wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, idlePosition, false, true, true);
             if (wayPoints == null)
             {
-                SetState(1);
+                SetState(StateId.Idle_WithDelay);
                 return;
             }
             Vector2 inDirection = wayPoints[0].GetPosition() - owner.position2D;
@@ -34,7 +34,7 @@ public class UnitState_IdleMove : UnitState
         }
         else
         {
-            SetState(0);
+            SetState(StateId.Idle);
         }
     }
 
@@ -58,7 +58,7 @@ public class UnitState_IdleMove : UnitState
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         if (wayPoints == null || wayPoints.Count == 0)
@@ -83,7 +83,7 @@ public class UnitState_IdleMove : UnitState
 
     private void DefaultReachDestinationFunc()
     {
-        SetState(0);
+        SetState(StateId.Idle);
     }
 
     public delegate void ReachDestinationFunc();

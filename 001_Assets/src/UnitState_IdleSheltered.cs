@@ -38,12 +38,12 @@ public class UnitState_IdleSheltered : UnitState
 		if (!IsStillSheltered())
 		{
 			owner.SetPosition((Vector3)owner.position2D);
-			SetState(0);
+			SetState(StateId.Idle);
 			return;
 		}
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 			return;
 		}
 		findTargetLoadBalancer++;
@@ -57,7 +57,7 @@ public class UnitState_IdleSheltered : UnitState
 				if ((target.position2D - owner.position2D).sqrMagnitude <= attackRange * attackRange)
 				{
 					owner.targetObject = target;
-					SetState(3);
+					SetState(StateId.Attack);
 					return;
 				}
 			}
@@ -66,7 +66,7 @@ public class UnitState_IdleSheltered : UnitState
 		{
 			owner.animPlayer.SetFrameNumber(0);
 		}
-		timer -= 0.0166666675f;
+		timer -= DE.gameFrameLength;
 		if (timer <= 0f && owner is DEObject_Unit_RangeAttack)
 		{
 			if (owner.world.random.next < 0.6f)

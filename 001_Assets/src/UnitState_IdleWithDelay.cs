@@ -18,13 +18,13 @@ public class UnitState_IdleWithDelay : UnitState
 	{
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 			return;
 		}
 		updateCount += 1f;
 		if (updateCount > (float)(60u + owner.world.random.nextUint % 120u))
 		{
-			SetState(0);
+			SetState(StateId.Idle);
 		}
 	}
 }

@@ -19,7 +19,7 @@ public class UnitState_Jailed : UnitState
 		int num = cyclesToGo--;
 		if (num <= 0)
 		{
-			SetState(19);
+			SetState(StateId.JailedMove);
 		}
 	}
 }
