@@ -159,7 +159,7 @@ public abstract class DEObject_Unit : DEObject
 			}
 			else
 			{
-				DEDebug.LogError.Invoke("Not possible to convert bounding shape of unit. Returning default value."); 
+				DEDebug.LogError("Not possible to convert bounding shape of unit. Returning default value."); 
 				return new FShape_Rect(position2D, Vector2.one);
 			}
 		}
@@ -188,7 +188,7 @@ public abstract class DEObject_Unit : DEObject
 		}
 		else
 		{
-			DEDebug.LogError.Invoke("Unable to go to target location");
+			DEDebug.LogError("Unable to go to target location");
 		}
 	}
 
@@ -546,7 +546,7 @@ public abstract class DEObject_Unit : DEObject
 					HousedUnit housedUnit = house.GetHousedUnit(this);
 					if(housedUnit == null)
 					{
-						DEDebug.LogWarning.Invoke("Unit with a house doesn't have a housed unit");
+						DEDebug.LogWarning("Unit with a house doesn't have a housed unit");
 						return;
 					}
 

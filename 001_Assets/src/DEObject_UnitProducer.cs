@@ -51,7 +51,7 @@ public abstract class DEObject_UnitProducer : DEObject_PopulatableStructure
 		DEObject_Unit theUnit = DEObjectFactory.Create<DEObject_Unit>(message.GetString("objectTypeId"));
 		if(theUnit == null)
 		{
-			DEDebug.LogError.Invoke("Cannot create unit: "+message.GetString("objectTypeId"));
+			DEDebug.LogError("Cannot create unit: "+message.GetString("objectTypeId"));
 			return false;
 		}
 

@@ -268,7 +268,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 	public virtual Vector3 GetRelativeIdlePositionForHousedUnit(DEObject_Unit unit)
 	{
 		if (!IsHoused (unit)) {
-			DEDebug.LogWarning.Invoke("This unit is not housed here.");
+			DEDebug.LogWarning("This unit is not housed here.");
 		}
 		return new Vector3(0.1f, -0.1f, -1f);
 	}
@@ -285,53 +285,53 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 			int nextSpace = spreadsheet.housingSpace;
 			--level;
 			if (nextSpace > 0) {
-				addContentLine.Invoke(UIText.Get("housing_space"), 
+				addContentLine(UIText.Get("housing_space"), 
 					UpgradeDeltaDelegate(prevSpace, nextSpace));
 				prevSpace = CalcBonusHousingSpace ();
 				++level;
 				nextSpace = CalcBonusHousingSpace ();
 				--level;
 				if (nextSpace > 0) {
-					addContentLine.Invoke (UIText.Get ("housing_space_bonus"), 
+					addContentLine (UIText.Get ("housing_space_bonus"), 
 						UpgradeDeltaDelegate (prevSpace, nextSpace));
 
 					prevSpace = CalcHousingSpace ();
 					++level;
 					nextSpace = CalcHousingSpace ();
 					--level;
-					addContentLine.Invoke (UIText.Get ("housing_space_total"), 
+					addContentLine (UIText.Get ("housing_space_total"), 
 						UpgradeDeltaDelegate (prevSpace, nextSpace));
 				}
 			} 
 		} else if (spreadsheet.housingSpace > 0) {
-			addContentLine.Invoke(UIText.Get("housing_space"), 
+			addContentLine(UIText.Get("housing_space"), 
 				delegate() {
 				return spreadsheet.housingSpace.ToString();
 			});
 
 			if (CalcBonusHousingSpace () > 0) {
-				addContentLine.Invoke (UIText.Get ("housing_space_bonus"), 
+				addContentLine (UIText.Get ("housing_space_bonus"), 
 					delegate() {
 						return "#FFFF00FF+" + CalcBonusHousingSpace ().ToString ();
 					});
 
-				addContentLine.Invoke (UIText.Get ("housing_space_total"), 
+				addContentLine (UIText.Get ("housing_space_total"), 
 					delegate() {
 						return "#55FF55FF" + CalcHousingSpace ();
 					});
 			}
 		}
 
-		addContentLine.Invoke(null, null, true);
+		addContentLine(null, null, true);
 
 		//How many units are housed/supported here.
 		if (CalcHousingSpace() > 0 && !(this is DEObject_Hutch)) {
-			addContentLine.Invoke (UIText.Get ("housing_space_used"), 
+			addContentLine (UIText.Get ("housing_space_used"), 
 				delegate() {
 				return usedHousingSpace.ToString ();
 			});
 		}
-		addContentLine.Invoke(null, null, true);
+		addContentLine(null, null, true);
 	}
 
 	public bool SendAsReinforcement(DEObjectDescriptor descriptor)
@@ -359,7 +359,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		//Move away to the right and don't come back.
 		UnitState_IdleMove idleMove = unit.stateMachine.GetState(UnitState_IdleMove.UnitStateId) as UnitState_IdleMove;
 		if (idleMove == null) {
-			DEDebug.LogError.Invoke("Unit doesn't have the UnitState_IdleMove state! Killing it immediately.");
+			DEDebug.LogError("Unit doesn't have the UnitState_IdleMove state! Killing it immediately.");
 			unit.RemoveFromWorld();
 		} else {
 			idleMove.selectIdlePositionFunc = delegate(DEObject_Unit owner, out Vector3 pos)
@@ -379,7 +379,7 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 	{
 		DEObject_Unit unit = LocateAndUnhouseUnit(world, descriptorData);
 		if (unit == null) {
-			DEDebug.LogError.Invoke ("DoUnitDispatch - failed locating unit");
+			DEDebug.LogError ("DoUnitDispatch - failed locating unit");
 			return 0;
 		}
 
@@ -397,10 +397,10 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		HousedUnit unit = null;
 		DEObjectDescriptor unitDescriptor = DEObjectDescriptor.FromData (unitDescriptorData);
 		if (unitDescriptor == null) {
-			DEDebug.LogError.Invoke ("Unable to restore unit descriptor");
+			DEDebug.LogError ("Unable to restore unit descriptor");
 			return null;
 		}
-		DEDebug.Log.Invoke("unitDescriptor.houseId=" + unitDescriptor.houseId + " unitDescriptor.level=" + unitDescriptor.level + " unitDescriptor.objectTypeId = " + unitDescriptor.objectTypeId);
+		DEDebug.Log("unitDescriptor.houseId=" + unitDescriptor.houseId + " unitDescriptor.level=" + unitDescriptor.level + " unitDescriptor.objectTypeId = " + unitDescriptor.objectTypeId);
 
 		///////////
 		// Find the available units.
@@ -408,8 +408,8 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 		List<HousedUnit> availableUnits = world.ListAvailableUnits(false);
 		for(int i = 0; i < availableUnits.Count; i++) {
 			if (availableUnits[i].obj != null) {
-				DEDebug.Log.Invoke("availableUnits[i].objectTypeId = " + availableUnits[i].objectTypeId);
-				DEDebug.Log.Invoke("availableUnits[i].level = " + availableUnits[i].level);
+				DEDebug.Log("availableUnits[i].objectTypeId = " + availableUnits[i].objectTypeId);
+				DEDebug.Log("availableUnits[i].level = " + availableUnits[i].level);
 
 				if (availableUnits[i].objectTypeId == unitDescriptor.objectTypeId &&
 				    availableUnits[i].level == unitDescriptor.level) {
@@ -419,11 +419,11 @@ public abstract class DEObject_UnitStorage : DEObject_Structure
 			}
 		}
 		if (unit == null || unit.obj == null) {
-			DEDebug.LogError.Invoke ("Unable to locate unit to dispatch!!");
+			DEDebug.LogError ("Unable to locate unit to dispatch!!");
 			return null;
 		}
 		if (!world.HasUnit(unit, true)) {
-			DEDebug.LogError.Invoke ("Unable to re-house unit");
+			DEDebug.LogError ("Unable to re-house unit");
 			return null;
 		}
 		unit.obj.house = null;

@@ -20,15 +20,15 @@ public abstract class DEObject_Unit_RangeAttack : DEObject_Unit_Character
 			float nextRange = spreadsheet.attackRange;
 			level -= 1;
 			if (prevRange > 0 || nextRange > 0) {
-				addContentLine.Invoke (UIText.Get ("attack_range"),
+				addContentLine (UIText.Get ("attack_range"),
 					UpgradeDeltaDelegate (prevRange, nextRange));
 			}
 		} else {
-			addContentLine.Invoke(UIText.Get("attack_range"), 
+			addContentLine(UIText.Get("attack_range"), 
 				delegate() {
 					return spreadsheet.attackRange.ToString();
 				});	
 		}
-		addContentLine.Invoke (null, null, true);
+		addContentLine (null, null, true);
 	}
 }

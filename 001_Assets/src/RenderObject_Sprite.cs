@@ -8,7 +8,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		this.zOffset = 0f;
 		if (spriteDescriptor == null || spriteDescriptor.Length <= 0)
 		{
-			DEDebug.LogError.Invoke("spriteDescriptor is invalid");
+			DEDebug.LogError("spriteDescriptor is invalid");
 		}
 		string spritePath = spriteDescriptor;
 		int separatorIndex = spriteDescriptor.IndexOf("@");
@@ -23,7 +23,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 			}
 			else
 			{
-				DEDebug.Log.Invoke("Failed parsing custom offset for spriteDescriptor: " + spriteDescriptor);
+				DEDebug.Log("Failed parsing custom offset for spriteDescriptor: " + spriteDescriptor);
 			}
 		}
 		separatorIndex = spritePath.IndexOf("/");
@@ -45,7 +45,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		this.spriteId = spriteId;
 		if (spriteId == null || spriteId.Length <= 0)
 		{
-			DEDebug.LogError.Invoke("spriteId is invalid");
+			DEDebug.LogError("spriteId is invalid");
 		}
 	}
 
@@ -75,7 +75,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 			UISprite sprite = textureAtlas.FindSprite(this.spriteId);
 			if (sprite == null)
 			{
-				DEDebug.LogError.Invoke("Couldn't locate sprite " + this.spriteId);
+				DEDebug.LogError("Couldn't locate sprite " + this.spriteId);
 			}
 			return sprite;
 		}
@@ -113,7 +113,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 		UISprite sprite = this.GetSprite();
 		if (sprite == null)
 		{
-			DEDebug.LogError.Invoke("Couldn't find sprite for object: " + this.deObject.objectTypeId);
+			DEDebug.LogError("Couldn't find sprite for object: " + this.deObject.objectTypeId);
 			return null;
 		}
 		UIControl_DrawCall spriteDrawCall = UISystem.CreateControl<UIControl_DrawCall>("sprite_drawcall");

@@ -57,7 +57,7 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 			
 			if(!helper.Configure(firstItem.objectTypeId, firstItem.level))
 			{
-				DEDebug.LogError.Invoke("Unable to create unit: "+ firstItem.objectTypeId);
+				DEDebug.LogError("Unable to create unit: "+ firstItem.objectTypeId);
 				RemoveAt(0);
 				continue;
 			}
