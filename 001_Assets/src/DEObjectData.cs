@@ -811,8 +811,7 @@ public class DEObjectData
 		if (bytes != null && bytes.Length > 0)
 		{
 			DEBufferReader reader = new DEBufferReader(bytes);
-			byte dataVersion = reader.ReadByte();
-			return dataVersion;
+			return reader.ReadByte();
 		}else{
 			return -1;
 		}

@@ -303,8 +303,7 @@ public class RenderObject
 		float metric = 50f - position.x + position.y;
 		metric /= 100f;
 
-		float finalZOffset = farZOffset - (metric * originalPositionZOffset);
-		return finalZOffset;
+		return farZOffset - (metric * originalPositionZOffset);
 	}
 
 	public static float ComputeZOffset(Vector3 position, float farZOffset = RenderZOffsets.STRUCTURES_BACK, float nearZOffset = RenderZOffsets.STRUCTURES_FRONT)
@@ -315,8 +314,7 @@ public class RenderObject
 		float metric = 50f - position.x + (3*position.z) + position.y;
 		metric /= 100f;
 		
-		float finalZOffset = farZOffset - (metric * originalPositionZOffset);
-		return finalZOffset;
+		return farZOffset - (metric * originalPositionZOffset);
 	}
 
 	public virtual Vector3 GetProjectileOrigin()

@@ -226,9 +226,7 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 		DateTime now = world.now;
 
 		TimeSpan timeSomethingTookToCreate = now.Subtract(dateTimeStarted);
-		TimeSpan timeLeft = helper.timeToTrain.Subtract(timeSomethingTookToCreate);
-		
-		return timeLeft;
+		return helper.timeToTrain.Subtract(timeSomethingTookToCreate);
 	}
 
 	/// <summary>

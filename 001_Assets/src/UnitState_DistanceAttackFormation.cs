@@ -110,7 +110,6 @@ public class UnitState_DistanceAttackFormation : UnitState
         Vector2 normalized = (target - probePos).normalized;
         Vector2 step = normalized * stepLength;
         int lastTileIndex = -1;
-        Vector2 vector4;
         do
         {
             probePos += step;
@@ -123,10 +122,8 @@ public class UnitState_DistanceAttackFormation : UnitState
                 }
                 lastTileIndex = tileIndex;
             }
-            Vector2 vector3 = probePos - target;
-            vector4 = vector3;
         }
-        while (vector4.sqrMagnitude > stepLength);
+        while ((probePos - target).sqrMagnitude > stepLength);
         return true;
     }
 

@@ -46,8 +46,7 @@ public class UnitState_Idle : UnitState
         {
             idleTimer = 400;
         }
-        int num = activeCount++;
-        if (num == 0)
+        if (activeCount++ == 0)
         {
             idleTimer = 0;
         }
@@ -123,8 +122,7 @@ public class UnitState_Idle : UnitState
         }
         if (owner.friendly)
         {
-            int num = --idleTimer;
-            if (num <= 0)
+            if (--idleTimer <= 0)
             {
                 SetState(StateId.IdleMove);
             }

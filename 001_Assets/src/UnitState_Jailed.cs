@@ -16,8 +16,7 @@ public class UnitState_Jailed : UnitState
 	public override void Update()
 	{
 		base.Update();
-		int num = cyclesToGo--;
-		if (num <= 0)
+		if (cyclesToGo-- <= 0)
 		{
 			SetState(StateId.JailedMove);
 		}

@@ -117,8 +117,7 @@ public class UnitState_Retreat : UnitState
 				return false;
 			}
 	
-			var b = (o.position2D - owner.position2D).sqrMagnitude < attackRange * attackRange;
-			return b;
+			return (o.position2D - owner.position2D).sqrMagnitude < attackRange * attackRange;
 		});
 
 		return target;
