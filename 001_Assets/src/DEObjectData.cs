@@ -772,7 +772,7 @@ public class DEObjectData
 				MemoryStream stream = new MemoryStream(bytes);
 				T obj = Serializer.Deserialize<T>(stream);
 				
-				return (T)obj;
+				return obj;
 			}
 			catch(Exception e)
 			{
@@ -972,7 +972,7 @@ public class DEObjectData
 				writer.AddInt(entry.Value.Length);
 				for (int i = 0; i < entry.Value.Length; i++)
 				{
-					writer.AddByte((byte)entry.Value[i]);
+					writer.AddByte(entry.Value[i]);
 				}
 			}
 		}
@@ -1365,7 +1365,7 @@ public class DEObjectData
 				writer.AddInt(entry.Value.Length);
 				for (int i = 0; i < entry.Value.Length; i++)
 				{
-					writer.AddByte((byte)entry.Value[i]);
+					writer.AddByte(entry.Value[i]);
 				}
 			}
 		}

@@ -51,13 +51,13 @@ public class DEObject_Projectile_MachineGunShot : DEObject_Projectile
 
         if (initialDistance < 0)
         {
-            initialDistance = (float)(target.position2D - position2D).magnitude;
+            initialDistance = (target.position2D - position2D).magnitude;
             initialHeight = position3D.z;
         }
 
         float step = 0.35f;
         UnityEngine.Vector2 diff = target.position2D - position2D;
-        float dist = (float)diff.magnitude;
+        float dist = diff.magnitude;
         float z;
 
         if (dist > step)

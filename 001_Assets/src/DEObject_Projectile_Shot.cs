@@ -44,12 +44,12 @@ public class DEObject_Projectile_Shot : DEObject_Projectile
 
         if (initialDistance < 0)
         {
-            initialDistance = (float)(target.position2D - position2D).magnitude;
+            initialDistance = (target.position2D - position2D).magnitude;
             initialHeight = position3D.z;
         }
 
         UnityEngine.Vector2 diff = target.position2D - position2D;
-        float dist = (float)diff.magnitude;
+        float dist = diff.magnitude;
         float z;
 
         if (dist > step)

@@ -249,7 +249,7 @@ public abstract class DEObject_Unit : DEObject
 	{
 		if( (_verticalPos > 0 && house == null) || ( house != null && house.hitPoints <= 0) )
 		{
-			if(this.stateMachine.currentStateId != (int)UnitState.Dying && this.stateMachine.currentStateId != (int)UnitState.DyingTransport)
+			if(this.stateMachine.currentStateId != UnitState.Dying && this.stateMachine.currentStateId != UnitState.DyingTransport)
 				this._verticalPos = 0;
 		}
 

@@ -4,13 +4,13 @@ public class DEObject_Vehicle_CarBomb : DEObject_Vehicle
 {
 	public DEObject_Vehicle_CarBomb()
 	{
-		stateMachine.RegisterState(new UnitState_Vehicle_Idle(this), (int)UnitState.Idle);
-		stateMachine.RegisterState(new UnitState_Vehicle_IdleMove(this), (int)UnitState.IdleMove);
-		stateMachine.RegisterState(new UnitState_CarBomb_Dead(this), (int)UnitState.Die);
-		stateMachine.RegisterState(new UnitState_CarBomb_Deploy(this), (int)UnitState.Vehicle_Deploy);
-		stateMachine.RegisterState(new UnitState_CarBomb_Pursue(this), (int)UnitState.Pursue_Melee);
-		stateMachine.RegisterState(new UnitState_Vehicle_RetreatWait(this), (int)UnitState.Retreat);
-		stateMachine.RegisterState(new UnitState_Vehicle_RetreatPursue(this), (int)UnitState.RetreatPursue);
+		stateMachine.RegisterState(new UnitState_Vehicle_Idle(this), UnitState.Idle);
+		stateMachine.RegisterState(new UnitState_Vehicle_IdleMove(this), UnitState.IdleMove);
+		stateMachine.RegisterState(new UnitState_CarBomb_Dead(this), UnitState.Die);
+		stateMachine.RegisterState(new UnitState_CarBomb_Deploy(this), UnitState.Vehicle_Deploy);
+		stateMachine.RegisterState(new UnitState_CarBomb_Pursue(this), UnitState.Pursue_Melee);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatWait(this), UnitState.Retreat);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatPursue(this), UnitState.RetreatPursue);
 		SetState(UnitState.Idle);
 	}
 

@@ -6,14 +6,14 @@ public class DEObject_Vehicle_Van : DEObject_Vehicle
 {
 	public DEObject_Vehicle_Van()
 	{
-		stateMachine.RegisterState(new UnitState_Vehicle_Idle(this), (int)UnitState.Idle);
-		stateMachine.RegisterState(new UnitState_Vehicle_IdleMove(this), (int)UnitState.IdleMove);
-		stateMachine.RegisterState(new UnitState_Vehicle_Dead(this), (int)UnitState.Die);
-		stateMachine.RegisterState(new UnitState_Vehicle_Deploy(this), (int)UnitState.Vehicle_Deploy);
-		stateMachine.RegisterState(new UnitState_Vehicle_Pursue(this), (int)UnitState.Pursue_Melee);
-		stateMachine.RegisterState(new UnitState_Vehicle_RetreatWait(this), (int)UnitState.Retreat);
-		stateMachine.RegisterState(new UnitState_Vehicle_RetreatPursue(this), (int)UnitState.RetreatPursue);
-		stateMachine.RegisterState(new UnitState_Vehicle_PursuePosition(this), (int)UnitState.Pursue_Position);
+		stateMachine.RegisterState(new UnitState_Vehicle_Idle(this), UnitState.Idle);
+		stateMachine.RegisterState(new UnitState_Vehicle_IdleMove(this), UnitState.IdleMove);
+		stateMachine.RegisterState(new UnitState_Vehicle_Dead(this), UnitState.Die);
+		stateMachine.RegisterState(new UnitState_Vehicle_Deploy(this), UnitState.Vehicle_Deploy);
+		stateMachine.RegisterState(new UnitState_Vehicle_Pursue(this), UnitState.Pursue_Melee);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatWait(this), UnitState.Retreat);
+		stateMachine.RegisterState(new UnitState_Vehicle_RetreatPursue(this), UnitState.RetreatPursue);
+		stateMachine.RegisterState(new UnitState_Vehicle_PursuePosition(this), UnitState.Pursue_Position);
 		SetState(UnitState.Idle);
 	}
 

@@ -33,7 +33,7 @@ public class DEObject_Wall : DEObject_Structure
 
 	public override int ComputePower()
 	{
-		return (int)this.level * 1;
+		return this.level;
 	}
 
 

@@ -30,8 +30,8 @@ public class GameScreen_Town_Battle_Attack_SinglePlayer : GameScreen_Town_Battle
 		
 		DESinglePlayerLevelInfo levelInfo = Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[levelId];
 		int availableCash, availableLifeForce, unusedStorage;
-		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.Currency0, out availableCash, out unusedStorage);
-		(world as DEGameState).CalcTotalCurrencyAvailableForLoot(DECurrencyType.LifeForce, out availableLifeForce, out unusedStorage);
+		world.CalcTotalCurrencyAvailableForLoot(DECurrencyType.Currency0, out availableCash, out unusedStorage);
+		world.CalcTotalCurrencyAvailableForLoot(DECurrencyType.LifeForce, out availableLifeForce, out unusedStorage);
 		// Remove currency until we have 'left' amounts left
 		DeductCurrencyIncludingStorages(world, DECurrencyType.Currency0, (availableCash - levelInfo.currency0Left));
 		DeductCurrencyIncludingStorages(world, DECurrencyType.LifeForce, (availableLifeForce - levelInfo.currency1Left));

@@ -68,7 +68,7 @@ public static class PopupWindow_Objectives {
     private static void ClaimObjective(int objectiveId, UIControl_Container item) {
         DEObjective objective = Game.lastKnownHomeTown.objectives.GetById(objectiveId);
         int freeSpace;
-        if (!Game.lastKnownHomeTown.HasSpaceToDeposit(objective.reward, out freeSpace) && ((UIControl_Container)Map.mapRoot).FindHandler<UIHandler_TutorialController>() == null) {
+        if (!Game.lastKnownHomeTown.HasSpaceToDeposit(objective.reward, out freeSpace) && Map.mapRoot.FindHandler<UIHandler_TutorialController>() == null) {
             DECurrencyAmount amountLeftInStorage = DECurrencyAmount.Create(objective.reward.currencyType, objective.reward.amount - freeSpace);
             PopupWindows.DisplayConfirmPopUp(Priralin.UIText.Get("info"), Priralin.UIText.Get("objective_collect_warning", objective.reward.ToUIString(), amountLeftInStorage.ToUIString()), () => {
                 PopupWindow_Objectives.SendClaimObjectiveMessage(objective, item);

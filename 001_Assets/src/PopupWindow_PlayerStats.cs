@@ -2,7 +2,7 @@ using Priralin;
 
 public static class PopupWindow_PlayerStats {
     public static UIControl_Container Display() {
-        return (Game.uiDrawCall as UIControl_Container).Add(PopupWindows.CreatePopUpWindowWithContents(Priralin.UIText.Get("stats"), 90, 90, CreateStatsFor(Game.lastKnownHomeTown), null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null), true, -1);
+        return Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(Priralin.UIText.Get("stats"), 90, 90, CreateStatsFor(Game.lastKnownHomeTown), null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null), true, -1);
     }
 
     private static UIControl_Container CreateStatsFor(DEGameState gameState) {

@@ -34,7 +34,7 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
             () => UIGroupState.researchWindow,
             (bool v) => UIGroupState.researchWindow = v);
 
-        (Game.uiDrawCall as UIControl_Container).Add(window, true, -1);
+        Game.uiDrawCall.Add(window, true, -1);
 
         PopUpWindow_HorizontalScroll<DEObject_Structure>.Display_End(window, 65);
     }
@@ -64,7 +64,7 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
                 }
                 (control as UIControl_Label).text = progressText;
                 return true;
-            }, (UIControlHandler_Delegate.ClickDelegateFunc)null, (UIControlHandler_Delegate.DragOutDelegateFunc)null)
+            }, null, null)
         );
 
         return progressLabel;
@@ -143,7 +143,7 @@ public class PopupWindow_Research : PopUpWindow_HorizontalScroll<DEObject_Struct
                 UIGroup.DisableButton(button, true);
             }
             return true;
-        }), (UIControlHandler_Delegate.ClickDelegateFunc)null, (UIControlHandler_Delegate.DragOutDelegateFunc)null);
+        }), null, null);
 
         return button;
     }

@@ -279,7 +279,7 @@ public class PopupWindow_Train : PopUpWindow_HorizontalScroll<DEObject_Structure
 			            														{
 			                														PopupWindows.DisplayInfoPopUp(obj);			            
 			           															});
-		(trainUnitButton as UIControl).MakeInfoUnique().id = obj.objectTypeId + "_TrainButton";
+		trainUnitButton.MakeInfoUnique().id = obj.objectTypeId + "_TrainButton";
 													
 		
 		return trainUnitButton;

@@ -92,7 +92,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 
 	protected void CreateDrawCall()
 	{
-		if (this.parent != null && this.parent is RenderObject_Renderable && (this.parent as RenderObject_Renderable).GetDrawCall() != null)
+		if (this.parent != null && this.parent is RenderObject_Renderable && this.parent.GetDrawCall() != null)
 		{
 			this.drawCall = this.CreateDrawCallControl();
 			if (this.drawCall == null)
@@ -100,7 +100,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 				return;
 			}
 			this.UpdatePosition();
-			(this.parent as RenderObject_Renderable).GetDrawCall().Add<UIControl_DrawCall>(this.drawCall, true, -1);
+			this.parent.GetDrawCall().Add<UIControl_DrawCall>(this.drawCall, true, -1);
 			this.UpdateDrawOrder();
 			this.drawCall.Update();
 			this.drawCall.GetGameObject().isStatic = true;
@@ -155,7 +155,7 @@ public class RenderObject_Sprite : RenderObject_Renderable
 			return this.customOffset;
 		}
 		UISprite sprite = this.GetSprite();
-		return new UnityEngine.Vector2((float)sprite.GetXOffset(), (float)sprite.GetYOffset());
+		return new UnityEngine.Vector2(sprite.GetXOffset(), sprite.GetYOffset());
 	}
 
 	public void UpdateDrawOrder()

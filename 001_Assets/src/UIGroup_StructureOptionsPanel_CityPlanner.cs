@@ -76,7 +76,7 @@ public class UIGroup_StructureOptionsPanel_CityPlanner : UIGroup_StructureOption
 			
 			UIGroupState.structureOptionsPanelButtonCount = addedCount;
 			
-			((UIControl_Container)Game.uiDrawCall).Add<UIControl_Container>(currentPanel, true, -1);
+			Game.uiDrawCall.Add<UIControl_Container>(currentPanel, true, -1);
 		}
 	}
 	

@@ -55,7 +55,7 @@ public class UIGroup_UserMessages : UIGroup
 		{
 			drawCall = UISystem.CreateControl<UIControl_DrawCall>("userMessage");
 			drawCall.info.zOffset = RenderZOffsets.UI_MESSAGES;
-			((UIControl_Container)Game.uiDrawCall).Add<UIControl_DrawCall>(drawCall, true, -1);
+			Game.uiDrawCall.Add<UIControl_DrawCall>(drawCall, true, -1);
 		}		
 		if (drawCall != null)
 		{

@@ -12,7 +12,7 @@ public class UIHandler_EnableWhenObjectivesClaimable : UIButtonClickHandler {
 
 		if (updateLoadBalancer++ % 183 == 0) {
             // Sorry for the abuse. I'm just trying to make sure this doesn't show during tutorial.
-				if (Map.mapRoot != null && (Map.mapRoot as UIControl_Container).FindHandler<UIHandler_TutorialController>() != null){
+				if (Map.mapRoot != null && Map.mapRoot.FindHandler<UIHandler_TutorialController>() != null){
 					owner.visible = false;
 					return true;
 				}

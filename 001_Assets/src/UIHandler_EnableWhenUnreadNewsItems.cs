@@ -13,15 +13,15 @@ public class UIHandler_EnableWhenUnreadNewsItems : UIControlHandler {
 		// Don't do this every frame. It's slow.
 		if (Time.frameCount - lastUpdate > 120) {
             // Sorry for the abuse. I'm just trying to make sure this doesn't show during tutorial.
-            if (Map.mapRoot != null && (Map.mapRoot as UIControl_Container).FindHandler<UIHandler_TutorialController>() != null){
+            if (Map.mapRoot != null && Map.mapRoot.FindHandler<UIHandler_TutorialController>() != null){
                 owner.visible = false;
             } else {
                 owner.visible = PopupWindow_News.HasUnreadMessages();
 
                 showWindowUpdateCount++;
                 if (showWindowUpdateCount > 1 && owner.visible 
-                	&& (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("popUpWindow", true) == null 
-                    && Map.mapRoot != null && (Map.mapRoot as UIControl_Container).FindHandler<UIHandler_TutorialController>() == null) {
+                	&& Game.uiDrawCall.FindControl<UIControl_Container>("popUpWindow", true) == null 
+                    && Map.mapRoot != null && Map.mapRoot.FindHandler<UIHandler_TutorialController>() == null) {
                     PopupWindow_News.enableNewsTabNextTime = true;
                     PopupWindow_News.Display();
                 }

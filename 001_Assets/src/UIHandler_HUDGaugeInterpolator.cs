@@ -38,7 +38,7 @@ public class UIHandler_HUDGaugeInterpolator : UIHandler_HUD
 			float percentage = 0f;
 			if (maxValue > 0f)
 			{
-				percentage = (float)currentValue / (float)maxValue;
+				percentage = currentValue / maxValue;
 			}
 			
 			percentage = 0.1f + 0.9f*percentage;

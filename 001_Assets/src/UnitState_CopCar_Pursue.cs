@@ -11,7 +11,7 @@ public class UnitState_CopCar_Pursue : UnitState_Vehicle_Pursue
 	{
 		base.OnStart(previousState);
 
-		if (owner.stateMachine.currentStateId == (int)UnitStates.kPursue)
+		if (owner.stateMachine.currentStateId == UnitStates.kPursue)
 		{
 			AudioManager.Play("game_cop_siren", owner);
 		}

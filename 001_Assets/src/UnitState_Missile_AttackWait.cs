@@ -25,7 +25,7 @@ internal class UnitState_Missile_AttackWait : UnitState
 
 		if (timer > 2f)
 		{
-			SetState((int)UnitStates.kAttack);
+			SetState(UnitStates.kAttack);
 			return;
 		}
 

@@ -11,11 +11,11 @@ public class UnitState_NightClubDeploy : UnitState_Pursue
 
 	public override void OnStart(int previousState)
 	{
-		DEObject_Club clubHouse = (DEObject_Club)(owner.house as DEObject_Club);
+		DEObject_Club clubHouse = owner.house as DEObject_Club;
 		if (clubHouse == null)
 		{
 			DEDebug.LogError("UnitState_NightClubDeploy: Night club not found!");
-			SetState((int)UnitStates.kIdle);
+			SetState(UnitStates.kIdle);
 			return;
 		}
 
@@ -47,7 +47,7 @@ public class UnitState_NightClubDeploy : UnitState_Pursue
 
 	public override bool WithinAttackRangeCallBack()
 	{
-		SetState((int)UnitStates.kIdle);
+		SetState(UnitStates.kIdle);
 		return true;
 	}
 }

@@ -35,7 +35,7 @@ public class UnitState_Retreat : UnitState
 		if (retreatToHere == Vector2.zero)
 		{
 			DEDebug.LogError("target is Vector2.zero");
-			SetState((int)UnitStates.kReset);
+			SetState(UnitStates.kReset);
 			return;
 		}
 
@@ -132,7 +132,7 @@ public class UnitState_Retreat : UnitState
 	{
 		if (owner.hitPoints <= 0)
 		{
-			SetState((int)UnitStates.kReset);
+			SetState(UnitStates.kReset);
 			return;
 		}
 
@@ -156,12 +156,12 @@ public class UnitState_Retreat : UnitState
 
 			if (owner.targetObject != null)
 			{
-				SetState((int)UnitStates.kRetreatEmbark);
+				SetState(UnitStates.kRetreatEmbark);
 
 				//set the target objects state that the unit is embarking
 
 				if (owner != null && owner.targetObject != null)
-					(owner.targetObject as DEObject_Vehicle).stateMachine.SetState((int)UnitStates.kRetreat);
+					(owner.targetObject as DEObject_Vehicle).stateMachine.SetState(UnitStates.kRetreat);
 
 				return;
 			}
@@ -179,7 +179,7 @@ public class UnitState_Retreat : UnitState
 			if (target != null)
 			{
 				owner.targetObject = target;
-				if (SetState((int)UnitStates.kRetreatAttack))
+				if (SetState(UnitStates.kRetreatAttack))
 				{
 					return;
 				}

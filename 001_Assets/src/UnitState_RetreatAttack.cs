@@ -21,20 +21,20 @@ public class UnitState_RetreatAttack : UnitState_Attack_Distance
 		timer -= Time.deltaTime;
 		if (timer <= 0 && owner.animPlayer.GetCurrentFrameNumber() == 0)
 		{
-			SetState((int)UnitStates.kRetreat);
+			SetState(UnitStates.kRetreat);
 		}
 	}
 
 	protected override bool SetState(int stateId)
     {
-        if (stateId == (int)UnitStates.kIdle)
+        if (stateId == UnitStates.kIdle)
         {
-            return base.SetState((int)UnitStates.kRetreat);
+            return base.SetState(UnitStates.kRetreat);
         }
 
-        if (stateId == (int)UnitStates.kReset)
+        if (stateId == UnitStates.kReset)
         {
-            return base.SetState((int)UnitStates.kReset);
+            return base.SetState(UnitStates.kReset);
         }
 
         DEDebug.LogWarning("We don't know how to handle this state with UnitState_RetreatAttack: " + stateId);

@@ -32,7 +32,7 @@ public class UnitState_RetreatPursue : UnitState
 
 		if (owner.hitPoints <= 0)
 		{
-			SetState((int)UnitStates.kReset);
+			SetState(UnitStates.kReset);
 			return;
 		}
 
@@ -41,14 +41,14 @@ public class UnitState_RetreatPursue : UnitState
 				|| owner.targetObject.hitPoints <= 0
 				|| wayPoints.Count == 0)
 		{
-			SetState((int)UnitStates.kRetreat);
+			SetState(UnitStates.kRetreat);
 			return;
 		}
 
 		//in case that the goal has been changed
 		if ((wayPoints[wayPoints.Count - 1].position - owner.targetObject.position2D).sqrMagnitude > 0.5f)
 		{
-			SetState((int)UnitStates.kRetreat);
+			SetState(UnitStates.kRetreat);
 			return;
 		}
 

@@ -16,12 +16,12 @@ public class UnitState_Vehicle_Dead : UnitState {
 		owner.hitPoints = 0;
 
 		//release units inside
-		int nextStateIfUnitGetsDeployed = (int)UnitStates.kIdle;
+		int nextStateIfUnitGetsDeployed = UnitStates.kIdle;
 		switch (previousState) {
-			case (int)UnitStates.kRetreatAttack:
-			case (int)UnitStates.kRetreatEmbark:
-			case (int)UnitStates.kRetreat:
-				nextStateIfUnitGetsDeployed = (int)UnitStates.kRetreat;
+			case UnitStates.kRetreatAttack:
+			case UnitStates.kRetreatEmbark:
+			case UnitStates.kRetreat:
+				nextStateIfUnitGetsDeployed = UnitStates.kRetreat;
 				break;
 			default:
 				//nothing

@@ -12,7 +12,7 @@ class UnitState_Vehicle_Deploy : UnitState
 	{
 		base.OnStart(previousState);
 
-		if (previousState == (int)UnitStates.kPursue) {
+		if (previousState == UnitStates.kPursue) {
 			AudioManager.Play("game_vehicle_brake", owner);
 		}
 
@@ -25,7 +25,7 @@ class UnitState_Vehicle_Deploy : UnitState
 		base.Update();
 		if (owner.hitPoints <= 0)
 		{
-			SetState((int)UnitStates.kReset);
+			SetState(UnitStates.kReset);
 			return;
 		}
 

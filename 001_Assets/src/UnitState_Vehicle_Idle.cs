@@ -17,7 +17,7 @@ class UnitState_Vehicle_Idle : UnitState
 		base.Update();
 		if (owner.hitPoints <= 0)
 		{
-			SetState((int)UnitStates.kReset);
+			SetState(UnitStates.kReset);
 			return;
 		}
 
@@ -30,7 +30,7 @@ class UnitState_Vehicle_Idle : UnitState
 				timer -= UnityEngine.Time.deltaTime;
 				if (timer <= 0)
 				{
-					SetState((int)UnitStates.kStopPursue);
+					SetState(UnitStates.kStopPursue);
 					return;
 				}
 			}
@@ -42,7 +42,7 @@ class UnitState_Vehicle_Idle : UnitState
 
 		if (owner.targetObject != null)
 		{
-			SetState((int)UnitStates.kPursue);
+			SetState(UnitStates.kPursue);
 			return;
 		}
 	}
