@@ -296,18 +296,17 @@ public class RenderObject
 		return null;
 	}
 
-	public static float ComputeZOffset(Vector2 position, float farZOffset = 173.018f, float nearZOffset = -973.02f)
+	public static float ComputeZOffset(Vector2 position, float farZOffset = RenderZOffsets.STRUCTURES_BACK, float nearZOffset = RenderZOffsets.STRUCTURES_FRONT)
 	{
 		float originalPositionZOffset = farZOffset - nearZOffset;
 		
 		float metric = 50f - position.x + position.y;
 		metric /= 100f;
 
-		float finalZOffset = farZOffset - (metric * originalPositionZOffset);
-		return finalZOffset;
+		return farZOffset - (metric * originalPositionZOffset);
 	}
 
-	public static float ComputeZOffset(Vector3 position, float farZOffset = 173.018f, float nearZOffset = -973.02f)
+	public static float ComputeZOffset(Vector3 position, float farZOffset = RenderZOffsets.STRUCTURES_BACK, float nearZOffset = RenderZOffsets.STRUCTURES_FRONT)
 	{
 		float originalPositionZOffset = farZOffset - nearZOffset;
 
@@ -315,8 +314,7 @@ public class RenderObject
 		float metric = 50f - position.x + (3*position.z) + position.y;
 		metric /= 100f;
 		
-		float finalZOffset = farZOffset - (metric * originalPositionZOffset);
-		return finalZOffset;
+		return farZOffset - (metric * originalPositionZOffset);
 	}
 
 	public virtual Vector3 GetProjectileOrigin()

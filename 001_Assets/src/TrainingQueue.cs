@@ -57,7 +57,7 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 			
 			if(!helper.Configure(firstItem.objectTypeId, firstItem.level))
 			{
-				DEDebug.LogError.Invoke("Unable to create unit: "+ firstItem.objectTypeId);
+				DEDebug.LogError("Unable to create unit: "+ firstItem.objectTypeId);
 				RemoveAt(0);
 				continue;
 			}
@@ -226,9 +226,7 @@ public class TrainingQueue : DEObjectDescriptorList<TrainingQueueItem>
 		DateTime now = world.now;
 
 		TimeSpan timeSomethingTookToCreate = now.Subtract(dateTimeStarted);
-		TimeSpan timeLeft = helper.timeToTrain.Subtract(timeSomethingTookToCreate);
-		
-		return timeLeft;
+		return helper.timeToTrain.Subtract(timeSomethingTookToCreate);
 	}
 
 	/// <summary>

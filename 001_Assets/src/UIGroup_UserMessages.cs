@@ -54,8 +54,8 @@ public class UIGroup_UserMessages : UIGroup
 		if (drawCall == null)
 		{
 			drawCall = UISystem.CreateControl<UIControl_DrawCall>("userMessage");
-			drawCall.info.zOffset = -1070f;
-			((UIControl_Container)Game.uiDrawCall).Add<UIControl_DrawCall>(drawCall, true, -1);
+			drawCall.info.zOffset = RenderZOffsets.UI_MESSAGES;
+			Game.uiDrawCall.Add<UIControl_DrawCall>(drawCall, true, -1);
 		}		
 		if (drawCall != null)
 		{

@@ -19,22 +19,22 @@ public class UnitState_Attack_Melee : UnitState_Attack
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         if (owner.targetObject == null || owner.targetObject.hitPoints <= 0f)
         {
             if (owner.animPlayer.GetCurrentFrameNumber() == 0)
             {
-                SetState(0);
+                SetState(StateId.Idle);
             }
             return;
         }
-        float num = owner.ComputeAttackRange() + 0.1f;
-        Vector3 vector = owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D;
-        if (vector.sqrMagnitude > num * num)
+        float attackRange = owner.ComputeAttackRange() + 0.1f;
+        Vector3 toTarget = owner.targetObject.shape.ClosestPoint(owner.position2D) - owner.position2D;
+        if (toTarget.sqrMagnitude > attackRange * attackRange)
         {
-            SetState(0);
+            SetState(StateId.Idle);
             return;
         }
         UISprite currentFrame = owner.animPlayer.GetCurrentFrame();
@@ -48,7 +48,7 @@ public class UnitState_Attack_Melee : UnitState_Attack
             }
         }
         lastFrame = currentFrame;
-        owner.animPlayer.UpdateFacing(vector);
+        owner.animPlayer.UpdateFacing(toTarget);
         UpdateBreakFromWallAttack();
     }
 }

@@ -21,35 +21,35 @@ public class UnitState_DistanceAttackFormation : UnitState
         base.OnStart(previousState);
         if (owner.house != null)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
-        Vector2 vector = owner.targetObject.shape.ClosestPoint(owner.position2D);
-        Vector2 vector2 = owner.position2D - vector;
-        if (vector2.sqrMagnitude < 0.25f || !IsThereAnotherAttackingUnitAtPos(owner.position2D))
+        Vector2 closestPoint = owner.targetObject.shape.ClosestPoint(owner.position2D);
+        Vector2 fromTarget = owner.position2D - closestPoint;
+        if (fromTarget.sqrMagnitude < 0.25f || !IsThereAnotherAttackingUnitAtPos(owner.position2D))
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
-        float magnitude = vector2.magnitude;
-        float num = 8f / (2f * magnitude);
+        float magnitude = fromTarget.magnitude;
+        float spreadAngle = formationLineSize / (2f * magnitude);
         targetPosition = owner.position2D;
         for (int i = 0; i < 18; i++)
         {
-            if (i < 9)
+            if (i < formationLinePositions)
             {
-                int num2 = (i + 2) / 2 * ((i % 2 <= 0) ? 1 : (-1));
-                float offsetAngle = num / 9f * num2;
-                targetPosition = vector + DE.Rotate(vector2, offsetAngle);
+                int slotOffset = (i + 2) / 2 * ((i % 2 <= 0) ? 1 : (-1));
+                float offsetAngle = spreadAngle / formationLinePositions * slotOffset;
+                targetPosition = closestPoint + DE.Rotate(fromTarget, offsetAngle);
                 if (!IsThereAnotherAttackingUnitAtPos(targetPosition) && CanMoveInStraightLineTo(targetPosition) && (!requireCleanShot || owner.HasPositionGotClearShotToTarget(targetPosition)))
                 {
                     break;
                 }
                 continue;
             }
-            int num3 = -4 + (int)(owner.world.random.nextUint % 10);
-            float offsetAngle2 = num / 9f * num3;
-            targetPosition = vector + DE.Rotate(vector2, offsetAngle2);
+            int randomSlot = -4 + (int)(owner.world.random.nextUint % 10);
+            float randomOffsetAngle = spreadAngle / formationLinePositions * randomSlot;
+            targetPosition = closestPoint + DE.Rotate(fromTarget, randomOffsetAngle);
             if (CanMoveInStraightLineTo(targetPosition))
             {
                 if (!requireCleanShot || owner.HasPositionGotClearShotToTarget(targetPosition))
@@ -64,7 +64,7 @@ public class UnitState_DistanceAttackFormation : UnitState
         }
         if (targetPosition == owner.position2D)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
         }
         else
         {
@@ -81,19 +81,19 @@ public class UnitState_DistanceAttackFormation : UnitState
             if (unitByIndex != null && unitByIndex != owner && unitByIndex.friendly == owner.friendly)
             {
                 int currentStateId = unitByIndex.stateMachine.currentStateId;
-                if (currentStateId == 3 || currentStateId == 4)
+                if (currentStateId == StateId.Attack || currentStateId == StateId.EffectiveAttack)
                 {
-                    Vector2 vector;
-                    UnitState_DistanceAttackFormation unitState_DistanceAttackFormation = unitByIndex.stateMachine.GetState(currentStateId) as UnitState_DistanceAttackFormation;
-                    if (unitState_DistanceAttackFormation != null)
+                    Vector2 otherPos;
+                    UnitState_DistanceAttackFormation otherFormationState = unitByIndex.stateMachine.GetState(currentStateId) as UnitState_DistanceAttackFormation;
+                    if (otherFormationState != null)
                     {
-                        vector = unitState_DistanceAttackFormation.targetPosition;
+                        otherPos = otherFormationState.targetPosition;
                     }
                     else
                     {
-                        vector = unitByIndex.position2D;
+                        otherPos = unitByIndex.position2D;
                     }
-                    if ((vector - pos).sqrMagnitude < 0.25f)
+                    if ((otherPos - pos).sqrMagnitude < 0.25f)
                     {
                         return true;
                     }
@@ -105,28 +105,25 @@ public class UnitState_DistanceAttackFormation : UnitState
 
     private bool CanMoveInStraightLineTo(Vector2 target)
     {
-        float num = 0.05f;
-        Vector2 vector = owner.position2D;
-        Vector2 normalized = (target - vector).normalized;
-        Vector2 vector2 = normalized * num;
-        int num2 = -1;
-        Vector2 vector4;
+        float stepLength = 0.05f;
+        Vector2 probePos = owner.position2D;
+        Vector2 normalized = (target - probePos).normalized;
+        Vector2 step = normalized * stepLength;
+        int lastTileIndex = -1;
         do
         {
-            vector += vector2;
-            int num3 = Map.PositionToTileIndex(vector);
-            if (num3 != num2)
+            probePos += step;
+            int tileIndex = Map.PositionToTileIndex(probePos);
+            if (tileIndex != lastTileIndex)
             {
-                if (!owner.world.IsWalkable(num3))
+                if (!owner.world.IsWalkable(tileIndex))
                 {
                     return false;
                 }
-                num2 = num3;
+                lastTileIndex = tileIndex;
             }
-            Vector2 vector3 = vector - target;
-            vector4 = vector3;
         }
-        while (vector4.sqrMagnitude > num);
+        while ((probePos - target).sqrMagnitude > stepLength);
         return true;
     }
 
@@ -135,18 +132,18 @@ public class UnitState_DistanceAttackFormation : UnitState
         base.Update();
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
-        float num = owner.spreadsheet.movementPerCycle;
-        Vector2 vector = targetPosition - owner.position2D;
-        if (vector.sqrMagnitude <= num * 1.1f)
+        float maxStep = owner.spreadsheet.movementPerCycle;
+        Vector2 toTarget = targetPosition - owner.position2D;
+        if (toTarget.sqrMagnitude <= maxStep * 1.1f)
         {
-            SetState(4);
+            SetState(StateId.EffectiveAttack);
             return;
         }
-        vector = DEMath.MakeLength(vector, owner.spreadsheet.movementPerCycle);
-        owner.SetPosition(owner.position2D + vector);
+        toTarget = DEMath.MakeLength(toTarget, owner.spreadsheet.movementPerCycle);
+        owner.SetPosition(owner.position2D + toTarget);
         owner.animPlayer.UpdateFacing(targetPosition - owner.position2D);
     }
 }

@@ -20,13 +20,13 @@ public class UnitState_IdleMove : UnitState
     public override void OnStart(int previousState)
     {
         movementPerCycle = owner.spreadsheet.movementPerCycle;
-        Vector3 vector;
-        if (selectIdlePositionFunc(owner, out vector))
+        Vector3 idlePosition;
+        if (selectIdlePositionFunc(owner, out idlePosition))
         {
-            wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, vector, false, true, true);
+            wayPoints = AStarSolver.FindWaypoints_Attack(owner.world.navigationGrid, owner.position2D, idlePosition, false, true, true);
             if (wayPoints == null)
             {
-                SetState(1);
+                SetState(StateId.Idle_WithDelay);
                 return;
             }
             Vector2 inDirection = wayPoints[0].GetPosition() - owner.position2D;
@@ -34,7 +34,7 @@ public class UnitState_IdleMove : UnitState
         }
         else
         {
-            SetState(0);
+            SetState(StateId.Idle);
         }
     }
 
@@ -58,7 +58,7 @@ public class UnitState_IdleMove : UnitState
     {
         if (owner.hitPoints <= 0f)
         {
-            SetState(9);
+            SetState(StateId.Dead);
             return;
         }
         if (wayPoints == null || wayPoints.Count == 0)
@@ -66,8 +66,8 @@ public class UnitState_IdleMove : UnitState
             reachDestinationFunc();
             return;
         }
-        Vector2 vector = wayPoints[0].GetPosition() - owner.position2D;
-        if (vector.sqrMagnitude <= movementPerCycle * 1.1f)
+        Vector2 step = wayPoints[0].GetPosition() - owner.position2D;
+        if (step.sqrMagnitude <= movementPerCycle * 1.1f)
         {
             wayPoints.RemoveAt(0);
             if (wayPoints.Count == 0)
@@ -76,14 +76,14 @@ public class UnitState_IdleMove : UnitState
                 return;
             }
         }
-        vector = DEMath.MakeLength(vector, movementPerCycle);
-        owner.SetPosition(owner.position2D + vector);
+        step = DEMath.MakeLength(step, movementPerCycle);
+        owner.SetPosition(owner.position2D + step);
         owner.animPlayer.UpdateFacing(wayPoints[0].GetPosition() - owner.position2D);
     }
 
     private void DefaultReachDestinationFunc()
     {
-        SetState(0);
+        SetState(StateId.Idle);
     }
 
     public delegate void ReachDestinationFunc();

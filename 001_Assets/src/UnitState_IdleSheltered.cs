@@ -38,26 +38,26 @@ public class UnitState_IdleSheltered : UnitState
 		if (!IsStillSheltered())
 		{
 			owner.SetPosition((Vector3)owner.position2D);
-			SetState(0);
+			SetState(StateId.Idle);
 			return;
 		}
 		if (owner.hitPoints <= 0f)
 		{
-			SetState(9);
+			SetState(StateId.Dead);
 			return;
 		}
 		findTargetLoadBalancer++;
 		if (findTargetLoadBalancer == 60)
 		{
 			findTargetLoadBalancer = 0;
-			DEObject dEObject = findTarget();
-			if (dEObject != null)
+			DEObject target = findTarget();
+			if (target != null)
 			{
-				float num = owner.ComputeAttackRange();
-				if ((dEObject.position2D - owner.position2D).sqrMagnitude <= num * num)
+				float attackRange = owner.ComputeAttackRange();
+				if ((target.position2D - owner.position2D).sqrMagnitude <= attackRange * attackRange)
 				{
-					owner.targetObject = dEObject;
-					SetState(3);
+					owner.targetObject = target;
+					SetState(StateId.Attack);
 					return;
 				}
 			}
@@ -66,7 +66,7 @@ public class UnitState_IdleSheltered : UnitState
 		{
 			owner.animPlayer.SetFrameNumber(0);
 		}
-		timer -= 0.0166666675f;
+		timer -= DE.gameFrameLength;
 		if (timer <= 0f && owner is DEObject_Unit_RangeAttack)
 		{
 			if (owner.world.random.next < 0.6f)
@@ -94,11 +94,11 @@ public class UnitState_IdleSheltered : UnitState
 
 	private void SetAimingAnim()
 	{
-		Vector2 vector;
-		for (vector = Vector2.zero; vector.sqrMagnitude < 0.01f; vector = new Vector2(-1f + 2f * owner.world.random.next, -1f + 2f * owner.world.random.next))
+		Vector2 aimDirection;
+		for (aimDirection = Vector2.zero; aimDirection.sqrMagnitude < 0.01f; aimDirection = new Vector2(-1f + 2f * owner.world.random.next, -1f + 2f * owner.world.random.next))
 		{
 		}
-		owner.animPlayer.SetAnim("attack", vector);
+		owner.animPlayer.SetAnim("attack", aimDirection);
 		timer = 1f + 1f * owner.world.random.next;
 		aiming = true;
 	}

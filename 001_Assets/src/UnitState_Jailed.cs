@@ -16,10 +16,9 @@ public class UnitState_Jailed : UnitState
 	public override void Update()
 	{
 		base.Update();
-		int num = cyclesToGo--;
-		if (num <= 0)
+		if (cyclesToGo-- <= 0)
 		{
-			SetState(19);
+			SetState(StateId.JailedMove);
 		}
 	}
 }
