@@ -55,25 +55,25 @@ public class DebugRender
 	{
 		for (int i = 0; i < subdivisions; i++)
 		{
-			float num = (float)i * (6.28318548f / (float)subdivisions);
-			DebugRender.DrawMarker(new Vector3(position.x + Mathf.Cos(num) * radius, position.y + Mathf.Sin(num) * radius, position.z), color);
+			float angle = (float)i * (6.28318548f / (float)subdivisions);
+			DebugRender.DrawMarker(new Vector3(position.x + Mathf.Cos(angle) * radius, position.y + Mathf.Sin(angle) * radius, position.z), color);
 		}
 	}
 
 	private static void RenderSprite(string spriteId, Vector3 pos, Color color)
 	{
 		UIControl_DrawCall drawCall = DebugRender.GetDrawCall();
-		UISprite uisprite = drawCall.atlas.FindSprite(spriteId);
-		UIControl_Sprite uicontrol_Sprite = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
-		uicontrol_Sprite.MakeInfoUnique();
-		uicontrol_Sprite.info.spriteId = spriteId;
-		uicontrol_Sprite.info.size = uisprite.originalWidth + "," + uisprite.originalHeight;
-		uicontrol_Sprite.info.SetColor(color);
-		Vector2 vector = Map.MapToUI(pos);
-		vector.x -= (float)(uisprite.originalWidth / 2);
-		vector.y -= (float)(uisprite.originalHeight / 2);
-		uicontrol_Sprite.info.offset = vector.x + "," + vector.y;
-		drawCall.Add<UIControl_Sprite>(uicontrol_Sprite, true, -1);
+		UISprite sprite = drawCall.atlas.FindSprite(spriteId);
+		UIControl_Sprite spriteControl = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
+		spriteControl.MakeInfoUnique();
+		spriteControl.info.spriteId = spriteId;
+		spriteControl.info.size = sprite.originalWidth + "," + sprite.originalHeight;
+		spriteControl.info.SetColor(color);
+		Vector2 spriteOffset = Map.MapToUI(pos);
+		spriteOffset.x -= (float)(sprite.originalWidth / 2);
+		spriteOffset.y -= (float)(sprite.originalHeight / 2);
+		spriteControl.info.offset = spriteOffset.x + "," + spriteOffset.y;
+		drawCall.Add<UIControl_Sprite>(spriteControl, true, -1);
 	}
 
 	public static void DebugNavigationGrid(DEGameState world)
@@ -104,10 +104,10 @@ public class DebugRender
 			return;
 		}
 		Vector2 position = owner.position2D;
-		int num = 6;
-		for (int i = num; i > 0; i--)
+		int markerCount = 6;
+		for (int i = markerCount; i > 0; i--)
 		{
-			DebugRender.DrawMarker(owner.targetObject.shape.FlockingPoint(position, num, owner.world.flockingPointCounter++), Color.red);
+			DebugRender.DrawMarker(owner.targetObject.shape.FlockingPoint(position, markerCount, owner.world.flockingPointCounter++), Color.red);
 		}
 	}
 

@@ -35,22 +35,22 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	public override void Update()
 	{
 		base.Update();
-		bool flag = this.ShouldDisplay();
-		flag = (flag && Game.currentScreenId == GameScreenId.Town_Home);
+		bool shouldShow = this.ShouldDisplay();
+		shouldShow = (shouldShow && Game.currentScreenId == GameScreenId.Town_Home);
 		if (this.showTimer > 0f)
 		{
-			flag = false;
+			shouldShow = false;
 			this.showTimer -= Time.deltaTime;
 		}
-		if (flag)
+		if (shouldShow)
 		{
 			this.randomTimer -= Time.deltaTime;
 		}
-		if (flag && this.drawCall == null && this.randomTimer < 0f)
+		if (shouldShow && this.drawCall == null && this.randomTimer < 0f)
 		{
 			this.CreateDrawCall();
 		}
-		else if (!flag && this.drawCall != null)
+		else if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyDrawCall();
 		}
@@ -64,9 +64,9 @@ public abstract class RenderObject_CollectBubble : RenderObject
 		}
 		this.drawCall.MakeInfoUnique();
 		this.drawCall.info.size = Map.tileWidthPixels * this.bubbleSizeTiles + "," + Map.tileWidthPixels * this.bubbleSizeTiles;
-		Vector2 vector = Map.MapToUI(this.deObject.position2D + this.bubbleOffsetTiles);
-		this.drawCall.info.offset = vector.x + ", " + vector.y;
-		this.drawCall.position = vector;
+		Vector2 bubbleUiPos = Map.MapToUI(this.deObject.position2D + this.bubbleOffsetTiles);
+		this.drawCall.info.offset = bubbleUiPos.x + ", " + bubbleUiPos.y;
+		this.drawCall.position = bubbleUiPos;
 	}
 
 	private void CreateDrawCall()

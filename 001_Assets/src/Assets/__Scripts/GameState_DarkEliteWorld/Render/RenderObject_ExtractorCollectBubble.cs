@@ -7,8 +7,8 @@ public class RenderObject_ExtractorCollectBubble : RenderObject_CollectBubble
 
 	protected override bool ShouldDisplay()
 	{
-		DEObject_Extractor deobject_Extractor = this.deObject as DEObject_Extractor;
-		return this.deObject.hitPoints > 0f && !deobject_Extractor.upgrading && deobject_Extractor.CalcMinutesSinceLastCollectedBasedOnCurrentStorage() > 5f;
+		DEObject_Extractor extractor = this.deObject as DEObject_Extractor;
+		return this.deObject.hitPoints > 0f && !extractor.upgrading && extractor.CalcMinutesSinceLastCollectedBasedOnCurrentStorage() > 5f;
 	}
 
 	protected override void DoCollect()

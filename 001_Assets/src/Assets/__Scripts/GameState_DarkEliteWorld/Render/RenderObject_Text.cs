@@ -33,11 +33,11 @@ public class RenderObject_Text : RenderObject
 	{
 		if (this.drawCall != null)
 		{
-			Vector2 vector = Map.MapToUI(this.deObject.position2D);
-			vector.y -= this.deObject.outerBounds.size.y * Map.tileHeightPixels / 2f + 50f;
+			Vector2 labelUiPos = Map.MapToUI(this.deObject.position2D);
+			labelUiPos.y -= this.deObject.outerBounds.size.y * Map.tileHeightPixels / 2f + 50f;
 			this.drawCall.MakeInfoUnique();
 			this.drawCall.info.size = "20%sl, 1.2%sl";
-			this.drawCall.info.offset = vector.x - (float)((Screen.height <= Screen.width) ? Screen.width : Screen.height) * 0.2f / 2f + "," + vector.y;
+			this.drawCall.info.offset = labelUiPos.x - (float)((Screen.height <= Screen.width) ? Screen.width : Screen.height) * 0.2f / 2f + "," + labelUiPos.y;
 			this.drawCall.info.zOffset = -995f;
 			this.drawCall.DrawCallChanged();
 			this.drawCall.Realign();
@@ -46,10 +46,10 @@ public class RenderObject_Text : RenderObject
 
 	public void SetText(string text)
 	{
-		UIControl_Label uIControl_Label = this.drawCall.FindControl<UIControl_Label>(true);
-		if (uIControl_Label != null && uIControl_Label.text != text)
+		UIControl_Label label = this.drawCall.FindControl<UIControl_Label>(true);
+		if (label != null && label.text != text)
 		{
-			uIControl_Label.text = text;
+			label.text = text;
 		}
 	}
 

@@ -49,48 +49,48 @@ public class RenderObject_TimeDisplay : RenderObject_Text
 
 	public static string SimplifiedTimeDisplay(TimeSpan timeSpan)
 	{
-		string text;
-		string text2;
-		RenderObject_TimeDisplay.SimplifiedTimeDisplay(timeSpan, out text, out text2);
-		return text + " " + text2;
+		string amount;
+		string unit;
+		RenderObject_TimeDisplay.SimplifiedTimeDisplay(timeSpan, out amount, out unit);
+		return amount + " " + unit;
 	}
 
 	public static string TimeSpanToUserFriendlyString(TimeSpan timeSpan, bool includeSeconds = true)
 	{
 		if (timeSpan.TotalDays >= 7.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalDays);
-			return num.ToString() + "d";
+			int days = Mathf.FloorToInt((float)timeSpan.TotalDays);
+			return days.ToString() + "d";
 		}
 		if (timeSpan.TotalDays >= 1.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalDays);
-			return num.ToString() + "d " + Mathf.FloorToInt((float)timeSpan.TotalHours % 24f).ToString() + "h";
+			int days = Mathf.FloorToInt((float)timeSpan.TotalDays);
+			return days.ToString() + "d " + Mathf.FloorToInt((float)timeSpan.TotalHours % 24f).ToString() + "h";
 		}
 		if (timeSpan.TotalHours >= 20.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalHours);
-			return num.ToString() + "h";
+			int hours = Mathf.FloorToInt((float)timeSpan.TotalHours);
+			return hours.ToString() + "h";
 		}
 		if (timeSpan.TotalHours >= 1.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalHours);
-			return num.ToString() + "h " + Mathf.FloorToInt((float)timeSpan.TotalMinutes % 60f).ToString() + "m";
+			int hours = Mathf.FloorToInt((float)timeSpan.TotalHours);
+			return hours.ToString() + "h " + Mathf.FloorToInt((float)timeSpan.TotalMinutes % 60f).ToString() + "m";
 		}
 		if (timeSpan.TotalMinutes >= 30.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
-			return num.ToString() + "m";
+			int minutes = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
+			return minutes.ToString() + "m";
 		}
 		if (timeSpan.TotalMinutes >= 10.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
-			return num.ToString() + "m " + ((!includeSeconds) ? string.Empty : (Mathf.FloorToInt((float)timeSpan.TotalSeconds % 60f).ToString() + "s"));
+			int minutes = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
+			return minutes.ToString() + "m " + ((!includeSeconds) ? string.Empty : (Mathf.FloorToInt((float)timeSpan.TotalSeconds % 60f).ToString() + "s"));
 		}
 		if (timeSpan.TotalMinutes >= 1.0)
 		{
-			int num = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
-			return num.ToString() + "m " + ((!includeSeconds) ? string.Empty : (Mathf.FloorToInt((float)timeSpan.TotalSeconds % 60f).ToString() + "s"));
+			int minutes = Mathf.FloorToInt((float)timeSpan.TotalMinutes);
+			return minutes.ToString() + "m " + ((!includeSeconds) ? string.Empty : (Mathf.FloorToInt((float)timeSpan.TotalSeconds % 60f).ToString() + "s"));
 		}
 		return Mathf.FloorToInt((float)timeSpan.TotalSeconds).ToString() + "s";
 	}

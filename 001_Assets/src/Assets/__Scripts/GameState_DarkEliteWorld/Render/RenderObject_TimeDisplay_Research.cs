@@ -6,19 +6,19 @@ public class RenderObject_TimeDisplay_Research : RenderObject_TimeDisplay
 
 	public override void Update()
 	{
-		DEObject_ResearchFacility deobject_ResearchFacility = this.deObject as DEObject_ResearchFacility;
-		bool flag = deobject_ResearchFacility != null && deobject_ResearchFacility.researching && deobject_ResearchFacility.hitPoints > 0f && !deobject_ResearchFacility.world.battleMode;
-		if (flag && this.drawCall == null)
+		DEObject_ResearchFacility lab = this.deObject as DEObject_ResearchFacility;
+		bool shouldShow = lab != null && lab.researching && lab.hitPoints > 0f && !lab.world.battleMode;
+		if (shouldShow && this.drawCall == null)
 		{
 			this.CreateRender();
 		}
-		if (!flag && this.drawCall != null)
+		if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyRender();
 		}
 		if (this.drawCall != null)
 		{
-			base.SetTimeLeft(deobject_ResearchFacility.researchTimeLeft, null);
+			base.SetTimeLeft(lab.researchTimeLeft, null);
 		}
 	}
 }

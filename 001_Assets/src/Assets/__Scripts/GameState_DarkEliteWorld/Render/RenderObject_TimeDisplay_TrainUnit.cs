@@ -8,14 +8,14 @@ public class RenderObject_TimeDisplay_TrainUnit : RenderObject_TimeDisplay
 
 	public override void Update()
 	{
-		DEObject_UnitProducer deobject_UnitProducer = this.deObject as DEObject_UnitProducer;
-		TimeSpan timeLeftNextItem = deobject_UnitProducer.timeLeftNextItem;
-		bool flag = deobject_UnitProducer != null && deobject_UnitProducer.hitPoints > 0f && !this.deObject.world.battleMode && timeLeftNextItem.TotalSeconds > 0.0 && !deobject_UnitProducer.upgrading;
-		if (flag && this.drawCall == null)
+		DEObject_UnitProducer producer = this.deObject as DEObject_UnitProducer;
+		TimeSpan timeLeftNextItem = producer.timeLeftNextItem;
+		bool shouldShow = producer != null && producer.hitPoints > 0f && !this.deObject.world.battleMode && timeLeftNextItem.TotalSeconds > 0.0 && !producer.upgrading;
+		if (shouldShow && this.drawCall == null)
 		{
 			this.CreateRender();
 		}
-		if (!flag && this.drawCall != null)
+		if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyRender();
 		}

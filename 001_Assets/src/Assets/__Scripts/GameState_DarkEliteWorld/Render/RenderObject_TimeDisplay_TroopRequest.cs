@@ -9,20 +9,20 @@ public class RenderObject_TimeDisplay_TroopRequest : RenderObject_TimeDisplay
 
 	public override void Update()
 	{
-		DEObject_Club deobject_Club = this.deObject as DEObject_Club;
-		bool flag = deobject_Club != null && !deobject_Club.world.battleMode && deobject_Club.totalCostToRequestNow > 0;
-		if (flag && this.drawCall == null)
+		DEObject_Club club = this.deObject as DEObject_Club;
+		bool shouldShow = club != null && !club.world.battleMode && club.totalCostToRequestNow > 0;
+		if (shouldShow && this.drawCall == null)
 		{
 			this.CreateRender();
 			this.Adjust();
 		}
-		if (!flag && this.drawCall != null)
+		if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyRender();
 		}
 		if (this.drawCall != null)
 		{
-			base.SetTimeLeft(deobject_Club.timeToNextRequest, UIText.Get("request_troops_next") + "\n");
+			base.SetTimeLeft(club.timeToNextRequest, UIText.Get("request_troops_next") + "\n");
 		}
 	}
 

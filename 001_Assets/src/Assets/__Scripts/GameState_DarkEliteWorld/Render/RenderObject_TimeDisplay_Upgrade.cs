@@ -6,19 +6,19 @@ public class RenderObject_TimeDisplay_Upgrade : RenderObject_TimeDisplay
 
 	public override void Update()
 	{
-		DEObject_Structure deobject_Structure = this.deObject as DEObject_Structure;
-		bool flag = deobject_Structure != null && deobject_Structure.upgrading && deobject_Structure.hitPoints > 0f && !this.deObject.world.battleMode && Game.currentScreen is GameScreen_Town_Home;
-		if (flag && this.drawCall == null)
+		DEObject_Structure structure = this.deObject as DEObject_Structure;
+		bool shouldShow = structure != null && structure.upgrading && structure.hitPoints > 0f && !this.deObject.world.battleMode && Game.currentScreen is GameScreen_Town_Home;
+		if (shouldShow && this.drawCall == null)
 		{
 			this.CreateRender();
 		}
-		if (!flag && this.drawCall != null)
+		if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyRender();
 		}
 		if (this.drawCall != null)
 		{
-			base.SetTimeLeft(deobject_Structure.timeLeftToUpgrade, null);
+			base.SetTimeLeft(structure.timeLeftToUpgrade, null);
 		}
 	}
 }
