@@ -253,16 +253,16 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
             bool disabledInfoButtons = false;
             events.Add(new IE_Delegate(delegate ()
             {
-                DEObject_LawOffice law2 = EnsureBuildingIsSelected<DEObject_LawOffice>();
+                DEObject_LawOffice lawOffice = EnsureBuildingIsSelected<DEObject_LawOffice>();
 
                 if (IntroEvent.IndicateButton("trainButton", "tutorialArrow_Down"))
                 {
                     UserMessages.ReportId("tutorial_5");
                 }
 
-                if (law2 != null)
+                if (lawOffice != null)
                 {
-                    int count = Game.lastKnownHomeTown.CountObjectsOfType<DEObject_Unit_DerHammer>() + law2.trainingQueue.Size();
+                    int count = Game.lastKnownHomeTown.CountObjectsOfType<DEObject_Unit_DerHammer>() + lawOffice.trainingQueue.Size();
                     if (count < 11)
                     {
                         DisableInfoButtonsRecursively(Game.uiDrawCall, ref disabledInfoButtons);
@@ -1319,8 +1319,8 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 
                 for (int i = 0; i < Game.lastKnownHomeTown.ObjectCount(); i++)
                 {
-                    DEObject obj2 = Game.lastKnownHomeTown.GetObjectByIndex(i) as DEObject;
-                    if (obj2 != null && obj2.objectTypeId == objectTypeId && obj2.level < 1)
+                    DEObject building = Game.lastKnownHomeTown.GetObjectByIndex(i) as DEObject;
+                    if (building != null && building.objectTypeId == objectTypeId && building.level < 1)
                     {
                         // This building is still under construction so we're not really done yet...
                         complete = false;

@@ -18,8 +18,8 @@ public class UIHandler_RaidEnded : UIControlHandler
         }
         if (!(Game.currentScreen is GameScreen_Town_Battle))
         {
-            UIControl_Container uIControl_Container = base.owner as UIControl_Container;
-            uIControl_Container.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(true);
+            UIControl_Container window = base.owner as UIControl_Container;
+            window.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(true);
             return false;
         }
         return true;
@@ -34,20 +34,20 @@ public class UIHandler_RaidEnded : UIControlHandler
         }
         popUpWindow.FindHandler<UIHandler_PopUpCloser>().rootControlId = popUpWindow.id;
         PopupWindows.AdjustStoneImageToFullWidth(popUpWindow);
-        UIControl_Container uIControl_Container = UIGroup_HomeButton.CreateHomeButtonTemplate();
-        uIControl_Container.MakeInfoUnique().size = "100%,100%";
-        UIGroup.TintButton(uIControl_Container, new Color(0f, 150f, 0f));
-        popUpWindow.FindControl<UIControl_Container>("homeButtonContents", true).Add<UIControl_Container>(uIControl_Container, true, -1);
-        uIControl_Container.FindControl<UIControl_DrawCall>(true).GetGameObject().transform.Rotate(Vector3.forward, 11f);
+        UIControl_Container homeButton = UIGroup_HomeButton.CreateHomeButtonTemplate();
+        homeButton.MakeInfoUnique().size = "100%,100%";
+        UIGroup.TintButton(homeButton, new Color(0f, 150f, 0f));
+        popUpWindow.FindControl<UIControl_Container>("homeButtonContents", true).Add<UIControl_Container>(homeButton, true, -1);
+        homeButton.FindControl<UIControl_DrawCall>(true).GetGameObject().transform.Rotate(Vector3.forward, 11f);
         popUpWindow.FindHandler<UIHandler_PopUpCloser>().onCancelDelegate = delegate
         {
             UIHandler_RaidEnded.LeaveScreen(this.battleSummary);
         };
-        uIControl_Container.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl c)
+        homeButton.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl c)
         {
             UIHandler_RaidEnded.LeaveScreen(this.battleSummary);
         }, null);
-        uIControl_Container.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl a)
+        homeButton.FindControl<UIControl_Button>(true).AddHandler(null, delegate (UIControl a)
         {
             popUpWindow.FindHandler<UIHandler_PopUpCloser>().StartClosingAnimation(false);
         }, null);
@@ -61,14 +61,14 @@ public class UIHandler_RaidEnded : UIControlHandler
         {
             PopupWindows.SetTitle(popUpWindow, UIText.Get("battle_won"));
         }
-        int num = (this.battleSummary != null) ? this.battleSummary.starsAwarded : 3;
+        int starsAwarded = (this.battleSummary != null) ? this.battleSummary.starsAwarded : 3;
         for (int i = 0; i < 3; i++)
         {
-            if (i + 1 > num)
+            if (i + 1 > starsAwarded)
             {
-                UIControl_Sprite uIControl_Sprite = popUpWindow.FindControl<UIControl_Container>("star" + i, true).FindControl<UIControl_Sprite>(true);
-                uIControl_Sprite.MakeInfoUnique().spriteId = "star_flat";
-                uIControl_Sprite.Realign();
+                UIControl_Sprite starSprite = popUpWindow.FindControl<UIControl_Container>("star" + i, true).FindControl<UIControl_Sprite>(true);
+                starSprite.MakeInfoUnique().spriteId = "star_flat";
+                starSprite.Realign();
             }
         }
         this.SetupTextAnimation("cashText", (this.battleSummary != null) ? this.battleSummary.currencyATaken : 9999, false, false);
@@ -88,41 +88,41 @@ public class UIHandler_RaidEnded : UIControlHandler
         (base.owner as UIControl_Container).FindControl<UIControl_Label>(controlId, true).AddHandler(delegate (UIControl label)
         {
             timer += Time.unscaledDeltaTime;
-            float num = Mathf.Clamp01(timer / 2.5f);
-            int num2 = (int)(targetValue * num);
-            (label as UIControl_Label).text = (num2.ToString() + ((!addPercentSign) ? string.Empty : "%"));
+            float progress = Mathf.Clamp01(timer / 2.5f);
+            int displayedValue = (int)(targetValue * progress);
+            (label as UIControl_Label).text = (displayedValue.ToString() + ((!addPercentSign) ? string.Empty : "%"));
             (base.owner as UIControl_Container).FindControl<UIControl_Container>("lootPanel", true).Realign();
-            bool flag = timer < 2.5f;
-            if (flag && doSoundEffect && soundHandler < 0)
+            bool stillAnimating = timer < 2.5f;
+            if (stillAnimating && doSoundEffect && soundHandler < 0)
             {
                 soundHandler = AudioManager.Play("results_count");
             }
-            else if (!flag && soundHandler >= 0)
+            else if (!stillAnimating && soundHandler >= 0)
             {
                 AudioManager.Stop(soundHandler);
                 AudioManager.Play("results_count_end");
             }
-            return flag;
+            return stillAnimating;
         }, null, null);
     }
 
     public static void LeaveScreen(DEBattleSummary summary)
     {
         AudioManager.StopAll("results_count");
-        GameScreen_Town_Battle_Attack_SinglePlayer gameScreen_Town_Battle_Attack_SinglePlayer = Game.currentScreen as GameScreen_Town_Battle_Attack_SinglePlayer;
-        if (gameScreen_Town_Battle_Attack_SinglePlayer != null)
+        GameScreen_Town_Battle_Attack_SinglePlayer singlePlayerScreen = Game.currentScreen as GameScreen_Town_Battle_Attack_SinglePlayer;
+        if (singlePlayerScreen != null)
         {
             DEHenchman unlockedHenchman = DEHenchmen.GetUnlockedHenchman(Game.lastKnownHomeTown, GameScreen_Town_Battle_Attack_SinglePlayer.levelId, summary.percentageDestroyed);
             if (unlockedHenchman != null)
             {
                 AudioManager.Play("henchman_unlocked");
-                UIControl_Container uIControl_Container = PopupWindow_BossSelect.DisplayBossInfoPopUp(unlockedHenchman, false, true);
-                if (uIControl_Container != null)
+                UIControl_Container bossInfoPopUp = PopupWindow_BossSelect.DisplayBossInfoPopUp(unlockedHenchman, false, true);
+                if (bossInfoPopUp != null)
                 {
-                    UIHandler_PopUpCloser uIHandler_PopUpCloser = uIControl_Container.FindHandler<UIHandler_PopUpCloser>();
-                    if (uIHandler_PopUpCloser != null)
+                    UIHandler_PopUpCloser closer = bossInfoPopUp.FindHandler<UIHandler_PopUpCloser>();
+                    if (closer != null)
                     {
-                        uIHandler_PopUpCloser.onCancelDelegate = delegate
+                        closer.onCancelDelegate = delegate
                         {
                             GameScreen_Town_Home.GoTo();
                         };
@@ -161,18 +161,18 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
 
     public override bool Update()
     {
-        float num = 0f;
-        if (float.TryParse(base.owner.parent.id.Replace("star", string.Empty), out num))
+        float popTime = 0f;
+        if (float.TryParse(base.owner.parent.id.Replace("star", string.Empty), out popTime))
         {
-            num = 0.718f + 0.582f * num;
+            popTime = 0.718f + 0.582f * popTime;
             this.timer += Time.unscaledDeltaTime;
-            if (this.timer < num)
+            if (this.timer < popTime)
             {
                 this.Animate(0f);
             }
             else
             {
-                if (this.timer - num < 0.2f)
+                if (this.timer - popTime < 0.2f)
                 {
                     if (!this.playedEffect && ((base.owner as UIControl_Container).FindControl<UIControl_Sprite>(true).info.spriteId != "star_flat"))
                     {
@@ -181,7 +181,7 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
                         base.owner.parent.Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/RaidEndedAwaredStar_" + base.owner.parent.id.Replace("star", string.Empty), 2f), true, -1);
                         this.playedEffect = true;
                     }
-                    this.Animate((this.timer - num) / 0.2f);
+                    this.Animate((this.timer - popTime) / 0.2f);
                     return true;
                 }
                 this.Animate(1f);
@@ -197,8 +197,8 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
 
     private void Animate(float time)
     {
-        float num = time;
-        (base.owner as UIControl_DrawCall).GetGameObject().transform.localScale = new Vector3(num, num, num);
+        float scale = time;
+        (base.owner as UIControl_DrawCall).GetGameObject().transform.localScale = new Vector3(scale, scale, scale);
     }
 }
 
@@ -222,9 +222,9 @@ public class UIHandler_RateUsWindow : UIControlHandler
         actionButton.enabled = false;
         for (int i = 0; i < 5; i++)
         {
-            UIControl_Button uIControl_Button = this.container.FindControl<UIControl_Container>("star_" + i, true).FindControl<UIControl_Button>(true);
+            UIControl_Button starButton = this.container.FindControl<UIControl_Container>("star_" + i, true).FindControl<UIControl_Button>(true);
             int index = i;
-            uIControl_Button.AddHandler(null, delegate (UIControl btn)
+            starButton.AddHandler(null, delegate (UIControl btn)
             {
                 for (int j = 0; j < 5; j++)
                 {
@@ -233,9 +233,9 @@ public class UIHandler_RateUsWindow : UIControlHandler
                     {
                         spriteId = "star_colour";
                     }
-                    UIControl_Sprite uIControl_Sprite = this.container.FindControl<UIControl_Sprite>("star_" + j, true);
-                    uIControl_Sprite.MakeInfoUnique().spriteId = spriteId;
-                    uIControl_Sprite.DrawCallChanged();
+                    UIControl_Sprite starSprite = this.container.FindControl<UIControl_Sprite>("star_" + j, true);
+                    starSprite.MakeInfoUnique().spriteId = spriteId;
+                    starSprite.DrawCallChanged();
                 }
                 if (index < 4)
                 {

@@ -50,10 +50,10 @@ public class UIHandler_ScaleDownAndDie : UIControlHandler
         }
         if (this.drawCalls == null)
         {
-            UIControl_Container uIControl_Container = base.owner as UIControl_Container;
-            if (uIControl_Container != null)
+            UIControl_Container container = base.owner as UIControl_Container;
+            if (container != null)
             {
-                this.drawCalls = uIControl_Container.FindControls<UIControl_DrawCall>(null, true);
+                this.drawCalls = container.FindControls<UIControl_DrawCall>(null, true);
             }
             if (this.drawCalls != null && this.drawCalls.Count == 0)
             {
@@ -65,21 +65,21 @@ public class UIHandler_ScaleDownAndDie : UIControlHandler
         if (this.drawCalls != null)
         {
             this.timer += Time.unscaledDeltaTime;
-            float num;
+            float scale;
             if (this.timer < this.totalTime)
             {
-                num = 1f - this.timer / this.totalTime;
+                scale = 1f - this.timer / this.totalTime;
             }
             else
             {
-                num = 0f;
+                scale = 0f;
             }
             for (int i = 0; i < this.drawCalls.Count; i++)
             {
-                UIControl_DrawCall uIControl_DrawCall = this.drawCalls[i];
-                this.SetScale(uIControl_DrawCall, num);
+                UIControl_DrawCall drawCall = this.drawCalls[i];
+                this.SetScale(drawCall, scale);
             }
-            if (num == 0f)
+            if (scale == 0f)
             {
                 this.Die();
             }

@@ -30,13 +30,13 @@ public class UIHandler_ScaleIn : UIControlHandler
             this.timer = 0f;
         }
         this.timer += Time.unscaledDeltaTime;
-        float num = Mathf.Clamp01(this.timer / this.totalTime);
-        float num2 = this.startScale + (this.endScale - this.startScale) * Mathf.Sqrt(num);
+        float progress = Mathf.Clamp01(this.timer / this.totalTime);
+        float scale = this.startScale + (this.endScale - this.startScale) * Mathf.Sqrt(progress);
         if (this.drawCall != null)
         {
-            this.drawCall.GetGameObject().transform.localScale = new Vector3(num2, num2, num2);
+            this.drawCall.GetGameObject().transform.localScale = new Vector3(scale, scale, scale);
         }
-        return num < 1f;
+        return progress < 1f;
     }
 }
 
@@ -63,10 +63,10 @@ public class UIHandler_ScaleUp : UIControlHandler
         }
         if (this.drawCall != null)
         {
-            float num = this.drawCall.GetGameObject().transform.localScale.x;
-            float num2 = Time.unscaledDeltaTime * this.speed;
-            num += num2;
-            this.drawCall.GetGameObject().transform.localScale = new Vector3(num, num, num);
+            float scale = this.drawCall.GetGameObject().transform.localScale.x;
+            float scaleStep = Time.unscaledDeltaTime * this.speed;
+            scale += scaleStep;
+            this.drawCall.GetGameObject().transform.localScale = new Vector3(scale, scale, scale);
         }
         return true;
     }
@@ -108,8 +108,8 @@ public class UIHandler_ScrollInEffect : UIControlHandler
             this.timer += Time.unscaledDeltaTime;
             if (this.timer < 0.5f)
             {
-                float num = 1f - this.timer / 0.5f;
-                this.SetScrollPercentage(1f - num * num * num);
+                float remaining = 1f - this.timer / 0.5f;
+                this.SetScrollPercentage(1f - remaining * remaining * remaining);
                 return true;
             }
             this.SetScrollPercentage(1f);

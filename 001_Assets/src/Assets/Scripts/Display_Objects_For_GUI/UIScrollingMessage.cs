@@ -38,9 +38,9 @@ public class UIHandler_ScrollingMessage : UIControlHandler
     {
         if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("battle_message", true) == null)
         {
-            UIControl_Container uIControl_Container = (Game.uiDrawCall as UIControl_Container).Add<UIControl_Container>(UISystem.CreateControl<UIControl_Container>("battle_message"), true, -1);
-            uIControl_Container.FindControl<UIControl_Label>(true).text = text;
-            uIControl_Container.FindControl<UIControl_Label>(true).MakeInfoUnique().SetColor(c);
+            UIControl_Container banner = (Game.uiDrawCall as UIControl_Container).Add<UIControl_Container>(UISystem.CreateControl<UIControl_Container>("battle_message"), true, -1);
+            banner.FindControl<UIControl_Label>(true).text = text;
+            banner.FindControl<UIControl_Label>(true).MakeInfoUnique().SetColor(c);
         }
     }
 }

@@ -9,9 +9,9 @@ public class UIHandler_SettingsButton : UIButtonClickHandler
     {
         if (this.previousColor != c)
         {
-            UIControl_Sprite uIControl_Sprite = (base.owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true);
-            uIControl_Sprite.MakeInfoUnique().SetColor(c);
-            uIControl_Sprite.DrawCallChanged();
+            UIControl_Sprite background = (base.owner as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true);
+            background.MakeInfoUnique().SetColor(c);
+            background.DrawCallChanged();
             this.previousColor = c;
         }
     }
@@ -91,9 +91,9 @@ public class UIHandler_SettingsButton_FacebookLike : UIHandler_SettingsButton
     {
         if (!Game.lastKnownHomeTown.attachedData.GetBool(this.messageId) && DE.settings.enableIncentivizedTwitterAndFBLikes)
         {
-            DEObjectData dEObjectData = new DEObjectData();
-            dEObjectData.SetString("id", this.messageId);
-            GameScreen_Town_Home.sendMessageFunc(dEObjectData, false);
+            DEObjectData message = new DEObjectData();
+            message.SetString("id", this.messageId);
+            GameScreen_Town_Home.sendMessageFunc(message, false);
             this.SetupButton();
         }
         Application.OpenURL(this.url);
