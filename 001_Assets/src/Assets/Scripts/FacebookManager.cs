@@ -43,11 +43,11 @@ public static class FBManager
 	{
 		if (PlayerPrefs.GetInt("FBManagerState", 0) == 0 && FB.IsLoggedIn && FB.AccessToken != null && FB.AccessToken.Length > 0)
 		{
-			DEServerRequest dEServerRequest = new DEServerRequest();
-			dEServerRequest.SetString("action", "fb_login");
-			dEServerRequest.SetString("access_token", FB.AccessToken);
-			dEServerRequest.SetResponseCallback(LoginCallBack);
-			Game.serverConnection.Enqueue(dEServerRequest);
+			DEServerRequest loginRequest = new DEServerRequest();
+			loginRequest.SetString("action", "fb_login");
+			loginRequest.SetString("access_token", FB.AccessToken);
+			loginRequest.SetResponseCallback(LoginCallBack);
+			Game.serverConnection.Enqueue(loginRequest);
 			PlayerPrefs.SetInt("FBManagerState", 1);
 		}
 		if (!FB.IsLoggedIn)
@@ -70,11 +70,11 @@ public static class FBManager
 			{
 				PopupWindows.DisplayConfirmPopUpWithTwoOptions(UIText.Get("facebook_login"), UIText.Get("facebook_login_overwrite"), delegate
 				{
-					string @string = data.GetString("fbId");
-					DEServerRequest dEServerRequest = new DEServerRequest();
-					dEServerRequest.SetString("action", "fb_reassign");
-					dEServerRequest.SetString("fbId", @string);
-					dEServerRequest.SetResponseCallback(delegate(DEObjectData responseData)
+					string fbId = data.GetString("fbId");
+					DEServerRequest reassignRequest = new DEServerRequest();
+					reassignRequest.SetString("action", "fb_reassign");
+					reassignRequest.SetString("fbId", fbId);
+					reassignRequest.SetResponseCallback(delegate(DEObjectData responseData)
 					{
 						if (responseData.GetString("status") == "OK")
 						{
@@ -92,7 +92,7 @@ public static class FBManager
 							}, true, true, null);
 						}
 					});
-					Game.serverConnection.Enqueue(dEServerRequest);
+					Game.serverConnection.Enqueue(reassignRequest);
 				}, 60, 60, "yes", "cancel", delegate
 				{
 					FB.Logout();
@@ -127,35 +127,35 @@ public static class FBManager
 	private static void FBLoginCallback(FBResult result)
 	{
 		DEDebug.Log(result.Text);
-		string text = null;
+		string message = null;
 		if (result.Error != null)
 		{
-			text = "Error Response:\n" + result.Error;
+			message = "Error Response:\n" + result.Error;
 		}
 		else if (!FB.IsLoggedIn)
 		{
-			text = "Login cancelled by Player";
+			message = "Login cancelled by Player";
 		}
 		else
 		{
 			AddPermissions(requestedPermissions);
 			requestedPermissions = null;
-			text = "Login was successful!";
+			message = "Login was successful!";
 		}
-		DEDebug.Log(text);
+		DEDebug.Log(message);
 	}
 
 	private static void AddPermissions(string p)
 	{
 		if (p != null && p.Length > 0)
 		{
-			string[] array = p.Split(',');
-			for (int i = 0; i < array.Length; i++)
+			string[] permissions = p.Split(',');
+			for (int i = 0; i < permissions.Length; i++)
 			{
-				string text = array[i].Trim();
-				if (text.Length > 0 && !PlayerPrefs.GetString("fbRequestedPermissions").Contains(text))
+				string permission = permissions[i].Trim();
+				if (permission.Length > 0 && !PlayerPrefs.GetString("fbRequestedPermissions").Contains(permission))
 				{
-					PlayerPrefs.SetString("fbRequestedPermissions", PlayerPrefs.GetString("fbRequestedPermissions") + "," + text);
+					PlayerPrefs.SetString("fbRequestedPermissions", PlayerPrefs.GetString("fbRequestedPermissions") + "," + permission);
 					DEDebug.Log("requestedPermissionsPrefs is now " + PlayerPrefs.GetString("fbRequestedPermissions"));
 				}
 			}

@@ -475,11 +475,11 @@ public abstract class DEObject_Structure : DEObject
 
     public override DEObjectData Save()
     {
-        DEObjectData dict = base.Save();
+        DEObjectData saveData = base.Save();
 
         if (upgrading) {
-            dict.SetBool("upgrading", upgrading);
-            dict.SetString("upgradeStartTime", ServerTime.DateTimeToString(upgradeStartTime));
+            saveData.SetBool("upgrading", upgrading);
+            saveData.SetString("upgradeStartTime", ServerTime.DateTimeToString(upgradeStartTime));
         }
 
         // make the position save smaller by storing position as an x,y pair of integers
@@ -493,12 +493,12 @@ public abstract class DEObject_Structure : DEObject
             int y = (int)(pos.y * 2); 
 
             // overwrite the standard pos with x,y values
-            dict.RemoveKey("pos");
-            dict.SetInt("pos__XT2", x);
-            dict.SetInt("pos__YT2", y);
+            saveData.RemoveKey("pos");
+            saveData.SetInt("pos__XT2", x);
+            saveData.SetInt("pos__YT2", y);
         }
 
-        return dict;
+        return saveData;
     }
 
     public override bool Restore(DEObjectData data)

@@ -508,10 +508,10 @@ public class SpriteAnimPlayer
 						outPoint = outpoint.Get();
 						if (flipHorizontally)
 						{
-							float f = outPoint.x;
-							float f2 = outPoint.y;
-							outPoint.x = -f2;
-							outPoint.y = -f;
+							float oldX = outPoint.x;
+							float oldY = outPoint.y;
+							outPoint.x = -oldY;
+							outPoint.y = -oldX;
 						}
 						return true;
 					}

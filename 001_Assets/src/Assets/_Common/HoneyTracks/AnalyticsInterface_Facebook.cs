@@ -12,10 +12,10 @@ public class AnalyticsInterface_Facebook : AnalyticsInterface
 
 	override public void CompletedObjective(int objectiveId)
 	{
-		Dictionary<string, object> dict = new Dictionary<string, object>();
+		Dictionary<string, object> eventParams = new Dictionary<string, object>();
 		
-		dict["objective_id"] = "objective_" + objectiveId;
-		FB.AppEvents.LogEvent( FBAppEventName.UnlockedAchievement, (float)objectiveId, dict );
+		eventParams["objective_id"] = "objective_" + objectiveId;
+		FB.AppEvents.LogEvent( FBAppEventName.UnlockedAchievement, (float)objectiveId, eventParams );
 	}
 	
 	override public void TrackCompletedTutorial()
@@ -42,10 +42,10 @@ public class AnalyticsInterface_Facebook : AnalyticsInterface
 		if(Application.platform == RuntimePlatform.IPhonePlayer)
 			return;
 
-		Dictionary<string, object> dict = new Dictionary<string, object>();
-		dict["mygame_packagename"] = packageName;
+		Dictionary<string, object> eventParams = new Dictionary<string, object>();
+		eventParams["mygame_packagename"] = packageName;
 		
-		FB.AppEvents.LogPurchase( (float)revenue, revenueCurrency, dict );
+		FB.AppEvents.LogPurchase( (float)revenue, revenueCurrency, eventParams );
 	}
 
 	override public void TrackVirtualCurrencySpent(
@@ -57,9 +57,9 @@ public class AnalyticsInterface_Facebook : AnalyticsInterface
 		bool            isFreeAction
 	)
 	{
-		Dictionary<string, object> dict = new Dictionary<string, object>();
-		dict["featureType"] = featureType;
-		dict["featureSubType"] = featureSubType;
-		FB.AppEvents.LogEvent( FBAppEventName.SpentCredits, (float)virtualCurrencyAmount, dict );
+		Dictionary<string, object> eventParams = new Dictionary<string, object>();
+		eventParams["featureType"] = featureType;
+		eventParams["featureSubType"] = featureSubType;
+		FB.AppEvents.LogEvent( FBAppEventName.SpentCredits, (float)virtualCurrencyAmount, eventParams );
 	}
 }

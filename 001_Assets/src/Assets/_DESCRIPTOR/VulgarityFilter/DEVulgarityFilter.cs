@@ -98,12 +98,12 @@ public static class DEVulgarityFilter
 					break;
 				}
 
-				string sp1 = s.Substring(0, index);
-				string sp2 = _replacers[vulgarityList[i].Length];
-				string sp3 = s.Substring(index + vulgarityList[i].Length);
+				string before = s.Substring(0, index);
+				string mask = _replacers[vulgarityList[i].Length];
+				string after = s.Substring(index + vulgarityList[i].Length);
 
-				s = sp1 + sp2 + sp3;
-				lowerS = lowerS.Substring(0, index) + sp2 + lowerS.Substring(index + vulgarityList[i].Length);
+				s = before + mask + after;
+				lowerS = lowerS.Substring(0, index) + mask + lowerS.Substring(index + vulgarityList[i].Length);
 
 				if (lowerS.Length != s.Length)
 				{

@@ -150,9 +150,9 @@ public class GameScreen_Town_CityPlanner : GameScreen_Town_Editor
         }
 
         DEObjectDescriptor connObjDescriptor = objectQuantity.GetAndRemoveNext();
-        DEObject_Structure theobj = connObjDescriptor.Instantiate() as DEObject_Structure;
+        DEObject_Structure structure = connObjDescriptor.Instantiate() as DEObject_Structure;
 
-        Input_StructureMovement.BuildStructureAtPosition(theobj, Map.TouchPosToMap(Input.mousePosition));
+        Input_StructureMovement.BuildStructureAtPosition(structure, Map.TouchPosToMap(Input.mousePosition));
         Input_StructureMovement.StartMoving();
     }
 
