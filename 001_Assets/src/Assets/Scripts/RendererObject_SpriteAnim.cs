@@ -111,7 +111,7 @@ public abstract class RenderObject_SpriteAnim : RenderObject_Renderable {
 
 		shadowDrawCall.MakeInfoUnique();
 		shadowDrawCall.info.size = (spotShadowSizePixels) + "," + (spotShadowSizePixels);
-		shadowDrawCall.info.zOffset = 195;
+		shadowDrawCall.info.zOffset = RenderZOffsets.SPOT_SHADOWS;
 
 		Map.mapRoot.Add(shadowDrawCall);
 	}

@@ -10,7 +10,7 @@ public static class PopupWindow_DeviceLink
         SetupMainControls();
 
         var popUpWindow = PopupWindows.CreatePopUpWindowWithContents(Priralin.UIText.Get("link_a_device"),
-                          90, 90, contents, null, false, 30, -1050f, 0, true, true, null);
+                          90, 90, contents, null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null);
 
         Game.uiDrawCall.Add(popUpWindow);
     }

@@ -83,7 +83,7 @@ public class RenderObject_StructureRange : RenderObject
 
 
             drawCall.info.size = spriteSize.x + "," + spriteSize.y;
-            drawCall.info.zOffset = 191.0f;
+            drawCall.info.zOffset = RenderZOffsets.FLOOR_INDICATORS;
 
             var offset = Map.MapToUI(deObject.position2D);
             drawCall.info.offset = offset.x + "," + offset.y;

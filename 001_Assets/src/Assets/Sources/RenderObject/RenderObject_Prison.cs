@@ -76,9 +76,9 @@ public class RenderObject_Prison : RenderObject_ResearchFacility
     {
 	    if (deObject != null)
 	    {			
-		    return ComputeZOffset(deObject.position3D, 173.018f, -973.02f) - ComputeZOffset(pos, 0.01f, 0.05f);
+		    return ComputeZOffset(deObject.position3D, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT) - ComputeZOffset(pos, 0.01f, 0.05f);
 	    }
-	    return ComputeZOffset(pos, 173.018f, -973.02f);
+	    return ComputeZOffset(pos, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT);
     }
 
     Priralin.UIControl_DrawCall CreateFrontDrawCall()

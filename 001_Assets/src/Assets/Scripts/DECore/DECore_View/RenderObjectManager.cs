@@ -151,7 +151,7 @@ public static class RenderObjectManager
             Priralin.UIControl_Prefab effect = Priralin.UISystem.CreateControl<Priralin.UIControl_Prefab>("prefab_template");
             effect.MakeInfoUnique();
             effect.info.resourcePath = prefabPath;
-            effect.info.zOffset = -990;
+            effect.info.zOffset = RenderZOffsets.PARTICLE_EFFECTS_GAME;
             effect.info.offset = controlPosition.x + ", " + controlPosition.y;
             UIHandler_AutoRemove autoRemove = effect.AddHandler<UIHandler_AutoRemove>();
             autoRemove.timer = duration;

@@ -58,7 +58,7 @@ public static class PopupWindows
         string titleText, int widthPercentageSS, int heightPercentageSS, UIControl contents,
         UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate,
         bool allowOtherWindows = false, int interactionPriority = 30, 
-        float zOffset = -1050f, int additionalVerticalOffset = 0,
+        float zOffset = RenderZOffsets.POP_UPS, int additionalVerticalOffset = 0,
         bool addCloseButton = true, bool cancelOnOutsideTap = true, string innerId = null)
     {
         widthPercentageSS = heightPercentageSS; //make this a square popup.
@@ -183,7 +183,7 @@ public static class PopupWindows
 
         UIControl_Container popUp = CreatePopUpWindowWithContents(
                 titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate, false,
-                80, -1080f, 
+                80, RenderZOffsets.UI_CONFIRM_POPUPS, 
                 0, allowCloseButton, allowCancellingByTappingOutside, innerId);
 
         popUp.FindControl<UIControl_Container>("popUpHeadingBg", true).MakeInfoUnique().width = "38%ss";
@@ -231,7 +231,7 @@ public static class PopupWindows
         }
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate,
-            false, 30, -1050f, -15), true);
+            false, 30, RenderZOffsets.POP_UPS, -15), true);
     }
 
     //places the right, left and bottom contents into the info layout and wraps it in a popUp
@@ -609,7 +609,7 @@ public static class PopupWindows
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(
             UIText.Get("request_troops_dispatch_troops"), 100, 70, donateContents, null,
-            true, 30, -1050f), true);
+            true, 30, RenderZOffsets.POP_UPS), true);
     }
 
     private static void SendDispatchUnitMessage(DEObjectQuantity unitQuantity, UIControl_Container button, DETroopRequestData requestData)
@@ -705,7 +705,7 @@ public static class PopupWindows
         PopupWindows.SetQualityLabel(settings);
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(UIText.Get("settings"), 100, 100, settings, null, false, 
-            30, -1050f), true);
+            30, RenderZOffsets.POP_UPS), true);
     }
 
     private static void SetQualityLabel(UIControl_Container settings)
@@ -736,7 +736,7 @@ public static class PopupWindows
         message.text = UIText.Get("you_are_being_attacked_by", attackerName);
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(UIText.Get("attack!"), 65, 60, container,
-            onCancelDelegate, false, 30, -1050f));
+            onCancelDelegate, false, 30, RenderZOffsets.POP_UPS));
     }
 
     //uses a common structure of text to display tidbits about an upgrade that can be
@@ -921,7 +921,7 @@ public static class PopupWindows
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("popUpContentsWithTopBar");
 
-        return CreatePopUpWindowWithContents(title, 100, 100, contents, null, false, 10, -1040f);
+        return CreatePopUpWindowWithContents(title, 100, 100, contents, null, false, 10, RenderZOffsets.FULL_SCREEN_WINDOW);
     }
 
     public static UIControl_Container CreateDEObjectIconDrawCall(DEObject_Structure obj, bool setMinWidth)
@@ -1121,7 +1121,7 @@ public static class PopupWindows
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(
             UIText.Get("your_gang"), 100, 70, container, null,
-            true, 30, -1050f), true);
+            true, 30, RenderZOffsets.POP_UPS), true);
     }
 
     public static UIControl_Container DisplayQuickNotificationPopUp(string text)

@@ -9,7 +9,7 @@ public class DebugRender
 		{
 			DebugRender.drawCall = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
 			Map.mapRoot.Add<UIControl_DrawCall>(DebugRender.drawCall, true, -1);
-			DebugRender.drawCall.info.zOffset = -1000f;
+			DebugRender.drawCall.info.zOffset = RenderZOffsets.DEBUG_RENDER;
 		}
 		return DebugRender.drawCall;
 	}

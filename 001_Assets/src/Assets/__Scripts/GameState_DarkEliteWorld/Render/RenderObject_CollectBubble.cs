@@ -81,7 +81,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 			this.drawCall.FindControl<UIControl_Sprite>("background", true).MakeInfoUnique().spriteId = "collect_popup";
 		}
 		this.drawCall.FindControl<UIControl_Sprite>("logo", true).MakeInfoUnique().spriteId = this.GetSpriteId();
-		this.drawCall.info.zOffset = -1021f;
+		this.drawCall.info.zOffset = RenderZOffsets.EXTRACTOR_POPUPS;
 		this.UpdateDrawCallPosition();
 		Map.mapRoot.Add<UIControl_DrawCall>(this.drawCall, true, -1);
 		RenderObject_CollectBubble.AddActiveBubble(this);
