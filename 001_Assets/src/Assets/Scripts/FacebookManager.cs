@@ -41,18 +41,18 @@ public static class FBManager
 
 	public static void Update()
 	{
-		if (PlayerPrefs.GetInt("FBManagerState", 0) == 0 && FB.IsLoggedIn && FB.AccessToken != null && FB.AccessToken.Length > 0)
+		if (PlayerPrefs.GetInt("FBManagerState", (int)FBManagerState.LoggedOut) == (int)FBManagerState.LoggedOut && FB.IsLoggedIn && FB.AccessToken != null && FB.AccessToken.Length > 0)
 		{
 			DEServerRequest loginRequest = new DEServerRequest();
 			loginRequest.SetString("action", "fb_login");
 			loginRequest.SetString("access_token", FB.AccessToken);
 			loginRequest.SetResponseCallback(LoginCallBack);
 			Game.serverConnection.Enqueue(loginRequest);
-			PlayerPrefs.SetInt("FBManagerState", 1);
+			PlayerPrefs.SetInt("FBManagerState", (int)FBManagerState.WaitingServerValidation);
 		}
 		if (!FB.IsLoggedIn)
 		{
-			PlayerPrefs.SetInt("FBManagerState", 0);
+			PlayerPrefs.SetInt("FBManagerState", (int)FBManagerState.LoggedOut);
 		}
 	}
 

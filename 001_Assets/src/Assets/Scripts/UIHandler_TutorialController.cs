@@ -1599,7 +1599,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
         UIHandler_TutorialController tutorial = Map.mapRoot.AddHandler<UIHandler_TutorialController>();
 
         // Set camera
-        if (world.worldId == 21 && Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[0].bestDestruction < 1.0f)
+        if (world.worldId == DESinglePlayerLevelInfo.firstLevelId && Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[0].bestDestruction < 1.0f)
         {
             tutorial.AddSinglePlayerTutorialMissionEvents();
         }

@@ -346,7 +346,7 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
         }
 
         bool outOfUnitsAndWaitedEnough = availableUnitCount == 0 && !hasAttackingUnits && HasBattleEnded_Cycle != -1 && _currentCycle - HasBattleEnded_Cycle > 100;                 
-        return outOfUnitsAndWaitedEnough || currentCycle >= 10800 || (world.retreatStarted && !hasAttackingUnits);
+        return outOfUnitsAndWaitedEnough || currentCycle >= DEBattleSimulator.maxBattleCycles || (world.retreatStarted && !hasAttackingUnits);
     }
 
     public override bool HasBattleStarted()
@@ -749,7 +749,7 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
     public void EndBattle()
     {
         SendBattleEndedMessage();
-        _currentCycle = 10800;
+        _currentCycle = DEBattleSimulator.maxBattleCycles;
     }
 
     public void Retreat()

@@ -128,6 +128,6 @@ public class GameScreen_Town_Battle_Replay : GameScreen_Town_Battle
 
     public override bool HasBattleEnded()
     {
-        return currentCycle >= 10800 || currentCycle >= battleSummary.lastCycle || world.CalcPercentageOfDestroyedStructures() >= 1f;
+        return currentCycle >= DEBattleSimulator.maxBattleCycles || currentCycle >= battleSummary.lastCycle || world.CalcPercentageOfDestroyedStructures() >= 1f;
     }
 }

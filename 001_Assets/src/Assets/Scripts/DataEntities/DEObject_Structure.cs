@@ -246,7 +246,7 @@ public abstract class DEObject_Structure : DEObject
 		{
             for (int y = (int)bounds.topLeft.y; y < (int)bounds.bottomRight.y; y++)
 			{
-                int index = y * 50 + x;
+                int index = y * Map.tilesPerRow + x;
                 
                 DEObject_Structure oldObj = world.navigationGrid[index];
                 if (oldObj != null && oldObj != this)
@@ -739,7 +739,7 @@ public abstract class DEObject_Structure : DEObject
 
 				// if not on the map, skip these
                 Vector2 scanPos = pos + new Vector2(xx, yy);
-                if (scanPos.x >= 0 && scanPos.y >= 0 && scanPos.x < 50 && scanPos.y < 50)
+                if (scanPos.x >= 0 && scanPos.y >= 0 && scanPos.x < Map.tilesPerRow && scanPos.y < Map.tilesPerRow)
 				{					
                     DEObject_Road road = world.navigationGrid[Map.PositionToTileIndex(scanPos)] as DEObject_Road;
 

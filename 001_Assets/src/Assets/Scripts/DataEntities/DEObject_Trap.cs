@@ -81,7 +81,7 @@ public abstract class DEObject_Trap : DEObject_Structure
 
     private void Update_Visible()
     {
-        visibleTimer += 1f / 60f;
+        visibleTimer += DE.gameFrameLength;
 
         if (visibleTimer > 0.25f)
         {

@@ -17,7 +17,7 @@ public class DEObject_Trap_Mine : DEObject_Trap
     {        
         base.Activate();
 
-        DEExplosion.Create(world, position3D, CalcDamagePerAttack(), 2.5f, "Effects/MineExplosion", "game_mine_explode", true, 2, this, false, true, true);
+        DEExplosion.Create(world, position3D, CalcDamagePerAttack(), 2.5f, "Effects/MineExplosion", "game_mine_explode", true, DEExplosion.FLAG_DAMAGE_ATTACKING_UNITS, this, false, true, true);
         
         RenderObjectManager.CameraShakeEffect();
     }

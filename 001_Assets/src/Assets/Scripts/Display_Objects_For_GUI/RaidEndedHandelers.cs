@@ -172,7 +172,7 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
             }
             else
             {
-                if (this.timer - popTime < 0.2f)
+                if (this.timer - popTime < totalTime)
                 {
                     if (!this.playedEffect && ((base.owner as UIControl_Container).FindControl<UIControl_Sprite>(true).info.spriteId != "star_flat"))
                     {
@@ -181,7 +181,7 @@ public class UIHandler_RaidEnded_StarScale : UIControlHandler
                         base.owner.parent.Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/RaidEndedAwaredStar_" + base.owner.parent.id.Replace("star", string.Empty), 2f), true, -1);
                         this.playedEffect = true;
                     }
-                    this.Animate((this.timer - popTime) / 0.2f);
+                    this.Animate((this.timer - popTime) / totalTime);
                     return true;
                 }
                 this.Animate(1f);

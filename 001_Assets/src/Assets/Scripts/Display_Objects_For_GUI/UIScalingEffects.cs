@@ -106,9 +106,9 @@ public class UIHandler_ScrollInEffect : UIControlHandler
         if (this.drawCall != null)
         {
             this.timer += Time.unscaledDeltaTime;
-            if (this.timer < 0.5f)
+            if (this.timer < totalTime)
             {
-                float remaining = 1f - this.timer / 0.5f;
+                float remaining = 1f - this.timer / totalTime;
                 this.SetScrollPercentage(1f - remaining * remaining * remaining);
                 return true;
             }
@@ -154,9 +154,9 @@ public class UIHandler_ScrollOutAndDie : UIControlHandler
         if (this.drawCall != null)
         {
             this.timer += Time.unscaledDeltaTime;
-            if (this.timer < 0.35f)
+            if (this.timer < totalTime)
             {
-                this.SetScrollPercentage(this.timer / 0.35f);
+                this.SetScrollPercentage(this.timer / totalTime);
                 return true;
             }
             this.SetScrollPercentage(1f);

@@ -66,7 +66,7 @@ public class DEExplosion
 			}
 
 			if (knockback && o is DEObject_Unit)
-				(o as DEObject_Unit).SetState(17);
+				(o as DEObject_Unit).SetState(StateId.Knockback);
 
 			if (o.hitPoints <= 0 && Random.value <= 0.25f && o is DEObject_Unit_Character)
 			{

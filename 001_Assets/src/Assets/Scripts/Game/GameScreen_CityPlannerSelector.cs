@@ -12,15 +12,15 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
     // For saving layouts
 
-    static DEObjectData[] layouts = new DEObjectData[3];
-    static bool[] canLayoutBeUsed = new bool[3];
-    static Texture2D[] thumbnails = new Texture2D[3];
+    static DEObjectData[] layouts = new DEObjectData[DE.maxCityPlannerLayouts];
+    static bool[] canLayoutBeUsed = new bool[DE.maxCityPlannerLayouts];
+    static Texture2D[] thumbnails = new Texture2D[DE.maxCityPlannerLayouts];
 
     public static void ResetLayouts ()
     {
-        layouts = new DEObjectData[3];
-        thumbnails = new Texture2D[3];
-        canLayoutBeUsed = new bool[3];
+        layouts = new DEObjectData[DE.maxCityPlannerLayouts];
+        thumbnails = new Texture2D[DE.maxCityPlannerLayouts];
+        canLayoutBeUsed = new bool[DE.maxCityPlannerLayouts];
     }
 
     public static void SetThumbNail (int index, Texture2D thumbnail)
@@ -50,7 +50,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
         SetupButtonsHandlers();
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < DE.maxCityPlannerLayouts; i++)
         {
             canLayoutBeUsed[i] = IsLayoutReadyToBeUsed(i);
         }
@@ -144,7 +144,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
 
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < DE.maxCityPlannerLayouts; i++)
         {
 
             int destinationIndex = i;
@@ -290,7 +290,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
     void EnableCopyArrows ()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < DE.maxCityPlannerLayouts; i++)
         {
 
             UIControl_Container cardContainer = container.FindControl<UIControl_Container>("card_" + i);
@@ -310,7 +310,7 @@ public class GameScreen_CityPlannerSelector : GameScreen
 
     void DisableCopyArrows ()
     {
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < DE.maxCityPlannerLayouts; i++)
         {
             
             UIControl_Container cardContainer = container.FindControl<UIControl_Container>("card_" + i);

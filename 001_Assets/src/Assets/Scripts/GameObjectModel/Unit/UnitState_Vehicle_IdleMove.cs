@@ -99,7 +99,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
                         waitForUnitTimer = 1;
                     }
 
-                    waitForUnitTimer += 1.0f / 60.0f;
+                    waitForUnitTimer += DE.gameFrameLength;
                     if (waitForUnitTimer > 10)
                     {
                         waitForUnitTimer = 0.0f;
@@ -113,7 +113,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
         if (waitForUnitTimer > 0)                                           // There isn't another unit there, but this counts for a while anyway..
         {
             waitForUnitTimer = DE.Min(waitForUnitTimer, 2);     // Fudge to avoid waits in the middle of the road, after other vehicles have gone past. More than 2 sec is too long.
-            waitForUnitTimer -= 1.0f / 60.0f;
+            waitForUnitTimer -= DE.gameFrameLength;
             if (waitForUnitTimer > 0.0f)
                 return true;
         }

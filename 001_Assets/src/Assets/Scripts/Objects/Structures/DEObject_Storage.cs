@@ -8,7 +8,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 		shape = new FShape_Rect(Vector2.one);
 	}
 
-	protected DECurrencyStorage[] storages = new DECurrencyStorage[3];
+	protected DECurrencyStorage[] storages = new DECurrencyStorage[(int)DECurrencyType._Count];
 
 	public override Vector2 gridArea
 	{
@@ -62,7 +62,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 	public override DEObjectData Save()
 	{
 		DEObjectData data = base.Save();
-		for (int i=0; i<3; ++i)
+		for (int i=0; i<(int)DECurrencyType._Count; ++i)
 		{
 			if (storages[i] != null)
 				data.SetData("storageData_"+i, storages[i].Save());
@@ -80,17 +80,17 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 			if (backwardsCompatibilityTest != null)
 			{
 				DEDebug.LogWarning("Restored legacy metal ore storage. Ignore following message");
-				storages[0].Restore(backwardsCompatibilityTest);
+				storages[(int)DECurrencyType.Currency0].Restore(backwardsCompatibilityTest);
 			}
 
 			backwardsCompatibilityTest = data.GetData("storageData_LifeForce");
 			if (backwardsCompatibilityTest != null)
 			{
 				DEDebug.LogWarning("Restored legacy life force storage. Ignore following message");
-				storages[1].Restore(backwardsCompatibilityTest);
+				storages[(int)DECurrencyType.LifeForce].Restore(backwardsCompatibilityTest);
 			}
 
-			for (int i=0; i<3; ++i)
+			for (int i=0; i<(int)DECurrencyType._Count; ++i)
 			{
 				if (storages[i] != null)
 					storages[i].Restore(data.GetData("storageData_"+i));
@@ -105,7 +105,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 		base.TakeHit(points, hitDirection, attacker, createTakeHitEffect);
 
 		float healthPercentage = CalcPercentageHealthy();
-		for (int i=0; i<3; ++i)
+		for (int i=0; i<(int)DECurrencyType._Count; ++i)
 		{
 			if (storages[i] != null)
 				storages[i].DeductCurrencyFromHit(healthPercentage);
@@ -114,7 +114,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 
 	public void ObtainStartingAmounts()
 	{
-		for (int i=0; i<3; ++i)
+		for (int i=0; i<(int)DECurrencyType._Count; ++i)
 		{
 			if (storages[i] != null)
 				storages[i].ObtainStartingAmount();
@@ -133,7 +133,7 @@ public abstract class DEObject_Storage : DEObject_ResourceHolder
 			DEDebug.LogError("AdjustLootableAmountForAttacker - storages array is null!");
 			return;
 		}
-		for (int i=0; i<3; ++i)
+		for (int i=0; i<(int)DECurrencyType._Count; ++i)
 		{
 			if (i < storages.Length && storages[i] != null)
 			{

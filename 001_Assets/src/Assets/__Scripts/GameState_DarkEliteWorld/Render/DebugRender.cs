@@ -92,7 +92,7 @@ public class DebugRender
 				{
 					color = new Color(0f, 1f, 1f, 0.3f);
 				}
-				DebugRender.DrawTile(new Vector2((float)(i % 50) + 0.5f, (float)(i / 50) + 0.5f), color);
+				DebugRender.DrawTile(new Vector2((float)(i % Map.tilesPerRow) + 0.5f, (float)(i / Map.tilesPerRow) + 0.5f), color);
 			}
 		}
 	}
