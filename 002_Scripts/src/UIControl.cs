@@ -419,22 +419,22 @@ public class UIControl {
         }
         
         if (ReadEncodedDimension(infoWidth, parentDimensions, true, ref size)) {
-            r.width = (float)size;
+            r.width = size;
             dimensionProcessed = true;
         }
         
         if (ReadEncodedDimension(infoHeight, parentDimensions, false, ref size)) {
-            r.height = (float)size;
+            r.height = size;
             dimensionProcessed = true;
         }
         
         if (info.heightDeduction != null && ReadEncodedDimension(info.heightDeduction, parentDimensions, false, ref size)) {
-            r.height = r.height - (float)size;
+            r.height = r.height - size;
             dimensionProcessed = true;
         }
         
         if (info.widthDeduction != null && ReadEncodedDimension(info.widthDeduction, parentDimensions, true, ref size)) {
-            r.width = r.width - (float)size;
+            r.width = r.width - size;
             dimensionProcessed = true;
         }
 
@@ -588,7 +588,7 @@ public class UIControl {
         if (dc != null)
             return dc;
 
-        return (UIControl_DrawCall)FindParent<UIControl_DrawCall>();
+        return FindParent<UIControl_DrawCall>();
     }
 
 

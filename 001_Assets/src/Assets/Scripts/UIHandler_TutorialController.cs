@@ -42,7 +42,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                 DEObject_Unit unit = world.GetUnitByIndex(i);
                 if (unit != null && unit != van)
                 {
-                    if (unit.stateMachine.currentStateId != (int)DEUnitState.Jail && unit.stateMachine.currentStateId != (int)DEUnitState.Bail)
+                    if (unit.stateMachine.currentStateId != DEUnitState.Jail && unit.stateMachine.currentStateId != DEUnitState.Bail)
                     {
                         unit.RemoveFromWorld();
                     }
@@ -86,7 +86,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
         events.Add(new IE_Delegate(delegate ()
         {
             DEObject_Vehicle_Van van = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Vehicle_Van>();
-            van.SetState((int)DEUnitState.Exit);
+            van.SetState(DEUnitState.Exit);
             AssignHouseToAllUnjailedUnits();
 
             return true;
@@ -1039,9 +1039,9 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                         DEObject_Cannon cannon = mansion.world.RetrieveFirst<DEObject_Cannon>();
                         if (cannon != null)
                         {
-                            ((copCar.stateMachine.GetState((int)DEUnitState.PursueVehicle) as UnitState_Vehicle_PursuePosition)).targetPosition = cannon.position2D + new Vector2(0, -2.5f);
+                            ((copCar.stateMachine.GetState(DEUnitState.PursueVehicle) as UnitState_Vehicle_PursuePosition)).targetPosition = cannon.position2D + new Vector2(0, -2.5f);
 
-                            copCar.SetState((int)DEUnitState.PursueVehicle);
+                            copCar.SetState(DEUnitState.PursueVehicle);
                         }
                     }
                 });
@@ -1058,7 +1058,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                         if ((cannon.position2D - copCar.position2D).sqrMagnitude < 25f)
                         {
                             // Close the gap
-                            copCar.SetState((int)DEUnitState.PursuePosition);
+                            copCar.SetState(DEUnitState.PursuePosition);
                         }
                     }
 
@@ -1533,10 +1533,10 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
             DEObject_Unit unit = Game.lastKnownHomeTown.GetUnitByIndex(i);
             if (unit != null && (unit is DEObject_Vehicle_Van) == false)
             {
-                if (unit.house == null && unit.stateMachine.currentStateId != (int)(DEUnitState.Jail) && unit.stateMachine.currentStateId != (int)(DEUnitState.Bail))
+                if (unit.house == null && unit.stateMachine.currentStateId != DEUnitState.Jail && unit.stateMachine.currentStateId != DEUnitState.Bail)
                 {
                     unit.house = Game.lastKnownHomeTown.RetrieveFirst<DEObject_House>();
-                    unit.SetState((int)DEUnitState.Replenish);
+                    unit.SetState(DEUnitState.Replenish);
                 }
             }
         }

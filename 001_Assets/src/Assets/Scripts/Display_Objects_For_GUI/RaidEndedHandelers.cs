@@ -217,7 +217,7 @@ public class UIHandler_RateUsWindow : UIControlHandler
             this.ClosePopUp();
         }, null);
         UIControl_Button actionButton = this.container.FindControl<UIControl_Container>("btn_action", true).FindControl<UIControl_Button>(true);
-        ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
+        (actionButton.FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(new Color(1f, 1f, 1f, 0.5f));
         actionButton.AddHandler(null, new UIControlHandler_Delegate.ClickDelegateFunc(this.ActionButtonHandler), null);
         actionButton.enabled = false;
         for (int i = 0; i < 5; i++)
@@ -239,17 +239,17 @@ public class UIHandler_RateUsWindow : UIControlHandler
                 }
                 if (index < 4)
                 {
-                    (actionButton as UIControl_Container).SetTextInChildLabels(UIText.Get("rate_us_send_us_feedback"));
-                    ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(Color.red);
+                    actionButton.SetTextInChildLabels(UIText.Get("rate_us_send_us_feedback"));
+                    (actionButton.FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(Color.red);
                     this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_improve");
                     AudioManager.Play("recommend_select_few_stars");
                 }
                 else
                 {
-                    (actionButton as UIControl_Container).SetTextInChildLabels(UIText.Get("rate_us_go"));
-                    ((actionButton as UIControl_Container).FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(UIColor.green);
+                    actionButton.SetTextInChildLabels(UIText.Get("rate_us_go"));
+                    (actionButton.FindControl<UIControl_Sprite>("button_background", true)).MakeInfoUnique().SetColor(UIColor.green);
                     this.container.FindControl<UIControl_Label>("rate_us_text", true).text = UIText.Get("rate_us_text");
-                    (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("star_4", true).Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/Recommend_5_Stars", 2f), true, -1);
+                    Game.uiDrawCall.FindControl<UIControl_Container>("star_4", true).Add<UIControl_Prefab>(RenderObjectManager.CreateUIEffect("Effects/UI/Recommend_5_Stars", 2f), true, -1);
                     AudioManager.Play("recommend_select_5_stars");
                 }
                 actionButton.Realign();

@@ -146,7 +146,7 @@ public class UIHandler_ScrollOutAndDie : UIControlHandler
                 return false;
             }
             this.timer = 0f;
-            this.targetPosition = this.drawCall.position + new Vector2(0f, (float)(-(float)Screen.height));
+            this.targetPosition = this.drawCall.position + new Vector2(0f, -(float)Screen.height);
             this.initialPosition = this.drawCall.position;
             this.drawCall.position = this.initialPosition;
         }

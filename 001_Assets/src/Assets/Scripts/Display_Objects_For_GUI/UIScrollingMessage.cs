@@ -36,9 +36,9 @@ public class UIHandler_ScrollingMessage : UIControlHandler
 
     public static void CreateMessage(string text, Color c)
     {
-        if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("battle_message", true) == null)
+        if (Game.uiDrawCall.FindControl<UIControl_Container>("battle_message", true) == null)
         {
-            UIControl_Container banner = (Game.uiDrawCall as UIControl_Container).Add<UIControl_Container>(UISystem.CreateControl<UIControl_Container>("battle_message"), true, -1);
+            UIControl_Container banner = Game.uiDrawCall.Add<UIControl_Container>(UISystem.CreateControl<UIControl_Container>("battle_message"), true, -1);
             banner.FindControl<UIControl_Label>(true).text = text;
             banner.FindControl<UIControl_Label>(true).MakeInfoUnique().SetColor(c);
         }

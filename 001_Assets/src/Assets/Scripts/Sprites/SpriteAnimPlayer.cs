@@ -384,7 +384,7 @@ public class SpriteAnimPlayer
 		if (direction.sqrMagnitude < 0.0000001f)
 			return Facing.None;
 		
-		float angledeg = (float) (Math.Atan2((float) direction.y, (float) direction.x) * (180.0/Math.PI));
+		float angledeg = (float) (Math.Atan2(direction.y, direction.x) * (180.0/Math.PI));
 		while (angledeg > 360)
 			angledeg -= 360;
 		while (angledeg < -360)

@@ -455,7 +455,7 @@ public class PopupWindow_Shop : PopUpWindow_HorizontalScroll<DEObject_Structure>
 				if (c is UIControl_Label)
 					(c as UIControl_Label).text = string.Empty;
 				if (c is UIControl_Sprite)
-					(c as UIControl_Sprite).MakeInfoUnique ().SetColor (new Color (1, 1, 1, visible ? 0.5f : 0));
+					c.MakeInfoUnique ().SetColor (new Color (1, 1, 1, visible ? 0.5f : 0));
 
 				return VisitResult.searchingChildren;
 			}));
@@ -525,7 +525,7 @@ public class PopupWindow_Shop : PopUpWindow_HorizontalScroll<DEObject_Structure>
 		message.SetFloat ("percentage", percentage);
 
 		if (GameScreen_Town_Home.sendMessageFunc != null) {
-			if (GameScreen_Town_Home.sendMessageFunc.Invoke (message, false))
+			if (GameScreen_Town_Home.sendMessageFunc (message, false))
 				AudioManager.Play ("ui_fill_up_storages");
 			else
 				AudioManager.Play ("ui_not_enough_gold");

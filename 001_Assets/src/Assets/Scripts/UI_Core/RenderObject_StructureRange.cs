@@ -47,7 +47,7 @@ public class RenderObject_StructureRange : RenderObject
 
         if (this.rangeFunc == null)
         {
-            this.rangeFunc = () => { return (float)deObject.spreadsheet.attackRange; };
+            this.rangeFunc = () => { return deObject.spreadsheet.attackRange; };
         }
     }
 

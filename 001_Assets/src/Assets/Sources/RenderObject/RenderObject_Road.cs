@@ -214,7 +214,7 @@ public class RenderObject_Road : RenderObject
             case RoadType.NSN:  return "road_NSN_L_1";
             case RoadType.NS:   return "road_L_1";
             case RoadType.Invalid:
-                DEDebug.LogError.Invoke("Road type is invalid");
+                DEDebug.LogError("Road type is invalid");
                 break;
         }
 
@@ -248,7 +248,7 @@ public class RenderObject_Road : RenderObject
         }
         else
         {
-            DEDebug.LogError.Invoke("unable to find road sprite: " + spriteId);
+            DEDebug.LogError("unable to find road sprite: " + spriteId);
         }
     }
 
@@ -290,7 +290,7 @@ public class RenderObject_Road : RenderObject
 
         if (s == null)
         {
-            DEDebug.LogError.Invoke("spriteId=" + spriteId + " was not found in atlas " + atlas.texturePath);
+            DEDebug.LogError("spriteId=" + spriteId + " was not found in atlas " + atlas.texturePath);
             return;
         }
 

@@ -45,7 +45,7 @@ public class AnalyticsInterface_HoneyTracks : AnalyticsInterface
 	
 	override public void TrackFunnelEvent(string funnelName, string funnelStep, string description)
 	{
-		HoneyTracksManagerBase.Default().TrackFeatureUsage(funnelName, funnelStep, (string)null, (HoneyTracks.GameCurrency)null, 1);
+		HoneyTracksManagerBase.Default().TrackFeatureUsage(funnelName, funnelStep, null, null, 1);
 	}
 	
 	override public void LogEvent( string eventLabel, string eventCategory, string eventAction, long value )

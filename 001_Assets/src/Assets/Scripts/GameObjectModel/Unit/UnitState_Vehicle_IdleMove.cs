@@ -37,7 +37,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
         }
         else                // We didn't get a valid pathfind
         {
-            SetState((int) UnitState_Type.STATE_IDLE);
+            SetState(UnitState_Type.STATE_IDLE);
         }
     }
 
@@ -138,17 +138,17 @@ public class UnitState_Vehicle_IdleMove : UnitState
             int tile = Map.PositionToTileIndex(wayPoints[0].position);
             if (Map.IsValidTileIndex(tile) && owner.world.navigationGrid[tile] is DEObject_Wall)
             {
-                SetState((int)UnitState_Type.STATE_IDLE);  // New path required.
+                SetState(UnitState_Type.STATE_IDLE);  // New path required.
                 return;
             }
         }
 
         if (owner.hitPoints <= 0)
-            SetState((int) UnitState_Type.STATE_DEAD);
+            SetState(UnitState_Type.STATE_DEAD);
 
         if (wayPoints == null || wayPoints.Count == 0)
         {
-            SetState((int) UnitState_Type.STATE_IDLE);
+            SetState(UnitState_Type.STATE_IDLE);
             return;
         }
 
@@ -159,7 +159,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
             wayPoints.RemoveAt(0);
             if (wayPoints.Count == 0)
             {
-                SetState((int) UnitState_Type.STATE_IDLE);
+                SetState(UnitState_Type.STATE_IDLE);
                 return;
             }
         }

@@ -14,7 +14,7 @@ public class UnitState_Vehicle_Pursue : UnitState_Pursue
         // Find road path
         if (wayPoints == null)
         {
-            SetState((int) UnitState_Type.STATE_ATTACK_MOVE);
+            SetState(UnitState_Type.STATE_ATTACK_MOVE);
             return;
         }
 
@@ -33,7 +33,7 @@ public class UnitState_Vehicle_Pursue : UnitState_Pursue
         if (wayPoints.Count == 0)
         {
             if (!owner.world.battleMode || !WithinAttackRangeCallBack())
-                SetState((int)UnitState_Type.STATE_IDLE);       // Someone else must have killed it
+                SetState(UnitState_Type.STATE_IDLE);       // Someone else must have killed it
             return;                                             // Don't pursue anything - already close enough to attack.
         }
 
@@ -67,7 +67,7 @@ public class UnitState_Vehicle_Pursue : UnitState_Pursue
     // Call-back class for callers of AttackTargetSelector.SelectTarget_AttackMove
     public override bool WithinAttackRangeCallBack()
     {
-        SetState((int) UnitState_Type.STATE_ATTACK_MOVE);
+        SetState(UnitState_Type.STATE_ATTACK_MOVE);
         return true;
     }
 }

@@ -17,7 +17,7 @@ public class UnitState_Vehicle_PursuePosition : UnitState_Vehicle_Pursue
         // Find road path
         if (wayPoints == null)
         {
-            SetState((int) UnitState_Type.STATE_ATTACK_MOVE);
+            SetState(UnitState_Type.STATE_ATTACK_MOVE);
             return;
         }
 
@@ -42,7 +42,7 @@ public class UnitState_Vehicle_PursuePosition : UnitState_Vehicle_Pursue
     // Call-back class for callers of AttackTargetSelector.SelectTarget_AttackMove
     public override bool WithinAttackRangeCallBack()
     {
-        SetState((int) UnitState_Type.STATE_ATTACK_MOVE);
+        SetState(UnitState_Type.STATE_ATTACK_MOVE);
         return true;
     }
 }

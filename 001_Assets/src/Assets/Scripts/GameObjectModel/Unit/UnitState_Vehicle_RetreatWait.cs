@@ -20,12 +20,12 @@ public class UnitState_Vehicle_RetreatWait : UnitState
 	{
         if (owner.hitPoints <= 0)   // Dead
         {
-            SetState((int)UnitState_Type.STATE_DEAD);         // Go to dead state
+            SetState(UnitState_Type.STATE_DEAD);         // Go to dead state
             return;
         }
         if ((owner as DEObject_Vehicle).FindUnitToWaitFor() == null)
         {
-            SetState((int)UnitState_Type.STATE_RETREAT_AREA); // Other unit has gone - probably stopped.
+            SetState(UnitState_Type.STATE_RETREAT_AREA); // Other unit has gone - probably stopped.
             return;
         }
     }

@@ -147,7 +147,7 @@ public static class PopupWindows
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>(itemName);
 
         //set the body of our text
-        UIControl_Label message = (UIControl_Label)contents.FindControl<UIControl_Label>();
+        UIControl_Label message = contents.FindControl<UIControl_Label>();
         message.MakeInfoUnique().text = bodyText;
         message.text = bodyText;
 
@@ -555,7 +555,7 @@ public static class PopupWindows
 
         foreach (var keyValuePair in unitList)
         {
-            DEObject_Unit unit = (DEObject_Unit)keyValuePair.Value.Peek().InstantiateAsUnit();
+            DEObject_Unit unit = keyValuePair.Value.Peek().InstantiateAsUnit();
 
             if (unit is DEObject_Vehicle)
             {
@@ -589,7 +589,7 @@ public static class PopupWindows
 
             }, null);
 
-            ((UIControl_Container)buttonTypeContainer).AddHandler(new UIControlHandler_Delegate(delegate(UIControl owner)
+            buttonTypeContainer.AddHandler(new UIControlHandler_Delegate(delegate(UIControl owner)
             {
                 if (requestData.housingSpaceLeft <= 0 || unit.spreadsheet.housingSpace > requestData.housingSpaceLeft)
                 {
@@ -811,7 +811,7 @@ public static class PopupWindows
             }
 
             bottomContents.FindControl<UIControl_Label>("time", true).text = UIText.Get("upgrade_time", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(upgradeTime, true));
-            UIControl_Sprite currencySprite = (UIControl_Sprite)bottomContents.FindControl<UIControl_Sprite>("currency", true);
+            UIControl_Sprite currencySprite = bottomContents.FindControl<UIControl_Sprite>("currency", true);
             currencySprite.MakeInfoUnique().spriteId = DECurrencyTypeName.IconName(currencyType);
 
             bottomContents.FindControl<UIControl_Label>("cost", true).text = cost.ToString();

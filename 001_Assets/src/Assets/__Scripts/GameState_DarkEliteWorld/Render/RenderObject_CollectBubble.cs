@@ -113,7 +113,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (b == null)
 		{
-			DEDebug.LogError.Invoke("b is null.");
+			DEDebug.LogError("b is null.");
 			return;
 		}
 		if (RenderObject_CollectBubble.activeBubbles == null)
@@ -130,7 +130,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (b == null)
 		{
-			DEDebug.LogError.Invoke("b is null.");
+			DEDebug.LogError("b is null.");
 			return;
 		}
 		if (RenderObject_CollectBubble.activeBubbles == null)
@@ -177,7 +177,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (this.drawCall == null)
 		{
-			DEDebug.LogError.Invoke("drawCall is null - this item shouldn't be in the active list!");
+			DEDebug.LogError("drawCall is null - this item shouldn't be in the active list!");
 		}
 		Vector2 touchPos = Map.TouchPosToMap(Input.mousePosition);
 		Vector2 bubblePos = this.deObject.position2D + this.bubbleOffsetTiles;
