@@ -21,9 +21,7 @@ public class DERandom
 		get
 		{
 			uint uResult = nextUint;
-			float result = (float)uResult / 4294967295.0f;
-			
-			return result;
+			return (float)uResult / 4294967295.0f;
 		}
 	}
 }

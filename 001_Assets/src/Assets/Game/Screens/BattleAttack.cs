@@ -646,8 +646,7 @@ public class GameScreen_Town_Battle_Attack : GameScreen_Town_Battle
             return null;
         }
 
-        DEObjectQuantity units = availableUnits[unitTypeKey];
-        return units;
+        return availableUnits[unitTypeKey];
     }
 
     private bool ProcessAndAddToQueue(DEObjectData message)

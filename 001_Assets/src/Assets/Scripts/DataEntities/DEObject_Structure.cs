@@ -93,8 +93,7 @@ public abstract class DEObject_Structure : DEObject
 	}}
 
     public TimeSpan timeLeftToUpgrade { get {
-        TimeSpan res = this.GetUpgradeTime(level + 1).Subtract(this.timeUpgrading);
-        return res;
+        return this.GetUpgradeTime(level + 1).Subtract(this.timeUpgrading);
 	}}
 
     /// <summary>

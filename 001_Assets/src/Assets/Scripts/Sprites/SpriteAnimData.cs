@@ -157,7 +157,6 @@ public class SpriteAnimData
 			return null;
 		}
 		
-		SpriteAnimData data = new SpriteAnimData(null, atlas.sprites, baseName);
-		return data;
+		return new SpriteAnimData(null, atlas.sprites, baseName);
 	}
 }

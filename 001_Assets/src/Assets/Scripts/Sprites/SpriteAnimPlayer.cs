@@ -362,8 +362,7 @@ public class SpriteAnimPlayer
 		SpriteAnimData data = SpriteAnimData.GetCached(atlasPath, baseName);
 		if (data != null)
 		{
-			SpriteAnimPlayer s = new SpriteAnimPlayer(data);
-			return s;
+			return new SpriteAnimPlayer(data);
 		}
 		return null;
 	}
@@ -373,8 +372,7 @@ public class SpriteAnimPlayer
 		SpriteAnimData data = SpriteAnimData.CreateUncached(atlas, baseName);
 		if (data != null)
 		{
-			SpriteAnimPlayer s = new SpriteAnimPlayer(data);
-			return s;
+			return new SpriteAnimPlayer(data);
 		}
 		return null;
 	}

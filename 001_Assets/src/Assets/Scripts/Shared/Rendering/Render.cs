@@ -52,8 +52,7 @@ public static class RenderZOffsets
 			{
 				if (info.Name == s) 
 				{
-					float value = (float) info.GetValue(null); 		// null as it's static so no object.
-					return value;
+					return (float) info.GetValue(null); 		// null as it's static so no object.
 				}
 			}
 		}

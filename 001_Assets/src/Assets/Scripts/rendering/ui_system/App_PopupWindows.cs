@@ -824,9 +824,7 @@ public static class PopupWindows
             popUpName = obj.spreadsheet.niceName;
         }
 
-        UIControl_Container result = CreateInfoPopUp(obj, popUpName, bottomContents, true);
-
-        return result;
+        return CreateInfoPopUp(obj, popUpName, bottomContents, true);
     }
 
     public static UIControl_Container DisplayStructureUpgradePopUp(DEObject obj)

@@ -39,8 +39,7 @@ public class RenderObject_TimeDisplay_TroopRequest : RenderObject_TimeDisplay
 			this.drawCall.FindControl<UIControl_Label>(true).MakeInfoUnique().textAlign = "center";
 			this.drawCall.FindControl<UIControl_Label>(true).info.fitToParentWidth = true;
 			this.drawCall.Realign();
-			UIControl_DrawCall uicontrol_DrawCall = this.drawCall;
-			uicontrol_DrawCall.position += new Vector2(0f, -20f);
+			this.drawCall.position += new Vector2(0f, -20f);
 		}
 	}
 }
