@@ -42,7 +42,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                 DEObject_Unit unit = world.GetUnitByIndex(i);
                 if (unit != null && unit != van)
                 {
-                    if (unit.stateMachine.currentStateId != (int)DEUnitState.Jail && unit.stateMachine.currentStateId != (int)DEUnitState.Bail)
+                    if (unit.stateMachine.currentStateId != DEUnitState.Jail && unit.stateMachine.currentStateId != DEUnitState.Bail)
                     {
                         unit.RemoveFromWorld();
                     }
@@ -86,7 +86,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
         events.Add(new IE_Delegate(delegate ()
         {
             DEObject_Vehicle_Van van = Game.lastKnownHomeTown.RetrieveFirst<DEObject_Vehicle_Van>();
-            van.SetState((int)DEUnitState.Exit);
+            van.SetState(DEUnitState.Exit);
             AssignHouseToAllUnjailedUnits();
 
             return true;
@@ -253,16 +253,16 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
             bool disabledInfoButtons = false;
             events.Add(new IE_Delegate(delegate ()
             {
-                DEObject_LawOffice law2 = EnsureBuildingIsSelected<DEObject_LawOffice>();
+                DEObject_LawOffice lawOffice = EnsureBuildingIsSelected<DEObject_LawOffice>();
 
                 if (IntroEvent.IndicateButton("trainButton", "tutorialArrow_Down"))
                 {
                     UserMessages.ReportId("tutorial_5");
                 }
 
-                if (law2 != null)
+                if (lawOffice != null)
                 {
-                    int count = Game.lastKnownHomeTown.CountObjectsOfType<DEObject_Unit_DerHammer>() + law2.trainingQueue.Size();
+                    int count = Game.lastKnownHomeTown.CountObjectsOfType<DEObject_Unit_DerHammer>() + lawOffice.trainingQueue.Size();
                     if (count < 11)
                     {
                         DisableInfoButtonsRecursively(Game.uiDrawCall, ref disabledInfoButtons);
@@ -1039,9 +1039,9 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                         DEObject_Cannon cannon = mansion.world.RetrieveFirst<DEObject_Cannon>();
                         if (cannon != null)
                         {
-                            ((copCar.stateMachine.GetState((int)DEUnitState.PursueVehicle) as UnitState_Vehicle_PursuePosition)).targetPosition = cannon.position2D + new Vector2(0, -2.5f);
+                            ((copCar.stateMachine.GetState(DEUnitState.PursueVehicle) as UnitState_Vehicle_PursuePosition)).targetPosition = cannon.position2D + new Vector2(0, -2.5f);
 
-                            copCar.SetState((int)DEUnitState.PursueVehicle);
+                            copCar.SetState(DEUnitState.PursueVehicle);
                         }
                     }
                 });
@@ -1058,7 +1058,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
                         if ((cannon.position2D - copCar.position2D).sqrMagnitude < 25f)
                         {
                             // Close the gap
-                            copCar.SetState((int)DEUnitState.PursuePosition);
+                            copCar.SetState(DEUnitState.PursuePosition);
                         }
                     }
 
@@ -1319,8 +1319,8 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
 
                 for (int i = 0; i < Game.lastKnownHomeTown.ObjectCount(); i++)
                 {
-                    DEObject obj2 = Game.lastKnownHomeTown.GetObjectByIndex(i) as DEObject;
-                    if (obj2 != null && obj2.objectTypeId == objectTypeId && obj2.level < 1)
+                    DEObject building = Game.lastKnownHomeTown.GetObjectByIndex(i) as DEObject;
+                    if (building != null && building.objectTypeId == objectTypeId && building.level < 1)
                     {
                         // This building is still under construction so we're not really done yet...
                         complete = false;
@@ -1533,10 +1533,10 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
             DEObject_Unit unit = Game.lastKnownHomeTown.GetUnitByIndex(i);
             if (unit != null && (unit is DEObject_Vehicle_Van) == false)
             {
-                if (unit.house == null && unit.stateMachine.currentStateId != (int)(DEUnitState.Jail) && unit.stateMachine.currentStateId != (int)(DEUnitState.Bail))
+                if (unit.house == null && unit.stateMachine.currentStateId != DEUnitState.Jail && unit.stateMachine.currentStateId != DEUnitState.Bail)
                 {
                     unit.house = Game.lastKnownHomeTown.RetrieveFirst<DEObject_House>();
-                    unit.SetState((int)DEUnitState.Replenish);
+                    unit.SetState(DEUnitState.Replenish);
                 }
             }
         }
@@ -1599,7 +1599,7 @@ public class UIHandler_TutorialController : Priralin.UIControlHandler
         UIHandler_TutorialController tutorial = Map.mapRoot.AddHandler<UIHandler_TutorialController>();
 
         // Set camera
-        if (world.worldId == 21 && Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[0].bestDestruction < 1.0f)
+        if (world.worldId == DESinglePlayerLevelInfo.firstLevelId && Game.lastKnownHomeTown.gameStats.singlePlayerLevelInfo[0].bestDestruction < 1.0f)
         {
             tutorial.AddSinglePlayerTutorialMissionEvents();
         }

@@ -93,8 +93,7 @@ public abstract class DEObject_Structure : DEObject
 	}}
 
     public TimeSpan timeLeftToUpgrade { get {
-        TimeSpan res = this.GetUpgradeTime(level + 1).Subtract(this.timeUpgrading);
-        return res;
+        return this.GetUpgradeTime(level + 1).Subtract(this.timeUpgrading);
 	}}
 
     /// <summary>
@@ -246,7 +245,7 @@ public abstract class DEObject_Structure : DEObject
 		{
             for (int y = (int)bounds.topLeft.y; y < (int)bounds.bottomRight.y; y++)
 			{
-                int index = y * 50 + x;
+                int index = y * Map.tilesPerRow + x;
                 
                 DEObject_Structure oldObj = world.navigationGrid[index];
                 if (oldObj != null && oldObj != this)
@@ -475,11 +474,11 @@ public abstract class DEObject_Structure : DEObject
 
     public override DEObjectData Save()
     {
-        DEObjectData dict = base.Save();
+        DEObjectData saveData = base.Save();
 
         if (upgrading) {
-            dict.SetBool("upgrading", upgrading);
-            dict.SetString("upgradeStartTime", ServerTime.DateTimeToString(upgradeStartTime));
+            saveData.SetBool("upgrading", upgrading);
+            saveData.SetString("upgradeStartTime", ServerTime.DateTimeToString(upgradeStartTime));
         }
 
         // make the position save smaller by storing position as an x,y pair of integers
@@ -493,12 +492,12 @@ public abstract class DEObject_Structure : DEObject
             int y = (int)(pos.y * 2); 
 
             // overwrite the standard pos with x,y values
-            dict.RemoveKey("pos");
-            dict.SetInt("pos__XT2", x);
-            dict.SetInt("pos__YT2", y);
+            saveData.RemoveKey("pos");
+            saveData.SetInt("pos__XT2", x);
+            saveData.SetInt("pos__YT2", y);
         }
 
-        return dict;
+        return saveData;
     }
 
     public override bool Restore(DEObjectData data)
@@ -739,7 +738,7 @@ public abstract class DEObject_Structure : DEObject
 
 				// if not on the map, skip these
                 Vector2 scanPos = pos + new Vector2(xx, yy);
-                if (scanPos.x >= 0 && scanPos.y >= 0 && scanPos.x < 50 && scanPos.y < 50)
+                if (scanPos.x >= 0 && scanPos.y >= 0 && scanPos.x < Map.tilesPerRow && scanPos.y < Map.tilesPerRow)
 				{					
                     DEObject_Road road = world.navigationGrid[Map.PositionToTileIndex(scanPos)] as DEObject_Road;
 

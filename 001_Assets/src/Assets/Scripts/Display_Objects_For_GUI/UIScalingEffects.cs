@@ -30,13 +30,13 @@ public class UIHandler_ScaleIn : UIControlHandler
             this.timer = 0f;
         }
         this.timer += Time.unscaledDeltaTime;
-        float num = Mathf.Clamp01(this.timer / this.totalTime);
-        float num2 = this.startScale + (this.endScale - this.startScale) * Mathf.Sqrt(num);
+        float progress = Mathf.Clamp01(this.timer / this.totalTime);
+        float scale = this.startScale + (this.endScale - this.startScale) * Mathf.Sqrt(progress);
         if (this.drawCall != null)
         {
-            this.drawCall.GetGameObject().transform.localScale = new Vector3(num2, num2, num2);
+            this.drawCall.GetGameObject().transform.localScale = new Vector3(scale, scale, scale);
         }
-        return num < 1f;
+        return progress < 1f;
     }
 }
 
@@ -63,10 +63,10 @@ public class UIHandler_ScaleUp : UIControlHandler
         }
         if (this.drawCall != null)
         {
-            float num = this.drawCall.GetGameObject().transform.localScale.x;
-            float num2 = Time.unscaledDeltaTime * this.speed;
-            num += num2;
-            this.drawCall.GetGameObject().transform.localScale = new Vector3(num, num, num);
+            float scale = this.drawCall.GetGameObject().transform.localScale.x;
+            float scaleStep = Time.unscaledDeltaTime * this.speed;
+            scale += scaleStep;
+            this.drawCall.GetGameObject().transform.localScale = new Vector3(scale, scale, scale);
         }
         return true;
     }
@@ -106,10 +106,10 @@ public class UIHandler_ScrollInEffect : UIControlHandler
         if (this.drawCall != null)
         {
             this.timer += Time.unscaledDeltaTime;
-            if (this.timer < 0.5f)
+            if (this.timer < totalTime)
             {
-                float num = 1f - this.timer / 0.5f;
-                this.SetScrollPercentage(1f - num * num * num);
+                float remaining = 1f - this.timer / totalTime;
+                this.SetScrollPercentage(1f - remaining * remaining * remaining);
                 return true;
             }
             this.SetScrollPercentage(1f);
@@ -146,7 +146,7 @@ public class UIHandler_ScrollOutAndDie : UIControlHandler
                 return false;
             }
             this.timer = 0f;
-            this.targetPosition = this.drawCall.position + new Vector2(0f, (float)(-(float)Screen.height));
+            this.targetPosition = this.drawCall.position + new Vector2(0f, -(float)Screen.height);
             this.initialPosition = this.drawCall.position;
             this.drawCall.position = this.initialPosition;
         }
@@ -154,9 +154,9 @@ public class UIHandler_ScrollOutAndDie : UIControlHandler
         if (this.drawCall != null)
         {
             this.timer += Time.unscaledDeltaTime;
-            if (this.timer < 0.35f)
+            if (this.timer < totalTime)
             {
-                this.SetScrollPercentage(this.timer / 0.35f);
+                this.SetScrollPercentage(this.timer / totalTime);
                 return true;
             }
             this.SetScrollPercentage(1f);

@@ -362,8 +362,7 @@ public class SpriteAnimPlayer
 		SpriteAnimData data = SpriteAnimData.GetCached(atlasPath, baseName);
 		if (data != null)
 		{
-			SpriteAnimPlayer s = new SpriteAnimPlayer(data);
-			return s;
+			return new SpriteAnimPlayer(data);
 		}
 		return null;
 	}
@@ -373,8 +372,7 @@ public class SpriteAnimPlayer
 		SpriteAnimData data = SpriteAnimData.CreateUncached(atlas, baseName);
 		if (data != null)
 		{
-			SpriteAnimPlayer s = new SpriteAnimPlayer(data);
-			return s;
+			return new SpriteAnimPlayer(data);
 		}
 		return null;
 	}
@@ -384,7 +382,7 @@ public class SpriteAnimPlayer
 		if (direction.sqrMagnitude < 0.0000001f)
 			return Facing.None;
 		
-		float angledeg = (float) (Math.Atan2((float) direction.y, (float) direction.x) * (180.0/Math.PI));
+		float angledeg = (float) (Math.Atan2(direction.y, direction.x) * (180.0/Math.PI));
 		while (angledeg > 360)
 			angledeg -= 360;
 		while (angledeg < -360)
@@ -508,10 +506,10 @@ public class SpriteAnimPlayer
 						outPoint = outpoint.Get();
 						if (flipHorizontally)
 						{
-							float f = outPoint.x;
-							float f2 = outPoint.y;
-							outPoint.x = -f2;
-							outPoint.y = -f;
+							float oldX = outPoint.x;
+							float oldY = outPoint.y;
+							outPoint.x = -oldY;
+							outPoint.y = -oldX;
 						}
 						return true;
 					}

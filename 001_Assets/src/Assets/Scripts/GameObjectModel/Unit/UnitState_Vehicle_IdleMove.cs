@@ -37,7 +37,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
         }
         else                // We didn't get a valid pathfind
         {
-            SetState((int) UnitState_Type.STATE_IDLE);
+            SetState(UnitState_Type.STATE_IDLE);
         }
     }
 
@@ -99,7 +99,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
                         waitForUnitTimer = 1;
                     }
 
-                    waitForUnitTimer += 1.0f / 60.0f;
+                    waitForUnitTimer += DE.gameFrameLength;
                     if (waitForUnitTimer > 10)
                     {
                         waitForUnitTimer = 0.0f;
@@ -113,7 +113,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
         if (waitForUnitTimer > 0)                                           // There isn't another unit there, but this counts for a while anyway..
         {
             waitForUnitTimer = DE.Min(waitForUnitTimer, 2);     // Fudge to avoid waits in the middle of the road, after other vehicles have gone past. More than 2 sec is too long.
-            waitForUnitTimer -= 1.0f / 60.0f;
+            waitForUnitTimer -= DE.gameFrameLength;
             if (waitForUnitTimer > 0.0f)
                 return true;
         }
@@ -138,17 +138,17 @@ public class UnitState_Vehicle_IdleMove : UnitState
             int tile = Map.PositionToTileIndex(wayPoints[0].position);
             if (Map.IsValidTileIndex(tile) && owner.world.navigationGrid[tile] is DEObject_Wall)
             {
-                SetState((int)UnitState_Type.STATE_IDLE);  // New path required.
+                SetState(UnitState_Type.STATE_IDLE);  // New path required.
                 return;
             }
         }
 
         if (owner.hitPoints <= 0)
-            SetState((int) UnitState_Type.STATE_DEAD);
+            SetState(UnitState_Type.STATE_DEAD);
 
         if (wayPoints == null || wayPoints.Count == 0)
         {
-            SetState((int) UnitState_Type.STATE_IDLE);
+            SetState(UnitState_Type.STATE_IDLE);
             return;
         }
 
@@ -159,7 +159,7 @@ public class UnitState_Vehicle_IdleMove : UnitState
             wayPoints.RemoveAt(0);
             if (wayPoints.Count == 0)
             {
-                SetState((int) UnitState_Type.STATE_IDLE);
+                SetState(UnitState_Type.STATE_IDLE);
                 return;
             }
         }

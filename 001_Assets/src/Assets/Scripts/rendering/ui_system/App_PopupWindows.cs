@@ -58,7 +58,7 @@ public static class PopupWindows
         string titleText, int widthPercentageSS, int heightPercentageSS, UIControl contents,
         UIButtonClickHandler_Delegate.OnClickHandlerDelegate onCancelDelegate,
         bool allowOtherWindows = false, int interactionPriority = 30, 
-        float zOffset = -1050f, int additionalVerticalOffset = 0,
+        float zOffset = RenderZOffsets.POP_UPS, int additionalVerticalOffset = 0,
         bool addCloseButton = true, bool cancelOnOutsideTap = true, string innerId = null)
     {
         widthPercentageSS = heightPercentageSS; //make this a square popup.
@@ -147,7 +147,7 @@ public static class PopupWindows
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>(itemName);
 
         //set the body of our text
-        UIControl_Label message = (UIControl_Label)contents.FindControl<UIControl_Label>();
+        UIControl_Label message = contents.FindControl<UIControl_Label>();
         message.MakeInfoUnique().text = bodyText;
         message.text = bodyText;
 
@@ -183,7 +183,7 @@ public static class PopupWindows
 
         UIControl_Container popUp = CreatePopUpWindowWithContents(
                 titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate, false,
-                80, -1080f, 
+                80, RenderZOffsets.UI_CONFIRM_POPUPS, 
                 0, allowCloseButton, allowCancellingByTappingOutside, innerId);
 
         popUp.FindControl<UIControl_Container>("popUpHeadingBg", true).MakeInfoUnique().width = "38%ss";
@@ -231,7 +231,7 @@ public static class PopupWindows
         }
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(titleText, widthPercentageSS, heightPercentageSS, contents, onCancelDelegate,
-            false, 30, -1050f, -15), true);
+            false, 30, RenderZOffsets.POP_UPS, -15), true);
     }
 
     //places the right, left and bottom contents into the info layout and wraps it in a popUp
@@ -555,7 +555,7 @@ public static class PopupWindows
 
         foreach (var keyValuePair in unitList)
         {
-            DEObject_Unit unit = (DEObject_Unit)keyValuePair.Value.Peek().InstantiateAsUnit();
+            DEObject_Unit unit = keyValuePair.Value.Peek().InstantiateAsUnit();
 
             if (unit is DEObject_Vehicle)
             {
@@ -589,7 +589,7 @@ public static class PopupWindows
 
             }, null);
 
-            ((UIControl_Container)buttonTypeContainer).AddHandler(new UIControlHandler_Delegate(delegate(UIControl owner)
+            buttonTypeContainer.AddHandler(new UIControlHandler_Delegate(delegate(UIControl owner)
             {
                 if (requestData.housingSpaceLeft <= 0 || unit.spreadsheet.housingSpace > requestData.housingSpaceLeft)
                 {
@@ -609,7 +609,7 @@ public static class PopupWindows
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(
             UIText.Get("request_troops_dispatch_troops"), 100, 70, donateContents, null,
-            true, 30, -1050f), true);
+            true, 30, RenderZOffsets.POP_UPS), true);
     }
 
     private static void SendDispatchUnitMessage(DEObjectQuantity unitQuantity, UIControl_Container button, DETroopRequestData requestData)
@@ -705,7 +705,7 @@ public static class PopupWindows
         PopupWindows.SetQualityLabel(settings);
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(UIText.Get("settings"), 100, 100, settings, null, false, 
-            30, -1050f), true);
+            30, RenderZOffsets.POP_UPS), true);
     }
 
     private static void SetQualityLabel(UIControl_Container settings)
@@ -736,7 +736,7 @@ public static class PopupWindows
         message.text = UIText.Get("you_are_being_attacked_by", attackerName);
 
         return Game.uiDrawCall.Add(CreatePopUpWindowWithContents(UIText.Get("attack!"), 65, 60, container,
-            onCancelDelegate, false, 30, -1050f));
+            onCancelDelegate, false, 30, RenderZOffsets.POP_UPS));
     }
 
     //uses a common structure of text to display tidbits about an upgrade that can be
@@ -811,7 +811,7 @@ public static class PopupWindows
             }
 
             bottomContents.FindControl<UIControl_Label>("time", true).text = UIText.Get("upgrade_time", RenderObject_TimeDisplay.TimeSpanToUserFriendlyString(upgradeTime, true));
-            UIControl_Sprite currencySprite = (UIControl_Sprite)bottomContents.FindControl<UIControl_Sprite>("currency", true);
+            UIControl_Sprite currencySprite = bottomContents.FindControl<UIControl_Sprite>("currency", true);
             currencySprite.MakeInfoUnique().spriteId = DECurrencyTypeName.IconName(currencyType);
 
             bottomContents.FindControl<UIControl_Label>("cost", true).text = cost.ToString();
@@ -824,9 +824,7 @@ public static class PopupWindows
             popUpName = obj.spreadsheet.niceName;
         }
 
-        UIControl_Container result = CreateInfoPopUp(obj, popUpName, bottomContents, true);
-
-        return result;
+        return CreateInfoPopUp(obj, popUpName, bottomContents, true);
     }
 
     public static UIControl_Container DisplayStructureUpgradePopUp(DEObject obj)
@@ -921,7 +919,7 @@ public static class PopupWindows
     {
         UIControl_Container contents = UISystem.CreateControl<UIControl_Container>("popUpContentsWithTopBar");
 
-        return CreatePopUpWindowWithContents(title, 100, 100, contents, null, false, 10, -1040f);
+        return CreatePopUpWindowWithContents(title, 100, 100, contents, null, false, 10, RenderZOffsets.FULL_SCREEN_WINDOW);
     }
 
     public static UIControl_Container CreateDEObjectIconDrawCall(DEObject_Structure obj, bool setMinWidth)
@@ -1121,7 +1119,7 @@ public static class PopupWindows
 
         Game.uiDrawCall.Add(PopupWindows.CreatePopUpWindowWithContents(
             UIText.Get("your_gang"), 100, 70, container, null,
-            true, 30, -1050f), true);
+            true, 30, RenderZOffsets.POP_UPS), true);
     }
 
     public static UIControl_Container DisplayQuickNotificationPopUp(string text)

@@ -35,22 +35,22 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	public override void Update()
 	{
 		base.Update();
-		bool flag = this.ShouldDisplay();
-		flag = (flag && Game.currentScreenId == GameScreenId.Town_Home);
+		bool shouldShow = this.ShouldDisplay();
+		shouldShow = (shouldShow && Game.currentScreenId == GameScreenId.Town_Home);
 		if (this.showTimer > 0f)
 		{
-			flag = false;
+			shouldShow = false;
 			this.showTimer -= Time.deltaTime;
 		}
-		if (flag)
+		if (shouldShow)
 		{
 			this.randomTimer -= Time.deltaTime;
 		}
-		if (flag && this.drawCall == null && this.randomTimer < 0f)
+		if (shouldShow && this.drawCall == null && this.randomTimer < 0f)
 		{
 			this.CreateDrawCall();
 		}
-		else if (!flag && this.drawCall != null)
+		else if (!shouldShow && this.drawCall != null)
 		{
 			this.DestroyDrawCall();
 		}
@@ -64,9 +64,9 @@ public abstract class RenderObject_CollectBubble : RenderObject
 		}
 		this.drawCall.MakeInfoUnique();
 		this.drawCall.info.size = Map.tileWidthPixels * this.bubbleSizeTiles + "," + Map.tileWidthPixels * this.bubbleSizeTiles;
-		Vector2 vector = Map.MapToUI(this.deObject.position2D + this.bubbleOffsetTiles);
-		this.drawCall.info.offset = vector.x + ", " + vector.y;
-		this.drawCall.position = vector;
+		Vector2 bubbleUiPos = Map.MapToUI(this.deObject.position2D + this.bubbleOffsetTiles);
+		this.drawCall.info.offset = bubbleUiPos.x + ", " + bubbleUiPos.y;
+		this.drawCall.position = bubbleUiPos;
 	}
 
 	private void CreateDrawCall()
@@ -81,7 +81,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 			this.drawCall.FindControl<UIControl_Sprite>("background", true).MakeInfoUnique().spriteId = "collect_popup";
 		}
 		this.drawCall.FindControl<UIControl_Sprite>("logo", true).MakeInfoUnique().spriteId = this.GetSpriteId();
-		this.drawCall.info.zOffset = -1021f;
+		this.drawCall.info.zOffset = RenderZOffsets.EXTRACTOR_POPUPS;
 		this.UpdateDrawCallPosition();
 		Map.mapRoot.Add<UIControl_DrawCall>(this.drawCall, true, -1);
 		RenderObject_CollectBubble.AddActiveBubble(this);
@@ -113,7 +113,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (b == null)
 		{
-			DEDebug.LogError.Invoke("b is null.");
+			DEDebug.LogError("b is null.");
 			return;
 		}
 		if (RenderObject_CollectBubble.activeBubbles == null)
@@ -130,7 +130,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (b == null)
 		{
-			DEDebug.LogError.Invoke("b is null.");
+			DEDebug.LogError("b is null.");
 			return;
 		}
 		if (RenderObject_CollectBubble.activeBubbles == null)
@@ -177,7 +177,7 @@ public abstract class RenderObject_CollectBubble : RenderObject
 	{
 		if (this.drawCall == null)
 		{
-			DEDebug.LogError.Invoke("drawCall is null - this item shouldn't be in the active list!");
+			DEDebug.LogError("drawCall is null - this item shouldn't be in the active list!");
 		}
 		Vector2 touchPos = Map.TouchPosToMap(Input.mousePosition);
 		Vector2 bubblePos = this.deObject.position2D + this.bubbleOffsetTiles;
