@@ -47,7 +47,7 @@ public class UnitState_JailedMove : UnitState
             Vector2 vecToTarget = prison.position2D + targetOffset - owner.position2D;
 
             if( vecToTarget.sqrMagnitude <= owner.spreadsheet.movementPerCycle * 1.1f ) {
-                SetState( 18 );
+                SetState( StateId.Jailed );
                 return;
             }
 
@@ -55,7 +55,7 @@ public class UnitState_JailedMove : UnitState
             owner.SetPosition( owner.position2D + vecToTarget );
         }
         else {
-            SetState( 0 );
+            SetState( StateId.Idle );
         }
     }
 }

@@ -23,7 +23,7 @@ public class UnitState_Knockback : UnitState
     public override void Update()
     {
         if( owner.hitPoints <= 0 ) {
-            SetState( 9 );
+            SetState( StateId.Dead );
             return;
         }
 
@@ -35,7 +35,7 @@ public class UnitState_Knockback : UnitState
         Vector2 p = owner.position2D;
         owner.SetPosition( new Vector3( p.x, p.y, initialZ + z ) );
         if( timer > totalKnockbackTime ) {
-            SetState( 0 );
+            SetState( StateId.Idle );
             return;
         }
     }

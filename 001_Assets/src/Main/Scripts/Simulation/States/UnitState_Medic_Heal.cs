@@ -14,7 +14,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
 
 		if(  owner.targetObject != null ) {
 			if(  owner.targetObject.IsHealthFull() || owner.targetObject.hitPoints <= 0 ) {
-				SetState( 1 );
+				SetState( StateId.Idle_WithDelay );
 				return;
 			}
 		}
@@ -28,13 +28,13 @@ public class UnitState_Medic_Heal : UnitState_Attack
 	public override void Update()
 	{
 		if( owner.hitPoints <= 0 ) {
-			SetState( 9 );
+			SetState( StateId.Dead );
 			return;
 		}
 
 		if( owner.animPlayer.GetCurrentFrameNumber() == 0 ) {
 			if(  owner.targetObject == null || owner.targetObject.hitPoints <= 0 || owner.targetObject.IsHealthFull() ) {
-				SetState( 0 );
+				SetState( StateId.Idle );
 				return;
 			}
 		}
@@ -42,7 +42,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
 		float range = owner.ComputeAttackRange() + 0.1f;
 		Vector2 pos = owner.targetObject.shape.ClosestPoint( owner.position2D ) - owner.position2D;
 		if( pos.sqrMagnitude > range * range ) {
-			SetState( 0 );//No longer within attack range
+			SetState( StateId.Idle );//No longer within attack range
 			return;
 		}
 

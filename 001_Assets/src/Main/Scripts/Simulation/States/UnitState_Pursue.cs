@@ -27,14 +27,14 @@ public class UnitState_Pursue : UnitState
     public virtual bool WithinAttackRangeCallBack()
     {
         //By default, just go to attack state
-        SetState( 3 );
+        SetState( StateId.Attack );
         return true;
     }
 
     public override void Update()
 	{
         if( owner.targetObject == null || owner.targetObject.hitPoints <= 0 ) {
-            SetState( 0 );//Lost track of our target
+            SetState( StateId.Idle );//Lost track of our target
             return;
         }
 
@@ -44,14 +44,14 @@ public class UnitState_Pursue : UnitState
     protected void Update_Pursue()
     {
         if( owner.hitPoints <= 0 ) {
-            SetState( 9 );
+            SetState( StateId.Dead );
             return;
         }
         
         float range = owner.ComputeAttackRange();
         if( owner.targetObject != null ) {
             if( (owner.targetObject.position2D - initialTargetObjectPosition).sqrMagnitude >= range*range ) {
-                SetState( 0 );//Target has moved
+                SetState( StateId.Idle );//Target has moved
                 return;
             }
         }
@@ -82,7 +82,7 @@ public class UnitState_Pursue : UnitState
         else {
             wayPoints.RemoveAt( 0 );
             if( wayPoints.Count == 0 ) {
-                SetState( 0 );
+                SetState( StateId.Idle );
                 return;
             }
 
@@ -118,10 +118,10 @@ public class UnitState_Pursue : UnitState
             DEObject_Unit u = w.GetUnitByIndex( i );
             if( u != null && u != owner ) {
                 if( u.friendly == owner.friendly ) {
-                    if( u.stateMachine.currentStateId == 5 ) {
+                    if( u.stateMachine.currentStateId == StateId.Pursue ) {
                         //Nudge other units out of the way
                         if( (u.position2D - owner.position2D).sqrMagnitude < flockingMinDistanceBetweenUnitsSq ) {
-                            UnitState_Pursue unitState = u.stateMachine.GetState( 5 ) as UnitState_Pursue;
+                            UnitState_Pursue unitState = u.stateMachine.GetState( StateId.Pursue ) as UnitState_Pursue;
                             if( unitState != null && unitState.wayPoints != null && unitState.wayPoints.Count > 0 ) {
                                 //Move a little bit
                                 if( unitState.flockingMovementLeft <= 0 ) {

@@ -15,7 +15,7 @@ public class UnitState_Pursue_Distance : UnitState_Pursue
 
         if( wayPoints == null ) {
             DEDebug.LogError( "UnitState_Pursue_Distance - Unable to resolve path" );
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
 
@@ -51,7 +51,7 @@ public class UnitState_Pursue_Distance : UnitState_Pursue
 
         if( wayPoints == null ) {
             owner.targetObject = null;
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
 

@@ -9,7 +9,7 @@ public class UnitState_Pursue_Distance_NoShootOverWalls : UnitState_Pursue_Melee
     public override bool WithinAttackRangeCallBack()
     {
         if( owner.HasClearShotToTarget() ) {
-            SetState( 3 );
+            SetState( StateId.Attack );
             return true;
         }
         return false;

@@ -14,7 +14,7 @@ public class UnitState_Pursue_Medic : UnitState_Pursue
             float range = owner.spreadsheet.attackRange;
             if( vecDistance.sqrMagnitude <= range * range ) {
                 if( owner.targetObject.IsHealthFull() ) {
-                    SetState( 1 );
+                    SetState( StateId.Idle_WithDelay );
                     return;
                 }
             }
@@ -23,7 +23,7 @@ public class UnitState_Pursue_Medic : UnitState_Pursue
         DoMedicPathfinding( true, false );
 
         if( wayPoints == null ) {
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
 

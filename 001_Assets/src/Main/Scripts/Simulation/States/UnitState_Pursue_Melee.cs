@@ -14,7 +14,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
         DoMeleeAttackPathfinding( true );
         
         if( wayPoints == null ) {
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
 
@@ -97,7 +97,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
             // Attempt to find the best path to the enemy structure which is able to attack.
             wayPoints = AStarSolver.FindWaypoints_Attack( owner.world.navigationGrid, owner.position2D, owner.targetObject.position2D, false, false, true );
             if( wayPoints == null ) {
-                SetState( 1 );// Location from current pos is not reachable.
+                SetState( StateId.Idle_WithDelay );// Location from current pos is not reachable.
                 return;
             }
         }

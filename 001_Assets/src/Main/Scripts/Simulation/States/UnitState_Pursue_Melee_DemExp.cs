@@ -12,7 +12,7 @@ public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee
         DoMeleeAttackPathfinding( false );
 
         if( wayPoints == null || wayPoints.Count == 0 ) {
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
         
@@ -40,12 +40,12 @@ public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee
     public override void Update()
     {
         if( owner.hitPoints <= 0 ) {
-            SetState( 9 );
+            SetState( StateId.Dead );
             return;
         }
 
         if( owner.targetObject == null || owner.targetObject.hitPoints <= 0 ) {
-            SetState( 0 );
+            SetState( StateId.Idle );
             return;
         }
 
@@ -59,7 +59,7 @@ public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee
         }
 
         if( (owner.targetObject.position2D - initialTargetObjectPosition).sqrMagnitude >= interuptDistance * interuptDistance ) {
-            SetState( 0 );//Target has moved
+            SetState( StateId.Idle );//Target has moved
             return;
         }
 
@@ -98,7 +98,7 @@ public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee
             wayPoints.RemoveAt( 0 );
             if( wayPoints.Count == 0 ) {
                 DEDebug.LogError( "Reached objective, but nothing to attack!" );
-                SetState( 0 );
+                SetState( StateId.Idle );
                 return;
             }
 
