@@ -71,7 +71,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 						}
 						else
 						{
-							this.timer += 0.0166666675f;
+							this.timer += DE.gameFrameLength;
 							this.SetOpenCloseState(DE.SInterpolate(0f, 1f, this.timer / 5f), false);
 							if (this.timer > 5f)
 							{
@@ -90,7 +90,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 						}
 						else
 						{
-							this.timer += 0.0166666675f;
+							this.timer += DE.gameFrameLength;
 							this.SetOpenCloseState(DE.SInterpolate(0f, 1f, this.timer / 0.25f), false);
 							if (this.timer > 0.25f)
 							{
@@ -110,7 +110,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 					}
 					else
 					{
-						this.timer += 0.0166666675f;
+						this.timer += DE.gameFrameLength;
 						this.SetOpenCloseState(DE.SInterpolate(0f, 1f, 1f - this.timer / 5f), false);
 						if (this.timer > 5f)
 						{
@@ -131,7 +131,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 				this.SetOpenCloseState(1f, false);
 				if (!this.deObject.world.battleMode && PlayerPrefs.GetInt("Debug.DeployDefStructures") != 1 && !Input_StructureMovement.GetSelectedStructures().Contains(this.deObject as DEObject_Structure))
 				{
-					this.timer += 0.0166666675f;
+					this.timer += DE.gameFrameLength;
 					if (this.timer > 10f)
 					{
 						AudioManager.Stop(this.audioHandle);
@@ -155,7 +155,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 			{
 				if (!this.deObject.world.battleMode && Input_StructureMovement.GetSelectedStructures().Contains(this.deObject as DEObject_Structure))
 				{
-					this.timer += 0.0166666675f;
+					this.timer += DE.gameFrameLength;
 					if (this.timer > 1f)
 					{
 						this.timer = 0f;

@@ -158,7 +158,7 @@ public class IE_Wait : IntroEvent {
 	}
 	
 	public override bool Update() {
-		time -= (1f / 60f);
+		time -= DE.gameFrameLength;
 		return (time <= 0f);
 	}
 }
@@ -273,7 +273,7 @@ public class IE_ShowTalkBubbleI : IE_ShowTalkBubble {
 			displayed = true;
 		}
 		
-		allowSkipTime -= (1f / 60f);
+		allowSkipTime -= DE.gameFrameLength;
 		if (allowSkipTime < 0f) {
 			if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl>("tapToContinueText", true) == null) {
                 if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("innerTextDrawCall", true) != null)
@@ -289,7 +289,7 @@ public class IE_ShowTalkBubbleI : IE_ShowTalkBubble {
 			}
 		}
 		
-		autoHideTime -= (1f / 60f);
+		autoHideTime -= DE.gameFrameLength;
 		if (autoHideTime <= 0f) {
 			IntroEvent.HideTalkBubble();
 			return true;
@@ -429,7 +429,7 @@ public class IE_Camera : IntroEvent {
 			initialised = true;
 		}
 		
-		currentTime += (1f / 60f);
+		currentTime += DE.gameFrameLength;
 		float progress = DE.Min(1, (currentTime / animationTime));
 		if (cameraHighPoint > 0) {
         	if (progress < 0.5f){
@@ -471,7 +471,7 @@ public class IE_TrackVehicle : IE_Camera {
 		targetPos = vehicle.position2D;
 		base.Update();
 		if (timeout > 0) {
-			timeout -= (1f / 60f);
+			timeout -= DE.gameFrameLength;
 			if (timeout < 0) {
 				return true;
 			}
@@ -529,7 +529,7 @@ public class IE_Delegate : IntroEvent {
 	}
 	public override bool Update() {
 		if (timeOut > 0f) {
-			timeOut -= 1f / 60f;
+			timeOut -= DE.gameFrameLength;
 			if (timeOut <= 0f) {
 				return true;
 			}

@@ -52,7 +52,7 @@ public class DEObject_C4Bomb : DEObject
 	public override void Update()
 	{
 		base.Update();
-		timer -= 1f / 60f;
+		timer -= DE.gameFrameLength;
 		if(timer <= 0) {
 			if(!exploded) {
 				DEExplosion.Create(world, (Vector3)position2D, damageCaused, 1.5f, "Effects/C4BombExplode", "game_c4_bomb_explode", true, FRAction.ShrinkRadius | (isFromAttackingFaction ? FRAction.Damage : FRAction.HarmFriendlies), owner, true, true, true);

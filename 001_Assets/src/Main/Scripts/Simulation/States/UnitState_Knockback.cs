@@ -27,7 +27,7 @@ public class UnitState_Knockback : UnitState
             return;
         }
 
-        timer += 1 / 60.0f;
+        timer += DE.gameFrameLength;
         UpdateMoveBack();
 
         float z = DE.BounceFunction( timer, 0.25f, 0.7f, 0.4f, 0.4f, 0 );
@@ -51,7 +51,7 @@ public class UnitState_Knockback : UnitState
         }
 
         Vector2 v = owner.lastHitDirection.normalized;
-        v = v * 1.5f * (1 / 60.0f);
+        v = v * 1.5f * DE.gameFrameLength;
 
         Vector2 newPos = owner.position2D + v;
         if( owner.world.IsWalkable( newPos ) ) {

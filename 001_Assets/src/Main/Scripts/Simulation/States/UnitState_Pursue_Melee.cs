@@ -47,7 +47,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
                 length += 1;
             }
             else {
-                length += 1.4142135f;// Math.Sqrt(2);
+                length += DE.SQRT2;// Math.Sqrt(2);
             }
 
             prev = current;
