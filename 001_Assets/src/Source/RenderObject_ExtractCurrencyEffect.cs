@@ -86,7 +86,7 @@ public class RenderObject_ExtractCurrencyEffect : RenderObject
 		UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D + zero);
 		prefab = Priralin.UISystem.CreateControl<Priralin.UIControl_Prefab>("prefab_template");
 		prefab.MakeInfoUnique().resourcePath = resourceBasePath;
-		prefab.info.zOffset = -990f;
+		prefab.info.zOffset = RenderZOffsets.PARTICLE_EFFECTS_GAME;
 		prefab.info.offset = vector.x + "," + vector.y;
 		prefab.AddHandler(new UIHandler_AutoRemove());
 		if (Game.currentScreen is GameScreen_Town_Home)

@@ -89,7 +89,7 @@ public class RenderObject_Hoardings : RenderObject
 		UnityEngine.Vector2 vector = new UnityEngine.Vector2(uISprite.GetXOffset(), uISprite.GetYOffset());
 		UnityEngine.Vector2 vector2 = Map.MapToUI(mapPosition) - vector;
 		uIControl_DrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).info.offset = vector2.x + "," + vector2.y;
-		uIControl_DrawCall.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(mapPosition, 173.018f, -973.02f) - 0.25f;
+		uIControl_DrawCall.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(mapPosition, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT) - 0.25f;
 		Map.mapRoot.Add(uIControl_DrawCall);
 		return uIControl_DrawCall;
 	}

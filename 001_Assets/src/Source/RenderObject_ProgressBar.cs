@@ -61,7 +61,7 @@ public class RenderObject_ProgressBar : RenderObject
 			{
 				bar.info.offset = vector.x + "," + vector.y;
 			}
-			bar.info.zOffset = -995f;
+			bar.info.zOffset = RenderZOffsets.PROGRESS_BARS;
 			bar.DrawCallChanged();
 			bar.position = vector;
 		}

@@ -51,7 +51,7 @@ public class RenderObject_SelectionArrows : RenderObject
 		{
 			return;
 		}
-		drawCall.info.zOffset = -1019f;
+		drawCall.info.zOffset = RenderZOffsets.UI_MOVEMENT_ARROWS;
 		FShape_Rect fShape_Rect = FShape_Rect.CreateBoundingRect(deObject.shape);
 		System.Collections.Generic.List<DEObject_Structure> selectedOrMovingStructures = Input_StructureMovement.GetSelectedOrMovingStructures();
 		for (int i = 0; i < selectedOrMovingStructures.Count; i++)

@@ -7,7 +7,7 @@ public class DEObject_Mansion : DEObject_Storage
     public DEObject_Mansion()
     {
         shape = new FShape_Rect(new Vector2(6,6));
-        storages[0] = new DECurrencyStorage(DECurrencyType.Currency0, this);
+        storages[(int)DECurrencyType.Currency0] = new DECurrencyStorage(DECurrencyType.Currency0, this);
     }
 
     public override string objectTypeId

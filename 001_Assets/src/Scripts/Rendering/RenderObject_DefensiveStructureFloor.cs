@@ -141,10 +141,10 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 		Vector2 p2D = Map.MapToUI(this.deObject.position2D);
 		this.frontDC.MakeInfoUnique().offset = p2D.x + "," + p2D.y;
 		this.frontDC.position = p2D;
-		this.frontDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,173.018f,-973.02f) + 0.01f;
+		this.frontDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,RenderZOffsets.STRUCTURES_BACK,RenderZOffsets.STRUCTURES_FRONT) + 0.01f;
 		this.backDC.MakeInfoUnique().offset = p2D.x + "," + p2D.y;
 		this.backDC.position = p2D;
-		this.backDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,173.018f,-973.02f) - 0.01f;
+		this.backDC.info.zOffset = RenderObject.ComputeZOffset(this.deObject.position2D,RenderZOffsets.STRUCTURES_BACK,RenderZOffsets.STRUCTURES_FRONT) - 0.01f;
 		base.Reposition();
 	}
 

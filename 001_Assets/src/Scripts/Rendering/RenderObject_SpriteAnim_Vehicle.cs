@@ -88,7 +88,7 @@ public class RenderObject_SpriteAnim_Vehicle : RenderObject_SpriteAnim_Unit
 		if (this.offroadEffect != null)
 		{
 			this.offroadEffect.position = Map.MapToUI(this.vehicle.position2D);
-			this.offroadEffect.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(this.vehicle.position2D,173.018f,-973.02f);
+			this.offroadEffect.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(this.vehicle.position2D,RenderZOffsets.STRUCTURES_BACK,RenderZOffsets.STRUCTURES_FRONT);
 		}
 	}
 

@@ -116,7 +116,7 @@ public class DEChatMessage
 		chat.groupId = data.GetInt("groupId");
 		chat.groupName = data.GetString("groupName");
 		chat.timeStamp = data.GetDate("timeStamp");
-		chat.chatMessageType = (ChatMessageType)data.GetInt("chatMessageType",0);
+		chat.chatMessageType = (ChatMessageType)data.GetInt("chatMessageType",(int)ChatMessageType.Text);
 		chat.messageData = data.GetData("messageData");
 		chat.troopRequestData = (!data.ContainsKey("troopRequestData"))?(null):(DETroopRequestData.FromData(data.GetData("troopRequestData")));
         chat.senderGroupStatus = (PlayerSummary.GroupStatus)data.GetInt("senderGroupStatus", (int)PlayerSummary.GroupStatus.NotInGroup);

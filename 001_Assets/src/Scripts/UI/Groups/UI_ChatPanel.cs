@@ -28,7 +28,7 @@ public class UI_ChatPanel
 		}));
 		sendButtonContainer.FindControl<UIControl_Sprite>("button_background").MakeInfoUnique().color = "40,255,40,255";
 		sendButtonContainer.FindControl<UIControl_DrawCall>().MakeInfoUnique().zOffset = -1;
-		panel.FindHandler<UIHandler_TextInput>().maxLength = 120;
+		panel.FindHandler<UIHandler_TextInput>().maxLength = DEChatMessage.maxMessageLength;
 		panel.FindControl<UIControl_Label>("input").MakeInfoUnique().align = "right";
 		panel.FindControl<UIControl_Label>("input").MakeInfoUnique().offset = "-1%ss,0";
 	}
@@ -242,7 +242,7 @@ public class UI_ChatPanel
 						}
 						AddWatchOrStopWatchingPlayersBackButton(builder, message.playerName, message.gameStateId);
 					}
-					builder.Display(20, -1000 -55);
+					builder.Display(20, RenderZOffsets.POP_UP_MENUS);
 				}
 			}));
 		}
@@ -250,7 +250,7 @@ public class UI_ChatPanel
 		{
 			msgControl.FindControl<UIControl_Button>().AddHandler(new UIButtonClickHandler_Delegate(()=>{
 				PopUpMenuBuilder builder = new PopUpMenuBuilder();
-				builder.Display(20, -1000 -55);
+				builder.Display(20, RenderZOffsets.POP_UP_MENUS);
 			}));
 		}
 		else

@@ -135,7 +135,7 @@ public static class PopupWindow_News
 
                     }
                     ((UIControl_Container)Game.uiDrawCall).Add(pub.Build(
-                            okpos, 20, -1055f));
+                            okpos, 20, RenderZOffsets.POP_UP_MENUS));
 
 
                 }));

@@ -14,7 +14,7 @@ public class PopupWindow_LoveCrimeCoast
 		UIControl_Container win = PopupWindows.CreatePopUpWindowWithContents(
 			UIText.Get("rate_us_title"),
 			80, 80,
-			contents, null, false, 30, -1050f, 0, true, true, null);
+			contents, null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null);
 
 
 		((UIControl_Container)Game.uiDrawCall).Add(win);

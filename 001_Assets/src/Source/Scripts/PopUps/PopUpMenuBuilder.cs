@@ -82,7 +82,7 @@ public class PopUpMenuBuilder
 		controlsToAdd.Add(b);
 	}
 
-	public UIControl_Container Build(Vector2 position, int interactionPriority = 20, float zOffset = -1055f)
+	public UIControl_Container Build(Vector2 position, int interactionPriority = 20, float zOffset = RenderZOffsets.POP_UP_MENUS)
 	{
 		if(controlsToAdd == null || controlsToAdd.Count == 0)
 		{
@@ -207,7 +207,7 @@ public class PopUpMenuBuilder
 		}
 	}
 
-	public void Display(int interactionPriority = 20, float zOffset = -1055f)
+	public void Display(int interactionPriority = 20, float zOffset = RenderZOffsets.POP_UP_MENUS)
 	{
 		// The offset to keep the popup as close to the mouse as possible without displaying off-screen
 		var offset = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y) - Vector2.one*25;

@@ -39,7 +39,7 @@ public static class Map
 	{
 		get
 		{ 
-			Vector2 forwardBounds = new Vector2(50.0f,50.0f);
+			Vector2 forwardBounds = new Vector2(tilesPerRow,tilesPerRow);
 			return new FShape_Rect(forwardBounds / 2.0f, forwardBounds);
 		}
 	}
@@ -53,7 +53,7 @@ public static class Map
 				return _buildableBounds;
 			}
 
-			Vector2 forwardBounds = new Vector2(50.0f, 50.0f);
+			Vector2 forwardBounds = new Vector2(tilesPerRow, tilesPerRow);
 			_buildableBounds = new FShape_Rect(forwardBounds / 2.0f, forwardBounds - new Vector2(2, 2));
 
 			return _buildableBounds;
@@ -312,7 +312,7 @@ public static class Map
 
 		mapTiles = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
 		mapTiles.MakeInfoUnique();
-		mapTiles.info.zOffset = 199.0f;
+		mapTiles.info.zOffset = RenderZOffsets.MAP_TILES;
 		mapTiles.info.sortChildren = true;
 
 		mapTiles.info.updateChildren = false;
@@ -457,10 +457,10 @@ public static class Map
 	
 	public static void KeepMapWithinView()
 	{
-		Vector2 pos1 = MapToScreen(new Vector2(50.0f, -4.0f));
+		Vector2 pos1 = MapToScreen(new Vector2(tilesPerRow, -4.0f));
 		Vector2 pos2 = MapToScreen(new Vector2(-4.0f, 0.0f));
 		Vector2 pos3 = MapToScreen(new Vector2(0.0f, 54.0f));
-		Vector2 pos4 = MapToScreen(new Vector2(54.0f, 50.0f));
+		Vector2 pos4 = MapToScreen(new Vector2(54.0f, tilesPerRow));
 
 		Vector2 mapFix = Vector2.zero;
 

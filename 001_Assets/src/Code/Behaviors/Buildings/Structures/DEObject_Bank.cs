@@ -4,7 +4,7 @@ public class DEObject_Bank : DEObject_Storage
 {
 	public DEObject_Bank()
 	{
-		storages[0] = new DECurrencyStorage(DECurrencyType.Currency0, this);
+		storages[(int)DECurrencyType.Currency0] = new DECurrencyStorage(DECurrencyType.Currency0, this);
 		shape = new FShape_Rect(new Vector2(4,4));
 	}
 
