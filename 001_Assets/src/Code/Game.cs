@@ -105,10 +105,10 @@ public class Game : MonoBehaviour {
 	}
 	
 	void Start () {
-		DEDebug.Log.Invoke("isAmazonStoreVersion=" + isAmazonStoreVersion);
+		DEDebug.Log("isAmazonStoreVersion=" + isAmazonStoreVersion);
 
 		if (isAmazonStoreVersion) {
-			DEDebug.Log.Invoke("Adding GameCircleManager GameObject");
+			DEDebug.Log("Adding GameCircleManager GameObject");
 			Instantiate(Resources.Load("Other/AmazonGameCircleManager"));
 			
 			AGSClient.ServiceReadyEvent += GameCircleServiceNotReadyHandler;  // not ready method is correct!
@@ -125,7 +125,7 @@ public class Game : MonoBehaviour {
 			PopupWindows.CloseAllPopUpWindows();
 			PopupWindows.DisplayConfirmPopUpWithTwoOptions(title, message, GameScreen_Boot.GoTo, 60, 60, "retry", "exit",
 				delegate {
-					DEDebug.Log.Invoke("Quitting App");
+					DEDebug.Log("Quitting App");
 					#if !UNITY_WEBPLAYER
 						Application.Quit();
 					#endif
@@ -495,7 +495,7 @@ public class Game : MonoBehaviour {
 					}
 				}
 			}
-			DEDebug.LogError.Invoke("Advertising ID=" + googleAdvertID + " limitAdvertising=" + limitAdvertising + " SystemInfo.deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier);
+			DEDebug.LogError("Advertising ID=" + googleAdvertID + " limitAdvertising=" + limitAdvertising + " SystemInfo.deviceUniqueIdentifier=" + SystemInfo.deviceUniqueIdentifier);
 			if (googleAdvertID != null && googleAdvertID.Length > 5)
 				return googleAdvertID;
 		}

@@ -32,7 +32,7 @@ public class DE
 		{
 			if (_settings == null)
 			{
-				DEDebug.LogError.Invoke ("Error: no settings! Initializing with default values");
+				DEDebug.LogError("Error: no settings! Initializing with default values");
 
 				_settings = new DEGameSettings();
 				_settings.KeepValuesSafe();
@@ -277,7 +277,7 @@ public class DE
               }
           }
           
-          DEDebug.LogError.Invoke("Error parsing Vector2: " + s);
+          DEDebug.LogError("Error parsing Vector2: " + s);
       }
       return defaultValue;
   }

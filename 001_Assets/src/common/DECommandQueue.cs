@@ -115,13 +115,13 @@ public class DECommandQueue
 								priceValue * 0.7f,
 								currencyCode);
 							
-							DEDebug.Log.Invoke("Tracked purchase of " + iapData.runes + ", Gold, Default, " + priceValue + ", " + currencyCode + ", " + (priceValue * 0.7f) + ", " + currencyCode);
+							DEDebug.Log("Tracked purchase of " + iapData.runes + ", Gold, Default, " + priceValue + ", " + currencyCode + ", " + (priceValue * 0.7f) + ", " + currencyCode);
 						}
 					}
 				}
 				else
 				{
-					DEDebug.LogError.Invoke("parts.Length < 2");
+					DEDebug.LogError("parts.Length < 2");
 				}
 			}
 		}

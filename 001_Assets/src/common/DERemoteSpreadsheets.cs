@@ -65,7 +65,7 @@ public static class DERemoteSpreadsheets
 		if(lastDownloadedSpreadsheetCRC != currentCRC)
 		{
 			shouldIncrementVersion = true;
-			DEDebug.Log.Invoke("shouldIncrementVersion = true;");
+			DEDebug.Log("shouldIncrementVersion = true;");
 		}
 
 		uint crc;
@@ -73,13 +73,13 @@ public static class DERemoteSpreadsheets
 		{
 			int targetVersion = currentVersion + (shouldIncrementVersion ? 1 : 0);
 			string url = response.GetString(spreadsheetUrlKey) + "?targetVersion=" + targetVersion;
-			DEDebug.Log.Invoke("Downloading spreadsheet: "+url);
+			DEDebug.Log("Downloading spreadsheet: "+url);
 			www = WWW.LoadFromCacheOrDownload(url, targetVersion, crc);
 			hackWWW = www;
 		}
 		else
 		{
-			DEDebug.LogError.Invoke("Unable to parse CRC: "+currentCRC);
+			DEDebug.LogError("Unable to parse CRC: "+currentCRC);
 			initialisationError = true;
 		}
 	}
@@ -92,7 +92,7 @@ public static class DERemoteSpreadsheets
 		{
 			if(www.error != null)
 			{
-				DEDebug.LogError.Invoke("Error downloading remote spreadsheet: "+www.url + "\nLocal / current version will be used! Error: "+www.error);
+				DEDebug.LogError("Error downloading remote spreadsheet: "+www.url + "\nLocal / current version will be used! Error: "+www.error);
 
 				www = null;
 
@@ -104,7 +104,7 @@ public static class DERemoteSpreadsheets
 			{
 				if(www.assetBundle == null)
 				{
-					DEDebug.LogError.Invoke("Unable to download asset bundle!");
+					DEDebug.LogError("Unable to download asset bundle!");
 
 					initialisationError = true;
 				}
@@ -116,7 +116,7 @@ public static class DERemoteSpreadsheets
 					{
 						currentVersion++;
 						lastDownloadedSpreadsheetCRC = currentCRC;
-						DEDebug.LogWarning.Invoke("Updated spreadsheets to version: "+currentCRC);
+						DEDebug.LogWarning("Updated spreadsheets to version: "+currentCRC);
 					}
 				}
 
@@ -157,7 +157,7 @@ public static class DERemoteSpreadsheets
 		
 		if(asset == null)
 		{
-			DEDebug.LogWarning.Invoke("Remote spreadsheet not found: "+resourceName + " - attempting to load local version instead");
+			DEDebug.LogWarning("Remote spreadsheet not found: "+resourceName + " - attempting to load local version instead");
 			asset = Resources.Load("Spreadsheets/"+resourceName) as TextAsset;
 		}
 

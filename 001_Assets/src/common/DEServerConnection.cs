@@ -19,7 +19,7 @@ public class DEServerConnection
 	{
 		if(clientSession == null)
 		{
-			DEDebug.LogError.Invoke("clientSession is null");
+			DEDebug.LogError("clientSession is null");
 		}
 		this.clientSession = clientSession;
 		Reset();
@@ -78,12 +78,12 @@ public class DEServerConnection
 			TimeSpan diff = end.Subtract(waitStart);
 			if(diff.TotalSeconds > 20)
 			{
-				DEDebug.LogError.Invoke("Flushing took too long. Aborting.");
+				DEDebug.LogError("Flushing took too long. Aborting.");
 				break;
 			}
 		}
 
-		DEDebug.Log.Invoke("Flushed out connection in "+DateTime.Now.Subtract(waitStart).TotalSeconds + " seconds");
+		DEDebug.Log("Flushed out connection in "+DateTime.Now.Subtract(waitStart).TotalSeconds + " seconds");
 	}
 	
     public virtual void Update()

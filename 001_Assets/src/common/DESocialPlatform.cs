@@ -23,7 +23,7 @@ public class DESocialPlatform
         {
             UnityEngine.SocialPlatforms.ILocalUser user = UnityEngine.Social.localUser;
             user.Authenticate((bool success) => {
-                DEDebug.Log.Invoke("Social Platform Authenticate = " + success);
+                DEDebug.Log("Social Platform Authenticate = " + success);
 
                 Game.authenticatedWithSocialPlatform = success;
 

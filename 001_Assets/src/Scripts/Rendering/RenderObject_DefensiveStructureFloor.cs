@@ -25,7 +25,7 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 		}
 		if (this.frontDC != null || this.backDC != null)
 		{
-			DEDebug.LogError.Invoke("Draw calls already created?");
+			DEDebug.LogError("Draw calls already created?");
 			return;
 		}
 		this.frontDC = this.CreateDrawCall("ds_floor_back");

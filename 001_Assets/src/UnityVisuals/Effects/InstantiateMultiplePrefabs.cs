@@ -60,7 +60,7 @@ public class InstantiateMultiplePrefabs : MonoBehaviour
 			int lastIndex = prefab.name.LastIndexOf('_');
 			if(lastIndex == -1)
 			{
-				DEDebug.LogError.Invoke("Invalid prefab name for useVariations. It needs to end with _N, where N is an integer");
+				DEDebug.LogError("Invalid prefab name for useVariations. It needs to end with _N, where N is an integer");
 				return;
 			}
 			string recipe = prefab.name.Substring(0,lastIndex);

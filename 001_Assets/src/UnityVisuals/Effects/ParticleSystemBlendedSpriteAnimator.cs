@@ -124,7 +124,7 @@ public class ParticleSystemBlendedSpriteAnimator : MonoBehaviour
 		case 0: prop = "_Stage0Alpha"; break;
 		case 1: prop = "_Stage1Alpha"; break;
 		default:
-			DEDebug.LogError.Invoke("Invalid stage index: "+stageNumber);
+			DEDebug.LogError("Invalid stage index: "+stageNumber);
 			return;
 		}
 		

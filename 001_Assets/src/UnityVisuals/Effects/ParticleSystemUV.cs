@@ -80,7 +80,7 @@ public class ParticleSystemUV : MonoBehaviour
 			}
 			else
 			{
-				DEDebug.LogError.Invoke("texture is not assigned in ParticleSystemUV script! GameObject="+gameObject.name);
+				DEDebug.LogError("texture is not assigned in ParticleSystemUV script! GameObject="+gameObject.name);
 			}
 		}
 		Destroy(this);
