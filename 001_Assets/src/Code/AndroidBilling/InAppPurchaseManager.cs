@@ -37,8 +37,7 @@ public class InAppPurchaseItemData
 
     public override string ToString()
     {
-        string s = "itemId=" + itemId + " title=" + title + " description=" + description + " price=" + price + " currency=" + currency + " consumable=" + (consumable ? "yes" : "no");
-        return s;
+        return "itemId=" + itemId + " title=" + title + " description=" + description + " price=" + price + " currency=" + currency + " consumable=" + (consumable ? "yes" : "no");
     }
 };
 

@@ -149,8 +149,7 @@ public static class InAppPurchaseManagerPlaySupport
                     if (char.IsNumber(price[startingIndex]))
                         break;
                 }
-                string purePrice = price.Substring(startingIndex, price.Length - startingIndex);
-                return purePrice;
+                return price.Substring(startingIndex, price.Length - startingIndex);
             }
         }
         return "*iap_error*";

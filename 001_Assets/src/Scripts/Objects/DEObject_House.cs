@@ -116,8 +116,7 @@ public class DEObject_House : DEObject_UnitStorage
         {
             int worldMaxHousingspace = gameState.CalcHousingSpace(true, true);
             int usedWorldHousingSpace = gameState.CalcHousingSpace(false, true);
-            int worldHousingSpaceLeft = worldMaxHousingspace - usedWorldHousingSpace;
-            return worldHousingSpaceLeft;
+            return worldMaxHousingspace - usedWorldHousingSpace;
         }
         return 0;
     }

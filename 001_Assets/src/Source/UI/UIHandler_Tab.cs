@@ -30,8 +30,7 @@ public class UIHandler_Tab : UIControlHandler
 			DEDebug.LogError("Invalid parent");
 			return null;
 		}
-		System.Collections.Generic.List<UIHandler_Tab> tabs = parent.FindHandlers<UIHandler_Tab>(true);
-		return tabs;
+		return parent.FindHandlers<UIHandler_Tab>(true);
 	}
 
 	private void UpdateInit()

@@ -184,7 +184,6 @@ public class ParticleSystemBlendedSpriteAnimator : MonoBehaviour
 
 	private float TriangleWave(float x, float interval)
 	{
-		float val = (interval - Mathf.Abs(x%(2*interval)-interval))/interval;
-		return val;
+		return (interval - Mathf.Abs(x%(2*interval)-interval))/interval;
 	}
 }
