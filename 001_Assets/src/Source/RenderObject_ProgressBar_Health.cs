@@ -28,7 +28,7 @@ public class RenderObject_ProgressBar_Health : RenderObject_ProgressBar
 			if (bar != null)
 			{
 				UpdatePositionAndZOffset();
-				float progress = (float)deObject.hitPoints / deObject.CalcMaxHitPoints();
+				float progress = deObject.hitPoints / deObject.CalcMaxHitPoints();
 				SetProgress(progress, hideWhenFull: true);
 			}
 		}

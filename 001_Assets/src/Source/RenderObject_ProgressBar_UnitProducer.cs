@@ -11,7 +11,7 @@ public class RenderObject_ProgressBar_UnitProducer : RenderObject_ProgressBar
 		DEObject_UnitProducer dEObject_UnitProducer = deObject as DEObject_UnitProducer;
 		if (dEObject_UnitProducer != null)
 		{
-			float num = (float)dEObject_UnitProducer.percentageCompleteNextItem;
+			float num = dEObject_UnitProducer.percentageCompleteNextItem;
 			if (num > 0f && !dEObject_UnitProducer.world.battleMode && !dEObject_UnitProducer.upgrading && deObject.hitPoints > 0f)
 			{
 				CreateBar();

@@ -66,8 +66,8 @@ public class RenderObject_SelectionArrows : RenderObject
 				DEDebug.LogWarning("Shape is not a rect.");
 			}
 		}
-		float num = (float)fShape_Rect.size.x / 2f + 0.5f;
-		float num2 = (float)fShape_Rect.size.y / 2f + 0.5f;
+		float num = fShape_Rect.size.x / 2f + 0.5f;
+		float num2 = fShape_Rect.size.y / 2f + 0.5f;
 		UnityEngine.Vector2 vector = fShape_Rect.centre;
 		vector += new UnityEngine.Vector2(0.5f, -0.5f);
 		SetPos("ne", vector + new UnityEngine.Vector2(num, 0f));

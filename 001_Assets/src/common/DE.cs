@@ -106,7 +106,7 @@ public class DE
 		{
 			mod = -mod;
 		}
-		return (float)(mod - 1);
+		return mod - 1;
 	}
 
 

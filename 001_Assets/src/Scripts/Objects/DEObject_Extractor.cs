@@ -235,7 +235,7 @@ public abstract class DEObject_Extractor : DEObject_ResourceHolder
     {
         base.TakeHit(points, hitDirection, attacker, createTakeHitEffect);
 
-        float percentHealthRemaining = (float)hitPoints/CalcMaxHitPoints();
+        float percentHealthRemaining = hitPoints/CalcMaxHitPoints();
         storage.DeductCurrencyFromHit(percentHealthRemaining);
     }
 

@@ -46,7 +46,7 @@ public class DEObject_Lab : DEObject_Extractor
     public override bool ProcessMessage(DEObjectData message)
     {        
         // if message to collect, do it
-        if ((string)message.GetString("id") == "collect")
+        if (message.GetString("id") == "collect")
         {
             ProcessCollectMessage(DECurrencyType.LifeForce);
             return true;

@@ -187,7 +187,7 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 		if (this.drawCall != null)
 		{
 			Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
-			vector.y += (float)((DEObject_Structure)this.deObject).gridArea.y / 2f;
+			vector.y += ((DEObject_Structure)this.deObject).gridArea.y / 2f;
 			vector = Map.MapToUI(vector);
 			vector = this.drawCall.GetGameObject().transform.localToWorldMatrix.MultiplyVector(vector);
 			this.drawCall.uniqueMaterial.SetFloat("_ClipBottom", vector.y);

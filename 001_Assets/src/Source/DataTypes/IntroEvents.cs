@@ -21,7 +21,7 @@ public abstract class IntroEvent {
 	}
 	
 	public static void HideCharacterOverlay() {
-		UIControl_Container characterOverlay = (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("character_overlay", true);
+		UIControl_Container characterOverlay = Game.uiDrawCall.FindControl<UIControl_Container>("character_overlay", true);
 		if (characterOverlay != null) {
 			// Slide out and destroy the entire tree of the container
 			characterOverlay.AddHandler(new UIHandler_FadeOutSubtreeAndDie());
@@ -65,15 +65,15 @@ public abstract class IntroEvent {
         UIControl_Container innerOverlay = UISystem.CreateControl<UIControl_Container>(containerId);
         innerOverlay.MakeInfoUnique().offset = spriteOffset + alignedOffset;
         fullScreenOverlay.Add(innerOverlay, false);
-        (Game.uiDrawCall as UIControl_Container).Add(fullScreenOverlay, true);
+        Game.uiDrawCall.Add(fullScreenOverlay, true);
     }
 	
 	public static void ShowTalkBubble(string textId) {
 		HideTalkBubble();
 		
-		UIControl_Container fullScreenOverlay = (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("character_overlay", true);
+		UIControl_Container fullScreenOverlay = Game.uiDrawCall.FindControl<UIControl_Container>("character_overlay", true);
 		if (fullScreenOverlay != null) {
-			UIControl_Container bubble = UISystem.CreateControl<UIControl_Container>((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("character_overlay_inner_left", true) == null ? "talk_bubble_right" : "talk_bubble_left");
+			UIControl_Container bubble = UISystem.CreateControl<UIControl_Container>(Game.uiDrawCall.FindControl<UIControl_Container>("character_overlay_inner_left", true) == null ? "talk_bubble_right" : "talk_bubble_left");
 			if (bubble != null) {
 				bubble.FindControl<UIControl_Label>("bubbleText", true).SetTextIdInChildLabels(textId);
 				fullScreenOverlay.FindControl<UIControl_Container>("character_sprite", true).Add(bubble, true);
@@ -82,7 +82,7 @@ public abstract class IntroEvent {
 	}
 	
 	public static void HideTalkBubble() {
-		UIControl_Container fullScreenOverlay = (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("character_overlay", true);
+		UIControl_Container fullScreenOverlay = Game.uiDrawCall.FindControl<UIControl_Container>("character_overlay", true);
 		if (fullScreenOverlay != null) {
 			UIControl_Container bubble = fullScreenOverlay.FindControl<UIControl_Container>("talk_bubble_left", true);
 			if (bubble != null) {
@@ -96,7 +96,7 @@ public abstract class IntroEvent {
 	}
 	
 	public static bool IndicateButton(string containerId, string arrowId, int priorityChange = -1) {
-		UIControl_Container buttonContainer = (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>(containerId, true);
+		UIControl_Container buttonContainer = Game.uiDrawCall.FindControl<UIControl_Container>(containerId, true);
 		if (buttonContainer != null) {
 			UIControl_Container arrowControl = buttonContainer.FindControl<UIControl_Container>(arrowId, true);
 			if (arrowControl == null) {
@@ -118,7 +118,7 @@ public abstract class IntroEvent {
 	}
 	
 	public static bool StopIndicatingButton(string containerId, string arrowId, int priorityChange = -1,  bool stopAutoRepeat = false) {
-		UIControl_Container buttonContainer = (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>(containerId, true);
+		UIControl_Container buttonContainer = Game.uiDrawCall.FindControl<UIControl_Container>(containerId, true);
 		if (buttonContainer != null && buttonContainer.FindControl<UIControl_Container>(arrowId, true) != null) {
 			// Reduce the button priority
 			UIControl_Button button = buttonContainer.FindControl<UIControl_Button>(true);
@@ -169,7 +169,7 @@ public class IE_WaitForObjectiveNotification : IntroEvent {
 	
 	public override bool Update() {
 		UIGroupState.allowObjectivesNotification = true;
-		return ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("currentObjective", true) != null);
+		return (Game.uiDrawCall.FindControl<UIControl_Container>("currentObjective", true) != null);
 	}
 }
 #endregion
@@ -275,14 +275,14 @@ public class IE_ShowTalkBubbleI : IE_ShowTalkBubble {
 		
 		allowSkipTime -= DE.gameFrameLength;
 		if (allowSkipTime < 0f) {
-			if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl>("tapToContinueText", true) == null) {
-                if ((Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("innerTextDrawCall", true) != null)
+			if (Game.uiDrawCall.FindControl<UIControl>("tapToContinueText", true) == null) {
+                if (Game.uiDrawCall.FindControl<UIControl_Container>("innerTextDrawCall", true) != null)
                 {
-                    (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("innerTextDrawCall", true).Add(UISystem.CreateControl<UIControl>("tapToContinueText"), true);
+                    Game.uiDrawCall.FindControl<UIControl_Container>("innerTextDrawCall", true).Add(UISystem.CreateControl<UIControl>("tapToContinueText"), true);
                 }
 			}
 			
-			if (UnityEngine.Input.GetMouseButtonUp(0) && (allowTappingWithPopUpsOpen || (Game.uiDrawCall as UIControl_Container).FindControl<UIControl_Container>("popUpWindow", true) == null)) {
+			if (UnityEngine.Input.GetMouseButtonUp(0) && (allowTappingWithPopUpsOpen || Game.uiDrawCall.FindControl<UIControl_Container>("popUpWindow", true) == null)) {
 				IntroEvent.HideTalkBubble();
 				AudioManager.Play("ui_tutorial_skip_text");
 				return true;

@@ -444,13 +444,11 @@ public class DEGameState {
     }
 
     public DEObject GetObjectAtPosition( Vector2 p ) {
-        DEObject obj = GetObjectInArea< DEObject >( new FShape_Rect( p, new Vector2( 1, 1 ) ), true ); 
-        return obj;
+        return GetObjectInArea< DEObject >( new FShape_Rect( p, new Vector2( 1, 1 ) ), true ); 
     }
 
     public T GetObjectAtPosition< T >( Vector2 p ) where T : DEObject {
-        DEObject obj = (T)GetObjectInArea< T >( new FShape_Rect( p, new Vector2( 1, 1 ) ), true ); 
-        return obj as T; 
+        return GetObjectInArea< T >( new FShape_Rect( p, new Vector2( 1, 1 ) ), true ); 
     }
 
     public List< T > GetObjectsAtPosition< T >( Vector2 p, float squareSize = 1 ) where T : DEObject {
@@ -2593,7 +2591,7 @@ public class DEGameState {
         }
 
         lossPoints    = (int)( -20 + additionalSkullLoss );
-        victoryPoints = (int)( lossPoints + 40 );
+        victoryPoints = lossPoints + 40;
 
         if ( victoryPoints > defendersSkulls ) {
             victoryPoints = defendersSkulls;

@@ -601,11 +601,11 @@ public class UI_ChatPanel
 		if (timeLeft.TotalHours > 0)
 		{
 			UIGroup.TintButton(msgControl.FindControl<UIControl_Container>("revengeButton"), Color.red);
-			((UIControl_Label)msgControl.FindControl<UIControl_Button>().FindControl<UIControl_Label>() ).AddHandler(new UIControlHandler_Delegate((UIControl owner)=>{
+			msgControl.FindControl<UIControl_Button>().FindControl<UIControl_Label>().AddHandler(new UIControlHandler_Delegate((UIControl owner)=>{
 				timeLeft = message.messageData.GetDate("whenSnitched").Add(DE.snitchTimeInterval).Subtract(DE.serverNow);
 				if (timeLeft.TotalHours < 0)
 				{
-					((UIControl_Container)owner.FindParent<UIControl_Button>().parent).RemoveFromTree();
+					owner.FindParent<UIControl_Button>().parent.RemoveFromTree();
 					return false;
 				}
 				((UIControl_Label)owner).MakeInfoUnique().textAlign = "center";

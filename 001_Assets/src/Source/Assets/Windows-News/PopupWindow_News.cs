@@ -134,7 +134,7 @@ public static class PopupWindow_News
                         okpos = new Vector2(tp.x, Screen.height - Input.mousePosition.y) - Vector2.one * 25.0f;
 
                     }
-                    ((UIControl_Container)Game.uiDrawCall).Add(pub.Build(
+                    Game.uiDrawCall.Add(pub.Build(
                             okpos, 20, RenderZOffsets.POP_UP_MENUS));
 
 

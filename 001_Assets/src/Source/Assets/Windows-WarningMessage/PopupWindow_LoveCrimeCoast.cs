@@ -17,7 +17,7 @@ public class PopupWindow_LoveCrimeCoast
 			contents, null, false, 30, RenderZOffsets.POP_UPS, 0, true, true, null);
 
 
-		((UIControl_Container)Game.uiDrawCall).Add(win);
+		Game.uiDrawCall.Add(win);
 		win.FindHandler<UIHandler_PopUpCloser>().onCloseDelegate = onWindowClosed;
 
 		return win;

@@ -95,7 +95,7 @@ public static class Map
 	
 	public static int PositionToTileIndex(Vector2 pos)
 	{
-		return (int)(
+		return (
 			((int)pos.y * Map.tilesPerRow) + 
 			((int)pos.x)
 			);
@@ -301,8 +301,7 @@ public static class Map
 		set
 		{
 			int tileSize = Screen.width <= Screen.height ? Screen.width : Screen.height;
-			float newZoom = tileSize / (value * tileHeightPixels);
-			zoom = newZoom;
+			zoom = tileSize / (value * tileHeightPixels);
 		}
 	}
 	
@@ -386,9 +385,7 @@ public static class Map
 	public static Vector2 MapToScreen(Vector2 v)
 	{
 		Vector2 uiPos = MapToUI(v);
-		Vector2 screenPos = GetMapPosition() + uiPos * zoom;
-		
-		return screenPos;
+		return GetMapPosition() + uiPos * zoom;
 	}
 	
 	public static Vector2 ScreenToMap(Vector2 screen)

@@ -22,7 +22,7 @@ public class UnitState_Pursue_Distance_Sniper : UnitState_Pursue_Distance
             DEObject newTarget = (owner as DEObject_Unit_Sniper).FindTarget_Sniper();
             if( newTarget != owner.targetObject ) {
                 owner.targetObject = newTarget;
-                SetState( (int)UnitStateEnum.pursue );
+                SetState( UnitStateEnum.pursue );
             }
         }        
     }

@@ -25,7 +25,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
     public override void Update()
     {
         base.Update();
-        if( !animSet && owner.stateMachine.currentStateId == (int)UnitStateEnum.pursue ) {
+        if( !animSet && owner.stateMachine.currentStateId == UnitStateEnum.pursue ) {
             Vector2 dir = wayPoints[0].GetPosition() - owner.position2D;
             owner.animPlayer.SetAnim( "move", dir );
             animSet = true;

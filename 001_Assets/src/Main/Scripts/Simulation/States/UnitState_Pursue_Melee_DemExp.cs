@@ -76,7 +76,7 @@ public class UnitState_Pursue_Melee_DemExp : UnitState_Pursue_Melee
             owner.world.AddObject( b );
 
             //End this state and set self detsruction state
-            SetState((int)UnitStateEnum.destroyinside );
+            SetState(UnitStateEnum.destroyinside );
 
             DEObject_Unit_DemExp demexp = owner as DEObject_Unit_DemExp;
             if( demexp != null ) {
