@@ -23,19 +23,19 @@ public class RenderObject_Floor : RenderObject
 			return;
 		}
 		Priralin.UITextureAtlas atlas = Map.mapTiles.atlas;
-		string text = deObject.spreadsheet.floorHealthy;
+		string floorSpriteId = deObject.spreadsheet.floorHealthy;
 		if (deObject.hitPoints <= 0f)
 		{
-			text = deObject.spreadsheet.floorDestroyed;
+			floorSpriteId = deObject.spreadsheet.floorDestroyed;
 		}
-		if (text == null || text.Length <= 0 || text == "-")
+		if (floorSpriteId == null || floorSpriteId.Length <= 0 || floorSpriteId == "-")
 		{
 			return;
 		}
-		uiSprite = atlas.FindSprite(text);
+		uiSprite = atlas.FindSprite(floorSpriteId);
 		if (uiSprite == null)
 		{
-			UnityEngine.Debug.LogError("Couldn't locate sprite " + text + " in atlas " + atlas.texturePath);
+			UnityEngine.Debug.LogError("Couldn't locate sprite " + floorSpriteId + " in atlas " + atlas.texturePath);
 			return;
 		}
 		spriteControl = Priralin.UISystem.CreateControl<Priralin.UIControl_Sprite>("spriteTemplate");
@@ -44,11 +44,11 @@ public class RenderObject_Floor : RenderObject
 			UnityEngine.Debug.LogError("Unable to create map tile control");
 			return;
 		}
-		spriteControl.MakeInfoUnique().spriteId = text;
+		spriteControl.MakeInfoUnique().spriteId = floorSpriteId;
 		spriteControl.info.size = uiSprite.originalWidth + "," + uiSprite.originalHeight;
-		for (int i = 0; atlas.FindSprite(text + "_" + i) != null; i++)
+		for (int i = 0; atlas.FindSprite(floorSpriteId + "_" + i) != null; i++)
 		{
-			spriteControl.AddAlignedSprite(atlas.FindSprite(text + "_" + i));
+			spriteControl.AddAlignedSprite(atlas.FindSprite(floorSpriteId + "_" + i));
 		}
 		RepositionControls();
 		spriteControl.info.sortOrder = RenderObject.ComputeZOffset(deObject.position2D, 1f, 0f);
@@ -60,10 +60,10 @@ public class RenderObject_Floor : RenderObject
 	{
 		if (!(spriteControl == null))
 		{
-			UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D);
-			vector.x += 0f - uiSprite.GetXOffset();
-			vector.y += 0f - uiSprite.GetYOffset();
-			spriteControl.info.offset = vector.x + "," + vector.y;
+			UnityEngine.Vector2 spriteUiPos = Map.MapToUI(deObject.position2D);
+			spriteUiPos.x += 0f - uiSprite.GetXOffset();
+			spriteUiPos.y += 0f - uiSprite.GetYOffset();
+			spriteControl.info.offset = spriteUiPos.x + "," + spriteUiPos.y;
 			spriteControl.Reposition();
 			Map.mapTiles.ForceUpdateChildrenThisFrame();
 		}
@@ -93,10 +93,10 @@ public class RenderObject_Floor : RenderObject
 
 	public override void Update()
 	{
-		bool flag = previousHitpoints > 0f && deObject.hitPoints <= 0f;
-		bool flag2 = previousHitpoints <= 0f && deObject.hitPoints > 0f;
-		bool flag3 = previousLevel != deObject.level;
-		if (flag || flag2 || flag3)
+		bool justDestroyed = previousHitpoints > 0f && deObject.hitPoints <= 0f;
+		bool justRebuilt = previousHitpoints <= 0f && deObject.hitPoints > 0f;
+		bool levelChanged = previousLevel != deObject.level;
+		if (justDestroyed || justRebuilt || levelChanged)
 		{
 			needsRebuild = true;
 		}

@@ -15,53 +15,53 @@ public class RenderObject_Hoardings : RenderObject
 			return;
 		}
 		hoardingDrawCalls = new System.Collections.Generic.List<Priralin.UIControl_DrawCall>();
-		DEObject_Structure dEObject_Structure = deObject as DEObject_Structure;
-		for (int i = 0; i <= dEObject_Structure.outerBounds.size.x; i++)
+		DEObject_Structure structure = deObject as DEObject_Structure;
+		for (int i = 0; i <= structure.outerBounds.size.x; i++)
 		{
-			for (int j = 0; j <= dEObject_Structure.outerBounds.size.y; j++)
+			for (int j = 0; j <= structure.outerBounds.size.y; j++)
 			{
-				if (i != 0 && i != dEObject_Structure.outerBounds.size.x && j != 0 && j != dEObject_Structure.outerBounds.size.y)
+				if (i != 0 && i != structure.outerBounds.size.x && j != 0 && j != structure.outerBounds.size.y)
 				{
 					continue;
 				}
-				UnityEngine.Vector2 position = dEObject_Structure.outerBounds.topLeft + new UnityEngine.Vector2(i, j);
-				string text = "hoarding_corner_CW";
-				if (i == 0 || i == dEObject_Structure.outerBounds.size.x)
+				UnityEngine.Vector2 position = structure.outerBounds.topLeft + new UnityEngine.Vector2(i, j);
+				string hoardingSpriteId = "hoarding_corner_CW";
+				if (i == 0 || i == structure.outerBounds.size.x)
 				{
-					if (j != 0 && j != dEObject_Structure.outerBounds.size.y)
+					if (j != 0 && j != structure.outerBounds.size.y)
 					{
-						text = "hoarding_NS";
+						hoardingSpriteId = "hoarding_NS";
 					}
 				}
-				if (j == 0 || j == dEObject_Structure.outerBounds.size.y)
+				if (j == 0 || j == structure.outerBounds.size.y)
 				{
-					if (i != 0 && i != dEObject_Structure.outerBounds.size.x)
+					if (i != 0 && i != structure.outerBounds.size.x)
 					{
-						text = "hoarding_WE";
+						hoardingSpriteId = "hoarding_WE";
 					}
 				}
 				if (i == 0 && j == 0)
 				{
-					text = "hoarding_corner_CE";
+					hoardingSpriteId = "hoarding_corner_CE";
 					position += new UnityEngine.Vector2(0.5f, 0.5f);
 				}
-				if (i == dEObject_Structure.outerBounds.size.x && j == dEObject_Structure.outerBounds.size.y)
+				if (i == structure.outerBounds.size.x && j == structure.outerBounds.size.y)
 				{
-					text = "hoarding_corner_CW";
+					hoardingSpriteId = "hoarding_corner_CW";
 				}
-				if (i == 0 && j == dEObject_Structure.outerBounds.size.y)
+				if (i == 0 && j == structure.outerBounds.size.y)
 				{
-					text = "hoarding_corner_CN";
+					hoardingSpriteId = "hoarding_corner_CN";
 				}
-				if (i == dEObject_Structure.outerBounds.size.x && j == 0)
+				if (i == structure.outerBounds.size.x && j == 0)
 				{
-					text = "hoarding_corner_CS";
+					hoardingSpriteId = "hoarding_corner_CS";
 				}
-				Priralin.UIControl_DrawCall uIControl_DrawCall = CreateHoarding(text, position);
-				if (uIControl_DrawCall != null)
+				Priralin.UIControl_DrawCall hoardingDrawCall = CreateHoarding(hoardingSpriteId, position);
+				if (hoardingDrawCall != null)
 				{
-					uIControl_DrawCall.MakeInfoUnique().id = text;
-					hoardingDrawCalls.Add(uIControl_DrawCall);
+					hoardingDrawCall.MakeInfoUnique().id = hoardingSpriteId;
+					hoardingDrawCalls.Add(hoardingDrawCall);
 				}
 			}
 		}
@@ -75,23 +75,23 @@ public class RenderObject_Hoardings : RenderObject
 			DEDebug.LogError("Unable to find atlas.");
 			return null;
 		}
-		Priralin.UISprite uISprite = textureAtlas.FindSprite(spriteName);
-		if (uISprite == null)
+		Priralin.UISprite sprite = textureAtlas.FindSprite(spriteName);
+		if (sprite == null)
 		{
 			DEDebug.LogError("Couldn't locate sprite " + spriteName + " in atlas " + textureAtlas.textureResourcePath);
 			return null;
 		}
-		Priralin.UIControl_DrawCall uIControl_DrawCall = Priralin.UISystem.CreateControl<Priralin.UIControl_DrawCall>("sprite_drawcall");
-		uIControl_DrawCall.info.atlasId = "buildings2Atlas";
-		uIControl_DrawCall.info.materialPath = "Atlases/buildings2Material";
-		uIControl_DrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).MakeInfoUnique().spriteId = uISprite.id;
-		uIControl_DrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).info.size = uISprite.originalWidth + "," + uISprite.originalHeight;
-		UnityEngine.Vector2 vector = new UnityEngine.Vector2(uISprite.GetXOffset(), uISprite.GetYOffset());
-		UnityEngine.Vector2 vector2 = Map.MapToUI(mapPosition) - vector;
-		uIControl_DrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).info.offset = vector2.x + "," + vector2.y;
-		uIControl_DrawCall.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(mapPosition, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT) - 0.25f;
-		Map.mapRoot.Add(uIControl_DrawCall);
-		return uIControl_DrawCall;
+		Priralin.UIControl_DrawCall hoardingDrawCall = Priralin.UISystem.CreateControl<Priralin.UIControl_DrawCall>("sprite_drawcall");
+		hoardingDrawCall.info.atlasId = "buildings2Atlas";
+		hoardingDrawCall.info.materialPath = "Atlases/buildings2Material";
+		hoardingDrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).MakeInfoUnique().spriteId = sprite.id;
+		hoardingDrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).info.size = sprite.originalWidth + "," + sprite.originalHeight;
+		UnityEngine.Vector2 spriteOffset = new UnityEngine.Vector2(sprite.GetXOffset(), sprite.GetYOffset());
+		UnityEngine.Vector2 uiPos = Map.MapToUI(mapPosition) - spriteOffset;
+		hoardingDrawCall.FindControl<Priralin.UIControl_Sprite>(recursive: true).info.offset = uiPos.x + "," + uiPos.y;
+		hoardingDrawCall.MakeInfoUnique().zOffset = RenderObject.ComputeZOffset(mapPosition, RenderZOffsets.STRUCTURES_BACK, RenderZOffsets.STRUCTURES_FRONT) - 0.25f;
+		Map.mapRoot.Add(hoardingDrawCall);
+		return hoardingDrawCall;
 	}
 
 	private void DestroyHoardings()
@@ -109,19 +109,19 @@ public class RenderObject_Hoardings : RenderObject
 	public override void Update()
 	{
 		base.Update();
-		DEObject_Structure dEObject_Structure = deObject as DEObject_Structure;
-		if (dEObject_Structure == null)
+		DEObject_Structure structure = deObject as DEObject_Structure;
+		if (structure == null)
 		{
 			return;
 		}
-		if (dEObject_Structure.upgrading && dEObject_Structure.hitPoints > 0f)
+		if (structure.upgrading && structure.hitPoints > 0f)
 		{
 			if (hoardingDrawCalls == null)
 			{
 				CreateHoardings();
 			}
 		}
-		else if (!dEObject_Structure.upgrading || dEObject_Structure.hitPoints <= 0f)
+		else if (!structure.upgrading || structure.hitPoints <= 0f)
 		{
 			if (hoardingDrawCalls != null)
 			{

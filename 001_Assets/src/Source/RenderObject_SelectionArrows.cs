@@ -40,9 +40,9 @@ public class RenderObject_SelectionArrows : RenderObject
 
 	private void SetPos(string arrowId, UnityEngine.Vector2 worldPos)
 	{
-		UnityEngine.Vector2 vector = Map.MapToUI(worldPos);
-		vector.x -= (float)(Map.tileWidthPixels / 2);
-		drawCall.FindControl<Priralin.UIControl_Sprite>(arrowId, recursive: true).info.offset = vector.x + "," + vector.y;
+		UnityEngine.Vector2 arrowUiPos = Map.MapToUI(worldPos);
+		arrowUiPos.x -= (float)(Map.tileWidthPixels / 2);
+		drawCall.FindControl<Priralin.UIControl_Sprite>(arrowId, recursive: true).info.offset = arrowUiPos.x + "," + arrowUiPos.y;
 	}
 
 	public void UpdatePosition()
@@ -52,28 +52,28 @@ public class RenderObject_SelectionArrows : RenderObject
 			return;
 		}
 		drawCall.info.zOffset = RenderZOffsets.UI_MOVEMENT_ARROWS;
-		FShape_Rect fShape_Rect = FShape_Rect.CreateBoundingRect(deObject.shape);
+		FShape_Rect selectionBounds = FShape_Rect.CreateBoundingRect(deObject.shape);
 		System.Collections.Generic.List<DEObject_Structure> selectedOrMovingStructures = Input_StructureMovement.GetSelectedOrMovingStructures();
 		for (int i = 0; i < selectedOrMovingStructures.Count; i++)
 		{
-			FShape_Rect fShape_Rect2 = selectedOrMovingStructures[i].shape as FShape_Rect;
-			if (fShape_Rect2 != null)
+			FShape_Rect structureRect = selectedOrMovingStructures[i].shape as FShape_Rect;
+			if (structureRect != null)
 			{
-				fShape_Rect.GrowToFit(fShape_Rect2);
+				selectionBounds.GrowToFit(structureRect);
 			}
 			else
 			{
 				DEDebug.LogWarning("Shape is not a rect.");
 			}
 		}
-		float num = fShape_Rect.size.x / 2f + 0.5f;
-		float num2 = fShape_Rect.size.y / 2f + 0.5f;
-		UnityEngine.Vector2 vector = fShape_Rect.centre;
-		vector += new UnityEngine.Vector2(0.5f, -0.5f);
-		SetPos("ne", vector + new UnityEngine.Vector2(num, 0f));
-		SetPos("nw", vector + new UnityEngine.Vector2(0f, 0f - num2));
-		SetPos("se", vector + new UnityEngine.Vector2(0f, num2));
-		SetPos("sw", vector + new UnityEngine.Vector2(0f - num, 0f));
+		float halfWidth = selectionBounds.size.x / 2f + 0.5f;
+		float halfHeight = selectionBounds.size.y / 2f + 0.5f;
+		UnityEngine.Vector2 centre = selectionBounds.centre;
+		centre += new UnityEngine.Vector2(0.5f, -0.5f);
+		SetPos("ne", centre + new UnityEngine.Vector2(halfWidth, 0f));
+		SetPos("nw", centre + new UnityEngine.Vector2(0f, 0f - halfHeight));
+		SetPos("se", centre + new UnityEngine.Vector2(0f, halfHeight));
+		SetPos("sw", centre + new UnityEngine.Vector2(0f - halfWidth, 0f));
 		UpdateArrowColoursIfNecessary();
 		drawCall.Realign();
 		lastPosition = deObject.position2D;
@@ -93,31 +93,31 @@ public class RenderObject_SelectionArrows : RenderObject
 
 	private void RemoveDecoy(string decoyId)
 	{
-		Priralin.UIControl_DrawCall uIControl_DrawCall = Map.mapRoot.FindControl<Priralin.UIControl_DrawCall>(decoyId, recursive: true);
-		if (uIControl_DrawCall != null)
+		Priralin.UIControl_DrawCall decoyDrawCall = Map.mapRoot.FindControl<Priralin.UIControl_DrawCall>(decoyId, recursive: true);
+		if (decoyDrawCall != null)
 		{
-			uIControl_DrawCall.RemoveFromTree();
+			decoyDrawCall.RemoveFromTree();
 		}
 	}
 
 	private void UpdateArrowColoursIfNecessary(UnityEngine.Vector2 offset, string controlId, string movableSpriteId, string notMovableSpriteId)
 	{
-		string text = "decoy" + controlId;
-		RemoveDecoy(text);
+		string decoyId = "decoy" + controlId;
+		RemoveDecoy(decoyId);
 		if (deObject is DEObject_Structure && (deObject as DEObject_Structure).CanExistAtCurrentPosition() && Map.IsWithinBuildableBounds(deObject.position2D + offset) && deObject.world.GetObjectsAtPosition<DEObject_Structure>(deObject.position2D + offset, 1f) == null && Input_StructureMovement.GetSelectedOrMovingStructures().Count == 1 && (Game.currentScreen as GameScreen_Town_Editor).CanBuildMoreOf(Input_StructureMovement.GetSelectedOrMovingStructures()[0]))
 		{
 			drawCall.FindControl<Priralin.UIControl_Sprite>(controlId, recursive: true).info.spriteId = movableSpriteId;
 			if (deObject.renderObject != null)
 			{
-				Priralin.UIControl_DrawCall uIControl_DrawCall = deObject.renderObject.CreateGhostedVersion(offset);
-				uIControl_DrawCall.info.id = text;
-				UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D + offset);
-				uIControl_DrawCall.info.offset = vector.x + "," + vector.y;
-				uIControl_DrawCall.SetPositionFromInfo(uIControl_DrawCall.info);
-				uIControl_DrawCall.info.zOffset = -1021f;
-				Map.mapRoot.Add(uIControl_DrawCall);
-				uIControl_DrawCall.GetGameObject();
-				uIControl_DrawCall.ForceShader("UITransparent+2");
+				Priralin.UIControl_DrawCall decoyDrawCall = deObject.renderObject.CreateGhostedVersion(offset);
+				decoyDrawCall.info.id = decoyId;
+				UnityEngine.Vector2 decoyUiPos = Map.MapToUI(deObject.position2D + offset);
+				decoyDrawCall.info.offset = decoyUiPos.x + "," + decoyUiPos.y;
+				decoyDrawCall.SetPositionFromInfo(decoyDrawCall.info);
+				decoyDrawCall.info.zOffset = -1021f;
+				Map.mapRoot.Add(decoyDrawCall);
+				decoyDrawCall.GetGameObject();
+				decoyDrawCall.ForceShader("UITransparent+2");
 			}
 		}
 		else

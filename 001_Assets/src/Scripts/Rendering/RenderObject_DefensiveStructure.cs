@@ -31,13 +31,13 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 	{
 		get
 		{
-			DEObject_MissileSilo dEObject_MissileSilo = this.deObject as DEObject_MissileSilo;
-			if (dEObject_MissileSilo != null && dEObject_MissileSilo.housedUnits.Size() <= 0)
+			DEObject_MissileSilo silo = this.deObject as DEObject_MissileSilo;
+			if (silo != null && silo.housedUnits.Size() <= 0)
 			{
 				return true;
 			}
-			DEObject_ShootingDefensiveStructure dEObject_ShootingDefensiveStructure = this.deObject as DEObject_ShootingDefensiveStructure;
-			return (Input_StructureMovement.GetMovingStructures().Contains(this.deObject as DEObject_Structure) || (this.deObject.hitPoints > 0f && !(this.deObject as DEObject_Structure).IsConnectedToNetwork())) || (dEObject_ShootingDefensiveStructure != null && dEObject_ShootingDefensiveStructure.forceDisabled);
+			DEObject_ShootingDefensiveStructure shooter = this.deObject as DEObject_ShootingDefensiveStructure;
+			return (Input_StructureMovement.GetMovingStructures().Contains(this.deObject as DEObject_Structure) || (this.deObject.hitPoints > 0f && !(this.deObject as DEObject_Structure).IsConnectedToNetwork())) || (shooter != null && shooter.forceDisabled);
 		}
 	}
 
@@ -165,8 +165,8 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 						return;
 					}
 				}
-				GameScreen_Town_Battle gameScreen_Town_Battle = Game.currentScreen as GameScreen_Town_Battle;
-				if ((gameScreen_Town_Battle != null && gameScreen_Town_Battle.HasBattleStarted()) || PlayerPrefs.GetInt("Debug.DeployDefStructures") == 1 || (gameScreen_Town_Battle == null && this.deObject.world.battleMode))
+				GameScreen_Town_Battle battleScreen = Game.currentScreen as GameScreen_Town_Battle;
+				if ((battleScreen != null && battleScreen.HasBattleStarted()) || PlayerPrefs.GetInt("Debug.DeployDefStructures") == 1 || (battleScreen == null && this.deObject.world.battleMode))
 				{
 					this.StartQuickDeploy();
 				}
@@ -186,14 +186,14 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 	{
 		if (this.drawCall != null)
 		{
-			Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
-			vector.y += ((DEObject_Structure)this.deObject).gridArea.y / 2f;
-			vector = Map.MapToUI(vector);
-			vector = this.drawCall.GetGameObject().transform.localToWorldMatrix.MultiplyVector(vector);
-			this.drawCall.uniqueMaterial.SetFloat("_ClipBottom", vector.y);
+			Vector3 bottomEdge = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+			bottomEdge.y += ((DEObject_Structure)this.deObject).gridArea.y / 2f;
+			bottomEdge = Map.MapToUI(bottomEdge);
+			bottomEdge = this.drawCall.GetGameObject().transform.localToWorldMatrix.MultiplyVector(bottomEdge);
+			this.drawCall.uniqueMaterial.SetFloat("_ClipBottom", bottomEdge.y);
 			if (this.lidDrawCall != null)
 			{
-				this.lidDrawCall.uniqueMaterial.SetFloat("_ClipBottom", vector.y);
+				this.lidDrawCall.uniqueMaterial.SetFloat("_ClipBottom", bottomEdge.y);
 			}
 		}
 	}
@@ -225,26 +225,26 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 		}
 		this.drawCall.GetGameObject();
 		this.drawCall.ForceShader("UITransparent (BottomClip)");
-		UIControl_Sprite uIControl_Sprite = this.drawCall.FindControl<UIControl_Sprite>(true);
-		uIControl_Sprite.alphaGradient = true;
-		string text = this.deObject.spreadsheet.spritePrefix + "_lid";
-		text = this.deObject.spreadsheet.GetString("lidSpriteId", text, false);
+		UIControl_Sprite bodySpriteControl = this.drawCall.FindControl<UIControl_Sprite>(true);
+		bodySpriteControl.alphaGradient = true;
+		string lidSpriteId = this.deObject.spreadsheet.spritePrefix + "_lid";
+		lidSpriteId = this.deObject.spreadsheet.GetString("lidSpriteId", lidSpriteId, false);
 		UITextureAtlas atlas = this.drawCall.atlas;
-		UISprite uISprite = atlas.FindSprite(text);
+		UISprite lidSprite = atlas.FindSprite(lidSpriteId);
 		this.lidDrawCall = UISystem.CreateControl<UIControl_DrawCall>("spriteAnimTemplate");
 		this.lidDrawCall.MakeInfoUnique().size = "1,1";
 		this.lidDrawCall.info.align = "top left";
 		this.lidDrawCall.info.zOffset = -0.0025f;
-		UIControl_Sprite uIControl_Sprite2 = this.lidDrawCall.FindControl<UIControl_Sprite>(true);
-		uIControl_Sprite2.MakeInfoUnique();
-		uIControl_Sprite2.info.id = "inner_sprite";
-		uIControl_Sprite2.info.preserveSpriteDimensions = true;
-		uIControl_Sprite2.info.align = "top left";
-		uIControl_Sprite2.alphaGradient = true;
-		if (uISprite != null)
+		UIControl_Sprite lidSpriteControl = this.lidDrawCall.FindControl<UIControl_Sprite>(true);
+		lidSpriteControl.MakeInfoUnique();
+		lidSpriteControl.info.id = "inner_sprite";
+		lidSpriteControl.info.preserveSpriteDimensions = true;
+		lidSpriteControl.info.align = "top left";
+		lidSpriteControl.alphaGradient = true;
+		if (lidSprite != null)
 		{
-			uIControl_Sprite2.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
-			uIControl_Sprite2.info.spriteId = uISprite.id;
+			lidSpriteControl.info.offset = -lidSprite.GetXOffset() + "," + -lidSprite.GetYOffset();
+			lidSpriteControl.info.spriteId = lidSprite.id;
 		}
 		this.drawCall.Add<UIControl_DrawCall>(this.lidDrawCall,true,-1);
 		this.drawCall.Update();
@@ -287,12 +287,12 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 	{
 		depth = 1f - depth;
 		depth = Mathf.Clamp01(depth);
-		Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
-		vector.z = -depth * 2.8f;
-		vector = Map.MapToUI(vector);
+		Vector3 uiPos = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+		uiPos.z = -depth * 2.8f;
+		uiPos = Map.MapToUI(uiPos);
 		if (this.drawCall != null)
 		{
-			this.drawCall.position = new Vector2(vector.x, vector.y);
+			this.drawCall.position = new Vector2(uiPos.x, uiPos.y);
 			this.drawCall.UpdateGameObjectPosition();
 		}
 	}
@@ -301,14 +301,14 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 	{
 		if (this.lidDrawCall != null)
 		{
-			float num = 1f - amountVisible;
+			float hiddenAmount = 1f - amountVisible;
 			this.lidDrawCall.visible = true;
-			Vector3 vector = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
-			vector.z = -num * 1.2f;
-			Vector2 vector2 = Map.MapToUI(vector);
-			vector2 -= this.drawCall.position;
-			this.lidDrawCall.position = vector2;
-			this.lidDrawCall.uniqueMaterial.color = new Color(1f - num, 1f - num, 1f - num, 1f);
+			Vector3 lidMapPos = new Vector3(this.deObject.position2D.x, this.deObject.position2D.y);
+			lidMapPos.z = -hiddenAmount * 1.2f;
+			Vector2 lidOffset = Map.MapToUI(lidMapPos);
+			lidOffset -= this.drawCall.position;
+			this.lidDrawCall.position = lidOffset;
+			this.lidDrawCall.uniqueMaterial.color = new Color(1f - hiddenAmount, 1f - hiddenAmount, 1f - hiddenAmount, 1f);
 			this.lidDrawCall.UpdateGameObjectPosition();
 		}
 	}
@@ -318,10 +318,10 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 		Color white = Color.white;
 		Color black = new Color(0.2f, 0.1f, 0.2f, 1f);
 		amount = Mathf.Clamp01(amount);
-		Color b = black + (white - black) * amount;
+		Color tint = black + (white - black) * amount;
 		if (this.drawCall != null)
 		{
-			this.drawCall.uniqueMaterial.color = b * this.appliedTint;
+			this.drawCall.uniqueMaterial.color = tint * this.appliedTint;
 		}
 	}
 
@@ -343,13 +343,13 @@ public class RenderObject_DefensiveStructure : RenderObject_Structure
 		DEGameState world = (Game.currentScreen as GameScreen_Town).world;
 		for (int i = 0; i < world.ObjectCount(); i++)
 		{
-			DEObject_Structure dEObject_Structure = world.GetObjectByIndex(i) as DEObject_Structure;
-			if (dEObject_Structure != null && dEObject_Structure.renderObject != null && dEObject_Structure.hitPoints > 0f)
+			DEObject_Structure structure = world.GetObjectByIndex(i) as DEObject_Structure;
+			if (structure != null && structure.renderObject != null && structure.hitPoints > 0f)
 			{
-				RenderObject_DefensiveStructure renderObject_DefensiveStructure = dEObject_Structure.renderObject as RenderObject_DefensiveStructure;
-				if (renderObject_DefensiveStructure != null && renderObject_DefensiveStructure.state == RenderObject_DefensiveStructure.State.Closed)
+				RenderObject_DefensiveStructure defenceRenderer = structure.renderObject as RenderObject_DefensiveStructure;
+				if (defenceRenderer != null && defenceRenderer.state == RenderObject_DefensiveStructure.State.Closed)
 				{
-					renderObject_DefensiveStructure.StartQuickDeploy();
+					defenceRenderer.StartQuickDeploy();
 				}
 			}
 		}

@@ -49,19 +49,19 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 
 	private void UpdateHatch()
 	{
-		string text = "hatch_a_open";
+		string hatchSpriteId = "hatch_a_open";
 		if (this.defSprite != null && (this.defSprite.state == RenderObject_DefensiveStructure.State.Closed || this.defSprite.state == RenderObject_DefensiveStructure.State.Open))
 		{
-			text = "hatch_a_closed";
+			hatchSpriteId = "hatch_a_closed";
 		}
-		if (this.hatchControl.info.spriteId != text)
+		if (this.hatchControl.info.spriteId != hatchSpriteId)
 		{
 			UITextureAtlas atlas = this.frontDC.atlas;
-			UISprite uISprite = atlas.FindSprite(text);
+			UISprite hatchSprite = atlas.FindSprite(hatchSpriteId);
 			this.hatchControl.info.align = "top left";
 			this.hatchControl.info.preserveSpriteDimensions = true;
-			this.hatchControl.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
-			this.hatchControl.info.spriteId = uISprite.id;
+			this.hatchControl.info.offset = -hatchSprite.GetXOffset() + "," + -hatchSprite.GetYOffset();
+			this.hatchControl.info.spriteId = hatchSprite.id;
 			this.hatchControl.RemoveFromTree();
 			this.frontDC.Add<UIControl_Sprite>(this.hatchControl,true,-1);
 			this.frontDC.parent = Map.mapRoot;
@@ -73,23 +73,23 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 
 	private void UpdateLight()
 	{
-		string text = "light_orange_on";
+		string lightSpriteId = "light_orange_on";
 		if (this.defSprite != null && this.defSprite.state == RenderObject_DefensiveStructure.State.Closed)
 		{
-			text = "light_blue_on";
+			lightSpriteId = "light_blue_on";
 		}
 		if (this.defSprite != null && this.defSprite.state == RenderObject_DefensiveStructure.State.Open)
 		{
-			text = "light_red_on";
+			lightSpriteId = "light_red_on";
 		}
-		if (this.lightControl.info.spriteId != text)
+		if (this.lightControl.info.spriteId != lightSpriteId)
 		{
 			UITextureAtlas atlas = this.frontDC.atlas;
-			UISprite uISprite = atlas.FindSprite(text);
+			UISprite lightSprite = atlas.FindSprite(lightSpriteId);
 			this.lightControl.info.align = "top left";
 			this.lightControl.info.preserveSpriteDimensions = true;
-			this.lightControl.info.offset = -uISprite.GetXOffset() + "," + -uISprite.GetYOffset();
-			this.lightControl.info.spriteId = uISprite.id;
+			this.lightControl.info.offset = -lightSprite.GetXOffset() + "," + -lightSprite.GetYOffset();
+			this.lightControl.info.spriteId = lightSprite.id;
 			this.lightControl.RemoveFromTree();
 			this.frontDC.Add<UIControl_Sprite>(this.lightControl,true,-1);
 			this.frontDC.parent = Map.mapRoot;
@@ -101,21 +101,21 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 
 	private UIControl_DrawCall CreateDrawCall(string spriteId)
 	{
-		UIControl_DrawCall uIControl_DrawCall = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
-		uIControl_DrawCall.MakeInfoUnique();
-		uIControl_DrawCall.info.size = "1,1";
-		uIControl_DrawCall.info.align = "top left";
+		UIControl_DrawCall floorDrawCall = UISystem.CreateControl<UIControl_DrawCall>("mapDrawCall");
+		floorDrawCall.MakeInfoUnique();
+		floorDrawCall.info.size = "1,1";
+		floorDrawCall.info.align = "top left";
 		UITextureAtlas atlas = Map.mapTiles.atlas;
-		UISprite uISprite = atlas.FindSprite(spriteId);
-		UIControl_Sprite uIControl_Sprite = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
-		uIControl_Sprite.MakeInfoUnique();
-		uIControl_Sprite.info.spriteId = uISprite.id;
-		uIControl_Sprite.info.size = uISprite.originalWidth + "," + uISprite.originalHeight;
-		uIControl_Sprite.info.align = "top left";
-		uIControl_Sprite.info.offset = -uISprite.GetXOffset() + ", " + -uISprite.GetYOffset();
-		uIControl_DrawCall.Add<UIControl_Sprite>(uIControl_Sprite,true,-1);
+		UISprite floorSprite = atlas.FindSprite(spriteId);
+		UIControl_Sprite spriteControl = UISystem.CreateControl<UIControl_Sprite>("spriteTemplate");
+		spriteControl.MakeInfoUnique();
+		spriteControl.info.spriteId = floorSprite.id;
+		spriteControl.info.size = floorSprite.originalWidth + "," + floorSprite.originalHeight;
+		spriteControl.info.align = "top left";
+		spriteControl.info.offset = -floorSprite.GetXOffset() + ", " + -floorSprite.GetYOffset();
+		floorDrawCall.Add<UIControl_Sprite>(spriteControl,true,-1);
 		this.bwStatus = false;
-		return uIControl_DrawCall;
+		return floorDrawCall;
 	}
 
 	protected void DestroyRender()
@@ -163,10 +163,10 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 		{
 			this.defSprite = (this.deObject.renderObject as RenderObject_DefensiveStructure);
 		}
-		bool flag = this.previousHitpoints > 0f && this.deObject.hitPoints <= 0f;
-		bool flag2 = this.previousHitpoints <= 0f && this.deObject.hitPoints > 0f;
-		bool flag3 = this.previousLevel != this.deObject.level;
-		if (flag || flag2 || flag3)
+		bool justDestroyed = this.previousHitpoints > 0f && this.deObject.hitPoints <= 0f;
+		bool justRebuilt = this.previousHitpoints <= 0f && this.deObject.hitPoints > 0f;
+		bool levelChanged = this.previousLevel != this.deObject.level;
+		if (justDestroyed || justRebuilt || levelChanged)
 		{
 			this.needsRebuild = true;
 		}
@@ -200,12 +200,12 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 		{
 			return;
 		}
-		bool flag = !(this.deObject as DEObject_Structure).IsConnectedToNetwork();
-		if (this.bwStatus == flag)
+		bool disconnected = !(this.deObject as DEObject_Structure).IsConnectedToNetwork();
+		if (this.bwStatus == disconnected)
 		{
 			return;
 		}
-		if (flag)
+		if (disconnected)
 		{
 			this.frontDC.ForceShader("UITransparentBW");
 			this.backDC.ForceShader("UITransparentBW");
@@ -215,6 +215,6 @@ public class RenderObject_DefensiveStructureFloor : RenderObject
 			this.frontDC.ForceShader("UITransparent");
 			this.backDC.ForceShader("UITransparent");
 		}
-		this.bwStatus = flag;
+		this.bwStatus = disconnected;
 	}
 }
