@@ -421,14 +421,14 @@ public class DEGameState {
         List<T> output = null;
         for ( int x = 0 ; x < objects.Count ; x++ ) {
             DEObjectBase obj = objects[ x ];
-            T obj2 = obj as T;
-            if ( obj2 != null ) {
-                FShape shape  = userOuterBounds ? obj2.outerBounds : obj2.shape;
+            T typedObj = obj as T;
+            if ( typedObj != null ) {
+                FShape shape  = userOuterBounds ? typedObj.outerBounds : typedObj.shape;
                 if ( shape.Collide( area ) ) {
                     if ( output == null ) {
                         output = new List<T>();
                     }
-                    output.Add( obj2 );
+                    output.Add( typedObj );
                 }
             }
         }
@@ -851,18 +851,18 @@ public class DEGameState {
         
         List< DEObjectData > failedMessages = null;
         
-        int                  ii             = 0;
+        int                  messageIndex   = 0;
         DEObjectData         message;
-        while ( messages.ContainsKey( ii.ToString() ) ) {
+        while ( messages.ContainsKey( messageIndex.ToString() ) ) {
             Update();
-            message = messages.GetData( ii.ToString() );
+            message = messages.GetData( messageIndex.ToString() );
             if ( !ProcessMessage( message ) ) {
                 if ( failedMessages == null ) {
                     failedMessages = new List< DEObjectData >();
                 }
                 failedMessages.Add( message );
             }
-            ii++;
+            messageIndex++;
         }
 
         // Attempt to process failed commands - they often depend on the order of execution 
@@ -1169,10 +1169,10 @@ public class DEGameState {
 
     public bool HasOrderBeenDelivered( string orderId ) {
         for ( int x = 0 ; deliveredPurchases != null ; x++ ) {
-            string val = deliveredPurchases.GetString( "order_" + x );
-            if ( val == null || val.Length == 0 ) {
+            string storedOrderId = deliveredPurchases.GetString( "order_" + x );
+            if ( storedOrderId == null || storedOrderId.Length == 0 ) {
                 return false;
-            } else if ( val == orderId ) {
+            } else if ( storedOrderId == orderId ) {
                 return true;
             }
         }
@@ -1185,8 +1185,8 @@ public class DEGameState {
         }
         for ( int x = 0 ; ; x++ ) {
             string key = "order_" + x;
-            string val = deliveredPurchases.GetString( key );
-            if ( val == null || val.Length == 0 ) {
+            string storedOrderId = deliveredPurchases.GetString( key );
+            if ( storedOrderId == null || storedOrderId.Length == 0 ) {
                 deliveredPurchases.SetString( key, orderId );
                 return;
             }
@@ -1196,8 +1196,8 @@ public class DEGameState {
     public int CountDeliveredPurchases() {
         for ( int x = 0 ; ; x++ ) {
             string key = "order_" + x;
-            string val = deliveredPurchases == null ? null : deliveredPurchases.GetString( key );
-            if ( val == null || val.Length == 0 ) {
+            string storedOrderId = deliveredPurchases == null ? null : deliveredPurchases.GetString( key );
+            if ( storedOrderId == null || storedOrderId.Length == 0 ) {
                 return x;
             }
         }
@@ -2275,14 +2275,14 @@ public class DEGameState {
             return false;
         }
 
-        DEObjectDescriptorList< DEObjectDescriptor > list = new DEObjectDescriptorList<DEObjectDescriptor>();
+        DEObjectDescriptorList< DEObjectDescriptor > reinforcements = new DEObjectDescriptorList<DEObjectDescriptor>();
 
-        if ( !list.Restore( reinforcementsData ) ) {
+        if ( !reinforcements.Restore( reinforcementsData ) ) {
             DEDebug.LogError( "Unable to restore reinforcements list!" );
             return false;
         }
 
-        if ( list.Size() == 0 ) {
+        if ( reinforcements.Size() == 0 ) {
             DEDebug.Log( "No reinforcements to deploy!" );
             return true;
         }
@@ -2291,8 +2291,8 @@ public class DEGameState {
 
         DEObject_Vehicle vehicle = null;
 
-        for ( int x = 0 ; x < list.Size() ; x++ ) {
-            DEObjectDescriptor d = list.GetAt( x );
+        for ( int x = 0 ; x < reinforcements.Size() ; x++ ) {
+            DEObjectDescriptor d = reinforcements.GetAt( x );
             if ( d != null ) {
                 DEObject_Unit unit = d.InstantiateAsUnit();
 
@@ -2337,20 +2337,20 @@ public class DEGameState {
     }
 
     public bool ProcessMessage_SendUnitsToProtect( DEObjectData message ) {
-        DEObjectDescriptorList< DEObjectDescriptor > list = new DEObjectDescriptorList<DEObjectDescriptor>();
+        DEObjectDescriptorList< DEObjectDescriptor > unitsToSend = new DEObjectDescriptorList<DEObjectDescriptor>();
         DEObjectData   unitsData = message.GetData( "unitDescriptorList" );
-        if ( !list.Restore( unitsData ) ) {
+        if ( !unitsToSend.Restore( unitsData ) ) {
             return false;
         }
 
-        if ( list.Size() == 0 ) {
+        if ( unitsToSend.Size() == 0 ) {
             UserMessages.Report( UIText.Get( "watch_back_no_troops_to_send_to", message.GetString( "protectedName" ) ) );
         } else {
             UserMessages.Report( UIText.Get( "watch_back_sending_units_to", message.GetString( "protectedName" ) ) );
 
-            for ( int x = 0 ; x < list.Size() ; x++ ) {
-                if ( !SendReinforcementUnit( list.GetAt( x ) ) ) {
-                    DEDebug.LogWarning( "Warning - unable to send reinforcement: " + list.GetAt( x ) );
+            for ( int x = 0 ; x < unitsToSend.Size() ; x++ ) {
+                if ( !SendReinforcementUnit( unitsToSend.GetAt( x ) ) ) {
+                    DEDebug.LogWarning( "Warning - unable to send reinforcement: " + unitsToSend.GetAt( x ) );
                 }
             }
         }
@@ -2380,7 +2380,7 @@ public class DEGameState {
     public DEObjectData CalcUnitsToSendToProtect() {
         int numberOfGangstersToSendWhenProtecting = this.numberOfGangstersToSendWhenProtecting;
 
-        DEObjectDescriptorList< DEObjectDescriptor > list = new DEObjectDescriptorList<DEObjectDescriptor>();
+        DEObjectDescriptorList< DEObjectDescriptor > unitsToSend = new DEObjectDescriptorList<DEObjectDescriptor>();
 
         for ( int x = 0 ; x < objects.Count ; x++ ) {
             if ( objects[ x ] is DEObject_Vehicle && !( objects[ x ] is DEObject_Vehicle_CarBomb ) ) {
@@ -2392,7 +2392,7 @@ public class DEGameState {
                     d.level        = vehicle.level;
                     d.objectTypeId = vehicle.objectTypeId;
                     
-                    list.Add( d );
+                    unitsToSend.Add( d );
                     
                     numberOfGangstersToSendWhenProtecting -= vehicle.spreadsheet.housingSpace;
 
@@ -2418,7 +2418,7 @@ public class DEGameState {
                         d.level        = unit.level;
                         d.objectTypeId = unit.objectTypeId;
 
-                        list.Add( d );
+                        unitsToSend.Add( d );
 
                         numberOfGangstersToSendWhenProtecting -= unit.spreadsheet.housingSpace;
                     }
@@ -2426,9 +2426,9 @@ public class DEGameState {
             }
         }
 
-        DEDebug.Log( "CalcUnitsToSendToProtect - list has " + list.Size() + " elements! World=" + playerName );
+        DEDebug.Log( "CalcUnitsToSendToProtect - list has " + unitsToSend.Size() + " elements! World=" + playerName );
 
-        return list.Save();
+        return unitsToSend.Save();
     }
 
     public int ComputePower() {

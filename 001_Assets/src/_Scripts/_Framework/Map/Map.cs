@@ -369,9 +369,9 @@ public static class Map
 
 	public static Vector2 MapToUI(Vector3 v)
 	{
-		Vector2 mapPos2 = MapToUI((Vector2)v);
-		mapPos2.y = mapPos2.y - (v.z * tileHeightPixels);
-		return mapPos2;
+		Vector2 uiPos = MapToUI((Vector2)v);
+		uiPos.y = uiPos.y - (v.z * tileHeightPixels);
+		return uiPos;
 	}
 
 	public static Vector2 UIToMap(Vector2 v)
@@ -454,44 +454,44 @@ public static class Map
 	
 	public static void KeepMapWithinView()
 	{
-		Vector2 pos1 = MapToScreen(new Vector2(tilesPerRow, -4.0f));
-		Vector2 pos2 = MapToScreen(new Vector2(-4.0f, 0.0f));
-		Vector2 pos3 = MapToScreen(new Vector2(0.0f, 54.0f));
-		Vector2 pos4 = MapToScreen(new Vector2(54.0f, tilesPerRow));
+		Vector2 northCornerScreen = MapToScreen(new Vector2(tilesPerRow, -4.0f));
+		Vector2 westCornerScreen = MapToScreen(new Vector2(-4.0f, 0.0f));
+		Vector2 southCornerScreen = MapToScreen(new Vector2(0.0f, 54.0f));
+		Vector2 eastCornerScreen = MapToScreen(new Vector2(54.0f, tilesPerRow));
 
 		Vector2 mapFix = Vector2.zero;
 
-		if (pos3.y - pos1.y < Screen.height)
+		if (southCornerScreen.y - northCornerScreen.y < Screen.height)
 		{
-			float diff = (Screen.height - (pos3.y - pos1.y)) * 0.5f;
-			mapFix.y = diff - pos1.y;
+			float diff = (Screen.height - (southCornerScreen.y - northCornerScreen.y)) * 0.5f;
+			mapFix.y = diff - northCornerScreen.y;
 		}
 		else
 		{
-			if (pos1.y > 0)
+			if (northCornerScreen.y > 0)
 			{
-				mapFix.y = -pos1.y;
+				mapFix.y = -northCornerScreen.y;
 			}
-			if (pos3.y < Screen.height)
+			if (southCornerScreen.y < Screen.height)
 			{
-				mapFix.y = Screen.height - pos3.y;
+				mapFix.y = Screen.height - southCornerScreen.y;
 			}
 		}
 		
-		if (pos4.x - pos2.x < Screen.width)
+		if (eastCornerScreen.x - westCornerScreen.x < Screen.width)
 		{
-			float diff = (Screen.width - (pos4.x - pos2.x)) * 0.5f;
-			mapFix.x = diff - pos2.x;
+			float diff = (Screen.width - (eastCornerScreen.x - westCornerScreen.x)) * 0.5f;
+			mapFix.x = diff - westCornerScreen.x;
 		}
 		else
 		{
-			if (pos2.x > 0)
+			if (westCornerScreen.x > 0)
 			{
-				mapFix.x = -pos2.x;
+				mapFix.x = -westCornerScreen.x;
 			}
-			if (pos4.x < Screen.width)
+			if (eastCornerScreen.x < Screen.width)
 			{
-				mapFix.x = Screen.width - pos4.x;
+				mapFix.x = Screen.width - eastCornerScreen.x;
 			}
 		}
 
