@@ -27,28 +27,28 @@ public class RenderObject_ExtractCurrencyEffect : RenderObject
 		base.Update();
 		if (Game.currentScreenId == GameScreenId.Town_Home && deObject is DEObject_Storage)
 		{
-			int num = retrieveCurrentStorage(currencyType);
+			int storedNow = retrieveCurrentStorage(currencyType);
 			if (previousAmount < 0)
 			{
-				previousAmount = num;
+				previousAmount = storedNow;
 			}
-			if (num < previousAmount)
+			if (storedNow < previousAmount)
 			{
-				TriggerCollectEffect(num - previousAmount);
+				TriggerCollectEffect(storedNow - previousAmount);
 			}
-			previousAmount = num;
+			previousAmount = storedNow;
 		}
 		else
 		{
-			int num2 = retrieveCurrentStorage(currencyType);
-			if (num2 < maxStored && prefab == null)
+			int storedNow = retrieveCurrentStorage(currencyType);
+			if (storedNow < maxStored && prefab == null)
 			{
 				TriggerCollectEffect(maxStored);
-				maxStored = num2;
+				maxStored = storedNow;
 			}
 			else
 			{
-				maxStored = num2;
+				maxStored = storedNow;
 			}
 			if (prefab != null && timer > 0f)
 			{
@@ -78,20 +78,20 @@ public class RenderObject_ExtractCurrencyEffect : RenderObject
 	{
 		if (Game.currentScreenId == GameScreenId.Town_Home && Game.uiDrawCall.FindControl<Priralin.UIControl_Container>("popUpWindow", recursive: true) != null) 
 			return;
-		UnityEngine.Vector2 zero = UnityEngine.Vector2.zero;
+		UnityEngine.Vector2 effectOffset = UnityEngine.Vector2.zero;
 		if (deObject is DEObject_Extractor)
 		{
-			zero = new UnityEngine.Vector2(2.5f, -2.5f);
+			effectOffset = new UnityEngine.Vector2(2.5f, -2.5f);
 		}
-		UnityEngine.Vector2 vector = Map.MapToUI(deObject.position2D + zero);
+		UnityEngine.Vector2 uiPos = Map.MapToUI(deObject.position2D + effectOffset);
 		prefab = Priralin.UISystem.CreateControl<Priralin.UIControl_Prefab>("prefab_template");
 		prefab.MakeInfoUnique().resourcePath = resourceBasePath;
 		prefab.info.zOffset = RenderZOffsets.PARTICLE_EFFECTS_GAME;
-		prefab.info.offset = vector.x + "," + vector.y;
+		prefab.info.offset = uiPos.x + "," + uiPos.y;
 		prefab.AddHandler(new UIHandler_AutoRemove());
 		if (Game.currentScreen is GameScreen_Town_Home)
 		{
-			RenderObjectManager.CreateGiveCurrencyEffect(deObject.position2D + zero, currencyType, amount);
+			RenderObjectManager.CreateGiveCurrencyEffect(deObject.position2D + effectOffset, currencyType, amount);
 		}
 		Map.mapRoot.Add(prefab);
 		timer = 2f;

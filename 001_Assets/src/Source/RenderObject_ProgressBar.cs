@@ -45,25 +45,25 @@ public class RenderObject_ProgressBar : RenderObject
 	{
 		if (bar != null)
 		{
-			UnityEngine.Vector2 vector = Map.MapToUI(deObject.position3D);
+			UnityEngine.Vector2 barUiPos = Map.MapToUI(deObject.position3D);
 			if (deObject is DEObject_Unit)
 			{
-				vector.y -= deObject.outerBounds.size.y * (float)Map.tileHeightPixels;
+				barUiPos.y -= deObject.outerBounds.size.y * (float)Map.tileHeightPixels;
 			}
 			else
 			{
-				vector.y -= deObject.outerBounds.size.y * (float)Map.tileHeightPixels / 2f;
+				barUiPos.y -= deObject.outerBounds.size.y * (float)Map.tileHeightPixels / 2f;
 			}
-			float num = ((UnityEngine.Screen.height <= UnityEngine.Screen.width) ? UnityEngine.Screen.width : UnityEngine.Screen.height);
-			vector.x -= num * 0.06f / 2f;
+			float screenSize = ((UnityEngine.Screen.height <= UnityEngine.Screen.width) ? UnityEngine.Screen.width : UnityEngine.Screen.height);
+			barUiPos.x -= screenSize * 0.06f / 2f;
 			bar.MakeInfoUnique().size = "7%sl, 1.8%sl";
 			if (!(deObject is DEObject_Unit))
 			{
-				bar.info.offset = vector.x + "," + vector.y;
+				bar.info.offset = barUiPos.x + "," + barUiPos.y;
 			}
 			bar.info.zOffset = RenderZOffsets.PROGRESS_BARS;
 			bar.DrawCallChanged();
-			bar.position = vector;
+			bar.position = barUiPos;
 		}
 	}
 
@@ -72,10 +72,10 @@ public class RenderObject_ProgressBar : RenderObject
 		progress = UnityEngine.Mathf.Clamp01(progress);
 		if (!(UnityEngine.Mathf.Abs(currentValue - progress) <= 0.015f))
 		{
-			Priralin.UIControl_Sprite uIControl_Sprite = bar.FindControl<Priralin.UIControl_Sprite>("progressBar_inner", recursive: true);
-			if (uIControl_Sprite != null && (!hideWhenFull || !(progress >= 1f)))
+			Priralin.UIControl_Sprite innerBar = bar.FindControl<Priralin.UIControl_Sprite>("progressBar_inner", recursive: true);
+			if (innerBar != null && (!hideWhenFull || !(progress >= 1f)))
 			{
-				SetProgressBarProgress(progress, uIControl_Sprite);
+				SetProgressBarProgress(progress, innerBar);
 				currentValue = progress;
 			}
 		}

@@ -8,17 +8,17 @@ public class RenderObject_ProgressBar_Research : RenderObject_ProgressBar
 	public override void Update()
 	{
 		base.Update();
-		DEObject_ResearchFacility dEObject_ResearchFacility = deObject as DEObject_ResearchFacility;
-		if (dEObject_ResearchFacility != null)
+		DEObject_ResearchFacility lab = deObject as DEObject_ResearchFacility;
+		if (lab != null)
 		{
-			if (dEObject_ResearchFacility.researching && dEObject_ResearchFacility.hitPoints > 0f && !dEObject_ResearchFacility.world.battleMode)
+			if (lab.researching && lab.hitPoints > 0f && !lab.world.battleMode)
 			{
 				if (bar == null)
 				{
 					CreateBar();
 				}
 			}
-			else if (!dEObject_ResearchFacility.researching || dEObject_ResearchFacility.hitPoints <= 0f)
+			else if (!lab.researching || lab.hitPoints <= 0f)
 			{
 				if (bar != null)
 				{
@@ -27,7 +27,7 @@ public class RenderObject_ProgressBar_Research : RenderObject_ProgressBar
 			}
 			if (bar != null)
 			{
-				SetProgress(dEObject_ResearchFacility.researchPercentageComplete, hideWhenFull: false);
+				SetProgress(lab.researchPercentageComplete, hideWhenFull: false);
 			}
 		}
 	}

@@ -8,11 +8,11 @@ public class RenderObject_ProgressBar_UnitProducer : RenderObject_ProgressBar
 	public override void Update()
 	{
 		base.Update();
-		DEObject_UnitProducer dEObject_UnitProducer = deObject as DEObject_UnitProducer;
-		if (dEObject_UnitProducer != null)
+		DEObject_UnitProducer producer = deObject as DEObject_UnitProducer;
+		if (producer != null)
 		{
-			float num = dEObject_UnitProducer.percentageCompleteNextItem;
-			if (num > 0f && !dEObject_UnitProducer.world.battleMode && !dEObject_UnitProducer.upgrading && deObject.hitPoints > 0f)
+			float progress = producer.percentageCompleteNextItem;
+			if (progress > 0f && !producer.world.battleMode && !producer.upgrading && deObject.hitPoints > 0f)
 			{
 				CreateBar();
 			}
@@ -22,7 +22,7 @@ public class RenderObject_ProgressBar_UnitProducer : RenderObject_ProgressBar
 			}
 			if (bar != null)
 			{
-				SetProgress(num, hideWhenFull: false);
+				SetProgress(progress, hideWhenFull: false);
 			}
 		}
 	}

@@ -8,17 +8,17 @@ public class RenderObject_ProgressBar_Upgrade : RenderObject_ProgressBar
 	public override void Update()
 	{
 		base.Update();
-		DEObject_Structure dEObject_Structure = deObject as DEObject_Structure;
-		if (dEObject_Structure != null)
+		DEObject_Structure structure = deObject as DEObject_Structure;
+		if (structure != null)
 		{
-			if (dEObject_Structure.upgrading && dEObject_Structure.hitPoints > 0f && !dEObject_Structure.world.battleMode && Game.currentScreen is GameScreen_Town_Home)
+			if (structure.upgrading && structure.hitPoints > 0f && !structure.world.battleMode && Game.currentScreen is GameScreen_Town_Home)
 			{
 				if (bar == null)
 				{
 					CreateBar();
 				}
 			}
-			else if (!dEObject_Structure.upgrading || dEObject_Structure.hitPoints <= 0f)
+			else if (!structure.upgrading || structure.hitPoints <= 0f)
 			{
 				if (bar != null)
 				{
@@ -27,7 +27,7 @@ public class RenderObject_ProgressBar_Upgrade : RenderObject_ProgressBar
 			}
 			if (bar != null)
 			{
-				SetProgress(dEObject_Structure.upgradePercentage, hideWhenFull: true);
+				SetProgress(structure.upgradePercentage, hideWhenFull: true);
 			}
 		}
 	}

@@ -16,14 +16,14 @@ public class RenderObject_Mortar : RenderObject_DefensiveStructure
 		base.Update();
 		if (this.deObject != null && (this.deObject as DEObject_Mortar).shotThisFrame)
 		{
-			RenderObjectHandler_QuickScale renderObjectHandler_QuickScale = this.FindFirstHandler<RenderObjectHandler_QuickScale>();
-			if (renderObjectHandler_QuickScale == null)
+			RenderObjectHandler_QuickScale quickScale = this.FindFirstHandler<RenderObjectHandler_QuickScale>();
+			if (quickScale == null)
 			{
 				this.AddHandler(new RenderObjectHandler_QuickScale());
 			}
 			else
 			{
-				renderObjectHandler_QuickScale.Reset();
+				quickScale.Reset();
 			}
 		}
 	}

@@ -9,11 +9,11 @@ public class RenderObject_ProgressBar_MissileSilo : RenderObject_ProgressBar
 	public override void Update()
 	{
 		base.Update();
-		DEObject_MissileSilo dEObject_MissileSilo = this.deObject as DEObject_MissileSilo;
-		if (dEObject_MissileSilo != null)
+		DEObject_MissileSilo silo = this.deObject as DEObject_MissileSilo;
+		if (silo != null)
 		{
-			float rearmPercentageComplete = dEObject_MissileSilo.GetRearmPercentageComplete();
-			if (rearmPercentageComplete > 0f && rearmPercentageComplete < 1f && !dEObject_MissileSilo.world.battleMode && !dEObject_MissileSilo.upgrading && dEObject_MissileSilo.isRearming && this.deObject.hitPoints > 0f)
+			float rearmPercentageComplete = silo.GetRearmPercentageComplete();
+			if (rearmPercentageComplete > 0f && rearmPercentageComplete < 1f && !silo.world.battleMode && !silo.upgrading && silo.isRearming && this.deObject.hitPoints > 0f)
 			{
 				this.CreateBar();
 			}

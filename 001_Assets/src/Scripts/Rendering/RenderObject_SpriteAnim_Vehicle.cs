@@ -17,14 +17,14 @@ public class RenderObject_SpriteAnim_Vehicle : RenderObject_SpriteAnim_Unit
 		this.lastPosition = vehicle.position2D;
 		if (vehicle.world != null && !vehicle.world.battleMode)
 		{
-			int num = 0;
+			int renderedVehicles = 0;
 			for (int i = 0; i < vehicle.world.UnitCount(); i++)
 			{
-				DEObject_Vehicle dEObject_Vehicle = vehicle.world.GetUnitByIndex(i) as DEObject_Vehicle;
-				if (dEObject_Vehicle != null && dEObject_Vehicle.renderObject != null)
+				DEObject_Vehicle otherVehicle = vehicle.world.GetUnitByIndex(i) as DEObject_Vehicle;
+				if (otherVehicle != null && otherVehicle.renderObject != null)
 				{
-					num++;
-					if (num > 3)
+					renderedVehicles++;
+					if (renderedVehicles > 3)
 					{
 						this.playOffroadSoundEffects = false;
 						break;
@@ -44,8 +44,8 @@ public class RenderObject_SpriteAnim_Vehicle : RenderObject_SpriteAnim_Unit
 			{
 				if (this.offroadVehicleAudioTag != -1)
 				{
-					string @string = this.deObject.spreadsheet.GetString("moveOffroadExitSoundId", null);
-					AudioManager.Play(@string, this.deObject);
+					string exitSoundId = this.deObject.spreadsheet.GetString("moveOffroadExitSoundId", null);
+					AudioManager.Play(exitSoundId, this.deObject);
 				}
 				this.additionalOffset = new Vector2(0f, (1f + Mathf.Sin(this.timer * 5f)) * 4f);
 				this.StopOffroadEffects();
@@ -75,11 +75,11 @@ public class RenderObject_SpriteAnim_Vehicle : RenderObject_SpriteAnim_Unit
 
 	private void StartAndUpdateOffroadEffects()
 	{
-		string @string = this.deObject.spreadsheet.GetString("moveOffroadSoundId", null);
-		AudioChannel audioChannel = AudioManager.FindFirstChannelPlaying(@string);
+		string soundId = this.deObject.spreadsheet.GetString("moveOffroadSoundId", null);
+		AudioChannel audioChannel = AudioManager.FindFirstChannelPlaying(soundId);
 		if (audioChannel == null && this.offroadVehicleAudioTag == -1)
 		{
-			this.offroadVehicleAudioTag = AudioManager.Play(@string, this.vehicle);
+			this.offroadVehicleAudioTag = AudioManager.Play(soundId, this.vehicle);
 		}
 		if (this.offroadEffect == null)
 		{
