@@ -361,13 +361,13 @@ public class GameScreen_Town : GameScreen
 				stats[obj.objectTypeId] = stats[obj.objectTypeId] + 1;
 			}
 
-			string junk = "";
+			string report = "";
 			foreach(KeyValuePair<string, int> kvp in stats)
 			{
-				junk += kvp.Key + " x " + kvp.Value + "\n";
+				report += kvp.Key + " x " + kvp.Value + "\n";
 			}
 
-			return junk;
+			return report;
 		}
 	}
 

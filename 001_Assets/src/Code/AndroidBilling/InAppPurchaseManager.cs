@@ -97,8 +97,8 @@ public abstract class InAppPurchaseManager
             data.SetString("store", GetStoreName());
             data.SetString("orderId", "local_order_" + PlayerPrefs.GetInt(playerPrefsIAPCountKey, 0));
             data.SetString("productId", productId);
-            byte[] encodedReceiptData8 = System.Text.Encoding.Unicode.GetBytes(encodedReceiptData);
-            data.SetBytes("encodedReceiptData", encodedReceiptData8);
+            byte[] receiptBytes = System.Text.Encoding.Unicode.GetBytes(encodedReceiptData);
+            data.SetBytes("encodedReceiptData", receiptBytes);
             PlayerPrefs.SetInt(playerPrefsIAPCountKey, PlayerPrefs.GetInt(playerPrefsIAPCountKey, 0) + 1);
             PlayerPrefs.SetInt("total_receipts_processed", PlayerPrefs.GetInt("total_receipts_processed", 0) + 1);
             return data;

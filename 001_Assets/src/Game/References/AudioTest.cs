@@ -14,15 +14,15 @@ public class AudioTest : MonoBehaviour {
         AudioManager.Init("Audio/AudioConfig");
         for (int i = 0; i < AudioManager.audioClipCount; i++)
         {
-            AudioClipInfo temp = AudioManager.GetAudioClip(i); 
-            if (temp != null)
+            AudioClipInfo clipInfo = AudioManager.GetAudioClip(i); 
+            if (clipInfo != null)
             {
                 DebugMenu.AddMenuOption(delegate(out string text, bool b)
                     {
-                        text = temp.id;
+                        text = clipInfo.id;
                         if (b)
                         {
-                            AudioManager.Play(temp.id, Vector2.zero);
+                            AudioManager.Play(clipInfo.id, Vector2.zero);
                         }                 
                     }, "Audio");
             }

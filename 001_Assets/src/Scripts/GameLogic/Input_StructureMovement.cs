@@ -444,10 +444,10 @@ public static class Input_StructureMovement
 
 	static bool IsTouchPosWithinArrowArea(Vector2 touchPos, DEObject_Structure structure, Vector2 offset, float touchDist)
 	{
-		Vector2 temp = touchPos;
-		temp.x = Mathf.Floor(touchPos.x) + 0.5f;
-		temp.y = Mathf.Floor(touchPos.y) + 0.5f;
-		if (Map.PositionToTileIndex(temp) == Map.PositionToTileIndex(structure.position2D))
+		Vector2 tileCentre = touchPos;
+		tileCentre.x = Mathf.Floor(touchPos.x) + 0.5f;
+		tileCentre.y = Mathf.Floor(touchPos.y) + 0.5f;
+		if (Map.PositionToTileIndex(tileCentre) == Map.PositionToTileIndex(structure.position2D))
 		{
 			return false;
 		}
@@ -675,15 +675,15 @@ public static class Input_StructureMovement
 		var data = world.GetObjectsAtPosition<DEObject_Structure>(position, 1);
 		DEObject_Structure pickedStructure = (data == null || data.Count <= 0) ? null : data[0];
 		
-		for (int lol = 0; data != null && lol < data.Count; lol++)
+		for (int i = 0; data != null && i < data.Count; i++)
 		{
-			if (data[lol] == null)
+			if (data[i] == null)
 			{
 				continue;
 			}
-			if (pickedStructure is DEObject_Road && !(data[lol] is DEObject_Road))
+			if (pickedStructure is DEObject_Road && !(data[i] is DEObject_Road))
 			{
-				pickedStructure = data[lol];
+				pickedStructure = data[i];
 			}
 		}
 
@@ -819,7 +819,7 @@ public static class Input_StructureMovement
 			rollBackStructurePositions.Add(Vector2.zero);
 		}
 
-		bool temp = false;
+		bool hitSelected = false;
 		for (int i = 0; i < _selectedStructures.Count; ++i)
 		{
 			rollBackStructurePositions[i] = _selectedStructures[i].position2D;
@@ -829,11 +829,11 @@ public static class Input_StructureMovement
 			{
 				cumulativeOffset		= Vector2.zero;
 				startMouseWorldPosition = Map.TouchPosToMap(Input.mousePosition);
-				temp = true;
+				hitSelected = true;
 			}
 		}
 
-		return temp;
+		return hitSelected;
 	}
 	
 	static void Update_Moving_ScrollCamera()
@@ -938,8 +938,8 @@ public static class Input_StructureMovement
 		{
 			AudioManager.Play("ui_structure_build");
 			lastBuiltObjectTypeId = structure.objectTypeId;
-			DEObject_Structure temp = DEObjectFactory.Create<DEObject_Structure>(structure.objectTypeId);
-			allowBuildMultiple = temp.allowBuildMultiple;
+			DEObject_Structure prototype = DEObjectFactory.Create<DEObject_Structure>(structure.objectTypeId);
+			allowBuildMultiple = prototype.allowBuildMultiple;
 		} else
 		{
 			AudioManager.Play("ui_structure_cannot_place");
@@ -1185,9 +1185,9 @@ public static class Input_StructureMovement
 				UIControl_DrawCall drawCall = _selectedStructures[i].renderObject.GetDrawCall();
 				if (drawCall != null)
 				{
-					Vector3 temp = drawCall.GetGameObject().transform.localPosition;
-					temp.z = 973.02f;
-					drawCall.GetGameObject().transform.localPosition = temp;
+					Vector3 localPos = drawCall.GetGameObject().transform.localPosition;
+					localPos.z = 973.02f;
+					drawCall.GetGameObject().transform.localPosition = localPos;
 				}
 
 			}

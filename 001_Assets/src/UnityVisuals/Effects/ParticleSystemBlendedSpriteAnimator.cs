@@ -69,22 +69,22 @@ public class ParticleSystemBlendedSpriteAnimator : MonoBehaviour
 		if(textureAtlas != null)
 		{
 			string fullTextureName = animationName + "_" + frameNumber;
-			UISprite uisprite = textureAtlas.FindSprite(fullTextureName);
+			UISprite sprite = textureAtlas.FindSprite(fullTextureName);
 			
-			if(uisprite != null)
+			if(sprite != null)
 			{
-				Vector2 scale = uisprite.GetMaxUVs() - uisprite.GetMinUVs();
-				Vector2 offset = uisprite.GetMinUVs();
+				Vector2 scale = sprite.GetMaxUVs() - sprite.GetMinUVs();
+				Vector2 offset = sprite.GetMinUVs();
 
 				if(flipHorizontally)
 				{
 					scale.x = -scale.x;
-					offset.x = uisprite.GetMaxUVs().x;
+					offset.x = sprite.GetMaxUVs().x;
 				}
 				if(flipVertically)
 				{
 					scale.y = -scale.y;
-					offset.y = uisprite.GetMaxUVs().y;
+					offset.y = sprite.GetMaxUVs().y;
 				}
 
 				switch(stageNumber)
@@ -92,10 +92,10 @@ public class ParticleSystemBlendedSpriteAnimator : MonoBehaviour
 				case 0: 
 					particleSystem.renderer.material.mainTextureScale = scale;
 					particleSystem.renderer.material.mainTextureOffset = offset;
-					stage0Sprite = uisprite;
+					stage0Sprite = sprite;
 					break;
 				case 1:
-					stage1Sprite = uisprite;
+					stage1Sprite = sprite;
 					break;
 				default:
 					Debug.LogError("Invalid stage number!");

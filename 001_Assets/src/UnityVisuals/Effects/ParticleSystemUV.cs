@@ -45,22 +45,22 @@ public class ParticleSystemUV : MonoBehaviour
 		{
 			if(texture != null)
 			{
-				UISprite uisprite = textureAtlas.FindSprite(texture.name);
+				UISprite sprite = textureAtlas.FindSprite(texture.name);
 
-				if(uisprite != null)
+				if(sprite != null)
 				{
-					Vector2 scale = uisprite.GetMaxUVs() - uisprite.GetMinUVs();
-					Vector2 offset = uisprite.GetMinUVs();
+					Vector2 scale = sprite.GetMaxUVs() - sprite.GetMinUVs();
+					Vector2 offset = sprite.GetMinUVs();
 
 					if(flipHorizontally)
 					{
 						scale.x = -scale.x;
-						offset.x = uisprite.GetMaxUVs().x;
+						offset.x = sprite.GetMaxUVs().x;
 					}
 					if(flipVertically)
 					{
 						scale.y = -scale.y;
-						offset.y = uisprite.GetMaxUVs().y;
+						offset.y = sprite.GetMaxUVs().y;
 					}
 
 					if(particleSystem.renderer.material.HasProperty("_CustomUVs"))

@@ -47,39 +47,39 @@ public class PopUpMenuBuilder
 
 	public void AddButton(string label, UIControlHandler_Delegate.ClickDelegateFunc onClickFunc, Color color)
 	{
-		UIControl_Container b = UISystem.CreateControl<UIControl_Container>("textButton");
+		UIControl_Container button = UISystem.CreateControl<UIControl_Container>("textButton");
 
-		b.SetTextInChildLabels(label);
+		button.SetTextInChildLabels(label);
 
-		b.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, onClickFunc, null));
+		button.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, onClickFunc, null));
 
-		b.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, delegate(UIControl c)
+		button.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, delegate(UIControl c)
 		                                                                           {
 			c.FindParent<UIControl_DrawCall>().FindParent<UIControl_DrawCall>().RemoveFromTree();
 		},
 		                                                                           null));
 		
-		b.FindControl<UIControl_Sprite>("button_background").MakeInfoUnique().SetColor(color);
+		button.FindControl<UIControl_Sprite>("button_background").MakeInfoUnique().SetColor(color);
 
-		controlsToAdd.Add(b);
+		controlsToAdd.Add(button);
 	}
 
 	public void AddCurrencyButton(string label, string icon, int currencyAmount, UIControlHandler_Delegate.ClickDelegateFunc onClickFunc)
 	{
-		UIControl_Container b = UISystem.CreateControl<UIControl_Container>("textCurrencyButton");
+		UIControl_Container button = UISystem.CreateControl<UIControl_Container>("textCurrencyButton");
 
-		b.FindControl<UIControl_Label>("mainText").text = label;
-		b.FindControl<UIControl_Label>("currencyText").text = currencyAmount.ToString();
-		b.FindControl<UIControl_Sprite>("currencyIcon").MakeInfoUnique().spriteId = icon;
-		b.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, onClickFunc, null));
+		button.FindControl<UIControl_Label>("mainText").text = label;
+		button.FindControl<UIControl_Label>("currencyText").text = currencyAmount.ToString();
+		button.FindControl<UIControl_Sprite>("currencyIcon").MakeInfoUnique().spriteId = icon;
+		button.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, onClickFunc, null));
 
-		b.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, delegate(UIControl c)
+		button.FindControl<UIControl_Button>().AddHandler(new UIControlHandler_Delegate(null, delegate(UIControl c)
 		                                                                           {
 			c.FindParent<UIControl_DrawCall>().FindParent<UIControl_DrawCall>().RemoveFromTree();
 		},
 		                                                                           null));
 
-		controlsToAdd.Add(b);
+		controlsToAdd.Add(button);
 	}
 
 	public UIControl_Container Build(Vector2 position, int interactionPriority = 20, float zOffset = RenderZOffsets.POP_UP_MENUS)
@@ -122,12 +122,12 @@ public class PopUpMenuBuilder
 	public static PopUpMenuBuilder CreateBuilderWithScoutOption(int targetId)
 	{
 		var purple = new Color(191f / 255f, 0f / 255f, 255f / 255f, 255f / 255f);
-		PopUpMenuBuilder b = new PopUpMenuBuilder();
-		b.AddButton(UIText.Get("scout"), delegate (UIControl c1)
+		PopUpMenuBuilder builder = new PopUpMenuBuilder();
+		builder.AddButton(UIText.Get("scout"), delegate (UIControl c1)
 		            {
 			GameScreen_Town_Visit.GoTo(targetId);
 		}, purple);
-		return b;
+		return builder;
 	}
 
 	public static PopUpMenuBuilder CreateBuilderWithPlayerOptions(string targetName, int targetId, int targetGroupId, int targetsPower)
@@ -137,15 +137,15 @@ public class PopUpMenuBuilder
 			return null;
 		}
 		
-		PopUpMenuBuilder b = CreateBuilderWithScoutOption(targetId);
+		PopUpMenuBuilder builder = CreateBuilderWithScoutOption(targetId);
 
-		b.AddAttackPlayerMenuOption(targetId,targetName,targetGroupId, targetsPower);
+		builder.AddAttackPlayerMenuOption(targetId,targetName,targetGroupId, targetsPower);
 
 		if(targetGroupId >= 0)
 		{
 			if(UIGroupState.allianceWindow == false)
 			{
-				b.AddButton(UIText.Get("view_alliance"), delegate (UIControl c1)
+				builder.AddButton(UIText.Get("view_alliance"), delegate (UIControl c1)
 				            {
 					UIGroupState.Reset();
 
@@ -162,16 +162,16 @@ public class PopUpMenuBuilder
 			}
 		}
 
-		return b;
+		return builder;
 
 	}
 	public static void DisplayPlayerOptionsPopUp(string targetName, int targetId, int targetGroupId, int targetsPower)
 	{
-		PopUpMenuBuilder b = CreateBuilderWithPlayerOptions(targetName, targetId, targetGroupId, targetsPower);
+		PopUpMenuBuilder builder = CreateBuilderWithPlayerOptions(targetName, targetId, targetGroupId, targetsPower);
 
-		if(b != null)
+		if(builder != null)
 		{
-			b.Display();
+			builder.Display();
 		}
 	}
 

@@ -47,8 +47,8 @@ public class UnitState_Medic_Heal : UnitState_Attack
 		}
 
 
-		UISprite foo = owner.animPlayer.GetCurrentFrame();
-		if( foo != lastFrame ) {
+		UISprite currentFrame = owner.animPlayer.GetCurrentFrame();
+		if( currentFrame != lastFrame ) {
 			string tags = owner.animPlayer.GetCurrentFrame().tags;
 			if( tags != null && tags.Contains( "do" ) ) {
                 int value = owner.spreadsheet.healingPerCycle;
@@ -56,7 +56,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
             }
 		}
 
-		lastFrame = foo;
+		lastFrame = currentFrame;
 		owner.animPlayer.UpdateFacing( pos );
         
     }
