@@ -28,7 +28,7 @@ public class UI_ChatPanel
 		}));
 		sendButtonContainer.FindControl<UIControl_Sprite>("button_background").MakeInfoUnique().color = "40,255,40,255";
 		sendButtonContainer.FindControl<UIControl_DrawCall>().MakeInfoUnique().zOffset = -1;
-		panel.FindHandler<UIHandler_TextInput>().maxLength = 120;
+		panel.FindHandler<UIHandler_TextInput>().maxLength = DEChatMessage.maxMessageLength;
 		panel.FindControl<UIControl_Label>("input").MakeInfoUnique().align = "right";
 		panel.FindControl<UIControl_Label>("input").MakeInfoUnique().offset = "-1%ss,0";
 	}
@@ -242,7 +242,7 @@ public class UI_ChatPanel
 						}
 						AddWatchOrStopWatchingPlayersBackButton(builder, message.playerName, message.gameStateId);
 					}
-					builder.Display(20, -1000 -55);
+					builder.Display(20, RenderZOffsets.POP_UP_MENUS);
 				}
 			}));
 		}
@@ -250,7 +250,7 @@ public class UI_ChatPanel
 		{
 			msgControl.FindControl<UIControl_Button>().AddHandler(new UIButtonClickHandler_Delegate(()=>{
 				PopUpMenuBuilder builder = new PopUpMenuBuilder();
-				builder.Display(20, -1000 -55);
+				builder.Display(20, RenderZOffsets.POP_UP_MENUS);
 			}));
 		}
 		else
@@ -601,11 +601,11 @@ public class UI_ChatPanel
 		if (timeLeft.TotalHours > 0)
 		{
 			UIGroup.TintButton(msgControl.FindControl<UIControl_Container>("revengeButton"), Color.red);
-			((UIControl_Label)msgControl.FindControl<UIControl_Button>().FindControl<UIControl_Label>() ).AddHandler(new UIControlHandler_Delegate((UIControl owner)=>{
+			msgControl.FindControl<UIControl_Button>().FindControl<UIControl_Label>().AddHandler(new UIControlHandler_Delegate((UIControl owner)=>{
 				timeLeft = message.messageData.GetDate("whenSnitched").Add(DE.snitchTimeInterval).Subtract(DE.serverNow);
 				if (timeLeft.TotalHours < 0)
 				{
-					((UIControl_Container)owner.FindParent<UIControl_Button>().parent).RemoveFromTree();
+					owner.FindParent<UIControl_Button>().parent.RemoveFromTree();
 					return false;
 				}
 				((UIControl_Label)owner).MakeInfoUnique().textAlign = "center";

@@ -23,11 +23,11 @@ public class UnitState_Knockback : UnitState
     public override void Update()
     {
         if( owner.hitPoints <= 0 ) {
-            SetState( 9 );
+            SetState( StateId.Dead );
             return;
         }
 
-        timer += 1 / 60.0f;
+        timer += DE.gameFrameLength;
         UpdateMoveBack();
 
         float z = DE.BounceFunction( timer, 0.25f, 0.7f, 0.4f, 0.4f, 0 );
@@ -35,7 +35,7 @@ public class UnitState_Knockback : UnitState
         Vector2 p = owner.position2D;
         owner.SetPosition( new Vector3( p.x, p.y, initialZ + z ) );
         if( timer > totalKnockbackTime ) {
-            SetState( 0 );
+            SetState( StateId.Idle );
             return;
         }
     }
@@ -51,7 +51,7 @@ public class UnitState_Knockback : UnitState
         }
 
         Vector2 v = owner.lastHitDirection.normalized;
-        v = v * 1.5f * (1 / 60.0f);
+        v = v * 1.5f * DE.gameFrameLength;
 
         Vector2 newPos = owner.position2D + v;
         if( owner.world.IsWalkable( newPos ) ) {

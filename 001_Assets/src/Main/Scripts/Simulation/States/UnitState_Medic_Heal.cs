@@ -14,7 +14,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
 
 		if(  owner.targetObject != null ) {
 			if(  owner.targetObject.IsHealthFull() || owner.targetObject.hitPoints <= 0 ) {
-				SetState( 1 );
+				SetState( StateId.Idle_WithDelay );
 				return;
 			}
 		}
@@ -28,13 +28,13 @@ public class UnitState_Medic_Heal : UnitState_Attack
 	public override void Update()
 	{
 		if( owner.hitPoints <= 0 ) {
-			SetState( 9 );
+			SetState( StateId.Dead );
 			return;
 		}
 
 		if( owner.animPlayer.GetCurrentFrameNumber() == 0 ) {
 			if(  owner.targetObject == null || owner.targetObject.hitPoints <= 0 || owner.targetObject.IsHealthFull() ) {
-				SetState( 0 );
+				SetState( StateId.Idle );
 				return;
 			}
 		}
@@ -42,13 +42,13 @@ public class UnitState_Medic_Heal : UnitState_Attack
 		float range = owner.ComputeAttackRange() + 0.1f;
 		Vector2 pos = owner.targetObject.shape.ClosestPoint( owner.position2D ) - owner.position2D;
 		if( pos.sqrMagnitude > range * range ) {
-			SetState( 0 );//No longer within attack range
+			SetState( StateId.Idle );//No longer within attack range
 			return;
 		}
 
 
-		UISprite foo = owner.animPlayer.GetCurrentFrame();
-		if( foo != lastFrame ) {
+		UISprite currentFrame = owner.animPlayer.GetCurrentFrame();
+		if( currentFrame != lastFrame ) {
 			string tags = owner.animPlayer.GetCurrentFrame().tags;
 			if( tags != null && tags.Contains( "do" ) ) {
                 int value = owner.spreadsheet.healingPerCycle;
@@ -56,7 +56,7 @@ public class UnitState_Medic_Heal : UnitState_Attack
             }
 		}
 
-		lastFrame = foo;
+		lastFrame = currentFrame;
 		owner.animPlayer.UpdateFacing( pos );
         
     }

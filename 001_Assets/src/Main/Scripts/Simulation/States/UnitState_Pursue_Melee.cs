@@ -14,7 +14,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
         DoMeleeAttackPathfinding( true );
         
         if( wayPoints == null ) {
-            SetState( 1 );
+            SetState( StateId.Idle_WithDelay );
             return;
         }
 
@@ -25,7 +25,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
     public override void Update()
     {
         base.Update();
-        if( !animSet && owner.stateMachine.currentStateId == (int)UnitStateEnum.pursue ) {
+        if( !animSet && owner.stateMachine.currentStateId == UnitStateEnum.pursue ) {
             Vector2 dir = wayPoints[0].GetPosition() - owner.position2D;
             owner.animPlayer.SetAnim( "move", dir );
             animSet = true;
@@ -47,7 +47,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
                 length += 1;
             }
             else {
-                length += 1.4142135f;// Math.Sqrt(2);
+                length += DE.SQRT2;// Math.Sqrt(2);
             }
 
             prev = current;
@@ -97,7 +97,7 @@ public class UnitState_Pursue_Melee : UnitState_Pursue
             // Attempt to find the best path to the enemy structure which is able to attack.
             wayPoints = AStarSolver.FindWaypoints_Attack( owner.world.navigationGrid, owner.position2D, owner.targetObject.position2D, false, false, true );
             if( wayPoints == null ) {
-                SetState( 1 );// Location from current pos is not reachable.
+                SetState( StateId.Idle_WithDelay );// Location from current pos is not reachable.
                 return;
             }
         }
