@@ -807,7 +807,7 @@ public static class Input_StructureMovement
 
 	public static bool StartMoving()
 	{
-		Vector2 screenPos = Map.TouchPosToMap(Input.mousePosition);
+		Vector2 mapPos = Map.TouchPosToMap(Input.mousePosition);
 
 		while (startStructurePositions.Count < _selectedStructures.Count)
 		{
@@ -825,7 +825,7 @@ public static class Input_StructureMovement
 			rollBackStructurePositions[i] = _selectedStructures[i].position2D;
 			startStructurePositions[i] = _selectedStructures[i].position2D;
 
-			if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(screenPos, Vector2.one * 1.2f)))
+			if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(mapPos, Vector2.one * 1.2f)))
 			{
 				cumulativeOffset		= Vector2.zero;
 				startMouseWorldPosition = Map.TouchPosToMap(Input.mousePosition);
@@ -882,10 +882,10 @@ public static class Input_StructureMovement
 		// Handle canMoveCamera
 		if (_selectedStructures.Count > 0 && Input.GetMouseButtonDown(0))
 		{
-			Vector2 screenPos = Map.TouchPosToMap(Input.mousePosition);
+			Vector2 mapPos = Map.TouchPosToMap(Input.mousePosition);
 			for (int i = 0; i < _selectedStructures.Count; ++i)
 			{
-				if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(screenPos, Vector2.one)))
+				if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(mapPos, Vector2.one)))
 				{
 					return false;
 				}
@@ -1049,11 +1049,11 @@ public static class Input_StructureMovement
 	{
 		if (Input.GetMouseButtonUp(0))
 		{
-			Vector2 screenPos = Map.TouchPosToMap(Input.mousePosition);
+			Vector2 mapPos = Map.TouchPosToMap(Input.mousePosition);
 			bool match = false;
 			for (int i = 0; i < _selectedStructures.Count; ++i)
 			{
-				if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(screenPos, Vector2.one)))
+				if (_selectedStructures[i].outerBounds.Collide(new FShape_Rect(mapPos, Vector2.one)))
 				{
 					match = true;
 					break;
