@@ -241,11 +241,8 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 		if(structure == null || structure.world == null || structure.world.groupId < 0 || Game.lastKnownHomeTown == null || Game.lastKnownHomeTown.groupId != structure.world.groupId)
 			return null;
 
-		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building)=>
+		return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building, DECurrencyAmount partyCost)=>
 		{
-			var partyCost = building.costToThrowParty;
-			if(Game.currentScreen is GameScreen_Town_Visit) // Half Off!
-				partyCost = DECurrencyAmount.Create(partyCost.currencyType, partyCost.amount/2);
 			if(Game.lastKnownHomeTown.DeductCurrency(partyCost, "throw_party", "another_city"))
 			{
 				var request = new DEServerRequest();
@@ -281,7 +278,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 
     public static Priralin.UIControl_Container CreateThrowPartyButton(DEObject_Structure structure, UIGroup_StructureOptionsPanel panel)
     {
-    	return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building)=>
+    	return _CreateThrowPartyButton(structure, panel, (DEObject_UnitStorage building, DECurrencyAmount partyCost)=>
     	{
     		// if the player doesn't have enough crystals, this call will ask them to buy crystals
 			PopupWindows.DoActionWithCurrencyOffer(Game.lastKnownHomeTown, building.costToThrowParty, ()=>
@@ -295,7 +292,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
     }
 
     public static Priralin.UIControl_Container _CreateThrowPartyButton(DEObject_Structure structure, UIGroup_StructureOptionsPanel panel,
-    	Action<DEObject_UnitStorage> throwPartyAction)
+    	Action<DEObject_UnitStorage, DECurrencyAmount> throwPartyAction)
     {
     	var building = structure as DEObject_UnitStorage;
     	if(building == null || !building.canThrowParty || building.upgrading || !DE.settings.enableParty)
@@ -324,7 +321,7 @@ public class UIGroup_StructureOptionsPanel : UIGroup
 	                                                               Priralin.UIText.Get("party_confirm", cost.ToUIString()), 
 	                                                               ()=>
 	                                                               {
-	                                                               		throwPartyAction(building);
+	                                                               		throwPartyAction(building, cost);
 	                                                               		panel.RepopulateMenu();
 	                                                               });
             	});
