@@ -190,7 +190,7 @@ public class DEBootProcess
 				}
 		#endif
 		
-				if( "24" != response_version )
+				if( CurrentBundleVersion.version != response_version )
 				{
 					// Then this is a new version, we need to direct the player to the appropriate store
 					if( showDialogs )

@@ -46,7 +46,7 @@ partial class GameServerActions {
 				break;
 			case "server_status":
 				response.SetBool("maintenance", false);
-				response.SetString("version", "24");
+				response.SetString("version", CurrentBundleVersion.version);
 				response.SetString("spreadsheet_android", bundleUrl);
 				response.SetString("spreadsheet_crc_android", bundleCrc.ToString());
 				OperatorServerStatus(response);

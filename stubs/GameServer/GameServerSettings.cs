@@ -1,7 +1,7 @@
 // Stands in for the game's server (the real one can't be had): the operator's settings, read from <dataDir>/settings.json when
 // it is there (JSON: "maintenance", "version" and "url_android" for server_status, and "gameSettings_new", an object
 // of DEGameSettings fields such as "clientTimeoutAndReloadMessageMinutes", for timecheck). What the file leaves out keeps
-// the defaults: not in maintenance, version 24, DEGameSettings' own defaults.
+// the defaults: not in maintenance, the client's bundle version (CurrentBundleVersion), DEGameSettings' own defaults.
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
