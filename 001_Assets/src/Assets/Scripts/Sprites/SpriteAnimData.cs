@@ -31,14 +31,14 @@ public class SpriteAnimData
 			string animNameTmp = s.id.Substring(s.id.IndexOf('_')+1, s.id.LastIndexOf('_') - s.id.IndexOf('_') - 1);
 			string animName = animNameTmp.ToLower();
 			
+			int n;
+			if (!Int32.TryParse(bits[bits.Length-1], out n))
+				continue;
+			
 			if (!anims.ContainsKey(animName))
 				anims[animName] = new List<UISprite>();
 			
 			List<UISprite> l = anims[animName];
-			
-			int n;
-			if (!Int32.TryParse(bits[bits.Length-1], out n))
-				continue;
 			
 			if (l.Contains(s))
 			{
